@@ -1,0 +1,59 @@
+using PeltaRen;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace HotFix_Project
+{
+    public class StatUpByAp : MonoBehaviour
+    {
+        private float nextClickTime = 0;
+        private float timeInterval; //间隔时间
+        void Start()
+        {
+            timeInterval = 0.5f;
+            var effect = gameObject.GetComponent<ButtonEffect>();
+            effect.PointerDownAction = PointerDownAction;
+            nextClickTime = Time.time + nextClickTime;
+        }
+
+        void PointerDownAction(PointerEventData eventData)
+        {
+            if (Time.time < nextClickTime) return;
+            nextClickTime = Time.time + timeInterval;
+            var character = GyUtils.Instance.FindPlayer(GlobalCache.SelectedCharacterUid);
+            if (!character)
+            {
+                return;
+            }
+
+            if (character.GetComponent<CharacterBean>().ap <= 0)
+            {
+                GyUtils.Instance.AlertError(GyUtils.S2T("能力点数不足"), null);
+                return;
+            }
+
+            DataOutputStream outputStream = new DataOutputStream();
+            string typeStr = transform.parent.name;
+            switch (typeStr)
+            {
+                case "Strength":
+                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_STR_CMD);
+                    break;
+                case "Dexterity":
+                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_DEX_CMD);
+                    break;
+                case "Intelligence":
+                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_INT_CMD);
+                    break;
+                case "Luck":
+                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_LUK_CMD);
+                    break;
+                default:
+                    return;
+            }
+
+            WebSocketChannelClient.Send(outputStream.ToByteArray());
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace HotFix_Project
+{
+    public class ItemDetailPanel : MonoBehaviour
+    {
+        public ShowItemDetail showItemDetail;
+    }
+}

@@ -1,0 +1,34 @@
+using PeltaRen;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace HotFix_Project
+{
+    public class RankEventPassTimePanel : MonoBehaviour
+    {
+        public int totalPages;
+        public int page;
+
+        void Start()
+        {
+            SendPage(page);
+            transform.Find("Title").GetComponent<Text>().text = GyUtils.S2T("副本竞速排行榜");
+            if (GyUtils.isTw)
+            {
+                transform.Find("bg").GetComponent<Image>().sprite = Resources.Load<Sprite>("UI_tw/UIWindow/AriantMatch.Result.13");
+            }
+
+            transform.Find("BtnPrev").gameObject.AddComponent<RankEventPassTimeBtnPrev>().rankEventPassTimePanel = this;
+            transform.Find("BtnNext").gameObject.AddComponent<RankEventPassTimeBtnNext>().rankEventPassTimePanel = this;
+            transform.Find("BtnExit").gameObject.AddComponent<RankEventPassTimeBtnExit>();
+        }
+
+        public static void SendPage(int page)
+        {
+            DataOutputStream dataOutputStream = new DataOutputStream();
+            dataOutputStream.WriteShort(326);
+            dataOutputStream.WriteInt(page);
+            WebSocketChannelClient.Send(dataOutputStream);
+        }
+    }
+}

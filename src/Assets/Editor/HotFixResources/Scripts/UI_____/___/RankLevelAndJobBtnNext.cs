@@ -1,0 +1,20 @@
+using PeltaRen;
+using UnityEngine;
+
+namespace HotFix_Project
+{
+    public class RankLevelAndJobBtnNext : BaseButton
+    {
+        public RankLevelAndJobPanel rankEventPassTimePanel;
+        public override void OnClick()
+        {
+            if (rankEventPassTimePanel.page >= rankEventPassTimePanel.totalPages - 1)
+            {
+                GyUtils.Instance.PushChatBoxMessage("没有下一页了", Color.red);
+                return;
+            }
+
+            RankLevelAndJobPanel.SendPage(++rankEventPassTimePanel.page, rankEventPassTimePanel.jobTypeId);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using PeltaRen;
+
+
+namespace HotFix_Project
+{
+    /**
+     * 取消交易
+     */
+    class TradingRoomTradeCancel : BaseButton
+    {
+        public GameObject tradingRoomPanel;
+
+        public override void OnClick()
+        {
+            DataOutputStream dos = new DataOutputStream();
+            dos.WriteShort(155);
+            WebSocketChannelClient.Send(dos.ToByteArray());
+
+            Destroy(tradingRoomPanel);
+        }
+    }
+}

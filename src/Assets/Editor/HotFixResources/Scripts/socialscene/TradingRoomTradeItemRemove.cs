@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using PeltaRen;
+
+
+namespace HotFix_Project
+{
+    /**
+     * 在交易窗口内给取消物品
+     */
+    class TradingRoomTradeItemRemove : MonoBehaviour, IPointerDownHandler
+    {
+        public string itemUid;
+        public void OnPointerDown(PointerEventData eventData)
+        {
+            DataOutputStream dos = new DataOutputStream();
+            dos.WriteShort(151);
+            dos.WriteUTF(itemUid);
+            WebSocketChannelClient.Send(dos.ToByteArray());
+        }
+    }
+}

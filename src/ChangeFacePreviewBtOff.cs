@@ -1,0 +1,19 @@
+using System;
+using PeltaRen;
+using UnityEngine.UI;
+using UnityEngine;
+using BestHTTP.WebSocket;
+using Random = UnityEngine.Random;
+
+namespace HotFix_Project
+{
+    class ChangeFacePreviewBtOff : BaseButton
+    {
+        public ChangeFacePreviewPanel panel;
+
+        public override void OnClick()
+        {
+            panel.LoadCharacter(0);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using PeltaRen;
+using UnityEngine.UI;
+using UnityEngine;
+using BestHTTP.WebSocket;
+using Random = UnityEngine.Random;
+
+namespace HotFix_Project
+{
+    class ChangeFacePreviewBtPrev : BaseButton
+    {
+        public ChangeFacePreviewPanel panel;
+
+        public override void OnClick()
+        {
+            if (panel.index <= 0)
+            {
+                return;
+            }
+            panel.LoadCharacter(panel.faces[--panel.index]);
+        }
+    }
+}

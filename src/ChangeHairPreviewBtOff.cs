@@ -1,0 +1,19 @@
+using System;
+using PeltaRen;
+using UnityEngine.UI;
+using UnityEngine;
+using BestHTTP.WebSocket;
+using Random = UnityEngine.Random;
+
+namespace HotFix_Project
+{
+    public class ChangeHairPreviewBtOff : BaseButton
+    {
+        public ChangeHairPreviewPanel panel;
+
+        public override void OnClick()
+        {
+            panel.LoadCharacter(0);
+        }
+    }
+}

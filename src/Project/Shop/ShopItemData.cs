@@ -1,0 +1,10 @@
+namespace HotFix_Project
+{
+    public class ShopItemData
+    {
+        public string shopWillBuyItemUid;
+        public int itemId;
+        public int price;
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace HotFix_Project
+{
+    internal class PartyBtCreate : BaseButton
+    {
+        public override void OnClick()
+        {
+            DataOutputStream dataOutputStream = new DataOutputStream();
+            dataOutputStream.WriteShort(135);
+            dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
+            WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
+        }
+    }
+}
