@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine;
 using BestHTTP;
 using BestHTTP.WebSocket;
-using CodeStage.AntiCheat.Common;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.Examples;
 using PeltaRen;
 using UnityEngine.UI;
 using ChineseConverter;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using CodeStage.AntiCheat.Examples;
 using UnityEngine;
 using UnityEngine.UI;
 using CodeStage.AntiCheat.ObscuredTypes;

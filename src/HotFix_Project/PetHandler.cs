@@ -197,7 +197,7 @@ namespace HotFix_Project
         public static void GetAllPetSkillForShowItemDetail(DataInputStream dis)
         {
             var itemUid = dis.ReadUTF();
-            var panel = ShowItemDetail.itemDetailPanel;
+            var panel = PeltaRen.ShowItemDetail.itemDetailPanel;
             if(null == panel)
             {
                 return;

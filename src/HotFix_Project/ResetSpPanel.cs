@@ -6,8 +6,8 @@ namespace HotFix_Project {
         public int itemId;
         public short position;
 
-        public SkillItem levelDown;
-        public SkillItem levelUp;
+        public PeltaRen.SkillItem levelDown;
+        public PeltaRen.SkillItem levelUp;
 
         void Start() {
             var step1Panel = this.transform.Find("Step1Panel");
@@ -53,9 +53,9 @@ namespace HotFix_Project {
             for (var n = 1; n < mainPlayerContents.Length; n++) {
                 var scrollViewContent = step1Panel.Find(string.Format("ScrollView_{0}", n)).GetComponent<UnityEngine.UI.ScrollRect>().content;
 
-                foreach (var si in mainPlayerContents[n].GetComponentsInChildren<SkillItem>(true)) {
+                foreach (var si in mainPlayerContents[n].GetComponentsInChildren<PeltaRen.SkillItem>(true)) {
                     var ne = GyUtils.Instance.InstantiateGameObject("Assets/Resources/Prefabs/Skill/SkillItem.prefab", scrollViewContent.gameObject);
-                    var newSkillItem = ne.GetComponent<SkillItem>();
+                    var newSkillItem = ne.GetComponent<PeltaRen.SkillItem>();
                     newSkillItem.skillId = si.skillId;
                     newSkillItem.skillLevel = si.skillLevel;
                     ne.GetComponentInChildren<PeltaRen.SkillLevelUp>().gameObject.AddComponent<ResetSpPanelDownBtn>().resetSpPanel = this;
@@ -78,7 +78,7 @@ namespace HotFix_Project {
                 btDown.GetComponent<UnityEngine.UI.Image>().sprite = sprite;
             });
             btDown.GetComponent<ButtonEffect>().PointerDownAction = (a) => {
-                this.resetSpPanel.levelDown = btDown.GetComponentInParent<SkillItem>();
+                this.resetSpPanel.levelDown = btDown.GetComponentInParent<PeltaRen.SkillItem>();
                 this.resetSpPanel.transform.Find("Step1Panel").gameObject.SetActive(false);
                 ResetSpPanelSkillTab.ResetCurrentPage();
                 var step2Panel = this.resetSpPanel.transform.Find("Step2Panel");
@@ -87,9 +87,9 @@ namespace HotFix_Project {
                 for (var n = 1; n < mainPlayerContents.Length; n++) {
                     var scrollViewContent = step2Panel.Find(string.Format("ScrollView_{0}", n)).GetComponent<UnityEngine.UI.ScrollRect>().content;
 
-                    foreach (var si in mainPlayerContents[n].GetComponentsInChildren<SkillItem>(true)) {
+                    foreach (var si in mainPlayerContents[n].GetComponentsInChildren<PeltaRen.SkillItem>(true)) {
                         var ne = GyUtils.Instance.InstantiateGameObject("Assets/Resources/Prefabs/Skill/SkillItem.prefab", scrollViewContent.gameObject);
-                        var newSkillItem = ne.GetComponent<SkillItem>();
+                        var newSkillItem = ne.GetComponent<PeltaRen.SkillItem>();
                         newSkillItem.skillId = si.skillId;
                         newSkillItem.skillLevel = si.skillLevel;
                         ne.GetComponentInChildren<PeltaRen.SkillLevelUp>().gameObject.AddComponent<ResetSpPanelUpBtn>().resetSpPanel = this.resetSpPanel;
@@ -131,15 +131,15 @@ namespace HotFix_Project {
             var BtUp = gameObject;
             Destroy(BtUp.GetComponent<PeltaRen.SkillLevelUp>());
             BtUp.GetComponent<ButtonEffect>().PointerDownAction = (a) => {
-                this.resetSpPanel.levelUp = BtUp.GetComponentInParent<SkillItem>();
+                this.resetSpPanel.levelUp = BtUp.GetComponentInParent<PeltaRen.SkillItem>();
                 this.resetSpPanel.transform.Find("Step2Panel").gameObject.SetActive(false);
-                var skillItemDown = this.resetSpPanel.transform.Find("Step3Panel/SkillItem1").gameObject.GetComponent<SkillItem>();
+                var skillItemDown = this.resetSpPanel.transform.Find("Step3Panel/SkillItem1").gameObject.GetComponent<PeltaRen.SkillItem>();
                 var skillDown = this.resetSpPanel.levelDown;
                 skillItemDown.skillId = skillDown.skillId;
                 skillItemDown.skillIcon.sprite = skillDown.skillIcon.sprite;
                 skillItemDown.skillNameNode.text = skillDown.skillNameNode.text;
                 skillItemDown.skillLevelNode.text = string.Format("{0}({1}-1)", int.Parse(skillDown.skillLevelNode.text) - 1, skillDown.skillLevelNode.text);
-                var skillItemUp = this.resetSpPanel.transform.Find("Step3Panel/SkillItem2").gameObject.GetComponent<SkillItem>();
+                var skillItemUp = this.resetSpPanel.transform.Find("Step3Panel/SkillItem2").gameObject.GetComponent<PeltaRen.SkillItem>();
                 var skillUp = this.resetSpPanel.levelUp;
                 skillItemUp.skillId = skillUp.skillId;
                 skillItemUp.skillIcon.sprite = skillUp.skillIcon.sprite;

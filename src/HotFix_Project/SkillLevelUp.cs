@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace HotFix_Project {
     public class SkillLevelUp : MonoBehaviour {
-        public SkillItem skillItem;
+        public PeltaRen.SkillItem skillItem;
 
         private float nextClickTime;
         private float timeInterval;

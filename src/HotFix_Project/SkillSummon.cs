@@ -14,7 +14,7 @@ namespace HotFix_Project {
 
         private bool isMyPlayer;
         private bool isCanAttack;
-        private CharacterLoader characterLoader;
+        private PeltaRen.CharacterLoader characterLoader;
 
         private UnityEngine.UI.Image image;
         private Coroutine startedCoroutine;
@@ -31,7 +31,7 @@ namespace HotFix_Project {
             }
             this.name = summonName;
             this.isMyPlayer = (ObscuredString)GlobalCache.SelectedCharacterUid == this.characterBean.uid;
-            this.characterLoader = this.characterBean.GetComponent<CharacterLoader>();
+            this.characterLoader = this.characterBean.GetComponent<PeltaRen.CharacterLoader>();
             var imageNode = GyUtils.Instance.LoadImageNode(this.gameObject);
             this.image = imageNode.GetComponent<UnityEngine.UI.Image>();
             this.PlayAnimation("summoned", 0);

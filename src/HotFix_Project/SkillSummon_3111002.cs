@@ -56,7 +56,7 @@ namespace HotFix_Project {
             }
             for (var index = 0; index < count; index++) {
                 var collider2 = colliders2[index];
-                var mobAnimateEvent = collider2.GetComponent<MobAnimateEvent>();
+                var mobAnimateEvent = collider2.GetComponent<PeltaRen.MobAnimateEvent>();
                 if (null == mobAnimateEvent) {
                     continue;
                 }
@@ -110,7 +110,7 @@ namespace HotFix_Project {
             if (0 == colliderCount) {
                 return;
             }
-            var mobAnimateEvent = colliders[0].GetComponent<MobAnimateEvent>();
+            var mobAnimateEvent = colliders[0].GetComponent<PeltaRen.MobAnimateEvent>();
             if (null != mobAnimateEvent) {
                 var mobMove = mobAnimateEvent.mobMove;
                 if (null == mobMove) {

@@ -41,7 +41,7 @@ namespace HotFix_Project
                 }
 
                 // 暂停玩家移动的瞬间，重置怪物位置
-                MobMove.isMainClient = false;
+                PeltaRen.MobMove.isMainClient = false;
 
                 var dos = new DataOutputStream();
                 dos.WriteShort((short)GyProtocols.PAUSE_APP);
@@ -95,7 +95,7 @@ namespace HotFix_Project
                 WebSocketChannelClient.Send(dos.ToByteArray());
             }
 
-            if (MobMove.isMainClient)
+            if (PeltaRen.MobMove.isMainClient)
             {
                 var mobGo = GameObject.FindGameObjectsWithTag("Mob");
                 if (mobGo.Length > 1)
@@ -105,7 +105,7 @@ namespace HotFix_Project
                     var count = 0;
                     foreach (var foundCollider2D in foundCollider2Ds)
                     {
-                        var mobMove = foundCollider2D.GetComponentInParent<MobMove>();
+                        var mobMove = foundCollider2D.GetComponentInParent<PeltaRen.MobMove>();
                         if (mobMove.isDied)
                         {
                             continue;
@@ -147,7 +147,7 @@ namespace HotFix_Project
                     currrentMapId = MapLoader.mapId;
                 }
 
-                if (null != player && FadeInOut.IsFadeOut)
+                if (null != player && PeltaRen.FadeInOut.IsFadeOut)
                 {
                     cameraPosition = cameraTransform.position;
                     if (cameraPosition == preCameraPosition)

@@ -76,10 +76,10 @@ namespace HotFix_Project {
                     var currentKeyboardBean = GlobalCache.KeyBoardCache[quickKey.name] ;
                     RemoveQuickKey (quickKey, currentKeyboardBean) ;
                 }
-                var skillItem = originalGameObject.GetComponentInParent<SkillItem> () ;
+                var skillItem = originalGameObject.GetComponentInParent<PeltaRen.SkillItem> () ;
                 var keyboardBean = new KeyboardBean () {
                     systemKeyName = quickKey.name,
-                    keyContent    = ((SkillItem)skillItem).skillId.ToString (),
+                    keyContent    = ((PeltaRen.SkillItem)skillItem).skillId.ToString (),
                     keyType       = 2
                 } ;
                 
@@ -292,7 +292,7 @@ namespace HotFix_Project {
             var followMouseMove    = draggingItem.GetComponent<FollowMouseMove> () ;
             var originalGameObject = followMouseMove.originalGameObject ;
 
-            var skillItem = (SkillItem)originalGameObject.GetComponentInParent<SkillItem> () ;
+            var skillItem = (PeltaRen.SkillItem)originalGameObject.GetComponentInParent<PeltaRen.SkillItem> () ;
             // 赋值新的keyName
             var quickKeyMobileName  = quickKeyMobile.name ;
             var keyboardBean        = new PeltaRen.KeyboardBean () {
@@ -437,7 +437,7 @@ namespace HotFix_Project {
                     return true ;
                 }
                 prevClickTime   = -1 ;
-                var id           = ((Npc)npcs.GetComponentInParent<Npc> ()).id ;
+                var id           = ((PeltaRen.Npc)npcs.GetComponentInParent<PeltaRen.Npc> ()).id ;
                 NpcHandler.openedNpcId = id ;
                 var npcAnimateFrame = (NpcAnimateFrame)npcs.gameObject.GetComponentInParent<NpcAnimateFrame> () ;
                 var questClosedBook = npcAnimateFrame.transform.Find ("QuestClosedBook") ;
@@ -491,7 +491,7 @@ namespace HotFix_Project {
             var equippedBox    = GyUtils.Instance.GetClickRectTransformByTagName ("EquippedBox", false) ;
             var draggingItem   = GyUtils.Instance.GetClickRectTransformByTagName ("DraggingEquipped", false) ;
             // 鼠标按下时并且装备栏有装备
-            if (null != equippedBox && ((ShowEquipDetail)equippedBox.GetComponentInChildren<ShowEquipDetail> ()).equipId > 0 && null == draggingItem && !isEquippedUndress) {
+            if (null != equippedBox && ((PeltaRen.ShowEquipDetail)equippedBox.GetComponentInChildren<PeltaRen.ShowEquipDetail> ()).equipId > 0 && null == draggingItem && !isEquippedUndress) {
                 isEquippedUndress = true ;
 
                 prevClickTime = Time.time ;
@@ -516,7 +516,7 @@ namespace HotFix_Project {
 
                 var followMouseMove                  = imageGameObject.AddComponent<FollowMouseMove> () ;
                 followMouseMove.originalPosition     = showEquipDetail.position ;
-                var equipData = showEquipDetail.GetComponent<ShowEquipDetail> () ;
+                var equipData = showEquipDetail.GetComponent<PeltaRen.ShowEquipDetail> () ;
                 followMouseMove.id       = equipData.equipId ;
                 followMouseMove.position = equipData.position ;
             
@@ -549,7 +549,7 @@ namespace HotFix_Project {
                 if (invenotryItemBox.childCount > 0) {
                     return true ;
                 }
-                if (ChangeItemsPanelContent.CurrentPage != "Equip") {
+                if (PeltaRen.ChangeItemsPanelContent.CurrentPage != "Equip") {
                     return true ;
                 }
 

@@ -216,7 +216,7 @@ namespace HotFix_Project
                     int cnt = Physics2D.OverlapCircleNonAlloc(rt.position, -fallDistance, footholdColliders, groundMask);
                     if (cnt > 0)
                     {
-                        var foothold = footholdColliders[0].transform.GetComponentInParent<Foothold>();
+                        var foothold = footholdColliders[0].transform.GetComponentInParent<PeltaRen.Foothold>();
                         if (!foothold.isWall)
                         {
                             AmendPosition(0f, fallDistance);
@@ -371,7 +371,7 @@ namespace HotFix_Project
                     var result      = raycastHit2Ds[0];
                     var transform   = result.transform;
                     move            = transform.TransformDirection(move);
-                    var foothold    = transform.GetComponentInParent<Foothold>();
+                    var foothold    = transform.GetComponentInParent<PeltaRen.Foothold>();
                     if (!foothold.isWall)
                     {
                         var map = foothold.transform.parent.parent;
@@ -452,7 +452,7 @@ namespace HotFix_Project
             int cnt                 = Physics2D.OverlapBoxNonAlloc(petRectPosition + offsetPosition, footholdWallColliderSize, 0f, footholdColliders, 64);
             for (int i = 0; i < cnt; ++i)
             {
-                var         foothold    = footholdColliders[i].GetComponentInParent<Foothold>();
+                var         foothold    = footholdColliders[i].GetComponentInParent<PeltaRen.Foothold>();
                 if (false == foothold.isWall)
                 {
                     continue;

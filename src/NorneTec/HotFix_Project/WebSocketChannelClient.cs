@@ -1,9 +1,8 @@
 using BestHTTP.WebSocket;
 using CodeStage.AntiCheat.ObscuredTypes;
-using GuangYing;
+using PeltaRen;
 using System;
 using UnityEngine;
-using UnityEngine.Animations;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
@@ -16,7 +15,7 @@ namespace HotFix_Project {
             var isDeath = skillId < 1000;
             var characterBean = GyUtils.Instance.FindPlayerData(objectId);
             if (null != characterBean) {
-                var characterLoader = characterBean.GetComponent<GuangYing.CharacterLoader>();
+                var characterLoader = characterBean.GetComponent<PeltaRen.CharacterLoader>();
                 var ex = characterLoader.hotFixEx as CharacterLoader;
                 SkillBuffBean iconSkillBuffBean = null;
                 foreach (var skillBuffBean in characterBean.buffs) {
@@ -234,7 +233,7 @@ namespace HotFix_Project {
                 GyUtils.Instance.PlaySkillEffectAnimate(characterBean.gameObject, skillId, skillLevel);
             }
 
-            var characterLoader = characterBean.GetComponent<GuangYing.CharacterLoader>();
+            var characterLoader = characterBean.GetComponent<PeltaRen.CharacterLoader>();
             if (null == characterLoader) {
                 return;
             }
@@ -282,7 +281,7 @@ namespace HotFix_Project {
                 for (var i = 0; i < n; ++i) {
                     var hit = hits[i];
                     var hpt = hit.transform;
-                    var foothold = hpt.GetComponentInParent<Foothold>();
+                    var foothold = hpt.GetComponentInParent<PeltaRen.Foothold>();
                     if (foothold.isWall && foothold.height > 10000f) {
                         return;
                     }
@@ -339,7 +338,7 @@ namespace HotFix_Project {
                 for (var i = 0; i < n; ++i) {
                     var hit = hits[i];
                     var hpt = hit.transform;
-                    var foothold = hpt.GetComponentInParent<Foothold>();
+                    var foothold = hpt.GetComponentInParent<PeltaRen.Foothold>();
                     if (foothold.isWall && foothold.height > 10000f) {
                         return;
                     }
@@ -391,7 +390,7 @@ namespace HotFix_Project {
                 for (var i = 0; i < n; ++i) {
                     var hit = hits[i];
                     var hpt = hit.transform;
-                    var foothold = hpt.GetComponentInParent<Foothold>();
+                    var foothold = hpt.GetComponentInParent<PeltaRen.Foothold>();
                     if (foothold.isWall && foothold.height > 10000f) {
                         return;
                     }
@@ -455,7 +454,7 @@ namespace HotFix_Project {
                 for (var i = 0; i < n; ++i) {
                     var hit = hits[i];
                     var hpt = hit.transform;
-                    var foothold = hpt.GetComponentInParent<Foothold>();
+                    var foothold = hpt.GetComponentInParent<PeltaRen.Foothold>();
                     if (foothold.isWall && foothold.height > 10000f) {
                         return;
                     }
@@ -517,7 +516,7 @@ namespace HotFix_Project {
             var idx = GyUtils.GetJobIndex(skillId);
             var t = canvas.Find($"CharUI/SkillPanel/ScrollView_{idx}/Viewport/Content");
             if (null != t) {
-                var arrayOfSkillItem = t.GetComponentsInChildren<SkillItem>();
+                var arrayOfSkillItem = t.GetComponentsInChildren<PeltaRen.SkillItem>();
                 foreach (var item in arrayOfSkillItem) {
                     if (skillId == item.skillId) {
                         item.skillLevel = skillLevel;
@@ -547,10 +546,10 @@ namespace HotFix_Project {
                 var index = GyUtils.GetJobIndex(skillId);
                 var prefab = GyUtils.Instance.InstantiateGameObject(
                     "Assets/Resources/Prefabs/Skill/SkillItem.prefab", t[index]);
-                var skillItem = prefab.GetComponent<SkillItem>();
+                var skillItem = prefab.GetComponent<PeltaRen.SkillItem>();
                 skillItem.skillId = skillId;
                 skillItem.skillLevel = skillLevel;
-                var oldSkillLevelUp = prefab.GetComponentInChildren<GuangYing.SkillLevelUp>();
+                var oldSkillLevelUp = prefab.GetComponentInChildren<PeltaRen.SkillLevelUp>();
                 var skillLevelUpObject = oldSkillLevelUp.gameObject;
                 UnityEngine.Object.DestroyImmediate(oldSkillLevelUp);
                 skillLevelUpObject.AddComponent<SkillLevelUp>().skillItem = skillItem;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using PeltaRen;
-using UnityEngine.Rendering;
 using System.Linq;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;

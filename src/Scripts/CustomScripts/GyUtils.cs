@@ -1,9 +1,7 @@
-using ACTk.Scripts.Common;
 using BestHTTP.WebSocket;
 using Cinemachine;
 using ChineseConverter;
 using PeltaRen;
-using Npc;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,9 +14,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using HotFix_Project.MessagePacket;
 using Object = UnityEngine.Object;
-using ACTk.Runtime.Entity;
 
 /// <summary>
 /// Util工具类

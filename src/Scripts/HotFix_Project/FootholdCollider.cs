@@ -1,4 +1,3 @@
-using DataStruct;
 using PeltaRen;
 using UnityEngine;
 
@@ -71,7 +70,7 @@ namespace HotFix_Project {
 
         void OnTriggerExit2D(Collider2D other) {
             if (other.gameObject.tag == "PlayerFoothold") {
-                CharacterController2D characterController2D = other.GetComponentInParent<CharacterController2D>();
+                PeltaRen.CharacterController2D characterController2D = other.GetComponentInParent<PeltaRen.CharacterController2D>();
                 if (characterController2D.IsOnLadderRope) { //玩家在梯子/绳梯上，不处理，只有玩家最终落地才算数
                     return;
                 }

@@ -2,12 +2,8 @@
 
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
-using SimpleJson;
 using UnityEngine;
-using UnityEngine.TestTools;
-using eldatra.mmo;
 using PeltaRen;
-using PeltaRen.Jexus;
 
 #endregion
 
@@ -36,7 +32,7 @@ namespace HotFix_Project
         {
 
             gyCharacterController2D.characterBean = gyCharacterController2D.GetComponent<CharacterBean>();
-            gyCharacterController2D.characterLoader = gyCharacterController2D.GetComponent<CharacterLoader>();
+            gyCharacterController2D.characterLoader = gyCharacterController2D.GetComponent<PeltaRen.CharacterLoader>();
 
             gyCharacterController2D.CharRigidbody2D = gyCharacterController2D.gameObject.AddComponent<Rigidbody2D>();
             gyCharacterController2D.CharRigidbody2D.freezeRotation = true;
@@ -60,7 +56,7 @@ namespace HotFix_Project
 
         public void Start()
         {
-            gyCharacterController2D.playerMove = gyCharacterController2D.GetComponent<PlayerMove>();
+            gyCharacterController2D.playerMove = gyCharacterController2D.GetComponent<PeltaRen.PlayerMove>();
             gyCharacterController2D.FhCollider2D = gyCharacterController2D.transform.Find("CharacterFootholdCollider").GetComponent<CapsuleCollider2D>();
         }
 
@@ -106,7 +102,7 @@ namespace HotFix_Project
 
                 for (int i = 0, length = colliderSize; i < length; i++)
                 {
-                    Foothold foothold = colliders[i].GetComponentInParent<Foothold>();
+                    PeltaRen.Foothold foothold = colliders[i].GetComponentInParent<PeltaRen.Foothold>();
                     if (foothold.isWall)
                         continue;
                     if (gyCharacterController2D.isOnLadderRope)
@@ -123,7 +119,7 @@ namespace HotFix_Project
                         if (Physics2D.OverlapCapsuleNonAlloc(
                             (Vector2)gyCharacterController2D.groundCheck.position + new Vector2(0f, 2.5f),
                             gyCharacterController2D.groundedBox, CapsuleDirection2D.Vertical, 0f,
-                            colliders1, gyCharacterController2D.groundMask) > 0 && !colliders1[0].GetComponentInParent<Foothold>().isWall) 
+                            colliders1, gyCharacterController2D.groundMask) > 0 && !colliders1[0].GetComponentInParent<PeltaRen.Foothold>().isWall) 
                         {
                             continue;
                         }
@@ -152,7 +148,7 @@ namespace HotFix_Project
             if (gyCharacterController2D.CharRigidbody2D.velocity.y < -300)
             {
                 gyCharacterController2D.CharRigidbody2D.velocity = new Vector2(gyCharacterController2D.CharRigidbody2D.velocity.x,-300);
-                if (gyCharacterController2D.myTransform.anchoredPosition.y < Foothold.MapLowestY && gyCharacterController2D.characterBean.uid == (ObscuredString)GlobalCache.SelectedCharacterUid)
+                if (gyCharacterController2D.myTransform.anchoredPosition.y < PeltaRen.Foothold.MapLowestY && gyCharacterController2D.characterBean.uid == (ObscuredString)GlobalCache.SelectedCharacterUid)
                 {
                     GyUtils.Instance.UpdatePositionToSpawnPoint(gyCharacterController2D.myTransform);
                 }

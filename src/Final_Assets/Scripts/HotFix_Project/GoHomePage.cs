@@ -43,7 +43,7 @@ namespace HotFix_Project
 				{
 					Object.Destroy(gameObject2);
 				}
-				WebSocketChannelClient component = GameObject.Find("Init").GetComponent<WebSocketChannelClient>();
+				PeltaRen.WebSocketChannelClient component = GameObject.Find("Init").GetComponent<PeltaRen.WebSocketChannelClient>();
 				bool flag4 = !component;
 				if (!flag4)
 				{

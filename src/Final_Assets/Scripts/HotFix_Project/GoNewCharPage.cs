@@ -34,14 +34,14 @@ namespace HotFix_Project
 				bool flag4 = GlobalCache.SelectedCharacterUid != null;
 				if (flag4)
 				{
-					GyUtils.Instance.FindPlayer(GlobalCache.SelectedCharacterUid).GetComponent<CharacterLoader>().ChangeMotion("stand", false, true);
+					GyUtils.Instance.FindPlayer(GlobalCache.SelectedCharacterUid).GetComponent<PeltaRen.CharacterLoader>().ChangeMotion("stand", false, true);
 					GlobalCache.SelectedCharacterUid = null;
 				}
 				GameObject gameObject3 = GyUtils.Instance.CreatePlayer("0");
 				Transform transform = gameObject3.transform;
 				transform.Translate(400f, 1469f, 0f);
 				JSONObject newCharInfoFemale = GlobalConstants.NEW_CHAR_INFO_FEMALE;
-				CharacterLoader component = gameObject3.GetComponent<CharacterLoader>();
+				PeltaRen.CharacterLoader component = gameObject3.GetComponent<PeltaRen.CharacterLoader>();
 				component.face = (int)newCharInfoFemale[0][0]["id"];
 				component.hair = (int)newCharInfoFemale[1][0]["id"];
 				component.coat = (int)newCharInfoFemale[2][0]["id"];

@@ -20,7 +20,7 @@ namespace HotFix_Project
 
         private GameObject me;
 
-        private ShowEquipDetail showEquipDetail;
+        private PeltaRen.ShowEquipDetail showEquipDetail;
 
         private void Start()
         {
@@ -30,7 +30,7 @@ namespace HotFix_Project
 
             interval = 0.5F;
 
-            showEquipDetail = me.GetComponent<ShowEquipDetail>();
+            showEquipDetail = me.GetComponent<PeltaRen.ShowEquipDetail>();
 
             singleClick.AddListener(SingleClick);
             doubleClick.AddListener(DoubleClick);
@@ -132,7 +132,7 @@ namespace HotFix_Project
                 return;
             }
 
-            CharacterLoader characterLoader = characterBean.GetComponent<CharacterLoader>();
+            PeltaRen.CharacterLoader characterLoader = characterBean.GetComponent<PeltaRen.CharacterLoader>();
             if (characterLoader.isAttacking)
             {
                 return;

@@ -8,7 +8,7 @@ namespace HotFix_Project
     public class NpcClick : MonoBehaviour, IPointerDownHandler
     {
 
-        private Npc npc;
+        private PeltaRen.Npc npc;
         private NpcAnimateFrame npcAnimateFrame;
 
         public void OnPointerDown(PointerEventData eventData)
@@ -89,7 +89,7 @@ namespace HotFix_Project
         // Use this for initialization
         public void Start()
         {
-            this.npc = GetComponent<Npc>();
+            this.npc = GetComponent<PeltaRen.Npc>();
             this.npcAnimateFrame = GetComponent<NpcAnimateFrame>();
         }
     }

@@ -1,5 +1,5 @@
 using System;
-using GuangYing;
+using PeltaRen;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -22,9 +22,9 @@ namespace HotFix_Project
         public long maxHp;
 
         public bool isCopy;
-        private GuangYing.Mob gyMob;
+        private PeltaRen.Mob gyMob;
 
-        public Mob(GuangYing.Mob gyMob)
+        public Mob(PeltaRen.Mob gyMob)
         {
             this.gyMob = gyMob;
             gyMob.hotFixEx = this;
@@ -107,7 +107,7 @@ namespace HotFix_Project
 
                 if (!isCopy)
                 {
-                    GuangYing.MobMove es = gameObject.AddComponent<GuangYing.MobMove>();
+                    PeltaRen.MobMove es = gameObject.AddComponent<PeltaRen.MobMove>();
                     es.moveRect = new Vector2(gyMob.rx0 + GlobalConstants.VIEW_CENTER.x, gyMob.rx1 + GlobalConstants.VIEW_CENTER.x);
                     es.speed = (gyMob.speed + 100) / 100f;
                     es.isFacingRight = gyMob.flip;

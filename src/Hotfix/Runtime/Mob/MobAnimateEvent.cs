@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GuangYing;
+using PeltaRen;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,11 +7,11 @@ namespace HotFix_Project
 {
     internal class MobAnimateEvent
     {
-        private readonly GuangYing.MobAnimateEvent gyMobAnimateEvent;
+        private readonly PeltaRen.MobAnimateEvent gyMobAnimateEvent;
 
         private MobMove mobMoveEx;
 
-        private GuangYing.Mob mob;
+        private PeltaRen.Mob mob;
 
         private Mob mobEx;
 
@@ -21,18 +21,18 @@ namespace HotFix_Project
         private readonly Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>();
 
 
-        public MobAnimateEvent(GuangYing.MobAnimateEvent gyMobAnimateEvent)
+        public MobAnimateEvent(PeltaRen.MobAnimateEvent gyMobAnimateEvent)
         {
             this.gyMobAnimateEvent = gyMobAnimateEvent;
         }
         private void Start()
         {
-            mob = gyMobAnimateEvent.gameObject.GetComponentInParent<GuangYing.Mob>();
+            mob = gyMobAnimateEvent.gameObject.GetComponentInParent<PeltaRen.Mob>();
             mobEx = mob.hotFixEx as Mob;
             mobAnimateFrame = mob.gameObject.GetComponent<MobAnimateFrame>();
             if (!mobEx.isCopy)
             {
-                gyMobAnimateEvent.mobMove = gyMobAnimateEvent.GetComponentInParent<GuangYing.MobMove>();
+                gyMobAnimateEvent.mobMove = gyMobAnimateEvent.GetComponentInParent<PeltaRen.MobMove>();
                 mobMoveEx = gyMobAnimateEvent.mobMove.hotFixEx as MobMove;
             }
         }
@@ -96,7 +96,7 @@ namespace HotFix_Project
             {
                 for (int i = 8800003; i <= 8800010; i++)
                 {
-                    GuangYing.Mob fetchMob = GyUtils.Instance.FindMobById(i);
+                    PeltaRen.Mob fetchMob = GyUtils.Instance.FindMobById(i);
                     if (null != fetchMob)
                     {
                         boxCollider2D.enabled = false;
@@ -109,7 +109,7 @@ namespace HotFix_Project
             {
                 for (int i = 8800103; i <= 8800110; i++)
                 {
-                    GuangYing.Mob fetchMob = GyUtils.Instance.FindMobById(i);
+                    PeltaRen.Mob fetchMob = GyUtils.Instance.FindMobById(i);
                     if (null != fetchMob)
                     {
                         boxCollider2D.enabled = false;

@@ -122,7 +122,7 @@ namespace HotFix_Project
 
             MapLoader.Instance.PlayBGM("BgmUI/ShopBgm", () => { GyUtils.Instance.FadeOut(); });
 
-            foreach (var mob in UnityEngine.Object.FindObjectsOfType<Mob>())
+            foreach (var mob in UnityEngine.Object.FindObjectsOfType<PeltaRen.Mob>())
             {
                 UnityEngine.Object.Destroy(mob.gameObject);
             }

@@ -879,7 +879,7 @@ namespace HotFix_Project
         #region 存取本地图片资源路径列表
             
 
-        public static IEnumerator LoadAllPathListFromLocal(LoadResourcePanel loadResourcePanel)
+        public static IEnumerator LoadAllPathListFromLocal(PeltaRen.LoadResourcePanel loadResourcePanel)
         {
             yield break;
         }
@@ -892,7 +892,7 @@ namespace HotFix_Project
             SaveXmlCachePathListToLocal();
         }
 
-        private static IEnumerator LoadImageCachePathListFromLocal(LoadResourcePanel loadResourcePanel)
+        private static IEnumerator LoadImageCachePathListFromLocal(PeltaRen.LoadResourcePanel loadResourcePanel)
         {
             var map = GyUtils.LoadCacheDataFromLocal("IMAGE_CACHE") as List<string>;
             if (map == null) yield break;
@@ -923,7 +923,7 @@ namespace HotFix_Project
             GyUtils.SaveCacheDataToLocal("IMAGE_CACHE", map);
         }
 
-        private static IEnumerator LoadAudioCachePathListFromLocal(LoadResourcePanel loadResourcePanel)
+        private static IEnumerator LoadAudioCachePathListFromLocal(PeltaRen.LoadResourcePanel loadResourcePanel)
         {
             var map = GyUtils.LoadCacheDataFromLocal("AUDIO_CACHE") as List<string>;
             if (map == null) yield break;
@@ -957,7 +957,7 @@ namespace HotFix_Project
         }
 
 
-        private static IEnumerator LoadXmlCachePathListFromLocal(LoadResourcePanel loadResourcePanel)
+        private static IEnumerator LoadXmlCachePathListFromLocal(PeltaRen.LoadResourcePanel loadResourcePanel)
         {
             var map = GyUtils.LoadCacheDataFromLocal("XML_CACHE") as List<string>;
             if (map == null) yield break;

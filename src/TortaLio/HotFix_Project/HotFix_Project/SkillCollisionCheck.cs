@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using BestHTTP;
 using CodeStage.AntiCheat.ObscuredTypes;
 using PeltaRen;
-using PeltaRen.Share;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

@@ -1,6 +1,4 @@
 using PeltaRen;
-using PeltaRenNetwork;
-using HotFix_Project.Scene;
 using System;
 using System.Collections;
 using System.Collections.Generic;

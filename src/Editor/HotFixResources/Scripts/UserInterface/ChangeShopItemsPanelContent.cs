@@ -85,7 +85,7 @@ namespace HotFix_Project
                         {
                             continue;
                         }
-                        GameObject shopItem = GyUtils.GetInstance().InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
+                        GameObject shopItem = GyUtils.Instance.InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
                         UnityEngine.Object.DestroyImmediate(shopItem.GetComponent<PeltaRen.ShopItem>());
                         shopItem.AddComponent<UnityEngine.UI.Button>();
                         shopItem.AddComponent<ShopItem>();
@@ -95,7 +95,7 @@ namespace HotFix_Project
                         int equipId = itemEquipBean.equipId;
                         showEquipDetail.equipId = equipId;
                         showEquipDetail.position = position;
-                        GyUtils gyUtils = GyUtils.GetInstance();
+                        GyUtils gyUtils = GyUtils.Instance;
                         string itemType = gyUtils.GetItemType(equipId);
                         string fileName = equipId.ToString().PadLeft(8, '0');
                         string prefix = fileName.Substring(0, 4);
@@ -166,7 +166,7 @@ namespace HotFix_Project
                             continue;
                         }
 
-                        GameObject shopItem = GyUtils.GetInstance().InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
+                        GameObject shopItem = GyUtils.Instance.InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
                         UnityEngine.Object.DestroyImmediate(shopItem.GetComponent<PeltaRen.ShopItem>());
                         shopItem.AddComponent<UnityEngine.UI.Button>();
                         shopItem.AddComponent<ShopItem>();
@@ -174,14 +174,14 @@ namespace HotFix_Project
                         GameObject imageNode = shopItem.transform.Find("Icon").gameObject;
                         if (1 != itemConsumeBean.quantity)
                         {
-                            GyUtils.GetInstance().ShowQuantity(imageNode.transform, itemConsumeBean.quantity);
+                            GyUtils.Instance.ShowQuantity(imageNode.transform, itemConsumeBean.quantity);
                         }
                         int itemId = itemConsumeBean.itemId;
                         PeltaRen.ShowItemDetail showItemDetail = imageNode.AddComponent<PeltaRen.ShowItemDetail>();
                         showItemDetail.itemId = itemId;
                         showItemDetail.position = position;
                         (showItemDetail.hotFixEx as ShowItemDetail).expire = itemConsumeBean.expire;
-                        GyUtils gyUtils = GyUtils.GetInstance();
+                        GyUtils gyUtils = GyUtils.Instance;
                         string itemType = gyUtils.GetItemType(itemId);
                         string fileName = itemId.ToString().PadLeft(8, '0');
                         string prefix = fileName.Substring(0, 4);
@@ -228,7 +228,7 @@ namespace HotFix_Project
                             continue;
                         }
 
-                        GameObject shopItem = GyUtils.GetInstance().InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
+                        GameObject shopItem = GyUtils.Instance.InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
                         UnityEngine.Object.DestroyImmediate(shopItem.GetComponent<PeltaRen.ShopItem>());
                         shopItem.AddComponent<UnityEngine.UI.Button>();
                         shopItem.AddComponent<ShopItem>();
@@ -236,14 +236,14 @@ namespace HotFix_Project
                         GameObject imageNode = shopItem.transform.Find("Icon").gameObject;
                         if (1 != itemInstallBean.quantity)
                         {
-                            GyUtils.GetInstance().ShowQuantity(imageNode.transform, itemInstallBean.quantity);
+                            GyUtils.Instance.ShowQuantity(imageNode.transform, itemInstallBean.quantity);
                         }
                         int itemId = itemInstallBean.itemId;
                         PeltaRen.ShowItemDetail showItemDetail = imageNode.AddComponent<PeltaRen.ShowItemDetail>();
                         showItemDetail.itemId = itemId;
                         showItemDetail.position = position;
                         (showItemDetail.hotFixEx as ShowItemDetail).expire = itemInstallBean.expire;
-                        GyUtils gyUtils = GyUtils.GetInstance();
+                        GyUtils gyUtils = GyUtils.Instance;
                         string itemType = gyUtils.GetItemType(itemId);
                         string fileName = itemId.ToString().PadLeft(8, '0');
                         string prefix = fileName.Substring(0, 4);
@@ -290,7 +290,7 @@ namespace HotFix_Project
                             continue;
                         }
 
-                        GameObject shopItem = GyUtils.GetInstance().InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
+                        GameObject shopItem = GyUtils.Instance.InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>("Assets/Editor/HotFixResources/Prefabs/UI/ShopItem.prefab"), gyChangeShopItemsPanelContent.content);
                         UnityEngine.Object.DestroyImmediate(shopItem.GetComponent<PeltaRen.ShopItem>());
                         shopItem.AddComponent<UnityEngine.UI.Button>();
                         shopItem.AddComponent<ShopItem>();
@@ -298,14 +298,14 @@ namespace HotFix_Project
                         GameObject imageNode = shopItem.transform.Find("Icon").gameObject;
                         if (1 != itemEtcBean.quantity)
                         {
-                            GyUtils.GetInstance().ShowQuantity(imageNode.transform, itemEtcBean.quantity);
+                            GyUtils.Instance.ShowQuantity(imageNode.transform, itemEtcBean.quantity);
                         }
                         int itemId = itemEtcBean.itemId;
                         PeltaRen.ShowItemDetail showItemDetail = imageNode.AddComponent<PeltaRen.ShowItemDetail>();
                         showItemDetail.itemId = itemId;
                         showItemDetail.position = position;
                         (showItemDetail.hotFixEx as ShowItemDetail).expire=itemEtcBean.expire;
-                        GyUtils gyUtils = GyUtils.GetInstance();
+                        GyUtils gyUtils = GyUtils.Instance;
                         string itemType = gyUtils.GetItemType(itemId);
                         string fileName = itemId.ToString().PadLeft(8, '0');
                         string prefix = fileName.Substring(0, 4);

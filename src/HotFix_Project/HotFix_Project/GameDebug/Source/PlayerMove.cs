@@ -14,7 +14,7 @@ namespace HotFix_Project {
 	    }
 
 		public void Start() {
-			gyPlayerMove.characterController2D = gyPlayerMove.GetComponent<CharacterController2D>();
+			gyPlayerMove.characterController2D = gyPlayerMove.GetComponent<PeltaRen.CharacterController2D>();
 			if (uid == GlobalCache.SelectedCharacterUid)
 				cameraMove = GameObject.Find("GameCamera").GetComponent<CameraMove>();
 		}

@@ -18,7 +18,7 @@ namespace HotFix_Project
 
         private GameObject me;
 
-        private ShowItemDetail showItemDetail;
+        private PeltaRen.ShowItemDetail showItemDetail;
 
         void Start()
         {
@@ -28,7 +28,7 @@ namespace HotFix_Project
             doubleClick = new UnityEngine.Events.UnityEvent();
             interval = 0.5f;
             
-            showItemDetail = me.GetComponent<ShowItemDetail>();
+            showItemDetail = me.GetComponent<PeltaRen.ShowItemDetail>();
             
             singleClick.AddListener(SingleClick);
             doubleClick.AddListener(DoubleClick);

@@ -871,7 +871,7 @@ namespace HotFix_Project
             CharacterBean characterBean = GyUtils.Instance.FindPlayerData(characterUid);
             if (null == characterBean) return;
 
-            Mob mobBean = GyUtils.Instance.FindMob(mobBeanUid);
+            PeltaRen.Mob mobBean = GyUtils.Instance.FindMob(mobBeanUid);
             if (null == mobBean) return;
 
             // 是否发动剥落, 角色不受击退 @2022/03/29

@@ -36,8 +36,8 @@ namespace HotFix_Project
             for (int index = skillPanelScrollViewContents.Length - 1; index >= 0; index--)
             {
 
-                SkillItem[] skillItems = skillPanelScrollViewContents[index].gameObject.GetComponentsInChildren<SkillItem>();
-                foreach (SkillItem skillItem in skillItems)
+                PeltaRen.SkillItem[] skillItems = skillPanelScrollViewContents[index].gameObject.GetComponentsInChildren<PeltaRen.SkillItem>();
+                foreach (PeltaRen.SkillItem skillItem in skillItems)
                 {
 
                     int skillId = skillItem.skillId;

@@ -12,10 +12,10 @@ namespace HotFix_Project {
         float originalWidth;
         float originalWidthDoubleMultiple;
         RectTransform currentRectTransform;
-        Back back;
+        PeltaRen.Back back;
 
         void Start() {
-            back = transform.parent.GetComponent<Back>();
+            back = transform.parent.GetComponent<PeltaRen.Back>();
             currentRectTransform = transform as RectTransform;
 
             speed /= 1000 / GlobalConstants.FPS;

@@ -37,7 +37,7 @@ namespace HotFix_Project {
         void OverTop() {
             RectTransform rt = transform as RectTransform;
             if (rt.anchoredPosition.y >= topMost) {
-                var back = transform.parent.GetComponent<Back>();
+                var back = transform.parent.GetComponent<PeltaRen.Back>();
                 rt.Translate(0, -back.cy, 0);
             }
         }
@@ -45,7 +45,7 @@ namespace HotFix_Project {
         void OverBottom() {
             RectTransform rt = transform as RectTransform;
             if (rt.anchoredPosition.y <= bottomMost) {
-                var back = transform.parent.GetComponent<Back>();
+                var back = transform.parent.GetComponent<PeltaRen.Back>();
                 rt.Translate(0, back.cy, 0);
             }
         }

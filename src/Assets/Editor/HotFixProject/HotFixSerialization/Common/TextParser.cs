@@ -510,13 +510,13 @@ namespace HotFix_Project
                             {
                                 string equipType = GyUtils.Instance.GetEquipType(itemId);
                                 itemIconPath = "/Character/" + equipType + "/" + itemId2 + "/info.icon.png";
-                                ShowEquipDetail showEquipDetail = imageNode.gameObject.AddComponent<ShowEquipDetail>();
+                                PeltaRen.ShowEquipDetail showEquipDetail = imageNode.gameObject.AddComponent<PeltaRen.ShowEquipDetail>();
                                 showEquipDetail.equipId = originalItemId;
                                 showEquipDetail.isShowOriginalXmlData = true;
                             }
                             else
                             {
-                                ShowItemDetail showItemDetail = imageNode.gameObject.AddComponent<ShowItemDetail>();
+                                PeltaRen.ShowItemDetail showItemDetail = imageNode.gameObject.AddComponent<PeltaRen.ShowItemDetail>();
                                 showItemDetail.itemId = originalItemId;
                             }
                             GyUtils.Instance.GetImage(itemIconPath, (sprite) =>
@@ -657,13 +657,13 @@ namespace HotFix_Project
                         {
                             string equipType = GyUtils.Instance.GetEquipType(itemId);
                             itemIconPath = "/Character/" + equipType + "/" + itemId2 + "/info.icon.png";
-                            ShowEquipDetail showEquipDetail = imageNode.gameObject.AddComponent<ShowEquipDetail>();
+                            PeltaRen.ShowEquipDetail showEquipDetail = imageNode.gameObject.AddComponent<PeltaRen.ShowEquipDetail>();
                             showEquipDetail.equipId = originalItemId;
                             showEquipDetail.isShowOriginalXmlData = true;
                         }
                         else
                         {
-                            ShowItemDetail showItemDetail = imageNode.gameObject.AddComponent<ShowItemDetail>();
+                            PeltaRen.ShowItemDetail showItemDetail = imageNode.gameObject.AddComponent<PeltaRen.ShowItemDetail>();
                             showItemDetail.itemId = originalItemId;
 
                             if (GyUtils.Instance.IsPet(itemId))

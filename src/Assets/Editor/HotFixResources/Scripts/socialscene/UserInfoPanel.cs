@@ -79,7 +79,7 @@ namespace HotFix_Project
                     {
                         url = $"/Character/{equipType}/{linkId:D8}/info.icon.png"; ;
                     });
-                    imageNode.gameObject.AddComponent<ShowEquipDetail>().itemEquipBean = itemEquipBean;
+                    imageNode.gameObject.AddComponent<PeltaRen.ShowEquipDetail>().itemEquipBean = itemEquipBean;
                 }
                 MapLoader.inventorySpriteAtlas.GetImage(url, (sprite) =>
                 {

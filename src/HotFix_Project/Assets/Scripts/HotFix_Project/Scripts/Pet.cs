@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PeltaRen;
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

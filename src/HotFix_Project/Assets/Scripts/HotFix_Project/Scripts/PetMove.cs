@@ -90,7 +90,7 @@ namespace HotFix_Project
                 }
             }
 
-            if (pet.characterBean.GetComponent<CharacterController2D>().isOnLadderRope)
+            if (pet.characterBean.GetComponent<PeltaRen.CharacterController2D>().isOnLadderRope)
             {
                 //角色在梯子绳子上宠物停止抖动
                 pet.PlayStandAnimation();

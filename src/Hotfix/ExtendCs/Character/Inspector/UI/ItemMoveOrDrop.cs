@@ -57,8 +57,8 @@ namespace HotFix_Project
                     }
                     
                     Image itemIconImage = itemProtectorClickRT.Find("ItemProtectorImage").GetComponent<Image>();
-                    itemIconImage.gameObject.ShowIcon(itemId, 1);
-                    itemIconImage.gameObject.ShowEquipOrItemDetail(itemsBean);
+                    GyUtils.ShowIcon(itemIconImage.gameObject, itemId, 1);
+                    GyUtils.ShowEquipOrItemDetail(itemIconImage.gameObject, itemsBean);
                     itemIconImage.color = Color.white;
 
                     return ;
@@ -80,8 +80,8 @@ namespace HotFix_Project
                     }
 
                     Image itemIconImage = karmaScissorsClickRT.Find("Icon").GetComponent<Image>();
-                    itemIconImage.gameObject.ShowIcon(itemId, 1);
-                    itemIconImage.gameObject.ShowEquipOrItemDetail(itemsBean);
+                    GyUtils.ShowIcon(itemIconImage.gameObject, itemId, 1);
+                    GyUtils.ShowEquipOrItemDetail(itemIconImage.gameObject, itemsBean);
                     itemIconImage.color = Color.white;
 
                     return ;
@@ -116,7 +116,7 @@ namespace HotFix_Project
                 {
                     int scrollId = itemId;
                     short scrollPosition = position;
-                    short equipPosition = equippedRT.GetComponent<ShowEquipDetail>().position;
+                    short equipPosition = equippedRT.GetComponent<PeltaRen.ShowEquipDetail>().position;
                     if (equipPosition < - 60)
                     {
                         equipPosition += 60;
@@ -141,7 +141,7 @@ namespace HotFix_Project
 
                 if (5570000 == itemId && null != equippedRT)
                 {
-                    short equipPosition = equippedRT.GetComponent<ShowEquipDetail>().position;
+                    short equipPosition = equippedRT.GetComponent<PeltaRen.ShowEquipDetail>().position;
                     if (equipPosition < - 60)
                     {
                         equipPosition += 60;

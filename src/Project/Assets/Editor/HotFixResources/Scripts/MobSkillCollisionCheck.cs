@@ -10,7 +10,7 @@ namespace HotFix_Project
     /// </summary>
     class MobSkillCollisionCheck : MonoBehaviour
     {
-        public Mob mob;
+        public PeltaRen.Mob mob;
         public int shootSkillCollisionCheckId;
         public string motion;
         RectTransform rt;

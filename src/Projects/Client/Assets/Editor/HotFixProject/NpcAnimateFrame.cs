@@ -12,7 +12,7 @@ namespace HotFix_Project
 
         // 显示任务动画 可新可继续可完成 -- 在地图中？
         public QuestStateBean questState;
-        public Npc npc;
+        public PeltaRen.Npc npc;
 
         public RectTransform animateContainerTransform;
         public GameObject questIcon;
@@ -90,7 +90,7 @@ namespace HotFix_Project
             GameObject animateContainer = GyUtils.Instance.LoadImageNode(thiz);
 
 
-            npc = this.GetComponent<Npc>();
+            npc = this.GetComponent<PeltaRen.Npc>();
 
             RectTransform rt = this.transform as RectTransform;
             animateContainerTransform = animateContainer.transform as RectTransform;
@@ -128,7 +128,7 @@ namespace HotFix_Project
                 }, 2);
             }
 
-            animateContainer.AddComponent<NpcAnimateEvent>();
+            animateContainer.AddComponent<PeltaRen.NpcAnimateEvent>();
 
             Animation animation = animateContainer.AddComponent<Animation>();
 

@@ -1,4 +1,4 @@
-using GuangYing;
+using PeltaRen;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -10,9 +10,9 @@ namespace HotFix_Project
         public const float refreshDelay = 0.2f;
         private static Coroutine refreshCoroutine;
 
-        private GuangYing.ChangeItemsPanelContent gyChangeItemsPanelContent;
+        private PeltaRen.ChangeItemsPanelContent gyChangeItemsPanelContent;
 
-        public ChangeItemsPanelContent(GuangYing.ChangeItemsPanelContent gyChangeItemsPanelContent)
+        public ChangeItemsPanelContent(PeltaRen.ChangeItemsPanelContent gyChangeItemsPanelContent)
         {
             this.gyChangeItemsPanelContent = gyChangeItemsPanelContent;
         }
@@ -38,7 +38,7 @@ namespace HotFix_Project
                 GameObject CharUI = GameObject.Find("CharUI");
                 if(null != CharUI)
                 {
-                    CharUI.transform.Find("CharItemsPanel/Tab/" + GuangYing.ChangeItemsPanelContent.CurrentPage).GetComponent<GuangYing.ChangeItemsPanelContent>().ChangeContent();
+                    CharUI.transform.Find("CharItemsPanel/Tab/" + PeltaRen.ChangeItemsPanelContent.CurrentPage).GetComponent<PeltaRen.ChangeItemsPanelContent>().ChangeContent();
                 }
                 refreshCoroutine = null;
             }, refreshDelay);
@@ -46,20 +46,20 @@ namespace HotFix_Project
 
         public void OnPointerDown(PointerEventData eventData)
         {
-            if (gyChangeItemsPanelContent.name == GuangYing.ChangeItemsPanelContent.CurrentPage)
+            if (gyChangeItemsPanelContent.name == PeltaRen.ChangeItemsPanelContent.CurrentPage)
             {
                 return;
             }
 
             //切换TAB
-            string preTabName = GuangYing.ChangeItemsPanelContent.CurrentPage;
+            string preTabName = PeltaRen.ChangeItemsPanelContent.CurrentPage;
 
             gyChangeItemsPanelContent.transform.parent.Find(preTabName).Find("Selected").gameObject.SetActive(false);
             gyChangeItemsPanelContent.transform.parent.Find(preTabName).Find("Normal").gameObject.SetActive(true);
             gyChangeItemsPanelContent.transform.Find("Selected").gameObject.SetActive(true);
             gyChangeItemsPanelContent.transform.Find("Normal").gameObject.SetActive(false);
 
-            GuangYing.ChangeItemsPanelContent.CurrentPage = gyChangeItemsPanelContent.name;
+            PeltaRen.ChangeItemsPanelContent.CurrentPage = gyChangeItemsPanelContent.name;
 
             ChangeContent();
 
@@ -140,7 +140,7 @@ namespace HotFix_Project
 
                         itemId = GyUtils.GetWzItemInfoOutlinkId(itemId);
 
-                        GuangYing.ShowEquipDetail showEquipDetail = imageNode.AddComponent<GuangYing.ShowEquipDetail>();
+                        PeltaRen.ShowEquipDetail showEquipDetail = imageNode.AddComponent<PeltaRen.ShowEquipDetail>();
                         showEquipDetail.equipId = itemId;
                         showEquipDetail.position = position;
                         (showEquipDetail.hotFixEx as ShowEquipDetail).isShowSuitPanel = true;
@@ -229,7 +229,7 @@ namespace HotFix_Project
                         imageNode.name = position.ToString();
 
                         itemId = GyUtils.GetWzItemInfoOutlinkId(itemId);
-                        GuangYing.ShowItemDetail showItemDetail = imageNode.AddComponent<GuangYing.ShowItemDetail>();
+                        PeltaRen.ShowItemDetail showItemDetail = imageNode.AddComponent<PeltaRen.ShowItemDetail>();
                         showItemDetail.itemId = itemId;
                         showItemDetail.position = position;
 
@@ -305,7 +305,7 @@ namespace HotFix_Project
 
                         itemId = GyUtils.GetWzItemInfoOutlinkId(itemId);
 
-                        GuangYing.ShowItemDetail showItemDetail = imageNode.AddComponent<GuangYing.ShowItemDetail>();
+                        PeltaRen.ShowItemDetail showItemDetail = imageNode.AddComponent<PeltaRen.ShowItemDetail>();
                         showItemDetail.itemId = itemId;
                         showItemDetail.position = position;
 
@@ -385,7 +385,7 @@ namespace HotFix_Project
                         imageNode.name = position.ToString();
 
                         itemId = GyUtils.GetWzItemInfoOutlinkId(itemId);
-                        GuangYing.ShowItemDetail showItemDetail = imageNode.AddComponent<GuangYing.ShowItemDetail>();
+                        PeltaRen.ShowItemDetail showItemDetail = imageNode.AddComponent<PeltaRen.ShowItemDetail>();
                         showItemDetail.itemId = itemId;
                         showItemDetail.position = position;
 
@@ -464,7 +464,7 @@ namespace HotFix_Project
                         imageNode.name = position.ToString();
 
                         itemId = GyUtils.GetWzItemInfoOutlinkId(itemId);
-                        GuangYing.ShowItemDetail showItemDetail = imageNode.AddComponent<GuangYing.ShowItemDetail>();
+                        PeltaRen.ShowItemDetail showItemDetail = imageNode.AddComponent<PeltaRen.ShowItemDetail>();
                         showItemDetail.itemId = itemId;
                         showItemDetail.position = position;
 

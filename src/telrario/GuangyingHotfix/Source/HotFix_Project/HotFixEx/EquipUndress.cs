@@ -1,4 +1,4 @@
-using GuangYing;
+using PeltaRen;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -51,7 +51,7 @@ namespace HotFix_Project
                 return;
             }
 
-            if (GuangYing.ChangeItemsPanelContent.CurrentPage != "Equip")
+            if (PeltaRen.ChangeItemsPanelContent.CurrentPage != "Equip")
             {
                 //当前简易装栏不在装备栏，则销毁节点，本流程结束
                 GameObject.Destroy(me);

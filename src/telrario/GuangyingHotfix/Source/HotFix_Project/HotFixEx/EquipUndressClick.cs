@@ -1,4 +1,4 @@
-using GuangYing;
+using PeltaRen;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -16,7 +16,7 @@ namespace HotFix_Project
         private Coroutine coroutine;
 
         private GameObject me;
-        private GuangYing.ShowEquipDetail showEquipDetail;
+        private PeltaRen.ShowEquipDetail showEquipDetail;
 
         // Start is called before the first frame update
         void Start()
@@ -26,7 +26,7 @@ namespace HotFix_Project
             doubleClick = new UnityEvent();
             interval = 0.5f;
 
-            showEquipDetail = me.GetComponent<GuangYing.ShowEquipDetail>();
+            showEquipDetail = me.GetComponent<PeltaRen.ShowEquipDetail>();
 
             singleClick.AddListener(SingleClick);
             doubleClick.AddListener(DoubleClick);

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using PeltaRen;
 using UnityEngine;
 using UnityEngine.UI;
@@ -29,7 +28,7 @@ namespace HotFix_Project
                 return;
             }
 
-            var imageContainerEvent = imageContainer.AddComponent<ObjAnimateEvent>();
+            var imageContainerEvent = imageContainer.AddComponent<PeltaRen.ObjAnimateEvent>();
             var animation = imageContainer.AddComponent<Animation>();
             var clip = new AnimationClip { name = "clip", legacy = true, wrapMode = WrapMode.Once };
             var isRepeat = aniArr.HasField("repeat");

@@ -1,7 +1,5 @@
 using PeltaRen;
 using System;
-using DG.Tweening;
-using luaufs;
 using UnityEngine;
 using UnityEngine.UI;
 

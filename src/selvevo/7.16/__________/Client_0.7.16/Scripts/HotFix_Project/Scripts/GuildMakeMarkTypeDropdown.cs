@@ -1,5 +1,4 @@
 using PeltaRen;
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

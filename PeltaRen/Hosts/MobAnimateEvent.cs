@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace PeltaRen
+{
+    /// <summary>The mob image node: receives the frame AnimationEvents and hands them to HotFix_Project.MobAnimateEvent.</summary>
+    public class MobAnimateEvent : MonoBehaviour
+    {
+        public object hotFixEx;
+        /// <summary>The image node it drives.</summary>
+        public string nodeName;
+        public MobMove mobMove;
+
+        private void Awake()
+        {
+            hotFixEx = HotFix.New("HotFix_Project.MobAnimateEvent", this);
+        }
+
+        private void Start()
+        {
+            HotFix.Call(hotFixEx, "Start");
+        }
+
+        public void ChangeImage(AnimationEvent animationEvent) => HotFix.Call(hotFixEx, "ChangeImage", animationEvent);
+
+        public void NoAction() => HotFix.Call(hotFixEx, "NoAction");
+    }
+}

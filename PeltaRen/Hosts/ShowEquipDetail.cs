@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace PeltaRen
+{
+    /// <summary>
+    /// The tooltip of an equip icon. Creates HotFix_Project.ShowEquipDetail in Awake (so callers can fill it right after
+    /// AddComponent) and hands it Start and the pointer events; without that type hotFixEx stays null.
+    /// </summary>
+    public class ShowEquipDetail : MonoBehaviour, IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler
+    {
+        public object hotFixEx;
+        public int equipId;
+        public short position;
+        /// <summary>The full bean when there is one; it takes precedence over equipId.</summary>
+        public ItemEquipBean itemEquipBean;
+        /// <summary>Show the Wz base stats (shop, mob book, text links).</summary>
+        public bool isShowOriginalXmlData;
+
+        private void Awake()
+        {
+            hotFixEx = HotFix.New("HotFix_Project.ShowEquipDetail", this);
+        }
+
+        private void Start()
+        {
+            HotFix.Call(hotFixEx, "Start");
+        }
+
+        public void OnPointerDown(PointerEventData eventData) => HotFix.Call(hotFixEx, "OnPointerDown", eventData);
+
+        public void OnPointerEnter(PointerEventData eventData) => HotFix.Call(hotFixEx, "OnPointerEnter", eventData);
+
+        public void OnPointerExit(PointerEventData eventData) => HotFix.Call(hotFixEx, "OnPointerExit", eventData);
+    }
+}

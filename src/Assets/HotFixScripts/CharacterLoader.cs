@@ -1,0 +1,198 @@
+using System.Collections.Generic;
+using PeltaRen;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace HotFix_Project
+{
+    /// <summary>
+    /// 角色外观: PeltaRen.CharacterLoader的热更部分, 按装备id拼出各部位节点
+    /// </summary>
+    public class CharacterLoader
+    {
+        /// <summary>手机端自定义键位</summary>
+        public static Dictionary<string, KeyboardBean> mobileKeyboard = new Dictionary<string, KeyboardBean>();
+        public static bool isInitedMyPlayerBody;
+        /// <summary>部位的前后顺序(/Base/zmap.img)</summary>
+        private static readonly List<string> zMap = new List<string>();
+
+        public PeltaRen.CharacterLoader gyCharacterLoader;
+
+        public int longcoat, shield, glove, accessoryFrontlet, accessoryEye, accessoryEar;
+        public int cape, accessoryNecklace, accessoryBelt, accessoryMedal;
+        public int tamingMob, cashTamingMob, tamingSaddle, cashTamingSaddle;
+        public int ring1, ring2, ring3, ring4, ring5, ring6;
+        public int cashRing1, cashRing2, cashRing3, cashRing4, cashRing5, cashRing6;
+        public int cashCap, cashCape, cashCoat, cashPants, cashShoes, cashWeapon, cashLongcoat, cashGlove, cashShield;
+        public int cashAccessoryFrontlet, cashAccessoryEye, cashAccessoryEar, cashAccessoryNecklace;
+
+        public CashShopItemBean tryOnCashCap, tryOnCashCape, tryOnCashCoat, tryOnCashLongcoat, tryOnCashPants, tryOnCashShoes,
+            tryOnCashGlove, tryOnCashWeapon, tryOnCashAccessoryFrontlet, tryOnCashAccessoryEye, tryOnCashAccessoryEar;
+
+        /// <summary>正在使用的技能, null为没有</summary>
+        public UsingSkill usingSkill;
+        public bool isFrozen, isDazed, isMobSkillFlipMove, isMobSkillControlMove;
+        /// <summary>身体颜色, 异常状态结束时恢复</summary>
+        public Image skinColor;
+
+        private string face_ = "default";
+
+        public CharacterLoader(PeltaRen.CharacterLoader gyCharacterLoader)
+        {
+            this.gyCharacterLoader = gyCharacterLoader;
+            gyCharacterLoader.hotFixEx = this;
+        }
+
+        public static void LoadZMap()
+        {
+            GyUtils.Instance.GetJSON("/Base/zmap.img.xml", root => {
+                zMap.Clear();
+                if (null != root)
+                {
+                    zMap.AddRange(root.keys);
+                }
+            }, true);
+        }
+
+        public static void ReinitMobileKeyboard()
+        {
+            mobileKeyboard = new Dictionary<string, KeyboardBean>();
+        }
+
+        public bool IsFacingRight()
+        {
+            return gyCharacterLoader.IsFacingRight();
+        }
+
+        public void FaceToLeft()
+        {
+            gyCharacterLoader.FaceToLeft();
+        }
+
+        public void FaceToRight()
+        {
+            gyCharacterLoader.FaceToRight();
+        }
+
+        public void ChangeMotion(string motion, bool isOnce, bool faceRight)
+        {
+            if (faceRight) { FaceToRight(); } else { FaceToLeft(); }
+            gyCharacterLoader.ChangeMotion(motion, isOnce, faceRight);
+            ReloadAll();
+        }
+
+        public void ChangeFace(string expression)
+        {
+            face_ = expression;
+            ReloadAll();
+        }
+
+        public void UseSkill(int skillId)
+        {
+            usingSkill = new UsingSkill(skillId, 1);
+            gyCharacterLoader.isAttacking = true;
+        }
+
+        public void PlayAttackMotion(int type, int index)
+        {
+            gyCharacterLoader.isAttacking = true;
+            gyCharacterLoader.ChangeMotion(index > 0 ? "swingO1" : "stabO1", true, IsFacingRight());
+        }
+
+        public void StopAttack()
+        {
+            StopAttack(true);
+        }
+
+        public void StopAttack(bool isChangeToStand)
+        {
+            usingSkill = null;
+            gyCharacterLoader.isAttacking = false;
+            if (isChangeToStand)
+            {
+                gyCharacterLoader.ChangeMotion("stand", false, IsFacingRight());
+            }
+        }
+
+        public void StopAttack(int skillId, bool isChangeToStand)
+        {
+            if (null != usingSkill && usingSkill.skillId != skillId)
+            {
+                return;
+            }
+            StopAttack(isChangeToStand);
+        }
+
+        public void ReloadAll()
+        {
+            ReloadAll(true);
+        }
+
+        /// <summary>
+        /// 按当前装备重建各部位节点(ActionOffset下, 每个部位一个图片节点)
+        /// </summary>
+        public void ReloadAll(bool isReloadBody)
+        {
+            var gy = gyCharacterLoader;
+            var parts = new List<KeyValuePair<string, int>>();
+            if (isReloadBody)
+            {
+                parts.Add(new KeyValuePair<string, int>("body", 2000 + Mathf.Max(0, gy.skin)));
+            }
+            parts.Add(new KeyValuePair<string, int>("face", gy.face));
+            parts.Add(new KeyValuePair<string, int>("hair", gy.hair));
+            parts.Add(new KeyValuePair<string, int>("cap", cashCap > 0 ? cashCap : gy.cap));
+            parts.Add(new KeyValuePair<string, int>("cape", cashCape > 0 ? cashCape : cape));
+            parts.Add(new KeyValuePair<string, int>("longcoat", cashLongcoat > 0 ? cashLongcoat : longcoat));
+            parts.Add(new KeyValuePair<string, int>("coat", cashCoat > 0 ? cashCoat : gy.coat));
+            parts.Add(new KeyValuePair<string, int>("pants", cashPants > 0 ? cashPants : gy.pants));
+            parts.Add(new KeyValuePair<string, int>("shoes", cashShoes > 0 ? cashShoes : gy.shoes));
+            parts.Add(new KeyValuePair<string, int>("glove", cashGlove > 0 ? cashGlove : glove));
+            parts.Add(new KeyValuePair<string, int>("shield", cashShield > 0 ? cashShield : shield));
+            parts.Add(new KeyValuePair<string, int>("weapon", cashWeapon > 0 ? cashWeapon : gy.weapon));
+            Transform actionOffset = null != gy.actionOffset ? gy.actionOffset.transform : gy.transform;
+            string motion = gy.characterMotion ?? "stand";
+            foreach (var part in parts)
+            {
+                Transform node = actionOffset.Find(part.Key);
+                if (part.Value <= 0)
+                {
+                    if (null != node) { Object.Destroy(node.gameObject); }
+                    continue;
+                }
+                if (null == node)
+                {
+                    node = GyUtils.Instance.LoadImageNode(actionOffset.gameObject, part.Key).transform;
+                }
+                string folder = part.Key == "body" ? "" : GyUtils.Instance.GetEquipType(part.Value) + "/";
+                string frame = part.Key == "face" ? face_ + ".0" : motion + ".0";
+                Image image = node.GetComponent<Image>();
+                GyUtils.Instance.GetImage($"/Character/{folder}{part.Value:D8}/{frame}.{part.Key}.png", sprite => image.sprite = sprite);
+                int z = zMap.IndexOf(part.Key);
+                if (z >= 0)
+                {
+                    node.SetSiblingIndex(Mathf.Min(z, actionOffset.childCount - 1));
+                }
+            }
+            if (gy.characterBean != null && gy.characterBean.uid == GlobalCache.SelectedCharacterUid)
+            {
+                isInitedMyPlayerBody = true;
+            }
+        }
+    }
+
+    /// <summary>
+    /// 正在使用的技能
+    /// </summary>
+    public class UsingSkill
+    {
+        public int skillId;
+        public sbyte skillLevel;
+
+        public UsingSkill(int skillId, sbyte skillLevel)
+        {
+            this.skillId = skillId;
+            this.skillLevel = skillLevel;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace HotFix_Project
+{
+    /// <summary>
+    /// 物品扩展数据(锁定状态)
+    /// </summary>
+    public interface IItemEx
+    {
+        bool GetLock();
+
+        void SetLock(bool isLock);
+    }
+}

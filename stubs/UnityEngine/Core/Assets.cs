@@ -1,0 +1,112 @@
+// Stand-in for Unity's Resources, AssetBundle and SceneManager: prefabs and scenes are text layouts under EngineLoop.DataRoot; other asset types are blank placeholders.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    // Loads assets by asset path ("Assets/.../X.prefab" is the file {DataRoot}/Assets/.../X.prefab). Loaded assets are cached.
+    internal static class AssetStore
+    {
+        static readonly Dictionary<(Type, string), Object> cache = new Dictionary<(Type, string), Object>();
+        internal static void Clear() => cache.Clear();
+
+        internal static Object Load(string assetPath, Type type, bool addPrefabExtension)
+        {
+            bool wantsGameObject = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || type == typeof(Object);
+            if (wantsGameObject)
+            {
+                string file = Path.Combine(EngineLoop.DataRoot, assetPath.TrimStart('/'));
+                if (addPrefabExtension && !File.Exists(file)) file += ".prefab";
+                file = Path.GetFullPath(file);
+                if (!File.Exists(file))
+                {
+                    if (type != typeof(Object)) { Debug.LogWarning("Asset not found: " + assetPath); return null; }
+                }
+                else
+                {
+                    if (!cache.TryGetValue((typeof(GameObject), file), out Object asset) || asset == null)
+                        cache[(typeof(GameObject), file)] = asset = LayoutLoader.LoadPrefab(file);
+                    GameObject go = (GameObject)asset;
+                    return type == typeof(GameObject) || type == typeof(Object) ? go : go.GetComponent(type);
+                }
+                return null;
+            }
+            string key = assetPath.Replace('\\', '/');
+            if (cache.TryGetValue((type, key), out Object o) && o != null) return o;
+            // Asset names drop the file extension; Resources paths have none (names such as "Common.BtStart.normal.0" keep their dots).
+            string name = addPrefabExtension ? key.Substring(key.LastIndexOf('/') + 1) : Path.GetFileNameWithoutExtension(key);
+            Object placeholder = Placeholder.Create(type, name);
+            if (placeholder != null) cache[(type, key)] = placeholder;
+            return placeholder;
+        }
+    }
+
+    public static class Resources
+    {
+        // Resources.Load("Prefabs/X") reads {DataRoot}/Assets/Resources/Prefabs/X.prefab; sprites and other art are blank placeholders.
+        public static T Load<T>(string path) where T : Object => (T)AssetStore.Load("Assets/Resources/" + path, typeof(T), true);
+        public static Object Load(string path) => AssetStore.Load("Assets/Resources/" + path, typeof(Object), true);
+        public static Object Load(string path, Type systemTypeInstance) => AssetStore.Load("Assets/Resources/" + path, systemTypeInstance, true);
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
+        internal static void ClearCache() => AssetStore.Clear();
+    }
+
+    // A bundle file must exist (as in Unity); its assets are read by asset path from the data folder.
+    public class AssetBundle : Object
+    {
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path)) { Debug.LogError($"Unable to open archive file: {path}"); return null; }
+            return new AssetBundle { name = Path.GetFileName(path) };
+        }
+        public T LoadAsset<T>(string name) where T : Object => (T)AssetStore.Load(name, typeof(T), false);
+        public Object LoadAsset(string name) => AssetStore.Load(name, typeof(Object), false);
+        public Object LoadAsset(string name, Type type) => AssetStore.Load(name, type, false);
+        public void Unload(bool unloadAllLoadedObjects) => destroyed = true;
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    // A handle by name; isLoaded reflects the scene now loaded.
+    public struct Scene
+    {
+        readonly string sceneName;
+        internal Scene(string name) { sceneName = name; }
+        public string name => sceneName;
+        public bool isLoaded => sceneName != null && SceneManager.loadedScene == sceneName;
+        public bool IsValid() => sceneName != null;
+    }
+
+    public static class SceneManager
+    {
+        internal static string loadedScene;
+        static string pendingScene;
+
+        // As in Unity, the scene is loaded at the start of the next frame: the old scene's objects (except DontDestroyOnLoad ones) are destroyed,
+        // then {DataRoot}/Scenes/{name}.scene is built and woken.
+        public static void LoadScene(string sceneName)
+        {
+            string file = Path.Combine(EngineLoop.DataRoot, "Scenes", sceneName + ".scene");
+            if (!File.Exists(file)) { Debug.LogError($"Scene '{sceneName}' couldn't be loaded: {file} not found"); return; }
+            pendingScene = sceneName;
+        }
+        public static Scene GetSceneByName(string name) => new Scene(name);
+        public static Scene GetActiveScene() => new Scene(loadedScene);
+
+        internal static void ProcessPendingLoad()
+        {
+            if (pendingScene == null) return;
+            string name = pendingScene;
+            pendingScene = null;
+            foreach (GameObject root in GameObject.sceneRoots.ToArray()) if (!root.dontDestroyOnLoad) EngineLoop.DestroyNow(root);
+            loadedScene = null;
+            LayoutLoader.LoadScene(Path.Combine(EngineLoop.DataRoot, "Scenes", name + ".scene"));
+            loadedScene = name;
+        }
+
+        internal static void ResetState() { loadedScene = null; pendingScene = null; }
+    }
+}
