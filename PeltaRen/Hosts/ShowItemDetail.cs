@@ -9,6 +9,9 @@ namespace PeltaRen
     /// </summary>
     public class ShowItemDetail : MonoBehaviour, IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler
     {
+        /// <summary>The open item tooltip panel, if any.</summary>
+        public static GameObject itemDetailPanel;
+
         public object hotFixEx;
         public int itemId;
         public short position;

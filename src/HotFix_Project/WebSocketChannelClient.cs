@@ -58,7 +58,7 @@ namespace HotFix_Project
                 GyUtils.Instance.AlertError(GyUtils.S2T("频道服务器连接失败"));
             };
 
-            Instance.InitWebSocket(ip, port);
+            (WebSocketChannelClient.instance ??= new WebSocketChannelClient()).InitWebSocket(ip, port);
 
         }
 

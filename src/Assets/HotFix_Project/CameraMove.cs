@@ -28,7 +28,7 @@ namespace HotFix_Project
             if (null != tradingRoomPanel)
             {
                 var dos = new DataOutputStream();
-                dos.WriteShort((short)GyProtocols.LEAVE_TRADINGROOM);
+                dos.WriteShort((short)ChannelCommandConstants.TRADE_CANCEL);
                 WebSocketChannelClient.Send(dos.ToByteArray());
                 Destroy(tradingRoomPanel);
             }
@@ -44,7 +44,7 @@ namespace HotFix_Project
                 PeltaRen.MobMove.isMainClient = false;
 
                 var dos = new DataOutputStream();
-                dos.WriteShort((short)GyProtocols.PAUSE_APP);
+                dos.WriteShort((short)ChannelCommandConstants.UPDATE_BACKSTAGE_PAUSE_STATE);
                 dos.WriteBool(pause);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());
@@ -90,7 +90,7 @@ namespace HotFix_Project
             if (null != WebSocketChannelClient.Ws)
             {
                 var dos = new DataOutputStream();
-                dos.WriteShort((short)GyProtocols.SYNC_CLIENT_FPS);
+                dos.WriteShort((short)ChannelCommandConstants.UPDATE_FPS);
                 dos.WriteShort((short)PeltaRen.ShowFPS.Fps);
                 WebSocketChannelClient.Send(dos.ToByteArray());
             }

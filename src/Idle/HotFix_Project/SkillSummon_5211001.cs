@@ -158,7 +158,7 @@ namespace HotFix_Project
                     }
                     DataOutputStream os = new DataOutputStream(8);
                     // 116召唤兽攻击
-                    os.WriteShort((short)Protocal.SKILL_SUMMON_ATTACK);
+                    os.WriteShort((short)ChannelCommandConstants.SHOOT_SKILL_BALL);
                     // 技能ID
                     os.WriteInt(skillId);
                     // 技能等级

@@ -56,17 +56,17 @@ namespace HotFix_Project
             
             //商店关闭消息
             DataOutputStream dos0 = new DataOutputStream();
-            dos0.WriteShort((short)RecvOpcode.SHOP_CLOSE_REQUEST);
+            dos0.WriteShort((short)ChannelCommandConstants.CLOSE_SHOP);
             WebSocketChannelClient.Send(dos0);
 
             //关闭NPC对话消息
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort((short)RecvOpcode.NPC_DIALOGUE_CLOSE_REQUEST);
+            dos.WriteShort((short)ChannelCommandConstants.NPC_DISPOSE);
             WebSocketChannelClient.Send(dos);
 
             //钱庄关闭消息
             DataOutputStream dos1 = new DataOutputStream();
-            dos1.WriteShort((short)RecvOpcode.TRUNK_CLOSE_REQUEST);
+            dos1.WriteShort((short)ChannelCommandConstants.CLOSE_TRUNK);
             WebSocketChannelClient.Send(dos1);
         }
 
@@ -329,7 +329,7 @@ namespace HotFix_Project
 
                 var nextQuestId = nextQuest;
                 var reqNextQuest = new DataOutputStream();
-                reqNextQuest.WriteShort((short)RecvOpcode.NEXT_QUEST_START);
+                reqNextQuest.WriteShort((short)ChannelCommandConstants.OPEN_QUEST);
                 reqNextQuest.WriteInt(npcId);
                 reqNextQuest.WriteInt(nextQuestId);
                 reqNextQuest.WriteSByte(0);
@@ -363,7 +363,7 @@ namespace HotFix_Project
                 // 如果状态为 1, 并且对话为空, 则可以认为直接强制完成任务
                 // 需要发送完成任务数据包
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short)RecvOpcode.QUEST_END);
+                dos.WriteShort((short)ChannelCommandConstants.END_QUEST);
                 dos.WriteInt(npcId);
                 dos.WriteInt(questStateBean.questId);
                 dos.WriteSByte(questStateBean.state);
@@ -433,7 +433,7 @@ namespace HotFix_Project
                 {
                     // 发送同意任务消息
                     DataOutputStream dos0 = new DataOutputStream();
-                    dos0.WriteShort((short) RecvOpcode.QUEST_START);
+                    dos0.WriteShort((short) ChannelCommandConstants.START_QUEST);
                     dos0.WriteInt(npcId);
                     dos0.WriteInt(questStateBean.questId);
                     dos0.WriteSByte(questStateBean.state);
@@ -459,7 +459,7 @@ namespace HotFix_Project
                 GyUtils.Instance.OpenNpcBoxOk(npcId, text1, (p) =>
                 {
                     DataOutputStream dos = new DataOutputStream();
-                    dos.WriteShort((short) RecvOpcode.QUEST_END);
+                    dos.WriteShort((short) ChannelCommandConstants.END_QUEST);
                     dos.WriteInt(npcId);
                     dos.WriteInt(questStateBean.questId);
                     dos.WriteSByte(questStateBean.state);
@@ -908,7 +908,7 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxAcceptDecline(npcId, msg, (accepte) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) RecvOpcode.NPC_TO_SERVER_SELECT);
+                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -923,7 +923,7 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxNext(npcId, msg, (next) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) RecvOpcode.NPC_TO_SERVER_SELECT);
+                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -938,14 +938,14 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxNextPrev(npcId, msg, (prev) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) RecvOpcode.NPC_TO_SERVER_SELECT);
+                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(2); // 被动(类型 2)
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());
             }, (next) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) RecvOpcode.NPC_TO_SERVER_SELECT);
+                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -960,7 +960,7 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxYesNo(npcId, msg, (yes) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) RecvOpcode.NPC_TO_SERVER_SELECT);
+                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -1070,8 +1070,8 @@ namespace HotFix_Project
             var newTrunkPanel = GyUtils.Instance.InstantiateGameObject(resTrunkPanel, GameObject.Find("CharUI"));
             newTrunkPanel.name = "TrunkPanel";
 
-            TrunkPanel trunkPanel = newTrunkPanel.AddComponent<TrunkPanel>();
-            trunkPanel.npcId = npcId;
+            TrunkPanel panel = newTrunkPanel.AddComponent<TrunkPanel>();
+            panel.npcId = npcId;
             TrunkPanel.TrunkMesoChange.Value = meso;
         }
 
@@ -1117,7 +1117,7 @@ namespace HotFix_Project
 
             //通讯服务器
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort((short) RecvOpcode.TRUNK_PUT_ITEM_REQUEST);
+            dos.WriteShort((short) ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST);
 			dos.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dos.ToByteArray());
 
@@ -1135,7 +1135,7 @@ namespace HotFix_Project
             GyUtils.Instance.CloseAllDetailPanel();
 
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort((short) RecvOpcode.TRUNK_PUT_ITEM_REQUEST);
+            dos.WriteShort((short) ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST);
 			dos.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

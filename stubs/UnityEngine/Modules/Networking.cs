@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Networking: UnityWebRequest.Get with its yieldable async operation and download handlers (memory or file), real HTTP through HttpClient on a background task.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -91,7 +92,20 @@ namespace UnityEngine.Networking
         {
             try
             {
-                using HttpResponseMessage resp = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancel.Token);
+                var uri = new Uri(url);
+                if (uri.IsFile)
+                {
+                    // file:// (streaming assets): read the file as a download
+                    byte[] bytes = await File.ReadAllBytesAsync(uri.LocalPath, cancel.Token);
+                    Interlocked.Exchange(ref length, bytes.Length);
+                    handler?.Receive(bytes, bytes.Length);
+                    Interlocked.Add(ref received, bytes.Length);
+                    handler?.Complete();
+                    state = Result.Success;
+                    done = true;
+                    return;
+                }
+                using HttpResponseMessage resp = await client.GetAsync(Hosts.Map(uri), HttpCompletionOption.ResponseHeadersRead, cancel.Token);
                 Interlocked.Exchange(ref length, resp.Content.Headers.ContentLength ?? -1);
                 using (Stream s = await resp.Content.ReadAsStreamAsync(cancel.Token))
                 {
@@ -122,6 +136,30 @@ namespace UnityEngine.Networking
         {
             if (!done) cancel.Cancel();
             downloadHandler?.Dispose();
+        }
+    }
+
+    // Settings/Hosts.ini ([Hosts] name=ip:port) points the hosts the code names at this machine.
+    static class Hosts
+    {
+        static Dictionary<string, string> map;
+
+        public static Uri Map(Uri uri)
+        {
+            if (map == null)
+            {
+                map = new Dictionary<string, string>();
+                string file = Path.Combine(EngineLoop.DataRoot, "Settings", "Hosts.ini");
+                if (File.Exists(file))
+                {
+                    foreach (string line in File.ReadAllLines(file))
+                    {
+                        int eq = line.IndexOf('=');
+                        if (eq > 0 && !line.StartsWith("[") && !line.StartsWith(";")) map[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
+                    }
+                }
+            }
+            return map.TryGetValue(uri.Host, out string to) ? new Uri($"{uri.Scheme}://{to}{uri.PathAndQuery}") : uri;
         }
     }
 }

@@ -59,7 +59,7 @@ namespace HotFix_Project
 				rectTransform = (GyUtils.Instance.InstantiateGameObject(gameObject5, gameObject4.transform).transform as RectTransform);
 				this.InitNewCharPanel(rectTransform);
 				rectTransform.GetComponentInChildren<DiceClick>().OnPointerDown(null);
-				NewCharSubmit componentInChildren = rectTransform.GetComponentInChildren<NewCharSubmit>();
+				PeltaRen.NewCharSubmit componentInChildren = rectTransform.GetComponentInChildren<PeltaRen.NewCharSubmit>();
 				GameObject gameObject6 = componentInChildren.gameObject;
 				UnityEngine.Object.DestroyImmediate(componentInChildren);
 				gameObject6.AddComponent<NewCharSubmit>();

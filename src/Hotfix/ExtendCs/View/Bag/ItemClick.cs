@@ -142,7 +142,7 @@ namespace HotFix_Project
                 return ;
             }
 
-            CharacterLoader characterLoader = characterBean.gameObject.GetComponent<CharacterLoader>().hotFixEx as CharacterLoader;
+            CharacterLoader characterLoader = characterBean.gameObject.GetComponent<PeltaRen.CharacterLoader>().hotFixEx as CharacterLoader;
 
             int id = showItemDetail.itemId;
 

@@ -302,7 +302,7 @@ namespace HotFix_Project
             long maxHp = dis.ReadLong();
             long maxMp = dis.ReadLong();
 
-            ItemEquipBean itemEquipBean = ReadSingleEquipData(dis);
+            ItemEquipBean itemEquipBean = GyUtils.ReadSingleEquipData(dis);
             int equipId = itemEquipBean.equipId;
             short position = itemEquipBean.position;
 

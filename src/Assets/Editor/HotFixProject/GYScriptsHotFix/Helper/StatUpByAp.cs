@@ -38,16 +38,16 @@ namespace HotFix_Project
             switch (typeStr)
             {
                 case "Strength":
-                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_STR_CMD);
+                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_STRENGTH);
                     break;
                 case "Dexterity":
-                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_DEX_CMD);
+                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_DEXTERITY);
                     break;
                 case "Intelligence":
-                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_INT_CMD);
+                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_INTELLIGENCE);
                     break;
                 case "Luck":
-                    outputStream.WriteShort((short) NetSendCmd.AUTO_STATUP_LUK_CMD);
+                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_LUCK);
                     break;
                 default:
                     return;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using PeltaRen;
 
 namespace HotFix_Project {
     public class LadderRope : MonoBehaviour {
