@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -9,10 +12,12 @@ namespace Tests
 {
     /// <summary>
     /// Each test starts the engine on the shipped data folder with its own persistent folder, and clears the scene after.
+    /// ConnectChannel joins the client's channel socket to a server stand-in on this machine.
     /// </summary>
     public abstract class GameTest : IDisposable
     {
         protected readonly string persistent = Path.Combine(Path.GetTempPath(), "peltaren-test-" + Guid.NewGuid().ToString("N"));
+        protected GameServer.GameServer server;
 
         protected GameTest()
         {
@@ -20,8 +25,22 @@ namespace Tests
             EngineLoop.Init(Path.Combine(AppContext.BaseDirectory, "Data"));
         }
 
+        /// <summary>
+        /// What the start leaves behind for the later jobs: the Wz xml zips read, and the hot-fix bundle loaded.
+        /// </summary>
+        protected void LoadResources()
+        {
+            string data = EngineLoop.DataRoot;
+            HotFix_Project.GyResourceManager.LoadZipArchive(Path.Combine(data, "StreamingAssets/wzXml/xml.zip"));
+            HotFix_Project.GyResourceManager.LoadZipArchive(Path.Combine(data, "ResourceServer/zip/wzXml/xmlPatch_cn.zip"));
+            string bundle = Path.Combine(Application.persistentDataPath, "ab/StandaloneWindows64/hotfixresources");
+            Directory.CreateDirectory(Path.GetDirectoryName(bundle));
+            File.WriteAllText(bundle, "");
+            HotFix_Project.GyResourceManager.LoadAllAssetBundle();
+        }
+
         /// <summary>Runs frames until the condition holds, at most the given number.</summary>
-        protected static bool RunUntil(Func<bool> done, int frames = 500)
+        protected static bool RunUntil(Func<bool> done, int frames = 1000)
         {
             for (int i = 0; i < frames && !done(); i++)
             {
@@ -31,8 +50,55 @@ namespace Tests
             return done();
         }
 
+        protected static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Connects the channel socket as the channel page does, and waits for the client's greeting (342).</summary>
+        protected void ConnectChannel()
+        {
+            int port = FreePort();
+            server = new GameServer.GameServer(port);
+            if (GameObject.Find("Init") == null)
+            {
+                new GameObject("Init");
+            }
+            HotFix_Project.WebSocketChannelClient.ConnectServer(null, "127.0.0.1", port);
+            Assert.True(RunUntil(() => server.Received.Exists(r => r.Command == 342)), "the channel socket did not open");
+        }
+
+        private readonly System.Collections.Generic.Dictionary<short, int> taken = new System.Collections.Generic.Dictionary<short, int>();
+
+        /// <summary>Waits for the next request with this command that the test has not taken yet.</summary>
+        protected Request Expect(short command)
+        {
+            taken.TryGetValue(command, out int seen);
+            Request found = null;
+            RunUntil(() => (found = server.Received.FindAll(r => r.Command == command) is var all && all.Count > seen ? all[seen] : null) != null, 300);
+            Assert.True(found != null, $"no request {command} arrived");
+            taken[command] = seen + 1;
+            return found;
+        }
+
+        /// <summary>The server stand-in sends a packet down the channel socket; frames run until the condition holds.</summary>
+        protected void Receive(DataOutputStream packet, Func<bool> handled)
+        {
+            server.Push(packet.ToByteArray());
+            Assert.True(RunUntil(handled, 300), "the packet was not handled");
+        }
+
         public virtual void Dispose()
         {
+            if (PeltaRen.WebSocketChannelClient.Ws != null)
+            {
+                PeltaRen.WebSocketChannelClient.Ws.Close();
+            }
+            server?.Dispose();
             EngineLoop.Reset();
             if (Directory.Exists(persistent))
             {

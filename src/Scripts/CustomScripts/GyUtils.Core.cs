@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using System.Xml.Linq;
 using PeltaRen;
 using UnityEngine;
 using UnityEngine.UI;
@@ -164,24 +166,18 @@ namespace HotFix_Project
         /// <summary>正在加载中的路径</summary>
         public static readonly HashSet<string> HANDING_PATH_CACHE = new HashSet<string>();
 
-        /// <summary>Wz 节点 JSON 文件: {DataRoot}/Wz{wzPath}.json</summary>
-        private static string GetWzJsonFile(string wzPath)
-        {
-            return EngineLoop.DataRoot + "/Wz" + wzPath + ".json";
-        }
-
-        /// <summary>读取 Wz 节点(JSON), 不存在时回调 null; 同步执行</summary>
+        /// <summary>读取 Wz 节点: xml 压缩包(patch优先)中的 Wz xml 转为 JSON, 不存在时回调 null; 同步执行</summary>
         public void GetJSON(string wzPath, Action<JSONObject> callback, bool cache)
         {
             JSONObject json;
             if (!GyResourceManager.XML_CACHE.TryGetValue(wzPath, out json))
             {
-                string file = GetWzJsonFile(wzPath);
-                if (File.Exists(file))
+                HANDING_PATH_CACHE.Add(wzPath);
+                byte[] data = GyResourceManager.GetFileDataFromZip(wzPath);
+                HANDING_PATH_CACHE.Remove(wzPath);
+                if (null != data)
                 {
-                    HANDING_PATH_CACHE.Add(wzPath);
-                    json = new JSONObject(File.ReadAllText(file));
-                    HANDING_PATH_CACHE.Remove(wzPath);
+                    json = WzXmlToJson(XElement.Parse(Encoding.UTF8.GetString(data)));
                     if (cache)
                     {
                         GyResourceManager.XML_CACHE[wzPath] = json;
@@ -193,6 +189,45 @@ namespace HotFix_Project
                 }
             }
             callback?.Invoke(json);
+        }
+
+        /// <summary>
+        /// Wz xml 节点转 JSON: imgdir/canvas/vector/extended 为对象(canvas 带 width/height, vector 为 x/y), int/short/long/float/double 为数字, string/uol 为字符串
+        /// </summary>
+        private static JSONObject WzXmlToJson(XElement element)
+        {
+            JSONObject json = JSONObject.Create();
+            foreach (XAttribute attribute in element.Attributes())
+            {
+                string name = attribute.Name.LocalName;
+                if (name != "name" && name != "value")
+                {
+                    json.AddField(name, new JSONObject(attribute.Value));
+                }
+            }
+            foreach (XElement child in element.Elements())
+            {
+                string name = (string)child.Attribute("name");
+                string value = (string)child.Attribute("value");
+                switch (child.Name.LocalName)
+                {
+                    case "int":
+                    case "short":
+                    case "long":
+                    case "float":
+                    case "double":
+                        json.AddField(name, new JSONObject(value));
+                        break;
+                    case "string":
+                    case "uol":
+                        json.AddField(name, value);
+                        break;
+                    default:
+                        json.AddField(name, WzXmlToJson(child));
+                        break;
+                }
+            }
+            return json;
         }
 
         /// <summary>Wz 图片(占位 Sprite, 以路径命名), "http"+路径同样处理; 同步回调</summary>

@@ -345,7 +345,7 @@ namespace HotFix_Project
                 return path;
             }
             string[] parts = path.TrimStart('/').Split(new[] { '/' }, 2);
-            if (parts.Length < 2 || !File.Exists(GetWzJsonFile($"/Sound/{parts[0]}.img.xml")))
+            if (parts.Length < 2 || null == GyResourceManager.GetFileDataFromZip($"/Sound/{parts[0]}.img.xml"))
             {
                 return null;
             }
@@ -356,7 +356,10 @@ namespace HotFix_Project
             {
                 node = null == node ? null : node[name];
             }
-            node = GetRealNode(node);
+            if (null != node && node.IsString && ((string)node).Contains("/"))
+            {
+                node = GetRealNode(node);
+            }
             if (null == node)
             {
                 return null;
@@ -1269,7 +1272,7 @@ namespace HotFix_Project
             for (int mobId = 8800000; mobId <= 8810026; mobId = 8800010 == mobId ? 8810000 : mobId + 1)
             {
                 string path = $"/Mob/{mobId:D7}.img.xml";
-                if (File.Exists(GetWzJsonFile(path)))
+                if (null != GyResourceManager.GetFileDataFromZip(path))
                 {
                     GetJSON(path, null, true);
                 }
