@@ -14,6 +14,7 @@ namespace HotFix_Project
         public override void OnClick()
         {
             panel.LoadCharacter(0);
+            panel.index = -1;
         }
     }
 }

@@ -13,7 +13,8 @@ namespace HotFix_Project
 
         public override void OnClick()
         {
-            panel.LoadCharacter(0);
+            panel.LoadCharacter(-1);
+            panel.index = -1;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace HotFix_Project
             npcEx.isCopy = true;
 
             GyUtils.Instance.ParseAllTextColorAndId(msg, rt.Find("Msg"));
-            LoadCharacter(0);
+            LoadCharacter(-1);
             rt.Find("BtPrev").gameObject.AddComponent<ChangeSkinPreviewBtPrev>().panel = this;
             rt.Find("BtNext").gameObject.AddComponent<ChangeSkinPreviewBtNext>().panel = this;
             rt.Find("BtOk").gameObject.AddComponent<ChangeSkinPreviewBtOk>().panel = this;
@@ -49,7 +49,7 @@ namespace HotFix_Project
             }
         }
 
-        public CharacterLoader LoadCharacter(int skin = 0)
+        public CharacterLoader LoadCharacter(int skin = -1)
         {
             GyUtils.Instance.DeleteAllChildren(rt.Find("Player"));
             PeltaRen.CharacterLoader myPlayer = GyUtils.Instance.FindMyPlayer().GetComponent<PeltaRen.CharacterLoader>();
@@ -60,7 +60,7 @@ namespace HotFix_Project
             playerRt.localPosition = Vector3.zero;
             PeltaRen.CharacterLoader player = playerObj.GetComponent<PeltaRen.CharacterLoader>();
             CharacterLoader playerEx = player.hotFixEx as CharacterLoader;
-            player.skin = skin > 0 ? skin : myPlayer.skin;
+            player.skin = skin >= 0 ? skin : myPlayer.skin;
             player.face = myPlayer.face;
             player.hair = myPlayer.hair;
             player.cap = myPlayer.cap;

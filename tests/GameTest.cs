@@ -94,9 +94,12 @@ namespace Tests
 
         public virtual void Dispose()
         {
-            if (PeltaRen.WebSocketChannelClient.Ws != null)
+            var ws = PeltaRen.WebSocketChannelClient.Ws;
+            if (ws != null)
             {
-                PeltaRen.WebSocketChannelClient.Ws.Close();
+                // the socket's last events (closed, error) come on a later frame: let them come in this test, not the next
+                ws.Close();
+                RunUntil(() => ws.State == BestHTTP.WebSocket.WebSocketStates.Closed, 300);
             }
             server?.Dispose();
             EngineLoop.Reset();

@@ -9,8 +9,9 @@ namespace PeltaRen
         public static readonly Vector2 VIEW_CENTER = new Vector2(400, 300);
         /// <summary>Frames per second the Wz speeds are given for.</summary>
         public const int FPS = 60;
-        /// <summary>Client version; the boot check accepts "V079.5." and "V079.6.".</summary>
-        public const string VERSION = "V079.6.0";
+        /// <summary>Client version of this main assembly, read by the hot-fix at run time (not a const, so that a newer
+        /// hot-fix sees an older client's value); the boot check accepts "V079.5." and "V079.6.".</summary>
+        public static string VERSION = "V079.6.0";
         /// <summary>Region suffix of the Wz patch archive (xmlPatch_{AREA}.zip).</summary>
         public const string AREA = "cn";
         /// <summary>iOS store review build: skip downloads and pool prefill.</summary>

@@ -10,7 +10,8 @@ namespace PeltaRen
     {
         private static GyUtils instance;
 
-        /// <summary>The singleton; created on a GameObject "GyUtils" that survives scene loads when none is alive.</summary>
+        /// <summary>The singleton (the first one awoken, e.g. on "Init" of the start scene); its object survives scene loads.
+        /// Created on a GameObject "GyUtils" when none is alive.</summary>
         public static GyUtils Instance
         {
             get
@@ -33,6 +34,7 @@ namespace PeltaRen
             if (instance == null)
             {
                 instance = this;
+                DontDestroyOnLoad(gameObject);
             }
         }
 

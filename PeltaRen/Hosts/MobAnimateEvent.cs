@@ -6,8 +6,8 @@ namespace PeltaRen
     public class MobAnimateEvent : MonoBehaviour
     {
         public object hotFixEx;
-        /// <summary>The image node it drives.</summary>
-        public string nodeName;
+        /// <summary>The frame node now shown ("" before the first, as Unity serializes a public string).</summary>
+        public string nodeName = "";
         public MobMove mobMove;
 
         private void Awake()

@@ -41,6 +41,9 @@ namespace GameServer
             Task.Run(AcceptLoop);
         }
 
+        /// <summary>Called with each request as it arrives (on a server thread).</summary>
+        public Action<Request> OnRequest;
+
         /// <summary>The requests received so far, in order.</summary>
         public List<Request> Received
         {
@@ -108,6 +111,7 @@ namespace GameServer
                     byte[] packet = sealedFrames ? AESUtils.DecodeAES(frame.ToArray()) : frame.ToArray();
                     var request = new Request { Path = path, Packet = packet, Command = new DataInputStream(packet).ReadShort() };
                     lock (received) { received.Add(request); }
+                    OnRequest?.Invoke(request);
                     Func<Request, IEnumerable<byte[]>> reply;
                     lock (script) { script.TryGetValue(request.Command, out reply); }
                     if (reply != null)

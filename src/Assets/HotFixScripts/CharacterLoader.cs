@@ -123,6 +123,12 @@ namespace HotFix_Project
             StopAttack(isChangeToStand);
         }
 
+        /// <summary>商城试穿的商品优先于穿着的装备</summary>
+        private static int TryOn(CashShopItemBean tryOnItem, int worn)
+        {
+            return null != tryOnItem ? tryOnItem.itemId : worn;
+        }
+
         public void ReloadAll()
         {
             ReloadAll(true);
@@ -141,15 +147,15 @@ namespace HotFix_Project
             }
             parts.Add(new KeyValuePair<string, int>("face", gy.face));
             parts.Add(new KeyValuePair<string, int>("hair", gy.hair));
-            parts.Add(new KeyValuePair<string, int>("cap", cashCap > 0 ? cashCap : gy.cap));
-            parts.Add(new KeyValuePair<string, int>("cape", cashCape > 0 ? cashCape : cape));
-            parts.Add(new KeyValuePair<string, int>("longcoat", cashLongcoat > 0 ? cashLongcoat : longcoat));
-            parts.Add(new KeyValuePair<string, int>("coat", cashCoat > 0 ? cashCoat : gy.coat));
-            parts.Add(new KeyValuePair<string, int>("pants", cashPants > 0 ? cashPants : gy.pants));
-            parts.Add(new KeyValuePair<string, int>("shoes", cashShoes > 0 ? cashShoes : gy.shoes));
-            parts.Add(new KeyValuePair<string, int>("glove", cashGlove > 0 ? cashGlove : glove));
+            parts.Add(new KeyValuePair<string, int>("cap", TryOn(tryOnCashCap, cashCap > 0 ? cashCap : gy.cap)));
+            parts.Add(new KeyValuePair<string, int>("cape", TryOn(tryOnCashCape, cashCape > 0 ? cashCape : cape)));
+            parts.Add(new KeyValuePair<string, int>("longcoat", TryOn(tryOnCashLongcoat, cashLongcoat > 0 ? cashLongcoat : longcoat)));
+            parts.Add(new KeyValuePair<string, int>("coat", TryOn(tryOnCashCoat, cashCoat > 0 ? cashCoat : gy.coat)));
+            parts.Add(new KeyValuePair<string, int>("pants", TryOn(tryOnCashPants, cashPants > 0 ? cashPants : gy.pants)));
+            parts.Add(new KeyValuePair<string, int>("shoes", TryOn(tryOnCashShoes, cashShoes > 0 ? cashShoes : gy.shoes)));
+            parts.Add(new KeyValuePair<string, int>("glove", TryOn(tryOnCashGlove, cashGlove > 0 ? cashGlove : glove)));
             parts.Add(new KeyValuePair<string, int>("shield", cashShield > 0 ? cashShield : shield));
-            parts.Add(new KeyValuePair<string, int>("weapon", cashWeapon > 0 ? cashWeapon : gy.weapon));
+            parts.Add(new KeyValuePair<string, int>("weapon", TryOn(tryOnCashWeapon, cashWeapon > 0 ? cashWeapon : gy.weapon)));
             Transform actionOffset = null != gy.actionOffset ? gy.actionOffset.transform : gy.transform;
             string motion = gy.characterMotion ?? "stand";
             foreach (var part in parts)

@@ -611,7 +611,7 @@ namespace HotFix_Project
                     {
                         continue;
                     }
-                    AmendPosition(0, offset);
+                    AmendPosition(0, -offset);
                 }
                 if (rt.anchoredPosition.y < PeltaRen.Foothold.MapLowestY && isMyPlayer)
                 {
@@ -757,7 +757,7 @@ namespace HotFix_Project
                     {
                         continue;
                     }
-                    AmendPosition(0, offset);
+                    AmendPosition(0, -offset);
                 }
                 if (rt.anchoredPosition.y < PeltaRen.Foothold.MapLowestY && isMyPlayer)
                 {
@@ -1211,7 +1211,7 @@ namespace HotFix_Project
                     PeltaRen.GyUtils.Instance.StopCoroutine(playerInjuredCoroutine);
                 }
 
-                GyUtils.Instance.StartDelayExecute(() =>
+                playerInjuredCoroutine = GyUtils.Instance.StartDelayExecute(() =>
                 {
                     isAlreadyAttacked = false;
                     playerInjuredCoroutine = null;
@@ -1236,7 +1236,7 @@ namespace HotFix_Project
                         PeltaRen.GyUtils.Instance.StopCoroutine(playerInjuredCoroutine);
                     }
 
-                    GyUtils.Instance.StartDelayExecute(() =>
+                    playerInjuredCoroutine = GyUtils.Instance.StartDelayExecute(() =>
                     {
                         isAlreadyAttacked = false;
                         playerInjuredCoroutine = null;

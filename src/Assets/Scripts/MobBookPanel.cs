@@ -157,6 +157,7 @@ namespace HotFix_Project
                     }
                     else if ("3" == child.name)
                     {
+                        appearMap.text = "";
                         foreach (string key in mapList.keys)
                         {
                             int mapId = (int)mapList[key];

@@ -110,6 +110,7 @@ namespace HotFix_Project
             {
                 nextCheckPickUpStateTime = now + 3f;
                 isCanPickUp = GyUtils.GetInventoryItem(pet.characterBean, 5251004) != null;
+                isBigMoveRect = false;
                 if ((bool)pet.isMyPlayer && (bool)pet.skills.Contains(5190002) && isCanPickUp)
                 {
                     isBigMoveRect = true;
@@ -219,7 +220,7 @@ namespace HotFix_Project
                         var foothold = footholdColliders[0].transform.GetComponentInParent<PeltaRen.Foothold>();
                         if (!foothold.isWall)
                         {
-                            AmendPosition(0f, fallDistance);
+                            AmendPosition(0f, -fallDistance);
                         }
                     }
                 }

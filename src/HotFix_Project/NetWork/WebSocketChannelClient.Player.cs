@@ -428,10 +428,11 @@ namespace HotFix_Project
         }
 
         /**
-         * 地图载入后放置自己的角色: 指定位置, 传送口, 或出生点
+         * 地图载入后放置自己的角色: 指定位置, 传送口, 或出生点; 解锁传送
          */
         private static void PlaceMyPlayer(string portalName, Vector2 position)
         {
+            GlobalCache.ChangeMapLock = false;
             var my = GyUtils.Instance.FindMyPlayer();
             if (null == my)
             {

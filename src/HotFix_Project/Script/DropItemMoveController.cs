@@ -85,7 +85,7 @@ namespace HotFix_Project
             {
                 itemId = GyUtils.GetWzItemInfoOutlinkId(itemId);
                 string equipType = GyUtils.Instance.GetEquipType(itemId);
-                url = "/Character/" + equipType + "/" + itemIdStr + "/info.iconRaw.png";
+                url = "/Character/" + equipType + "/" + itemId.ToString().PadLeft(8, '0') + "/info.iconRaw.png";
             }
             else if (GyUtils.Instance.IsPet(itemId))
             {
@@ -132,7 +132,7 @@ namespace HotFix_Project
                         var foothold = footholdColliders[0].transform.GetComponentInParent<PeltaRen.Foothold>();
                         if (false == foothold.isWall)
                         {
-                            AmendPosition(0, speedDistance);
+                            AmendPosition(0, -speedDistance);
                         }
                     }
                     if (pos.y < MapLoader.bottomMost - 50)

@@ -28,6 +28,7 @@ namespace HotFix_Project
         private void OnEnable()
         {
             name = "Skill_3111003_Special";
+            StartCoroutine(PlayArrowAnimation());
         }
 
         private void OnDisable()

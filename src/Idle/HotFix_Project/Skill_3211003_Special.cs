@@ -28,6 +28,7 @@ namespace HotFix_Project
         private void OnEnable()
         {
             name = "Skill_3211003_Special";
+            StartCoroutine(PlayArrowAnimation());
         }
 
         private void OnDisable()

@@ -94,13 +94,10 @@ namespace HotFix_Project {
                     ex.isFrozen = false;
                     if (characterBean.buffs.Exists(skillBuffBean => 2121007 == skillBuffBean.skillId)) {
                         ex.skinColor.color = Color.green;
-                        return;
                     } else if (characterBean.buffs.Exists(skillBuffBean => 2111006 == skillBuffBean.skillId)) {
                         ex.skinColor.color = new Color(0f, 200f / 255f, 1f, 1f);
-                        return;
                     } else {
                         ex.skinColor.color = Color.white;
-                        return;
                     }
                 } else if (132 == skillId) {
                     ex.isMobSkillFlipMove = false;

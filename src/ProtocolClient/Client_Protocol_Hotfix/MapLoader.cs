@@ -389,13 +389,13 @@ namespace HotFix_Project {
             charSelectCanvas.transform.Find("BottomStat/Right/BtShort.normal.0/Panel/Menus/BtMobbook").gameObject.AddComponent<OpenMobBookPanel>();
 
             //gameMenu设置点击事件同EnterGame设置
-            foreach (var item in charSelectCanvas.transform.Find("BottomStat/Right/BtMenu.normal.0/Panel/Menus").GetComponentsInChildren<ButtonEffect>()) {
+            foreach (var item in charSelectCanvas.transform.Find("BottomStat/Right/BtMenu.normal.0/Panel/Menus").GetComponentsInChildren<ButtonEffect>(true)) {
                 GyUtils.AddEventTriggerEvent(item, EventTriggerType.PointerClick, (a) => {
                     item.transform.parent.GetComponentInParent<ButtonEffect>().PointerDownAction.Invoke(null);
                 });
             }
 
-            foreach (var item in charSelectCanvas.transform.Find("BottomStat/Right/BtShort.normal.0/Panel/Menus").GetComponentsInChildren<ButtonEffect>()) {
+            foreach (var item in charSelectCanvas.transform.Find("BottomStat/Right/BtShort.normal.0/Panel/Menus").GetComponentsInChildren<ButtonEffect>(true)) {
                 GyUtils.AddEventTriggerEvent(item, EventTriggerType.PointerClick, (a) => {
                     item.transform.parent.GetComponentInParent<ButtonEffect>().PointerDownAction.Invoke(null);
                 });
@@ -431,7 +431,7 @@ namespace HotFix_Project {
                 charSelectCanvas.transform.Find("SkillPanel/Tab/2").gameObject.AddComponent<SkillTab>();
                 charSelectCanvas.transform.Find("SkillPanel/Tab/3").gameObject.AddComponent<SkillTab>();
                 charSelectCanvas.transform.Find("SkillPanel/Tab/4").gameObject.AddComponent<SkillTab>();
-                foreach (var item in charSelectCanvas.transform.Find("CharStatPanel").GetComponentsInChildren<global::PeltaRen.StatUpByAp>()) {
+                foreach (var item in charSelectCanvas.transform.Find("CharStatPanel").GetComponentsInChildren<global::PeltaRen.StatUpByAp>(true)) {
                     var go = item.gameObject;
                     GameObject.DestroyImmediate(item);
                     go.AddComponent<StatUpByAp>();
@@ -532,7 +532,7 @@ namespace HotFix_Project {
             windowTopMessage.AddComponent<WindowTopMessage>();
 
             //打开商城UI
-            var openCashShop = charSelectCanvas.GetComponentInChildren<global::PeltaRen.OpenCashShop>();
+            var openCashShop = charSelectCanvas.GetComponentInChildren<global::PeltaRen.OpenCashShop>(true);
             var go2 = openCashShop.gameObject;
             GameObject.DestroyImmediate(openCashShop);
             go2.AddComponent<OpenCashShop>();
@@ -541,13 +541,13 @@ namespace HotFix_Project {
             charSelectCanvas.transform.Find("BottomStat/Right/BtNPT").gameObject.AddComponent<EnterAuctionShop>();
 
             //questTab
-            foreach (var item in charSelectCanvas.transform.Find("QuestPanel").GetComponentsInChildren<global::PeltaRen.QuestTab>()) {
+            foreach (var item in charSelectCanvas.transform.Find("QuestPanel").GetComponentsInChildren<global::PeltaRen.QuestTab>(true)) {
                 var go = item.gameObject;
                 GameObject.DestroyImmediate(item);
                 go.AddComponent<QuestTab>();
             }
             {
-                var oldComp = charSelectCanvas.transform.Find("QuestPanel").GetComponentInChildren<global::PeltaRen.GiveUpQuest>();
+                var oldComp = charSelectCanvas.transform.Find("QuestPanel").GetComponentInChildren<global::PeltaRen.GiveUpQuest>(true);
                 var go = oldComp.gameObject;
                 GameObject.DestroyImmediate(oldComp);
                 go.AddComponent<GiveUpQuest>();

@@ -230,7 +230,7 @@ namespace HotFix_Project
             return json;
         }
 
-        /// <summary>Wz 图片(占位 Sprite, 以路径命名), "http"+路径同样处理; 同步回调</summary>
+        /// <summary>Wz 图片(占位 Sprite, 以路径命名, 大小为 Wz canvas 的 width/height), "http"+路径同样处理; 同步回调</summary>
         public void GetImage(string path, Action<Sprite> callback)
         {
             if (path.StartsWith("http"))
@@ -240,11 +240,44 @@ namespace HotFix_Project
             Sprite sprite;
             if (!GyResourceManager.IMAGE_CACHE.TryGetValue(path, out sprite) || null == sprite)
             {
-                sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+                Vector2 size = WzCanvasSize(path);
+                sprite = Sprite.Create(new Texture2D((int)size.x, (int)size.y), new Rect(0, 0, size.x, size.y), new Vector2(0.5f, 0.5f));
                 sprite.name = path;
                 GyResourceManager.IMAGE_CACHE[path] = sprite;
             }
             callback?.Invoke(sprite);
+        }
+
+        /// <summary>
+        /// 图片路径对应的 Wz canvas 大小: /Mob/0100100/move.0.png 为 Mob/0100100.img.xml 的 move/0 (链接节点取其目标); 找不到时 1x1
+        /// </summary>
+        private Vector2 WzCanvasSize(string path)
+        {
+            string[] parts = path.TrimStart('/').Split('/');
+            string last = parts[parts.Length - 1];
+            if (!last.EndsWith(".png") || string.IsNullOrEmpty(GyResourceManager.XML_ZIP_MD5) || string.IsNullOrEmpty(GyResourceManager.XML_PATCH_ZIP_MD5))
+            {
+                return Vector2.one;
+            }
+            parts[parts.Length - 1] = last.Substring(0, last.Length - 4);
+            for (int i = parts.Length - 1; i >= 1; i--)
+            {
+                string file = "/" + string.Join("/", parts, 0, i) + ".img.xml";
+                if (!GyResourceManager.XML_CACHE.ContainsKey(file) && null == GyResourceManager.GetFileDataFromZip(file))
+                {
+                    continue;
+                }
+                JSONObject node = null;
+                GetJSON(file, root => node = root, true);
+                foreach (string name in string.Join(".", parts, i, parts.Length - i).Split('.'))
+                {
+                    node = GetRealNode(node);
+                    node = null == node ? null : node[name];
+                }
+                node = GetRealNode(node);
+                return null != node && node.HasField("width") && node.HasField("height") ? new Vector2(Mathf.Max(1, (float)node["width"]), Mathf.Max(1, (float)node["height"])) : Vector2.one;
+            }
+            return Vector2.one;
         }
 
         /// <summary>最后一次播放的声音路径(不发声)</summary>
@@ -315,10 +348,18 @@ namespace HotFix_Project
             return null == characterBean ? null : characterBean.gameObject;
         }
 
-        /// <summary>频道内的角色编号(按 uid 的数字形式)</summary>
+        /// <summary>频道内的角色编号(角色数据中的 index, 在 CharacterBeanEx.index)</summary>
         public GameObject FindPlayer(short channelPlayerId)
         {
-            return FindPlayer(channelPlayerId.ToString());
+            foreach (CharacterBean characterBean in Object.FindObjectsOfType<CharacterBean>())
+            {
+                CharacterBeanEx ex = characterBean.hotFixEx as CharacterBeanEx;
+                if (null != ex && channelPlayerId == ex.index)
+                {
+                    return characterBean.gameObject;
+                }
+            }
+            return null;
         }
 
         public CharacterBean FindMyPlayerData()

@@ -393,7 +393,7 @@ namespace HotFix_Project
             return position > 0 && position != 30000;
         }
 
-        /// <summary>按 id 和位置找背包里的道具; cb 为空时是自己的角色</summary>
+        /// <summary>按 id 和位置找背包里的道具; id 也可以是种类 id(1-5, 该种类中那个位置的道具); cb 为空时是自己的角色</summary>
         public IItem GetInventoryItem(int itemId, short position, CharacterBean cb = null)
         {
             if (null == cb)
@@ -404,9 +404,10 @@ namespace HotFix_Project
             {
                 return null;
             }
-            foreach (IItem item in GetInventoryList(cb, itemId))
+            bool byType = itemId < 1000000;
+            foreach (IItem item in GetInventoryList(cb, byType ? itemId * 1000000 : itemId))
             {
-                if (itemId == item.GetItemId() && position == item.GetPosition())
+                if ((byType || itemId == item.GetItemId()) && position == item.GetPosition())
                 {
                     return item;
                 }

@@ -117,9 +117,12 @@ namespace HotFix_Project
             return CreateNode(null == parent ? null : parent.transform, name, false);
         }
 
-        public GameObject LoadNode(Transform parent, bool withImage)
+        /// <summary>图片节点; raycastTarget 为 false 时不挡点击(如盖在格子上的遮罩)</summary>
+        public GameObject LoadNode(Transform parent, bool raycastTarget)
         {
-            return CreateNode(parent, withImage ? "Image" : "Panel", withImage);
+            GameObject go = CreateNode(parent, "Image", true);
+            go.GetComponent<Image>().raycastTarget = raycastTarget;
+            return go;
         }
 
         /// <summary>文字节点(返回 UnityEngine.UI.Text)</summary>

@@ -742,6 +742,8 @@ namespace HotFix_Project
                 showEquipDetail.position = position;
                 showEquipDetail.itemEquipBean = itemEquipBean;
                 icon.AddComponent<EquipUndressClick>();
+                // 卷轴拖到装备上(ItemMoveOrDrop)找的是带 ShowEquipDetail 的 EquippedBox
+                icon.tag = "EquippedBox";
             }
         }
 
@@ -847,7 +849,39 @@ namespace HotFix_Project
                 }
                 CashShopItemBean item = bean;
                 buyBtn.onClick.AddListener(() => BuyCashShopItem(item));
+                itemNode.Find("Icon").GetComponent<Button>().onClick.AddListener(() => TryOnCashShopItem(item));
             }
+        }
+
+        /// <summary>试穿: 商城角色(Panel/Player/CashShopPlayer)的对应部位换成该商品, 重建外观; 不是可试穿的装备时不变</summary>
+        private static void TryOnCashShopItem(CashShopItemBean item)
+        {
+            CharacterLoader characterLoader = FindCashShopCharacterLoader();
+            if (null == characterLoader)
+            {
+                return;
+            }
+            switch (item.itemId / 10000)
+            {
+                case 100: characterLoader.tryOnCashCap = item; break;
+                case 101: characterLoader.tryOnCashAccessoryFrontlet = item; break;
+                case 102: characterLoader.tryOnCashAccessoryEye = item; break;
+                case 103: characterLoader.tryOnCashAccessoryEar = item; break;
+                case 104: characterLoader.tryOnCashCoat = item; break;
+                case 105: characterLoader.tryOnCashLongcoat = item; break;
+                case 106: characterLoader.tryOnCashPants = item; break;
+                case 107: characterLoader.tryOnCashShoes = item; break;
+                case 108: characterLoader.tryOnCashGlove = item; break;
+                case 110: characterLoader.tryOnCashCape = item; break;
+                default:
+                    if ("Weapon" != Instance.GetEquipType(item.itemId))
+                    {
+                        return;
+                    }
+                    characterLoader.tryOnCashWeapon = item;
+                    break;
+            }
+            characterLoader.ReloadAll();
         }
 
         /// <summary>确认后购买一个商品: →126 (long 时间, bool 使用抵用券, short 1, int sn)</summary>

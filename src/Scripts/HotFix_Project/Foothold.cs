@@ -85,6 +85,7 @@ namespace HotFix_Project {
 
             var boxCollider2D = panel.AddComponent<BoxCollider2D>();
             gyFoothold.isSlope = gyFoothold.width > 1 && gyFoothold.height > 1 && !gyFoothold.isWall;
+            var y = gyFoothold.y - gyFoothold.height;
             if (gyFoothold.isSlope) {
                 var rad = Mathf.Atan2(gyFoothold.height, gyFoothold.width);
                 var angle = rad * 180 / Mathf.PI;
@@ -113,7 +114,6 @@ namespace HotFix_Project {
                 panel.AddComponent<PlatformEffector2D>();
             }
 
-            var y = gyFoothold.y - gyFoothold.height;
             if (!gyFoothold.isWall && PeltaRen.Foothold.MapLowestY > y) {
                 PeltaRen.Foothold.MapLowestY = y - 10;
             }

@@ -109,7 +109,7 @@ namespace HotFix_Project
 
             var npcNode = GyUtils.Instance.LoadNodeNotImage(newShopPanelTransform.Find("Left/Npc"));
             var npc = npcNode.AddComponent<PeltaRen.Npc>();
-            npc.id = openedNpcId;
+            npc.id = npcId;
             npc.isCopy = true;
             
             var ssItembuy = newShopPanel.GetComponentInChildren<PeltaRen.ShopItemBuy>();
@@ -401,6 +401,7 @@ namespace HotFix_Project
             else
             {
                 text1 = GyUtils.S2T($"#r没有说明的任务: {questStateBean.questId} {speakPage}#k");
+                GyUtils.Instance.OpenNpcBoxOk(npcId, text1);
                 return;
             }
 

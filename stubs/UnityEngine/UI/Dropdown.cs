@@ -6,6 +6,7 @@ namespace UnityEngine.UI
 {
     public class Dropdown : Selectable
     {
+        [System.Serializable]
         public class OptionData
         {
             public string text { get; set; }

@@ -50,7 +50,9 @@ namespace HotFix_Project
             {
                 return;
             }
+            characterLoader.tryOnCashAccessoryFrontlet = null;
             characterLoader.tryOnCashAccessoryEye = null;
+            characterLoader.tryOnCashAccessoryEar = null;
             characterLoader.tryOnCashCap          = null;
             characterLoader.tryOnCashLongcoat     = null;
             characterLoader.tryOnCashCoat         = null;

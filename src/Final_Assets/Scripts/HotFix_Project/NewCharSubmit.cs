@@ -21,7 +21,8 @@ namespace HotFix_Project
 				return;
 			}
 
-			PeltaRen.CharacterLoader loader = GyUtils.Instance.FindPlayer("0").GetComponent<PeltaRen.CharacterLoader>();
+			// the preview made by GoNewCharPage: a character node named "0", without CharacterBean
+			PeltaRen.CharacterLoader loader = System.Array.Find(FindObjectsOfType<PeltaRen.CharacterLoader>(), l => "0" == l.name);
 			Transform stats = newCharPanel.GetComponentInChildren<DiceClick>().transform.parent;
 
 			DataOutputStream dataOutputStream = new DataOutputStream();

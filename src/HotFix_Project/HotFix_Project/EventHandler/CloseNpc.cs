@@ -20,7 +20,7 @@ namespace HotFix_Project
 
         private void PointerDownAction(PointerEventData eventData)
         {
-            PeltaRen.NpcHandler.openedNpcId = 0;
+            NpcHandler.openedNpcId = 0;
             UnityEngine.Object.Destroy(this.gyCloseNpc.needClosePanel);
         }
     }

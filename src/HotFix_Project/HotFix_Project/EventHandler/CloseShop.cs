@@ -21,7 +21,7 @@ namespace HotFix_Project
 
         private void PointerDownAction(PointerEventData eventData)
         {
-            PeltaRen.NpcHandler.openedNpcId = 0;
+            NpcHandler.openedNpcId = 0;
             UnityEngine.Object.Destroy(this.gyCloseShop.transform.parent.parent.gameObject);
 
             DataOutputStream dataOutput = new DataOutputStream();

@@ -241,7 +241,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				}
 				if (attackedPlayerList.Contains(text))
 				{
-					return;
+					continue;
 				}
 				attackedPlayerList.Add(text);
 				if (GyUtils.IsSkillInRect_4221006((componentInParent2.transform as RectTransform).anchoredPosition))
@@ -250,7 +250,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				}
 				if (!GyUtils.CanHitPlayerPVP(componentInParent2) || !isMyPlayer)
 				{
-					return;
+					continue;
 				}
 				Vector2 point2 = raycastHit2D.point;
 				DataOutputStream dataOutputStream4 = new DataOutputStream();

@@ -17,6 +17,7 @@ namespace HotFix_Project
         // Use this for initialization
         void Start()
         {
+            labelBattery = GetComponent<Text>();
             ip = WebSocketChannelClient.GetIp();
             SendPing();
         }

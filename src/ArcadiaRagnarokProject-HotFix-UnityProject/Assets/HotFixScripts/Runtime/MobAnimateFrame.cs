@@ -79,6 +79,7 @@ namespace HotFix_Project
                 animationClip.legacy = true;
                 animationClip.wrapMode = WrapMode.Loop;//循环播放
                 float actionTime = 0;
+                AnimationCurve curve = new AnimationCurve();
                 JSONObject aniData = detail[key1];
                 foreach (string key2 in aniData.keys)
                 {
@@ -181,7 +182,6 @@ namespace HotFix_Project
                     delay = delay / 1000;
                     if (data.a0 >= 0)
                     {
-                        AnimationCurve curve = new AnimationCurve();
                         curve.AddKey(actionTime, data.a0);
                         curve.AddKey(actionTime + delay, data.a1);
                         animationClip.SetCurve("", typeof(Image), "m_Color.a", curve);
@@ -878,7 +878,7 @@ namespace HotFix_Project
             }
 
             string stringData = orgMotion.Replace("skill", "");
-            JSONObject orgSkillData = detail["info"]["skill"][stringData];
+            JSONObject orgSkillData = (orgDetail != null ? orgDetail["info"] : detail["info"])["skill"][stringData];
             sbyte key = (sbyte)orgSkillData["action"];
             int skillId = (int)orgSkillData["skill"];
             string motion = string.Format("skill{0}", key);

@@ -35,7 +35,7 @@ namespace HotFix_Project {
                     leftMost = currentRectTransform.anchoredPosition.x - back.cx * 2;
                     transform.Translate(-back.cx, 0, 0);
                 } else {
-                    rightMost = currentRectTransform.anchoredPosition.x - back.cx;
+                    rightMost = currentRectTransform.anchoredPosition.x + back.cx * 2;
                     transform.Translate(back.cx, 0, 0);
                 }
             }

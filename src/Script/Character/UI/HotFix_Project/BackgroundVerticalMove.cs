@@ -20,7 +20,7 @@ namespace HotFix_Project {
                 var size = (transform as RectTransform).sizeDelta;
                 originalHeight = size.y;
                 originalHeightDoubleMultiple = originalHeight * 2;
-                transform.Translate(-originalHeight, 0, 0);
+                transform.Translate(0, -originalHeight, 0);
             }
         }
 

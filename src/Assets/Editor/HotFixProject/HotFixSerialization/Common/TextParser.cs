@@ -123,13 +123,13 @@ namespace HotFix_Project
 
                     if (!string.IsNullOrEmpty(start))
                     {
-                        TextItem textStart = new TextItem();
+                        TextItem textStart = new TextItem { type = item.type, buttonId = item.buttonId, isBold = item.isBold };
                         textStart.text = start;
                         textStart.color = item.color;
                         textItemList.Add(textStart);
                     }
 
-                    TextItem textSize = new TextItem();
+                    TextItem textSize = new TextItem { type = item.type, buttonId = item.buttonId, isBold = item.isBold };
                     textSize.text = text;
                     textSize.color = item.color;
                     textSize.fontSize = int.Parse(fontSize);
@@ -138,7 +138,7 @@ namespace HotFix_Project
                 }
                 if (!string.IsNullOrEmpty(end))
                 {
-                    TextItem textEnd = new TextItem();
+                    TextItem textEnd = new TextItem { type = item.type, buttonId = item.buttonId, isBold = item.isBold };
                     textEnd.text = end;
                     textEnd.color = item.color;
                     textItemList.Add(textEnd);
@@ -372,13 +372,13 @@ namespace HotFix_Project
 
                     if (!string.IsNullOrEmpty(start))
                     {
-                        TextItem textStart = new TextItem();
+                        TextItem textStart = new TextItem { type = item.type, buttonId = item.buttonId, isBold = item.isBold };
                         textStart.text = start;
                         textStart.color = item.color;
                         textItemList.Add(textStart);
                     }
 
-                    TextItem textSize = new TextItem();
+                    TextItem textSize = new TextItem { type = item.type, buttonId = item.buttonId, isBold = item.isBold };
                     textSize.text = text;
                     textSize.color = item.color;
                     textSize.isBold = true;
@@ -387,7 +387,7 @@ namespace HotFix_Project
                 }
                 if (!string.IsNullOrEmpty(end))
                 {
-                    TextItem textEnd = new TextItem();
+                    TextItem textEnd = new TextItem { type = item.type, buttonId = item.buttonId, isBold = item.isBold };
                     textEnd.text = end;
                     textEnd.color = item.color;
                     textItemList.Add(textEnd);
@@ -536,7 +536,7 @@ namespace HotFix_Project
                     case TextType.IMAGE:
                         GyUtils.Instance.StartDelayExecute(() =>
                         {
-                            textItemRow = LinefeedQuick(parent, parentTransform, textItemRow);
+                            textItemRow = Linefeed(parent, parentTransform, textItemRow);
                             RectTransform imageNode = GyUtils.Instance.LoadImageNode(textItemRow).transform as RectTransform;
                             LayoutElement layoutElement = imageNode.gameObject.AddComponent<LayoutElement>();
                             layoutElement.minWidth = 32;

@@ -569,7 +569,7 @@ namespace HotFix_Project
                                 // 完成任务不需要道具，需要装备
                                 if (0 == needCount)
                                 {
-                                    canFinish = null == GyUtils.GetInventoryItem(itemId);
+                                    canFinish = canFinish && null == GyUtils.GetInventoryItem(itemId);
                                     if (canFinish)
                                     {
                                         continue;

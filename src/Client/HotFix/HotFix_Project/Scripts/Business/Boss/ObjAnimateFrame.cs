@@ -88,6 +88,7 @@ namespace HotFix_Project
 
                 count++;
 
+                var l2 = this.l2;
                 var node = aniArr[arrIndex];
                 while (node.IsString)
                 {

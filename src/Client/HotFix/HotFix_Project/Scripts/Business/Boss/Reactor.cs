@@ -94,8 +94,8 @@ namespace HotFix_Project
             if (state != this.state) return;
 
             var aniItem = stateNode[frameIndex.ToString()];
-            var isOnlyOne = 1 == frameIndex && null == aniItem;
-            if (isOnlyOne) return;
+            var isOnlyOne = null == stateNode["1"];
+            if (isOnlyOne && 1 == frameIndex) return;
 
             if (null == aniItem)
             {

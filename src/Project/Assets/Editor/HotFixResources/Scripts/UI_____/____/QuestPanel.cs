@@ -94,7 +94,7 @@ namespace HotFix_Project
 
                 GyUtils.Instance.GetQuestInfo((root) =>
                 {
-                    canStartIndex = 0;
+                    startingIndex = 0;
                     Text rightPanelQuestName = uiCanvas.Find("CharUI/QuestPanel/QuestName").GetComponent<Text>();
                     Text rightPanelQuestLimit = uiCanvas.Find("CharUI/QuestPanel/QuestLimit").GetComponent<Text>();
                     Transform canStartParent = uiCanvas.Find("CharUI/QuestPanel/CanStartScrollView/Viewport/Content");
@@ -128,7 +128,7 @@ namespace HotFix_Project
                                 parent = startingParent;
                                 explainKey = ((sbyte)1).ToString();
                             }
-                            else if (2 == q.state)
+                            else
                             {
                                 continue;
                             }
@@ -157,7 +157,7 @@ namespace HotFix_Project
 
                 GyUtils.Instance.GetQuestInfo((root) =>
                 {
-                    canStartIndex = 0;
+                    endedIndex = 0;
                     Text rightPanelQuestName = uiCanvas.Find("CharUI/QuestPanel/QuestName").GetComponent<Text>();
                     Text rightPanelQuestLimit = uiCanvas.Find("CharUI/QuestPanel/QuestLimit").GetComponent<Text>();
                     Transform canStartParent = uiCanvas.Find("CharUI/QuestPanel/CanStartScrollView/Viewport/Content");
@@ -178,7 +178,7 @@ namespace HotFix_Project
                         QuestStateBean q;
                         if (GlobalCache.AllQuestState.TryGetValue(questId, out q))
                         {
-                            if (1 == q.state)
+                            if (2 != q.state)
                             {
                                 continue;
                             }
@@ -216,6 +216,7 @@ namespace HotFix_Project
         /// </summary>
         public void Reload()
         {
+            Awake();
             canStartIndex = 0;
             canStartSkipIdList.Clear();
             startingIndex = 0;

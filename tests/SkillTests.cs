@@ -1,0 +1,138 @@
+using System.Linq;
+using HotFix_Project;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.CombatPackets;
+
+namespace Tests
+{
+    public class SkillTests : InGameTest
+    {
+        private static Transform CharUI => GameObject.Find("UICanvas/CharUI").transform;
+
+        private static PeltaRen.SkillItem[] Rows(int tab) =>
+            CharUI.Find($"SkillPanel/ScrollView_{tab}/Viewport/Content").GetComponentsInChildren<PeltaRen.SkillItem>(true);
+
+        private static void PointerDown(GameObject go) =>
+            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+
+        private static DataOutputStream SkillList(params (int skillId, sbyte level)[] skills)
+        {
+            var dos = Packet(99);
+            dos.WriteShort((short)skills.Length);
+            foreach (var (skillId, level) in skills)
+            {
+                dos.WriteInt(skillId);
+                dos.WriteSByte(level);
+            }
+            return dos;
+        }
+
+        private static DataOutputStream UseSkill(string uid, int skillId, bool isFirstTime)
+        {
+            var dos = Packet(102);
+            dos.WriteUTF(uid);
+            dos.WriteInt(skillId);
+            dos.WriteSByte(1);
+            dos.WriteBool(isFirstTime);
+            return dos;
+        }
+
+        [Fact]
+        public void SkillWindowListsTheSkillsAndLevelsThemUp()
+        {
+            EnterGame();
+
+            // ←99: one row per skill, in the tab of its job advancement, with icon, name and level
+            Receive(SkillList((1000, 1), (2001004, 3)), () => Rows(1).Length == 1);
+            EngineLoop.Run(2);
+            PeltaRen.SkillItem snail = Rows(0).Single(), bolt = Rows(1).Single();
+            Assert.Equal(1000, snail.skillId);
+            Assert.Equal("蜗牛投掷术", snail.skillNameNode.text);
+            Assert.Equal("1", snail.skillLevelNode.text);
+            Assert.Equal("/Skill/000/skill.0001000.icon.png", snail.skillIcon.sprite.name);
+            Assert.Equal("能量箭", bolt.skillNameNode.text);
+            Assert.Equal("3", bolt.skillLevelNode.text);
+            Assert.Equal(bolt, GyUtils.Instance.FindSkillItem(2001004));
+
+            // the level-up button asks the server; a second press within half a second is ignored
+            GameObject button = bolt.transform.Find("BtSpUp.normal.0").gameObject;
+            PointerDown(button);
+            Assert.Equal(2001004, Expect(100).Body().ReadInt());
+            PointerDown(button);
+            EngineLoop.Run(5);
+            Assert.Single(server.Received.FindAll(r => r.Command == 100));
+
+            // ←100: the new level and the SP left; ←98 sets the SP
+            var up = Packet(100);
+            up.WriteInt(2001004);
+            up.WriteSByte(4);
+            up.WriteShort(2);
+            Receive(up, () => bolt.skillLevelNode.text == "4");
+            Assert.Equal("2", CharUI.Find("SkillPanel/Sp").GetComponent<Text>().text);
+            var sp = Packet(98);
+            sp.WriteShort(5);
+            Receive(sp, () => CharUI.Find("SkillPanel/Sp").GetComponent<Text>().text == "5");
+            Assert.Equal(5, GyUtils.Instance.FindMyPlayerData().sp);
+
+            // ←99 again rebuilds the list
+            Receive(SkillList((1000, 2)), () => Rows(1).Length == 0);
+            Assert.Equal("2", Rows(0).Single().skillLevelNode.text);
+        }
+
+        [Fact]
+        public void UsingASkillPlaysItsEffectAndItsBuffShowsUntilCancelled()
+        {
+            EnterGame();
+            Transform animationEffect = My.transform.Find("AnimationEffect");
+
+            // ←102: the skill's effect frames on the user, and the skill in use
+            Receive(UseSkill(MyUid, 2001002, true), () => animationEffect.Find("PlaySkillEffectAnimate_2001002_0") != null);
+            Assert.Equal(2001002, (My.GetComponent<PeltaRen.CharacterLoader>().hotFixEx as CharacterLoader).usingSkill.skillId);
+
+            // ←103: its buff icon with the time-left mask filling up
+            var buff = Packet(103);
+            buff.WriteInt(2001002);
+            buff.WriteSByte(1);
+            buff.WriteInt(2);
+            Receive(buff, () => CharUI.Find("BuffIconPanel/2001002") != null);
+            Image mask = CharUI.Find("BuffIconPanel/2001002/Shader").GetComponent<Image>();
+            Assert.True(RunUntil(() => mask.fillAmount > 0.5f, 100));
+            Assert.Equal("/Skill/200/skill.2001002.icon.png", CharUI.Find("BuffIconPanel/2001002").GetComponent<Image>().sprite.name);
+
+            // ←104: the buff ends; its icon goes
+            var cancel = Packet(104);
+            cancel.WriteUTF(MyUid);
+            cancel.WriteInt(2001002);
+            Receive(cancel, () => CharUI.Find("BuffIconPanel/2001002") == null);
+        }
+
+        [Fact]
+        public void MovementSkillMovesMeAlongTheFootholdAndReportsWhere()
+        {
+            EnterGame();
+            bool facingRight = (My.GetComponent<PeltaRen.CharacterLoader>().hotFixEx as CharacterLoader).IsFacingRight();
+            float x = MyRt.anchoredPosition.x;
+
+            // ←102 rush (1121006): I land up to its range (level lt.x 200) ahead on the foothold, and tell the server
+            Receive(UseSkill(MyUid, 1121006, true), () => server.Received.Exists(r => r.Command == 21));
+            var moved = Expect(21).Body();
+            float newX = moved.ReadFloat();
+            Assert.Equal(MyRt.anchoredPosition.x, newX);
+            Assert.Equal(-400, moved.ReadFloat());
+            Assert.True(facingRight ? newX > x : newX < x, $"{x} -> {newX}");
+
+            // the same skill used by someone else moves only them, and nothing is sent
+            var enter = Packet(78);
+            enter.WriteShort(-1);
+            WriteCharacter(enter, "20002", 2, "Other", 300, -400);
+            enter.WriteBool(false);
+            Receive(enter, () => GyUtils.Instance.FindPlayer("20002") != null);
+            Receive(UseSkill("20002", 1121006, true), () => GyUtils.Instance.FindPlayer("20002").transform.Find("AnimationEffect/PlaySkillEffectAnimate_1121006_0") != null);
+            EngineLoop.Run(5);
+            Assert.Single(server.Received.FindAll(r => r.Command == 21));
+        }
+    }
+}

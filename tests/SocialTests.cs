@@ -1,0 +1,685 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using HotFix_Project;
+using PeltaRen;
+using GyUtils = HotFix_Project.GyUtils;
+using CharacterBean = PeltaRen.CharacterBean;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The in-game state the social panels live in: the channel joined, the players in the map's player layer, and the
+    /// CharUI nodes of the user list and the chat box (CharUI's layout is the map's: the nodes are built here, and the
+    /// components added as MapLoader.LoadUI adds them).
+    /// </summary>
+    public abstract class SocialTest : GameTest
+    {
+        protected const string Me = "1001", Other = "1002";
+        protected const string CharUIPath = "UICanvas/CharUI";
+        protected const string UserList = CharUIPath + "/UserListPanel";
+
+        private const string Layout = @"
+UICanvas | Canvas
+UICanvas/CharUI
+UICanvas/CharUI/UserListPanel inactive
+UICanvas/CharUI/UserListPanel/Tab/Friend
+UICanvas/CharUI/UserListPanel/Tab/Friend/Selected | Image
+UICanvas/CharUI/UserListPanel/Tab/Friend/Normal inactive | Image
+UICanvas/CharUI/UserListPanel/Tab/Party
+UICanvas/CharUI/UserListPanel/Tab/Party/Selected inactive | Image
+UICanvas/CharUI/UserListPanel/Tab/Party/Normal | Image
+UICanvas/CharUI/UserListPanel/Tab/Guild
+UICanvas/CharUI/UserListPanel/Tab/Guild/Selected inactive | Image
+UICanvas/CharUI/UserListPanel/Tab/Guild/Normal | Image
+UICanvas/CharUI/UserListPanel/FriendList
+{FriendList}
+UICanvas/CharUI/UserListPanel/FriendList/FriendBtParty | Image | Button
+UICanvas/CharUI/UserListPanel/FriendList/FriendBtAdd | Image | Button
+UICanvas/CharUI/UserListPanel/FriendList/FriendBtDelete | Image | Button
+UICanvas/CharUI/UserListPanel/FriendList/FriendBtWhisper | Image | Button
+UICanvas/CharUI/UserListPanel/PartyList inactive
+{PartyList}
+UICanvas/CharUI/UserListPanel/PartyList/PartyBtCreate | Image | Button
+UICanvas/CharUI/UserListPanel/PartyList/PartyBtWithdraw | Image | Button
+UICanvas/CharUI/UserListPanel/PartyList/PartyBtInvite | Image | Button
+UICanvas/CharUI/UserListPanel/PartyList/PartyBtKick | Image | Button
+UICanvas/CharUI/UserListPanel/PartyList/PartyBtWhisper | Image | Button
+UICanvas/CharUI/UserListPanel/PartyList/PartyBtChangeBoss | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList inactive
+{GuildList}
+UICanvas/CharUI/UserListPanel/GuildList/GuildInfo/GuildIcon | Image
+UICanvas/CharUI/UserListPanel/GuildList/GuildInfo/GuildName | Text
+UICanvas/CharUI/UserListPanel/GuildList/Notice | InputField
+UICanvas/CharUI/UserListPanel/GuildList/MemberCount | Text
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtInvite | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtPartyInvite | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtWhisper | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtKick | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtWhere | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtPositionUp | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtPositionDown | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtChangeNotice | Image | Button
+UICanvas/CharUI/UserListPanel/GuildList/GuildBtWithdraw | Image | Button
+UICanvas/CharUI/BottomStat/Left/CharTarget/ChatType | Image
+UICanvas/CharUI/BottomStat/Left/CharTarget/ChatType/Text | Text
+UICanvas/CharUI/BottomStat/Left/CharTarget/ChatInput | Image | InputField | PeltaRen.PlayerChat
+UICanvas/CharUI/BottomStat/Left/CharTarget/BtHideChat | Image | Button
+UICanvas/CharUI/BottomStat/Left/CharTarget/BtShowChat inactive | Image | Button
+UICanvas/CharUI/BottomStat/Left/CharTarget/PlayerChatScrollView | ScrollRect content=@UICanvas/CharUI/BottomStat/Left/CharTarget/PlayerChatScrollView/Viewport/Content
+UICanvas/CharUI/BottomStat/Left/CharTarget/PlayerChatScrollView/Viewport/Content | VerticalLayoutGroup
+GameCanvas/GamePanel/layer_7/myPlayer
+GameCanvas/GamePanel/layer_7/otherPlayers
+";
+
+        protected SocialTest()
+        {
+            // hot-fix statics live as long as the program: each test starts as a fresh program would
+            foreach (Type type in typeof(GyUtils).Assembly.GetTypes())
+            {
+                FieldInfo throttle = type.GetField("prevClickTime", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                throttle?.SetValue(null, 0f);
+            }
+            ChatType.whisperPlayerName = "";
+            HotFix_Project.WebSocketChannelClient.channelId = 0;
+            GlobalCache.SelectedCharacterUid = null;
+        }
+
+        private static string ScrollViews(string list) => string.Join("\n", new[] { "OnlineScrollView", "OfflineScrollView" }.Select(view =>
+            $"{UserList}/{list}/{view} | ScrollRect content=@{UserList}/{list}/{view}/Viewport/Content\n{UserList}/{list}/{view}/Viewport/Content | VerticalLayoutGroup"));
+
+        /// <summary>Resources loaded, the channel joined, the CharUI nodes built and wired as MapLoader.LoadUI wires them.</summary>
+        protected Transform OpenGame()
+        {
+            LoadResources();
+            ConnectChannel();
+            string layout = Layout.Replace("{FriendList}", ScrollViews("FriendList")).Replace("{PartyList}", ScrollViews("PartyList")).Replace("{GuildList}", ScrollViews("GuildList"));
+            LayoutLoader.Parse(layout, "SocialTests", true);
+            Transform charUI = GameObject.Find(CharUIPath).transform;
+
+            Transform tab = charUI.Find("UserListPanel/Tab");
+            for (int i = 0; i < tab.childCount; ++i)
+            {
+                tab.GetChild(i).gameObject.AddComponent<UserListTab>();
+            }
+            charUI.Find("UserListPanel/FriendList/FriendBtParty").gameObject.AddComponent<FriendBtParty>();
+            charUI.Find("UserListPanel/FriendList/FriendBtAdd").gameObject.AddComponent<FriendBtAdd>();
+            charUI.Find("UserListPanel/FriendList/FriendBtDelete").gameObject.AddComponent<FriendBtDelete>();
+            charUI.Find("UserListPanel/FriendList/FriendBtWhisper").gameObject.AddComponent<FriendBtWhisper>();
+            charUI.Find("UserListPanel/PartyList/PartyBtCreate").gameObject.AddComponent<PartyBtCreate>();
+            charUI.Find("UserListPanel/PartyList/PartyBtWithdraw").gameObject.AddComponent<PartyBtWithdraw>();
+            charUI.Find("UserListPanel/PartyList/PartyBtInvite").gameObject.AddComponent<PartyBtInvite>();
+            charUI.Find("UserListPanel/PartyList/PartyBtKick").gameObject.AddComponent<PartyBtKick>();
+            charUI.Find("UserListPanel/PartyList/PartyBtWhisper").gameObject.AddComponent<PartyBtWhisper>();
+            charUI.Find("UserListPanel/PartyList/PartyBtChangeBoss").gameObject.AddComponent<PartyBtChangeBoss>();
+            charUI.Find("UserListPanel/GuildList/GuildBtInvite").gameObject.AddComponent<GuildBtInvite>();
+            charUI.Find("UserListPanel/GuildList/GuildBtPartyInvite").gameObject.AddComponent<GuildBtPartyInvite>();
+            charUI.Find("UserListPanel/GuildList/GuildBtWhisper").gameObject.AddComponent<GuildBtWhisper>();
+            charUI.Find("UserListPanel/GuildList/GuildBtKick").gameObject.AddComponent<GuildBtKick>();
+            charUI.Find("UserListPanel/GuildList/GuildBtWhere").gameObject.AddComponent<GuildBtWhere>();
+            charUI.Find("UserListPanel/GuildList/GuildBtPositionUp").gameObject.AddComponent<GuildBtPositionUp>();
+            charUI.Find("UserListPanel/GuildList/GuildBtPositionDown").gameObject.AddComponent<GuildBtPositionDown>();
+            charUI.Find("UserListPanel/GuildList/GuildBtChangeNotice").gameObject.AddComponent<GuildBtChangeNotice>();
+            charUI.Find("UserListPanel/GuildList/GuildBtWithdraw").gameObject.AddComponent<GuildBtWithdraw>();
+            charUI.Find("BottomStat/Left/CharTarget/ChatType").gameObject.AddComponent<ChatType>();
+            charUI.Find("BottomStat/Left/CharTarget/BtHideChat").gameObject.AddComponent<BtHideChat>();
+            charUI.Find("BottomStat/Left/CharTarget/BtShowChat").gameObject.AddComponent<BtShowChat>();
+            var windowTopMessage = DefaultControls.CreateImage(new DefaultControls.Resources());
+            windowTopMessage.transform.SetParent(charUI);
+            windowTopMessage.AddComponent<WindowTopMessage>();
+            EngineLoop.Run(2);
+            return charUI;
+        }
+
+        /// <summary>A player in the map as the enter-map replies leave it: named by uid, with its data and avatar; another player can be clicked.</summary>
+        protected static CharacterBean MakePlayer(string uid, string name, bool mine = false, short level = 10, int jobId = 0, short fame = 0)
+        {
+            if (mine)
+            {
+                GlobalCache.SelectedCharacterUid = uid;
+            }
+            GameObject go = GyUtils.Instance.CreatePlayer(uid);
+            var bean = go.AddComponent<CharacterBean>();
+            bean.uid = uid;
+            bean.characterName = name;
+            bean.level = level;
+            bean.jobId = jobId;
+            bean.fame = fame;
+            go.GetComponent<PeltaRen.CharacterLoader>().characterBean = bean;
+            GyUtils.Instance.LoadTextMeshProUGUINode(GyUtils.Instance.LoadNodeNotImage(go, "CharacterName").transform, name);
+            go.transform.SetParent(GameObject.Find("GameCanvas/GamePanel/layer_7/" + (mine ? "myPlayer" : "otherPlayers")).transform, false);
+            if (!mine)
+            {
+                go.AddComponent<PlayerMoveController>();
+            }
+            return bean;
+        }
+
+        /// <summary>A server packet: the command, then each field as the client reads it (string UTF, int, short, sbyte, byte, bool, long).</summary>
+        protected static DataOutputStream Packet(short command, params object[] fields)
+        {
+            var dos = new DataOutputStream();
+            dos.WriteShort(command);
+            foreach (object field in fields)
+            {
+                switch (field)
+                {
+                    case string s: dos.WriteUTF(s); break;
+                    case int i: dos.WriteInt(i); break;
+                    case short h: dos.WriteShort(h); break;
+                    case sbyte b: dos.WriteSByte(b); break;
+                    case byte b: dos.WriteByte(b); break;
+                    case bool b: dos.WriteBool(b); break;
+                    case long l: dos.WriteLong(l); break;
+                    default: throw new ArgumentException(field.GetType().Name);
+                }
+            }
+            return dos;
+        }
+
+        /// <summary>The node at this path from a scene root, active or not.</summary>
+        protected static GameObject Find(string path)
+        {
+            int slash = path.IndexOf('/');
+            GameObject root = GameObject.Find("/" + (slash < 0 ? path : path.Substring(0, slash)));
+            Transform node = root == null ? null : slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+            Assert.True(node != null, path + " is missing");
+            return node.gameObject;
+        }
+
+        protected static void Click(string path)
+        {
+            Find(path).GetComponent<Button>().onClick.Invoke();
+            EngineLoop.Run(2);
+        }
+
+        protected static void PointerDown(GameObject go)
+        {
+            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            EngineLoop.Run(2);
+        }
+
+        protected static string TextOf(Transform node, string path) => node.Find(path).GetComponent<Text>().text;
+
+        /// <summary>The texts of the rows under a scroll view's content, each row's child "PlayerName".</summary>
+        protected static string[] Rows(string scrollView)
+        {
+            RectTransform content = Find(scrollView).GetComponent<ScrollRect>().content;
+            return Enumerable.Range(0, content.childCount).Select(i => TextOf(content.GetChild(i), "PlayerName")).ToArray();
+        }
+
+        protected static GameObject Row(string scrollView, string playerName)
+        {
+            RectTransform content = Find(scrollView).GetComponent<ScrollRect>().content;
+            return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i)).First(t => TextOf(t, "PlayerName") == playerName).gameObject;
+        }
+
+        /// <summary>The alert on screen with this name (AlertBlueOK, AlertBlueConfirm, AlertBlueInput), or null.</summary>
+        protected static GameObject Alert(string name)
+        {
+            GameObject uiCanvas = GameObject.Find("UICanvas");
+            Transform alert = uiCanvas == null ? null : uiCanvas.transform.Find(name);
+            return alert == null || !alert.gameObject.activeSelf ? null : alert.gameObject;
+        }
+
+        protected static string AlertText(string name) => Alert(name)?.transform.Find("Text").GetComponent<Text>().text;
+
+        /// <summary>Types into the input alert and presses its OK.</summary>
+        protected static void AnswerInput(string text)
+        {
+            GameObject alert = Alert("AlertBlueInput");
+            Assert.True(alert != null, "no input alert");
+            alert.transform.Find("InputField").GetComponent<InputField>().text = text;
+            alert.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.Run(2);
+        }
+
+        /// <summary>Presses a button of an alert (BtYes of AlertBlueConfirm, BtOk of AlertBlueOK).</summary>
+        protected static void Press(string alertName, string button)
+        {
+            GameObject alert = Alert(alertName);
+            Assert.True(alert != null, "no " + alertName);
+            alert.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+            EngineLoop.Run(2);
+        }
+
+        /// <summary>Runs frames long enough for anything sent to reach the server.</summary>
+        protected static void Settle() => RunUntil(() => false, 30);
+
+        /// <summary>How many requests with this command the server has received.</summary>
+        protected int Count(short command) => server.Received.Count(r => r.Command == command);
+    }
+
+    public class SocialTests : SocialTest
+    {
+        private const string FriendOnline = UserList + "/FriendList/OnlineScrollView";
+        private const string FriendOffline = UserList + "/FriendList/OfflineScrollView";
+        private const string GuildOnline = UserList + "/GuildList/OnlineScrollView";
+        private const string GuildOffline = UserList + "/GuildList/OfflineScrollView";
+        private const string PartyOnline = UserList + "/PartyList/OnlineScrollView";
+
+        // ---- 11. player info panel ----
+
+        [Fact]
+        public void ClickingAPlayerShowsHisInfoAndItsButtonsAskTheServer()
+        {
+            OpenGame();
+            MakePlayer(Me, "Me", mine: true);
+            CharacterBean alice = MakePlayer(Other, "Alice", level: 35, jobId: 210, fame: 7);
+            alice.itemEquipList.Add(new ItemEquipBean { uid = "sword", equipId = 1302000, position = -11 });
+            alice.itemEquipList.Add(new ItemEquipBean { uid = "in-bag", equipId = 1302001, position = 3 });
+
+            PointerDown(alice.gameObject);
+            Transform panel = Find(CharUIPath + "/UserInfoPanel").transform;
+            Assert.Equal("35", TextOf(panel, "Level"));
+            Assert.Equal("火毒法师", TextOf(panel, "Job"));
+            Assert.Equal("7", TextOf(panel, "Fame"));
+            Assert.NotNull(panel.Find("Player/UserInfoPlayer/CharacterName"));
+
+            Click(CharUIPath + "/UserInfoPanel/BtFameUp");
+            Assert.Equal(Other, Expect(146).Body().ReadUTF());
+            Click(CharUIPath + "/UserInfoPanel/BtFameDown");
+            Assert.Equal(Other, Expect(147).Body().ReadUTF());
+            Click(CharUIPath + "/UserInfoPanel/BtPartyInvite");
+            Assert.Equal("Alice", Expect(138).Body().ReadUTF());
+            Click(CharUIPath + "/UserInfoPanel/BtTradeInvite");
+            Assert.Equal(Other, Expect(148).Body().ReadUTF());
+
+            // the server's answer shows in the open panel
+            Receive(Packet(146, Other, "Me", (short)8), () => TextOf(panel, "Fame") == "8");
+            Assert.Equal(8, alice.fame);
+
+            // only what she wears is listed, shown when the item button is pressed
+            RectTransform equipped = panel.Find("EquippedScrollView").GetComponent<ScrollRect>().content;
+            Assert.Equal(1, equipped.childCount);
+            Assert.Equal("sword", equipped.GetChild(0).Find("Icon").GetComponent<PeltaRen.ShowEquipDetail>().itemEquipBean.uid);
+            Click(CharUIPath + "/UserInfoPanel/BtItem");
+            Assert.True(panel.Find("EquippedScrollView").gameObject.activeSelf);
+            Assert.True(panel.Find("BackgroundEx").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void MyOwnInfoHasNoInviteOrFameButtonsAndInvitesAreThrottled()
+        {
+            OpenGame();
+            // my avatar made as a clickable player (its own movement needs the map), then made mine
+            CharacterBean me = MakePlayer(Me, "Me");
+            GlobalCache.SelectedCharacterUid = Me;
+            CharacterBean alice = MakePlayer(Other, "Alice");
+
+            PointerDown(me.gameObject);
+            Transform panel = Find(CharUIPath + "/UserInfoPanel").transform;
+            foreach (string button in new[] { "BtPartyInvite", "BtTradeInvite", "BtFameUp", "BtFameDown" })
+            {
+                Assert.False(panel.Find(button).GetComponent<Button>().interactable);
+                Assert.Null(panel.Find(button).GetComponent<BaseButton>());
+            }
+
+            // one panel at a time: a click on another player while it is open does nothing
+            PointerDown(alice.gameObject);
+            Assert.Equal(Me, Find(CharUIPath + "/UserInfoPanel").GetComponent<UserInfoPanel>().uid);
+            PointerDown(panel.Find("KeyConfig.BtClose.normal.0").gameObject);
+            EngineLoop.Run(2);
+            PointerDown(alice.gameObject);
+            Assert.Equal(Other, Find(CharUIPath + "/UserInfoPanel").GetComponent<UserInfoPanel>().uid);
+
+            // a second trade invite within 3 s is refused
+            Click(CharUIPath + "/UserInfoPanel/BtTradeInvite");
+            Click(CharUIPath + "/UserInfoPanel/BtTradeInvite");
+            Assert.Equal("请不要操作过快", AlertText("AlertBlueOK"));
+            Expect(148);
+            Settle();
+            Assert.Equal(1, Count(148));
+        }
+
+        // ---- 23. trade room ----
+
+        private const string Trade = CharUIPath + "/TradingRoomPanel";
+
+        /// <summary>Alice invites me, I agree, and the server opens the room (←149: starter, receiver).</summary>
+        private Transform OpenTradingRoom()
+        {
+            OpenGame();
+            MakePlayer(Me, "Me", mine: true);
+            MakePlayer(Other, "Alice");
+            Receive(Packet(148, Other, "Alice"), () => AlertText("AlertBlueConfirm") == "[Alice] 邀请您交易");
+            Press("AlertBlueConfirm", "BtYes");
+            Assert.Equal(Other, Expect(149).Body().ReadUTF());
+            Receive(Packet(149, Other, Me), () => GameObject.Find(Trade) != null);
+            EngineLoop.Run(2);
+            return Find(Trade).transform;
+        }
+
+        [Fact]
+        public void TradeRoomExchangesItemsMesoAndChatThroughTheServer()
+        {
+            Transform room = OpenTradingRoom();
+            Assert.True(TradingRoomPanel.isOpen);
+            Assert.Equal("Me", TextOf(room, "Left/PlayerName"));
+            Assert.Equal("Alice", TextOf(room, "Right/PlayerName"));
+            Assert.Equal(1, room.Find("Right/Player").childCount);
+
+            // an item clicked in my inventory goes on the table
+            CharacterBean me = GyUtils.Instance.FindMyPlayerData();
+            me.itemConsumeList.Add(new ItemConsumeBean { uid = "potion-1", itemId = 2000000, position = 1, quantity = 5 });
+            var icon = new GameObject("Icon", typeof(Image));
+            icon.AddComponent<PeltaRen.ShowItemDetail>().itemId = 2000000;
+            icon.GetComponent<PeltaRen.ShowItemDetail>().position = 1;
+            icon.AddComponent<ItemClick>();
+            EngineLoop.Run(30);
+            PointerDown(icon);
+            Assert.Equal("potion-1", Expect(150).Body().ReadUTF());
+            // ←152 shows it on my side; a click on it takes it back
+            Receive(Packet(152, Me, (short)1, false, "potion-1", 2000000, (short)1, (short)5, 0L), () => room.Find("Left/Items").childCount == 1);
+            PointerDown(room.Find("Left/Items").GetChild(0).gameObject);
+            Assert.Equal("potion-1", Expect(151).Body().ReadUTF());
+
+            Click(Trade + "/Left/BtCoin");
+            AnswerInput("1500");
+            Assert.Equal(1500, Expect(153).Body().ReadInt());
+            Receive(Packet(154, Other, 20000), () => TextOf(room, "Right/Meso") == 20000.ToString("N0"));
+
+            InputField chat = room.Find("ChatInputField").GetComponent<InputField>();
+            chat.ActivateInputField();
+            chat.text = " hello ";
+            EventSystem.current.SetSelectedGameObject(null);
+            Assert.Equal("hello", Expect(158).Body().ReadUTF());
+            Assert.Equal("", chat.text);
+            Receive(Packet(158, "Alice", "hi"), () => room.Find("ChatScrollView").GetComponent<ScrollRect>().content.childCount == 1);
+            Assert.Equal("Alice : hi", room.Find("ChatScrollView").GetComponent<ScrollRect>().content.GetComponentInChildren<Text>().text);
+
+            // both press trade: the button locks, the other side shows its lock, the server closes the room
+            Click(Trade + "/BtTrade");
+            Expect(156);
+            Assert.False(room.Find("BtTrade").GetComponent<Button>().interactable);
+            Receive(Packet(157, Other), () => room.Find("Right/Lock").gameObject.activeSelf);
+            Receive(Packet(156), () => GameObject.Find(Trade) == null);
+            Assert.False(TradingRoomPanel.isOpen);
+            Assert.Equal("交易成功", AlertText("AlertBlueOK"));
+        }
+
+        [Fact]
+        public void TradeCancelClosesTheRoomOnEitherSideAndMesoMustBeANumber()
+        {
+            OpenTradingRoom();
+            Click(Trade + "/Left/BtCoin");
+            AnswerInput("lots");
+            Assert.Equal("只能是数字", AlertText("AlertBlueOK"));
+            Press("AlertBlueOK", "BtOk");
+            Assert.Equal(0, Count(153));
+
+            Click(Trade + "/BtReset");
+            Expect(155);
+            Assert.True(RunUntil(() => GameObject.Find(Trade) == null, 5));
+
+            // the other player cancels
+            Receive(Packet(149, Other, Me), () => GameObject.Find(Trade) != null);
+            Receive(Packet(155), () => GameObject.Find(Trade) == null);
+            Assert.Equal("交易已取消", AlertText("AlertBlueOK"));
+        }
+
+        // ---- 25. guild ----
+
+        /// <summary>Opens the user list (its tabs ask for the friend and guild lists) and answers the guild list.</summary>
+        private void OpenGuildList()
+        {
+            OpenGame();
+            MakePlayer(Me, "Me", mine: true);
+            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            Expect(288);
+            Receive(Packet(288, "Heroes", "Welcome", 30, 2,
+                    "2001", "Bob", (short)50, 110, true, 1, (sbyte)1,
+                    "2002", "Carl", (short)20, 0, false, 0, (sbyte)0),
+                () => Find(GuildOnline).GetComponent<ScrollRect>().content.childCount == 1);
+            PointerDown(Find(UserList + "/Tab/Guild"));
+        }
+
+        [Fact]
+        public void GuildListShowsTheMembersAndItsButtonsActOnTheSelectedOne()
+        {
+            OpenGuildList();
+            Assert.True(Find(UserList + "/GuildList").activeSelf);
+            Assert.Null(GameObject.Find(UserList + "/FriendList"));
+            Assert.Equal("Heroes", Find(UserList + "/GuildList/GuildInfo/GuildName").GetComponent<Text>().text);
+            Assert.Equal("Welcome", Find(UserList + "/GuildList/Notice").GetComponent<InputField>().text);
+            Assert.Equal("2/30", Find(UserList + "/GuildList/MemberCount").GetComponent<Text>().text);
+            Assert.Equal(new[] { "Bob" }, Rows(GuildOnline));
+            Assert.Equal(new[] { "Carl" }, Rows(GuildOffline));
+            Transform bob = Row(GuildOnline, "Bob").transform;
+            Assert.Equal("族长", TextOf(bob, "GuildPosition"));
+            Assert.Equal("剑客", TextOf(bob, "JobName"));
+            Assert.Equal(1f, bob.Find("LeaderIcon").GetComponent<Image>().color.a);
+
+            PointerDown(bob.gameObject);
+            Click(UserList + "/GuildList/GuildBtWhere");
+            Assert.Equal("2001", Expect(292).Body().ReadUTF());
+            Click(UserList + "/GuildList/GuildBtPositionUp");
+            Assert.Equal("2001", Expect(293).Body().ReadUTF());
+            Click(UserList + "/GuildList/GuildBtPositionDown");
+            Assert.Equal("2001", Expect(294).Body().ReadUTF());
+            Click(UserList + "/GuildList/GuildBtPartyInvite");
+            Assert.Equal("Bob", Expect(138).Body().ReadUTF());
+            Click(UserList + "/GuildList/GuildBtKick");
+            Press("AlertBlueConfirm", "BtYes");
+            Assert.Equal("2001", Expect(291).Body().ReadUTF());
+            Click(UserList + "/GuildList/GuildBtWhisper");
+            Assert.Equal(2, ChatType.chatTypeId);
+            Assert.Equal("Bob", ChatType.t.text);
+
+            Click(UserList + "/GuildList/GuildBtInvite");
+            AnswerInput("Dan");
+            Assert.Equal("Dan", Expect(289).Body().ReadUTF());
+            Click(UserList + "/GuildList/GuildBtChangeNotice");
+            AnswerInput("Meet at noon");
+            Assert.Equal("Meet at noon", Expect(295).Body().ReadUTF());
+            Click(UserList + "/GuildList/GuildBtWithdraw");
+            Press("AlertBlueConfirm", "BtYes");
+            Expect(296);
+
+            // members come and go
+            Receive(Packet(297, "Carl", (sbyte)1), () => Rows(GuildOnline).Length == 2);
+            Receive(Packet(298, "Bob"), () => Rows(GuildOffline).SequenceEqual(new[] { "Bob" }));
+        }
+
+        [Fact]
+        public void GuildMemberButtonsNeedASelectionAndAnEmptyGuildShowsNone()
+        {
+            OpenGuildList();
+            foreach (string button in new[] { "GuildBtWhere", "GuildBtKick", "GuildBtPartyInvite", "GuildBtPositionUp" })
+            {
+                Click(UserList + "/GuildList/" + button);
+                Assert.Equal("请先选择一个家族成员", AlertText("AlertBlueOK"));
+                Press("AlertBlueOK", "BtOk");
+            }
+            Settle();
+            Assert.Equal(0, Count(292) + Count(291) + Count(138) + Count(293));
+
+            Receive(Packet(288, ""), () => Rows(GuildOnline).Length == 0);
+            Assert.Equal("没有参加的家族", Find(UserList + "/GuildList/GuildInfo/GuildName").GetComponent<Text>().text);
+            Assert.Null(GameObject.Find(UserList + "/GuildList/GuildInfo/GuildIcon"));
+            Assert.Equal("", Find(UserList + "/GuildList/MemberCount").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void AGuildInviteIsAnsweredWithTheGuildId()
+        {
+            OpenGame();
+            Receive(Packet(289, "Bob", "guild-7", "Heroes"), () => AlertText("AlertBlueConfirm") == "Bob 邀请你加入家族 Heroes");
+            Press("AlertBlueConfirm", "BtYes");
+            Assert.Equal("guild-7", Expect(290).Body().ReadUTF());
+        }
+
+        [Fact]
+        public void GuildMarkEditorPagesTheMarksAndSendsTheChosenOne()
+        {
+            OpenGame();
+            Receive(Packet(301), () => GameObject.Find("UICanvas/GuildMakeMarkPanel") != null);
+            EngineLoop.Run(2);
+            Transform panel = Find("UICanvas/GuildMakeMarkPanel").transform;
+            Assert.Equal("/UI/GuildMark/Mark.Animal.00002000.1.png", panel.Find("Icon").GetComponent<Image>().sprite.name);
+
+            Click("UICanvas/GuildMakeMarkPanel/FlagSelection/BtNext");
+            Click("UICanvas/GuildMakeMarkPanel/FlagColorSelection/BtNext");
+            Assert.Equal("/UI/GuildMark/Mark.Animal.00002001.2.png", panel.Find("Icon").GetComponent<Image>().sprite.name);
+            // the data has no third animal nor a third colour
+            Click("UICanvas/GuildMakeMarkPanel/FlagSelection/BtNext");
+            Assert.Equal("已经没有了", AlertText("AlertBlueOK"));
+            Press("AlertBlueOK", "BtOk");
+            Click("UICanvas/GuildMakeMarkPanel/BorderSelection/BtNext");
+            Click("UICanvas/GuildMakeMarkPanel/BorderColorSelection/BtNext");
+            Assert.Equal("/UI/GuildMark/BackGround.00001001.2.png", panel.Find("IconBg").GetComponent<Image>().sprite.name);
+
+            // another kind of mark starts at its first id and colour
+            panel.Find("TypeDropdown").GetComponent<Dropdown>().value = 1;
+            Assert.Equal("/UI/GuildMark/Mark.Plant.00003000.1.png", panel.Find("Icon").GetComponent<Image>().sprite.name);
+
+            Click("UICanvas/GuildMakeMarkPanel/BtAgree");
+            DataInputStream body = Expect(86).Body();
+            Assert.Equal(1, body.ReadSByte());
+            Assert.Equal("BackGround.00001001.2,Mark.Plant.00003000.1", body.ReadUTF());
+            Assert.Null(GameObject.Find("UICanvas/GuildMakeMarkPanel"));
+        }
+
+        // ---- 26. party ----
+
+        [Fact]
+        public void PartyListShowsTheMembersAndItsButtonsActOnTheSelectedOne()
+        {
+            OpenGame();
+            MakePlayer(Me, "Me", mine: true);
+            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            EngineLoop.Run(2);
+            PointerDown(Find(UserList + "/Tab/Party"));
+            Assert.True(Find(UserList + "/PartyList").activeSelf);
+
+            Click(UserList + "/PartyList/PartyBtCreate");
+            Expect(135);
+            // ←135 asks the client to create the party itself
+            Receive(Packet(135), () => Count(135) == 2);
+
+            Receive(Packet(136, "room-9", (sbyte)2,
+                    "Me", (short)30, 100, true, true, true,
+                    "Bob", (short)20, 200, true, false, false),
+                () => Rows(PartyOnline).Length == 2);
+            Assert.Equal("room-9", UserConfig.RoomID);
+            Transform me = Row(PartyOnline, "Me").transform, bob = Row(PartyOnline, "Bob").transform;
+            Assert.Equal(1f, me.Find("LeaderIcon").GetComponent<Image>().color.a);
+            Assert.Equal(0f, bob.Find("LeaderIcon").GetComponent<Image>().color.a);
+            Assert.Equal("魔法师", TextOf(bob, "JobName"));
+            Assert.Equal(0.5f, bob.Find("PlayerName").GetComponent<Text>().color.a); // not in my map
+
+            PointerDown(bob.gameObject);
+            Click(UserList + "/PartyList/PartyBtKick");
+            Assert.Equal("Bob", Expect(140).Body().ReadUTF());
+            Click(UserList + "/PartyList/PartyBtChangeBoss");
+            Assert.Equal("Bob", Expect(287).Body().ReadUTF());
+            Click(UserList + "/PartyList/PartyBtWhisper");
+            Assert.Equal(2, ChatType.chatTypeId);
+            Assert.Equal("Bob", ChatType.whisperPlayerName);
+            Click(UserList + "/PartyList/PartyBtInvite");
+            AnswerInput("Dan");
+            Assert.Equal("Dan", Expect(138).Body().ReadUTF());
+            Click(UserList + "/PartyList/PartyBtWithdraw");
+            Expect(137);
+        }
+
+        [Fact]
+        public void PartyKickNeedsASelectedMemberAndInvitesAreAnswered()
+        {
+            OpenGame();
+            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            EngineLoop.Run(2);
+            PointerDown(Find(UserList + "/Tab/Party"));
+            Click(UserList + "/PartyList/PartyBtKick");
+            Assert.Equal("请先选择组员", AlertText("AlertBlueOK"));
+            Press("AlertBlueOK", "BtOk");
+            Click(UserList + "/PartyList/PartyBtChangeBoss");
+            Assert.Equal("请先选择组员", AlertText("AlertBlueOK"));
+            Settle();
+            Assert.Equal(0, Count(140) + Count(287));
+
+            Receive(Packet(138, "Zed"), () => AlertText("AlertBlueConfirm") == "[Zed] 邀请您组队");
+            Press("AlertBlueConfirm", "BtYes");
+            Assert.Equal("Zed", Expect(139).Body().ReadUTF());
+        }
+
+        // ---- 27. friends and user-list tabs ----
+
+        [Fact]
+        public void FriendListShowsWhoIsOnlineAndItsButtonsAskTheServer()
+        {
+            OpenGame();
+            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            Expect(163);
+            Receive(Packet(163, (short)2, "3001", "Ann", true, (sbyte)1, "3002", "Ben", false, (sbyte)0),
+                () => Rows(FriendOnline).Length == 1);
+            Assert.Equal(new[] { "Ben" }, Rows(FriendOffline));
+            Transform ann = Row(FriendOnline, "Ann").transform;
+            Assert.Equal("频道-1", TextOf(ann, "ChannelId"));
+            Assert.Equal(1f, ann.Find("PlayerName").GetComponent<Text>().color.a); // my channel (0) is its channel 1
+
+            Receive(Packet(164, "Ben", (sbyte)2), () => Rows(FriendOnline).Length == 2);
+            Transform ben = Row(FriendOnline, "Ben").transform;
+            Assert.Equal("频道-2", TextOf(ben, "ChannelId"));
+            Assert.Equal(0.5f, ben.Find("PlayerName").GetComponent<Text>().color.a); // another channel
+            Receive(Packet(165, "Ann"), () => Rows(FriendOffline).SequenceEqual(new[] { "Ann" }));
+            Assert.Equal("", TextOf(ann, "ChannelId"));
+
+            Click(UserList + "/FriendList/FriendBtAdd");
+            AnswerInput("Cid");
+            Assert.Equal("Cid", Expect(161).Body().ReadUTF());
+            PointerDown(ben.gameObject);
+            Click(UserList + "/FriendList/FriendBtParty");
+            Assert.Equal("Ben", Expect(138).Body().ReadUTF());
+            Click(UserList + "/FriendList/FriendBtWhisper");
+            Assert.Equal("Ben", ChatType.t.text);
+            Click(UserList + "/FriendList/FriendBtDelete");
+            Assert.Equal("确定删除好友 Ben 吗?", AlertText("AlertBlueConfirm"));
+            Press("AlertBlueConfirm", "BtYes");
+            Assert.Equal("3002", Expect(166).Body().ReadUTF());
+
+            // someone asks to be my friend
+            Receive(Packet(161, "Dora"), () => AlertText("AlertBlueConfirm") == "[Dora] 想加您为好友");
+            Press("AlertBlueConfirm", "BtYes");
+            Assert.Equal("Dora", Expect(162).Body().ReadUTF());
+        }
+
+        [Fact]
+        public void UserListTabsSwitchListsAndReloadOnlyFriendsAndGuild()
+        {
+            OpenGame();
+            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            Expect(163);
+            Expect(288);
+            EngineLoop.Run(2);
+
+            PointerDown(Find(UserList + "/Tab/Party"));
+            Assert.True(Find(UserList + "/PartyList").activeSelf);
+            Assert.Null(GameObject.Find(UserList + "/FriendList"));
+            Assert.True(Find(UserList + "/Tab/Party/Selected").activeSelf);
+            Assert.Null(GameObject.Find(UserList + "/Tab/Friend/Selected"));
+
+            // the selected tab ignores clicks; the friend tab asks for the list again
+            PointerDown(Find(UserList + "/Tab/Party"));
+            PointerDown(Find(UserList + "/Tab/Friend"));
+            Expect(163);
+            Assert.True(Find(UserList + "/FriendList").activeSelf);
+            Settle();
+            Assert.Equal(2, Count(163));
+            Assert.Equal(1, Count(288));
+
+            // the friend buttons need a selected friend
+            Click(UserList + "/FriendList/FriendBtDelete");
+            Assert.Equal("请先选择好友", AlertText("AlertBlueOK"));
+            Press("AlertBlueOK", "BtOk");
+            Click(UserList + "/FriendList/FriendBtParty");
+            Assert.Equal("请先选择一个好友", AlertText("AlertBlueOK"));
+            Settle();
+            Assert.Equal(0, Count(166) + Count(138));
+        }
+    }
+}
