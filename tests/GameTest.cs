@@ -39,10 +39,11 @@ namespace Tests
             HotFix_Project.GyResourceManager.LoadAllAssetBundle();
         }
 
-        /// <summary>Runs frames until the condition holds, at most the given number.</summary>
+        /// <summary>Runs frames until the condition holds: at most the given number, or longer while under 10 s pass (sockets answer in real time).</summary>
         protected static bool RunUntil(Func<bool> done, int frames = 1000)
         {
-            for (int i = 0; i < frames && !done(); i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; !done() && (i < frames || clock.Elapsed.TotalSeconds < 10); i++)
             {
                 EngineLoop.Step();
                 System.Threading.Thread.Sleep(1);

@@ -7,6 +7,7 @@ using GlobalCache = PeltaRen.GlobalCache;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Tests
@@ -51,11 +52,107 @@ namespace Tests
             ConnectChannel();
         }
 
+        // the inventory window of CharUI: five tabs over one grid
+        protected const string ItemsPanel = @"
+UICanvas | Canvas
+UICanvas/CharUI/CharItemsPanel | RectTransform sizeDelta=200,300 | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Equip | PeltaRen.ChangeItemsPanelContent
+UICanvas/CharUI/CharItemsPanel/Tab/Equip/Selected | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Equip/Normal inactive | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Consume | PeltaRen.ChangeItemsPanelContent
+UICanvas/CharUI/CharItemsPanel/Tab/Consume/Selected inactive | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Consume/Normal | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Install | PeltaRen.ChangeItemsPanelContent
+UICanvas/CharUI/CharItemsPanel/Tab/Install/Selected inactive | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Install/Normal | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Etc | PeltaRen.ChangeItemsPanelContent
+UICanvas/CharUI/CharItemsPanel/Tab/Etc/Selected inactive | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Etc/Normal | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Cash | PeltaRen.ChangeItemsPanelContent
+UICanvas/CharUI/CharItemsPanel/Tab/Cash/Selected inactive | Image
+UICanvas/CharUI/CharItemsPanel/Tab/Cash/Normal | Image
+UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content
+UICanvas/CharUI/CharItemsPanel/BtCoin | Image | Button
+UICanvas/CharUI/CharItemsPanel/SortOutInventoryItemBtn | Image | Button
+UICanvas/CharUI/CharEquippedPanel | RectTransform anchoredPosition=-400,0 | Image
+UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=32,32 | Image
+";
+
+        protected static Transform Grid => GameObject.Find("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content").transform;
+
+        protected static string[] GridNames() => Enumerable.Range(0, Grid.childCount).Select(i => Grid.GetChild(i).name).ToArray();
+
+        /// <summary>The inventory window and the inventory: a sword in equip box 2 and a worn one, 5 red potions in box 1, a scroll in box 2, a pet in cash box 1.</summary>
+        protected void EnterWithInventory()
+        {
+            Enter(ItemsPanel);
+            ReceiveInventory(new[] { ("e1", 1302000, (short)2), ("e2", 1302000, (short)-11) },
+                new[] { ("c1", 2000000, (short)1, (short)5), ("s1", 2040000, (short)2, (short)1), ("p1", 5000000, (short)1, (short)1) });
+            RunUntil(() => Grid.childCount == 4 && Grid.GetChild(1).childCount > 0);
+            EngineLoop.Run(30); // past the double-click interval since the start
+        }
+
+        protected static void OpenTab(string tab)
+        {
+            PointerDown(GameObject.Find("UICanvas/CharUI/CharItemsPanel/Tab/" + tab));
+            EngineLoop.Step();
+        }
+
+        /// <summary>The icon in a grid box (1-based), as the player presses it.</summary>
+        protected static GameObject Icon(int box) => Grid.GetChild(box - 1).Find(box.ToString()).gameObject;
+
+        protected static void DoubleClick(GameObject icon)
+        {
+            PointerDown(icon);
+            PointerDown(icon);
+        }
+
+        /// <summary>A single click (after a pause, so not a double click) lifts the item: the half-clear icon follows the pointer.</summary>
+        protected static GameObject Lift(GameObject icon)
+        {
+            EngineLoop.Run(30);
+            PointerDown(icon, 5000, 5000);
+            GameObject dragging = null;
+            Assert.True(RunUntil(() => (dragging = GameObject.FindWithTag("DraggingItem")) != null, 30), "nothing is dragged");
+            EngineLoop.Step();
+            return dragging;
+        }
+
+        private int freeSpot = 700;
+
+        /// <summary>Puts the dragged item down with the pointer over this node (moved to a free spot, as the grid layout would place it).</summary>
+        protected void PutOn(GameObject dragging, Transform target)
+        {
+            freeSpot += 100;
+            target.position = new Vector3(freeSpot, freeSpot, 0);
+            PointerDown(dragging, freeSpot, freeSpot);
+        }
+
         /// <summary>Unity's click on an IPointerDownHandler, with the pointer at a screen point.</summary>
         protected static void PointerDown(GameObject go, float x = 0, float y = 0)
         {
             Input.mousePosition = new Vector3(x, y, 0);
             Assert.True(ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler), go.name + " takes no pointer down");
+        }
+
+        /// <summary>Runs the action inside the next frame's Update, where Unity's event system delivers input: what it destroys is gone before any Start of the next frame.</summary>
+        protected static void DuringFrame(Action action)
+        {
+            var go = new GameObject("InputStep");
+            go.AddComponent<FrameAction>().action = action;
+            EngineLoop.Step();
+            Object.Destroy(go);
+        }
+
+        private class FrameAction : MonoBehaviour
+        {
+            public Action action;
+
+            private void Update()
+            {
+                action?.Invoke();
+                action = null;
+            }
         }
 
         protected static void Click(string path)
@@ -92,8 +189,8 @@ namespace Tests
             return dos;
         }
 
-        /// <summary>One equip as the server writes it (GyUtils.ReadSingleEquipData): no potentials, no lights.</summary>
-        protected static void WriteEquip(DataOutputStream dos, string uid, int equipId, short position)
+        /// <summary>One equip as the server writes it (GyUtils.ReadSingleEquipData): no lights, the potentials as JSON.</summary>
+        protected static void WriteEquip(DataOutputStream dos, string uid, int equipId, short position, string potentials = "{}")
         {
             dos.WriteUTF(uid);
             dos.WriteInt(equipId);
@@ -101,7 +198,8 @@ namespace Tests
             dos.WriteLong(0);
             for (int i = 0; i < 3; i++) dos.WriteInt(0);
             dos.WriteShort(0);
-            for (int i = 0; i < 7; i++) dos.WriteUTF("");
+            for (int i = 0; i < 6; i++) dos.WriteUTF("");
+            dos.WriteUTF(potentials);
             for (int i = 0; i < 5; i++) dos.WriteBool(false);
             dos.WriteSByte(0);
             for (int i = 0; i < 3; i++) dos.WriteBool(false);

@@ -35,7 +35,9 @@ namespace Tests
             Assert.True(RunUntil(() => PeltaRen.WebSocketLoginClient.Ws != null && PeltaRen.WebSocketLoginClient.Ws.IsOpen), "the login socket did not open");
         }
 
-        private static byte[] LoginReply(string accountUid)
+        private static byte[] LoginReply(string accountUid) => LoginReply(accountUid, LoginPort);
+
+        private static byte[] LoginReply(string accountUid, int channelPort)
         {
             var dos = new DataOutputStream();
             dos.WriteShort(12);
@@ -46,7 +48,7 @@ namespace Tests
             {
                 dos.WriteShort(channel);
                 dos.WriteUTF("127.0.0.1");
-                dos.WriteInt(LoginPort);
+                dos.WriteInt(channelPort);
             }
             return dos.ToByteArray();
         }
@@ -103,6 +105,8 @@ namespace Tests
             dos.WriteShort(0);
         }
 
+        private static string Base64(string text) => System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text));
+
         private static GameObject Character(string uid) => GameObject.Find("GameCanvas/GamePanel/layer_7/otherPlayers/" + uid);
 
         [Fact]
@@ -111,7 +115,7 @@ namespace Tests
             PeltaRen.IniFile.ReadOrWrite(ini =>
             {
                 ini.WriteValue("Game", "account", "maple");
-                ini.WriteValue("Game", "password", System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("old")));
+                ini.WriteValue("Game", "password", Base64("old"));
             });
             OpenLogin();
             Assert.Equal("maple", Find<InputField>(UIPanel + "Account").text);
@@ -121,7 +125,7 @@ namespace Tests
             Find<InputField>(UIPanel + "Password").text = "secret";
             PressButton("Login.Title.BtEmailSave");
             Assert.Equal("帐号已保存", AlertText("AlertBlueOK"));
-            PeltaRen.IniFile.ReadOrWrite(ini => Assert.Equal("c2VjcmV0", ini.ReadValue("Game", "password", "")));
+            PeltaRen.IniFile.ReadOrWrite(ini => Assert.Equal(Base64("secret"), ini.ReadValue("Game", "password", "")));
 
             PressButton("Login.Title.BtLogin");
             Assert.True(RunUntil(() => CameraAt(600)), "the channel page was not shown");
@@ -330,14 +334,25 @@ namespace Tests
             Assert.Equal(1, server.Received.Count(r => r.Command == 12));
             Find<Button>("UICanvas/AlertError/BtOk").onClick.Invoke();
 
-            // no channel picked, no character picked
-            server.On(12, r => new[] { LoginReply("account-7") });
+            // no channel picked; a channel whose server is down
+            server.On(12, r => new[] { LoginReply("account-7", FreePort()) });
             PressButton("Login.Title.BtLogin");
             Assert.True(RunUntil(() => CameraAt(600)));
             PressButton("Login.WorldSelect.BtGoworld");
             Assert.Equal("请先选择频道", AlertText("AlertError"));
             Assert.Null(GameObject.Find("Init").GetComponent<PeltaRen.WebSocketChannelClient>());
             Find<Button>("UICanvas/AlertError/BtOk").onClick.Invoke();
+            Press(UIPanel + "ChannelPanel/0/ChannelSingle");
+            PressButton("Login.WorldSelect.BtGoworld");
+            Assert.True(RunUntil(() => AlertText("AlertError") == "频道服务器连接失败"), "the failed connection was not shown");
+            Assert.Null(GameObject.Find("FrameCanvas/LoadingPanel"));
+            Assert.True(CameraAt(600));
+            Find<Button>("UICanvas/AlertError/BtOk").onClick.Invoke();
+
+            // no character picked
+            server.On(12, r => new[] { LoginReply("account-7") });
+            PressButton("Login.Title.BtLogin");
+            Assert.True(RunUntil(() => Find<PeltaRen.ChannelInfo>(UIPanel + "ChannelPanel/0/ChannelSingle").port == LoginPort));
             PickChannel(0);
             PressButton("CharSelect.BtSelect");
             Assert.Equal("请先选择角色", AlertText("AlertError"));

@@ -1,3 +1,4 @@
+using System.Linq;
 using HotFix_Project;
 using UnityEngine;
 using UnityEngine.UI;
@@ -50,6 +51,19 @@ namespace Tests
                 dos.WriteBool(false);
                 dos.WriteInt(damage);
             }
+            return dos;
+        }
+
+        private static DataOutputStream ArrowHit(int index, int skillId)
+        {
+            var dos = Packet(31);
+            dos.WriteInt(index);
+            dos.WriteInt(skillId);
+            dos.WriteBool(false);
+            dos.WriteBool(false);
+            dos.WriteSByte(1);
+            dos.WriteBool(true);
+            dos.WriteInt(40);
             return dos;
         }
 
@@ -120,6 +134,12 @@ namespace Tests
             face.WriteBool(false);
             Receive(face, () => !(MobNode(3).GetComponent<PeltaRen.MobMove>().hotFixEx as MobMove).IsFacingRight());
 
+            // ←240 plays the motion the main client chose
+            var motion = Packet(240);
+            motion.WriteInt(3);
+            motion.WriteUTF("hit1");
+            Receive(motion, () => ShownFrame(3).StartsWith("/Mob/0100100/hit1."));
+
             // a client that does not run the mobs never drives them
             EngineLoop.Run(20);
             Assert.DoesNotContain(server.Received, r => r.Command == 306 || r.Command == 240);
@@ -161,6 +181,26 @@ namespace Tests
             Receive(die, () => ShownFrame(5).StartsWith("/Mob/0100100/die1."));
             Assert.Equal("/Mob/0100100.Die", GyUtils.Instance.lastAudioPath);
             Assert.True(RunUntil(() => MobNode(5) == null, 50));
+        }
+
+        [Fact]
+        public void ArrowSkillHitsShowPooledEffectsOnTheMob()
+        {
+            BuildMap();
+            ConnectChannel();
+            Receive(Packet(82), () => !GyUtils.IsMainClient());
+            Spawn(6, 100100, 400);
+            Transform effect = gamePanel.transform.Find("effect");
+
+            // ←31 of skill 3111003 (a critical blow): its special and tile nodes play at the mob, then idle for the next hit
+            Receive(ArrowHit(6, 3111003), () => effect.Find("Skill_3111003_Special") != null && effect.Find("Skill_3111003_Tile") != null);
+            Assert.Equal(MobPosition(6), ((RectTransform)effect.Find("Skill_3111003_Special")).anchoredPosition);
+            Assert.True(RunUntil(() => effect.Find("NoCri") != null, 5));
+            Assert.True(RunUntil(() => effect.Find("Skill_3111003_Special_Idle") != null && effect.Find("Skill_3111003_Tile_Idle") != null, 100));
+
+            // the next hit takes the idle nodes again
+            Receive(ArrowHit(6, 3111003), () => effect.Find("Skill_3111003_Special") != null);
+            Assert.Equal(2, effect.Cast<Transform>().Count(t => t.name.StartsWith("Skill_")));
         }
 
         [Fact]

@@ -11,8 +11,8 @@ using NpcHandler = HotFix_Project.NpcHandler;
 namespace Tests
 {
     /// <summary>
-    /// What entering a map leaves for the NPC, shop and trunk jobs: the resources, the channel, the map's NPC layer and
-    /// UI canvas (with the quest log), the map loader, and my character (uid 1, level 10, 10 000 meso) near the NPCs.
+    /// What entering a map leaves for the NPC, shop, trunk and teleport jobs: the resources, the channel, the map's NPC layer
+    /// and UI canvas (quest log, minimap), the map loader, and my character (uid 1, level 10, 10 000 meso).
     /// </summary>
     public abstract class InMapTest : GameTest
     {
@@ -33,8 +33,6 @@ UICanvas/CharUI/QuestPanel/CanStartScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/StartingScrollView | ScrollRect content=@UICanvas/CharUI/QuestPanel/StartingScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/StartingScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/EndedScrollView | ScrollRect content=@UICanvas/CharUI/QuestPanel/EndedScrollView/Viewport/Content
-UICanvas/CharUI/QuestPanel/BtGiveUp | Image
-UICanvas/CharUI/MiniMapPanel/MapMask/MiniMapImage | Image
 UICanvas/CharUI/QuestPanel/EndedScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/BtGiveUp | Image
 UICanvas/CharUI/MiniMapPanel/MapMask/MiniMapImage | Image
@@ -191,7 +189,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             GameObject npc = SpawnNpc(Maya);
             Assert.True(RunUntil(() => npc.transform.Find("QuestBulb") != null));
 
-            // ←89: quest 1000 started, 1 of 3 mobs killed -> open book; the quest log lists it as started
+            // ←89: quest 1000 started, 1 of 3 mobs killed -> open book
             Receive(QuestList(1000, 1, 1), () => npc.transform.Find("QuestOpenedBook") != null);
             Assert.Null(npc.transform.Find("QuestBulb"));
 
@@ -201,8 +199,8 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             DataInputStream end = Expect(90).Body();
             Assert.Equal((Maya, 1000, (sbyte)1), (end.ReadInt(), end.ReadInt(), end.ReadSByte()));
 
-            // done -> quest 1001 (needs 1000 done) can start
-            NpcHandler.openedNpcId = 0;
+            // the talk ends (←188); 1000 done -> quest 1001 (needs 1000 done) can start
+            Receive(Packet(188), () => NpcHandler.openedNpcId == 0);
             Receive(QuestList(1000, 2, 3), () => npc.transform.Find("QuestBulb") != null);
             Press(npc);
             Assert.Equal(1001, IntAt(Expect(90), 1));
@@ -244,6 +242,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             Receive(Packet(87, Maya, "你想去哪里?\r\n#L0##b射手村#k#l\r\n#L1#魔法密林#l"), () => TalkBox != null);
             Assert.Equal(new[] { "UtilDlgEx.BtNext.normal.0", "UtilDlgEx.BtClose.normal.0" }, TalkButtons());
             Assert.Equal("玛亚", TalkBox.transform.Find("NpcName").GetComponent<Text>().text);
+            Assert.Equal(Maya, TalkBox.transform.Find("Npc").GetComponentInChildren<PeltaRen.Npc>().id);
             Assert.StartsWith("你想去哪里?", TalkText());
 
             TextButton[] choices = TalkBox.GetComponentsInChildren<TextButton>();

@@ -12,25 +12,215 @@ namespace Tests
 
         private static string Motion => My.GetComponent<PeltaRen.CharacterLoader>().characterMotion;
 
+        // The arrow keys, as Unity's Input axes
+        private static void Arrows(float x, float y)
+        {
+            Input.SetAxis("Horizontal", x);
+            Input.SetAxis("Vertical", y);
+        }
+
+        private static DataOutputStream Packet(short command)
+        {
+            var dos = new DataOutputStream();
+            dos.WriteShort(command);
+            return dos;
+        }
+
         [Fact]
         public void MyPlayerWalksOnTheFootholdAndSendsItsPosition()
         {
             EnterGame();
             var start = MyRt.anchoredPosition;
 
-            Input.SetAxis("Horizontal", 1);
+            Arrows(1, 0);
             EngineLoop.Run(40);
             Assert.Equal("walk", Motion);
             Assert.True(My.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
             Assert.InRange(MyRt.anchoredPosition.x, start.x + 90, start.x + 110);
             Assert.Equal(-400, MyRt.anchoredPosition.y, 3);
+            // the foothold's layer takes the player
+            Assert.Equal(GamePanel.Find("layer_0/myPlayer"), My.transform.parent);
 
-            Input.SetAxis("Horizontal", 0);
+            Arrows(0, 0);
             EngineLoop.Run(5);
             Assert.Equal("stand", Motion);
-            // →15: the last position sent is where the player stands
-            var sent = server.Received.Last(r => r.Command == 15).Body();
-            Assert.Equal(MyRt.anchoredPosition, new Vector2(sent.ReadFloat(), sent.ReadFloat()));
+            // →15 (float x, float y): the last position sent is where the player stands
+            Assert.True(RunUntil(() => server.Received.Last(r => r.Command == 15).Body() is var sent
+                && MyRt.anchoredPosition == new Vector2(sent.ReadFloat(), sent.ReadFloat()), 50));
+        }
+
+        [Fact]
+        public void MyPlayerJumpsAndLandsOnTheFoothold()
+        {
+            EnterGame();
+
+            // the jump key
+            Mover.jump = true;
+            EngineLoop.Run(3);
+            Mover.jump = false;
+            Assert.Equal("jump", Motion);
+            Assert.Equal("/Game/Jump", GyUtils.Instance.lastAudioPath);
+            float top = MyRt.anchoredPosition.y;
+            Assert.True(RunUntil(() => { top = Mathf.Max(top, MyRt.anchoredPosition.y); return Mover.isGrounded; }, 100));
+
+            Assert.InRange(top, -400 + 60, -400 + 90);
+            Assert.Equal(new Vector2(200, -400), MyRt.anchoredPosition);
+            // →15 reported the player in the air
+            Assert.Contains(server.Received, r => r.Command == 15 && r.Body() is var b && b.ReadFloat() == 200 && b.ReadFloat() > -390);
+        }
+
+        [Fact]
+        public void MyPlayerClimbsTheLadderToThePlatform()
+        {
+            EnterGame();
+
+            // the ladder stands at Wz x -100 (anchored 300), from the ground (-400) up to the platform (-200)
+            Arrows(1, 0);
+            RunUntil(() => MyRt.anchoredPosition.x >= 295);
+            Arrows(0, 1);
+            Assert.True(RunUntil(() => Mover.isOnLadderRope, 20));
+            Assert.Equal("ladder", Motion);
+            Assert.Equal(300, MyRt.anchoredPosition.x, 3);
+
+            // stopping on the ladder pauses the motion for the others (→141), climbing on resumes it (→142)
+            EngineLoop.Run(20);
+            Arrows(0, 0);
+            Expect(141);
+            EngineLoop.Run(10);
+            Arrows(0, 1);
+            Expect(142);
+            EngineLoop.Run(10);
+            Assert.Equal(1, server.Received.Count(r => r.Command == 141));
+            Assert.Equal(1, server.Received.Count(r => r.Command == 142));
+
+            Assert.True(RunUntil(() => !Mover.isOnLadderRope, 200));
+            Arrows(0, 0);
+            EngineLoop.Run(5);
+            Assert.Equal(new Vector2(300, -200), MyRt.anchoredPosition);
+            Assert.True(Mover.isGrounded);
+        }
+
+        [Fact]
+        public void APortalTakesMyPlayerToAnotherMap()
+        {
+            EnterGame();
+            // the server moves the player: ←122 (to the map and portal), and after →20 ←20 loads it
+            server.On(183, r => new[] { ChangeMap(122, HenesysHouse, "in00") });
+            server.On(20, r => new[] { ChangeMap(20, HenesysHouse, "in00") });
+
+            // out00 (Wz -450) takes the up key
+            Arrows(-1, 0);
+            RunUntil(() => MyRt.anchoredPosition.x <= -45);
+            Arrows(0, 1);
+            Assert.Equal("out00", Expect(183).Body().ReadUTF());
+            Arrows(0, 0);
+
+            var changeMap = Expect(20).Body();
+            Assert.Equal(HenesysHouse, changeMap.ReadInt());
+            Assert.Equal("in00", changeMap.ReadUTF());
+            Assert.True(RunUntil(() => MapLoader.mapId == HenesysHouse && MapLoader.Instance.IsLoaded && PeltaRen.FadeInOut.IsFadeOut));
+
+            // the new map, with my player at its portal in00 (Wz 300, 100)
+            Assert.Equal(new[] { "sp", "in00" }, GamePanel.Find("portal").Cast<Transform>().Select(t => t.name).ToArray());
+            Assert.Equal(new Vector2(700, -400), MyRt.anchoredPosition);
+            Assert.False(PeltaRen.GlobalCache.ChangeMapLock);
+            EngineLoop.Run(60);
+            Assert.Equal("维多利亚岛 -> 射手村民居\n<size=8px>射手村的小屋</size>", GameObject.Find("UICanvas/CharUI/MiniMapPanel/MapName").GetComponent<Text>().text);
+            Assert.Equal(new Vector2(700, -400), MyRt.anchoredPosition);
+        }
+
+        private static byte[] ChangeMap(short command, int mapId, string portal)
+        {
+            var dos = Packet(command);
+            dos.WriteInt(mapId);
+            dos.WriteUTF(portal);
+            return dos.ToByteArray();
+        }
+
+        [Fact]
+        public void OtherPlayersAppearMoveAndLeave()
+        {
+            EnterGame();
+
+            // ←78: short spawnPoint (-1: where the data says), the character, bool facing right
+            var enter = Packet(78);
+            enter.WriteShort(-1);
+            WriteCharacter(enter, "20002", 7, "Rose", 500, -400);
+            enter.WriteBool(true);
+            Receive(enter, () => null != GyUtils.Instance.FindPlayer("20002"));
+            var other = GyUtils.Instance.FindPlayer("20002");
+            Assert.Equal(GamePanel.Find("layer_7/otherPlayers"), other.transform.parent);
+            Assert.Equal(new Vector2(500, -400), ((RectTransform)other.transform).anchoredPosition);
+            Assert.Equal("Rose", other.transform.Find("CharacterName").GetComponentInChildren<Text>().text);
+
+            // ←15: short channel index, bool facing right, float x, float y; the player glides there
+            var move = Packet(15);
+            move.WriteShort(7);
+            move.WriteBool(false);
+            move.WriteFloat(560);
+            move.WriteFloat(-400);
+            Receive(move, () => ((RectTransform)other.transform).anchoredPosition == new Vector2(560, -400));
+            Assert.False(other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
+            Assert.Equal(new Vector2(200, -400), MyRt.anchoredPosition);
+
+            // ←80: UTF uid, UTF motion, bool facing right, bool on a ladder, sbyte layer, bool attacking
+            var motion = Packet(80);
+            motion.WriteUTF("20002");
+            motion.WriteUTF("jump");
+            motion.WriteBool(true);
+            motion.WriteBool(false);
+            motion.WriteSByte(0);
+            motion.WriteBool(false);
+            Receive(motion, () => "jump" == other.GetComponent<PeltaRen.CharacterLoader>().characterMotion);
+            Assert.True(other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
+            Assert.Equal(GamePanel.Find("layer_0/otherPlayers"), other.transform.parent);
+
+            // ←79: UTF uid
+            var leave = Packet(79);
+            leave.WriteUTF("20002");
+            Receive(leave, () => null == GyUtils.Instance.FindPlayer("20002"));
+            Assert.NotNull(My);
+        }
+
+        [Fact]
+        public void TheCameraFollowsMyPlayerAndScrollsTheMinimap()
+        {
+            EnterGame();
+            var camera = Camera.main.transform;
+            var miniMap = (RectTransform)GameObject.Find("UICanvas/CharUI/MiniMapPanel/MapMask/MiniMapImage").transform;
+            Assert.Equal(My.transform.position.x, camera.position.x, 3);
+            var miniMapStart = miniMap.position;
+            var sky = GamePanel.Find("back/back.0");
+            var skyStart = sky.position;
+            var cameraStart = camera.position;
+
+            Arrows(1, 0);
+            EngineLoop.Run(40);
+            Arrows(0, 0);
+            EngineLoop.Run(2);
+
+            Assert.Equal(My.transform.position.x, camera.position.x, 3);
+            Assert.Equal(My.transform.position.y, camera.position.y, 3);
+            // the minimap moves the other way, at its scale (140 / 1400)
+            Assert.Equal(-(MyRt.anchoredPosition.x - 200) * 0.1f, miniMap.position.x - miniMapStart.x, 2);
+            // the sky (rx 0) keeps its place on the screen
+            Assert.InRange(sky.position.x - skyStart.x, camera.position.x - cameraStart.x - 2, camera.position.x - cameraStart.x + 2);
+        }
+
+        [Fact]
+        public void TheGameCameraReportsTheFrameRateAndAPause()
+        {
+            EnterGame();
+
+            // every 10 s →275 (short fps); the frame time is the expected one, so no →illegal
+            Assert.True(RunUntil(() => Time.time > 10.1f, 600));
+            Expect(ChannelCommandConstants.UPDATE_FPS);
+            Assert.DoesNotContain(server.Received, r => r.Command == ChannelCommandConstants.ILLEGAL_PROGRAM_DETECTION);
+
+            // the app goes to the background: →228 (bool paused, long time)
+            EngineLoop.SendApplicationPause(true);
+            Assert.True(Expect(ChannelCommandConstants.UPDATE_BACKSTAGE_PAUSE_STATE).Body().ReadBool());
+            Assert.False(PeltaRen.MobMove.isMainClient);
         }
     }
 }

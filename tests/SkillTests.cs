@@ -18,6 +18,13 @@ namespace Tests
         private static void PointerDown(GameObject go) =>
             ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
 
+        /// <summary>A press and release on a sprite button.</summary>
+        private static void Click(GameObject go)
+        {
+            PointerDown(go);
+            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+        }
+
         private static DataOutputStream SkillList(params (int skillId, sbyte level)[] skills)
         {
             var dos = Packet(99);
@@ -44,26 +51,46 @@ namespace Tests
         public void SkillWindowListsTheSkillsAndLevelsThemUp()
         {
             EnterGame();
+            // the tabs as MapLoader.InitCharUI sets them up, and the book header they fill (not in the CharUI layout)
+            Transform panel = CharUI.Find("SkillPanel");
+            GyUtils.Instance.LoadImageNode(GyUtils.Instance.LoadNodeNotImage(panel, "Book"), "BookIcon");
+            GyUtils.Instance.LoadTextMeshProUGUINode(panel.Find("Book"), "").name = "BookName";
+            for (int i = 0; i < 5; i++)
+            {
+                panel.Find("Tab/" + i).gameObject.AddComponent<SkillTab>();
+            }
 
-            // ←99: one row per skill, in the tab of its job advancement, with icon, name and level
+            // ←99: one row per skill, in the tab of its job advancement; opened, the window shows icon, name and level
             Receive(SkillList((1000, 1), (2001004, 3)), () => Rows(1).Length == 1);
+            panel.gameObject.SetActive(true);
             EngineLoop.Run(2);
             PeltaRen.SkillItem snail = Rows(0).Single(), bolt = Rows(1).Single();
             Assert.Equal(1000, snail.skillId);
             Assert.Equal("蜗牛投掷术", snail.skillNameNode.text);
             Assert.Equal("1", snail.skillLevelNode.text);
             Assert.Equal("/Skill/000/skill.0001000.icon.png", snail.skillIcon.sprite.name);
+            Assert.Equal("新手", panel.Find("Book/BookName").GetComponent<Text>().text);
+
+            // the tab of the first advancement shows its rows and its book
+            PointerDown(panel.Find("Tab/1").gameObject);
+            EngineLoop.Run(2);
+            Assert.True(panel.Find("ScrollView_1").gameObject.activeSelf);
+            Assert.False(panel.Find("ScrollView_0").gameObject.activeSelf);
+            Assert.Equal("魔法师", panel.Find("Book/BookName").GetComponent<Text>().text);
             Assert.Equal("能量箭", bolt.skillNameNode.text);
             Assert.Equal("3", bolt.skillLevelNode.text);
             Assert.Equal(bolt, GyUtils.Instance.FindSkillItem(2001004));
 
-            // the level-up button asks the server; a second press within half a second is ignored
+            // the level-up button asks the server; a press within half a second of the last is ignored
             GameObject button = bolt.transform.Find("BtSpUp.normal.0").gameObject;
-            PointerDown(button);
+            Click(button);
             Assert.Equal(2001004, Expect(100).Body().ReadInt());
-            PointerDown(button);
+            Click(button);
             EngineLoop.Run(5);
             Assert.Single(server.Received.FindAll(r => r.Command == 100));
+            EngineLoop.Run(25);
+            Click(button);
+            Assert.Equal(2001004, Expect(100).Body().ReadInt());
 
             // ←100: the new level and the SP left; ←98 sets the SP
             var up = Packet(100);
@@ -77,9 +104,18 @@ namespace Tests
             Receive(sp, () => CharUI.Find("SkillPanel/Sp").GetComponent<Text>().text == "5");
             Assert.Equal(5, GyUtils.Instance.FindMyPlayerData().sp);
 
-            // ←99 again rebuilds the list
-            Receive(SkillList((1000, 2)), () => Rows(1).Length == 0);
-            Assert.Equal("2", Rows(0).Single().skillLevelNode.text);
+            // ←97: my job change shows the new job; ←99 again rebuilds the list
+            var job = Packet(97);
+            job.WriteUTF(MyUid);
+            job.WriteInt(200);
+            job.WriteLong(300);
+            job.WriteLong(500);
+            Receive(job, () => GyUtils.Instance.FindMyPlayerData().jobId == 200);
+            Assert.Equal("魔法师", CharUI.Find("CharStatPanel/Job").GetComponent<Text>().text);
+            Assert.Equal(500, (long)GyUtils.Instance.FindMyPlayerData().characterStatsBean.maxMp);
+            Receive(SkillList((2001004, 5)), () => Rows(0).Length == 0);
+            EngineLoop.Run(2);
+            Assert.Equal("5", Rows(1).Single().skillLevelNode.text);
         }
 
         [Fact]
@@ -113,16 +149,21 @@ namespace Tests
         public void MovementSkillMovesMeAlongTheFootholdAndReportsWhere()
         {
             EnterGame();
-            bool facingRight = (My.GetComponent<PeltaRen.CharacterLoader>().hotFixEx as CharacterLoader).IsFacingRight();
-            float x = MyRt.anchoredPosition.x;
+            // I stand at x 60 on foothold 1 (view x -200..500, middle 150), turned right by a tap on the right arrow
+            MyRt.anchoredPosition = new Vector2(60, -400);
+            Input.SetAxis("Horizontal", 1);
+            Assert.True(RunUntil(() => My.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight(), 10));
+            Input.SetAxis("Horizontal", 0);
+            EngineLoop.Run(10);
+            Assert.InRange(MyRt.anchoredPosition.x, 60, 100);
 
-            // ←102 rush (1121006): I land up to its range (level lt.x 200) ahead on the foothold, and tell the server
+            // ←102 rush (1121006): within its range (level lt.x -200) ahead, I go to the foothold found there
+            // (to its middle, as that is ahead) and tell the server where I am now
             Receive(UseSkill(MyUid, 1121006, true), () => server.Received.Exists(r => r.Command == 21));
             var moved = Expect(21).Body();
-            float newX = moved.ReadFloat();
-            Assert.Equal(MyRt.anchoredPosition.x, newX);
-            Assert.Equal(-400, moved.ReadFloat());
-            Assert.True(facingRight ? newX > x : newX < x, $"{x} -> {newX}");
+            Assert.Equal(150, moved.ReadFloat(), 0);
+            Assert.InRange(moved.ReadFloat(), -401, -399);
+            Assert.Equal(150, MyRt.anchoredPosition.x, 0);
 
             // the same skill used by someone else moves only them, and nothing is sent
             var enter = Packet(78);

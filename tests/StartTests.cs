@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -83,6 +82,25 @@ namespace Tests
             // the login connection is added to the kept "Init" and opens
             Assert.True(RunUntil(() => PeltaRen.WebSocketLoginClient.Ws != null && PeltaRen.WebSocketLoginClient.Ws.IsOpen), "the login socket did not open");
             Assert.NotNull(GameObject.Find("Init").GetComponent<PeltaRen.GyUtils>());
+            // and the black mask over the new scene fades away
+            Assert.True(RunUntil(() => !Find<Image>("FrameCanvas/ShaderOverflowPanel/center").enabled), "the mask did not fade");
+        }
+
+        [Fact]
+        public void ADownloadedResourceIsNotDownloadedAgain()
+        {
+            resources = new ResourceServer(Path.Combine(DataRoot, "ResourceServer"), ResourcePort);
+            server = new GameServer.GameServer(LoginPort);
+            SceneManager.LoadScene("InitScene");
+            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<HotFix_Project.LoginAction>() != null, 5000), "the first start failed");
+            var patch = new FileInfo(Persistent("/wzXml/xmlPatch_cn.zip"));
+            File.SetLastWriteTimeUtc(patch.FullName, new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+
+            // the next start finds the same size on the server and the done mark: it reads the local copy
+            EngineLoop.Reset();
+            SceneManager.LoadScene("InitScene");
+            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<HotFix_Project.LoginAction>() != null, 5000), "the second start failed");
+            Assert.Equal(2020, File.GetLastWriteTimeUtc(patch.FullName).Year);
         }
 
         [Fact]

@@ -29,9 +29,9 @@ GameCanvas/GamePanel
 ";
 
         /// <summary>The stat window as MapLoader.InitCharUI leaves it: the AP buttons run the hot-fix StatUpByAp.</summary>
-        private void EnterStatPanel()
+        private void EnterStatPanel(string more = "")
         {
-            Enter(StatPanel);
+            Enter(StatPanel + more);
             new MapLoader(GameObject.Find("GameCanvas/GamePanel"), 100000000);
             foreach (var item in GameObject.Find("UICanvas/CharUI/CharStatPanel").GetComponentsInChildren<PeltaRen.StatUpByAp>())
             {
@@ -74,6 +74,25 @@ GameCanvas/GamePanel
             Expect(53);
             EngineLoop.Run(5);
             Assert.Single(server.Received, r => r.Command == 53);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void WornPotentialsAddToTheShownStats()
+        {
+            EnterStatPanel(ItemsPanel.Replace("UICanvas | Canvas\n", ""));
+            me.ap = 1;
+            // ←66: a worn sword with strength potentials on two lines
+            var worn = Packet(66);
+            worn.WriteBool(true);
+            WriteEquip(worn, "e1", 1302000, -11, "{\"1\":{\"strength\":3},\"2\":{\"strength\":2,\"luck\":1}}");
+            Receive(worn, () => me.itemEquipList.Count == 1);
+            var reply = Packet(50);
+            reply.WriteShort(5);
+            reply.WriteShort(0);
+            Receive(reply, () => me.ap == 0);
+            Assert.Equal("5 (+5)", TextOf("UICanvas/CharUI/CharStatPanel/Strength").text);
+            Assert.Equal("0 (+1)", TextOf("UICanvas/CharUI/CharStatPanel/Luck").text);
             AssertNoErrors();
         }
 
@@ -170,6 +189,98 @@ GameCanvas/GamePanel
             var remove = Packet(145);
             remove.WriteUTF("2");
             Receive(remove, () => mate.transform.Find("HpMpBar") == null);
+            AssertNoErrors();
+        }
+    
+        /// <summary>The inventory with the two reset items in cash boxes 1 and 2, my stats 4/5/6/7, and the skill window with two skills.</summary>
+        private void EnterWithResetItems()
+        {
+            var skills = new System.Text.StringBuilder(ItemsPanel);
+            for (int i = 0; i < 5; i++)
+            {
+                skills.AppendLine($"UICanvas/CharUI/SkillPanel/ScrollView_{i}/Viewport/Content");
+            }
+            Enter(skills.ToString());
+            me.characterStatsBean.strength = 4;
+            me.characterStatsBean.dexterity = 5;
+            me.characterStatsBean.intelligence = 6;
+            me.characterStatsBean.luck = 7;
+            Transform grade1 = GameObject.Find("UICanvas/CharUI/SkillPanel/ScrollView_1/Viewport/Content").transform;
+            foreach ((int id, sbyte level) in new[] { (1001004, (sbyte)3), (1001005, (sbyte)1) })
+            {
+                var skill = GyUtils.Instance.InstantiateGameObject("Assets/Resources/Prefabs/Skill/SkillItem.prefab", grade1).GetComponent<PeltaRen.SkillItem>();
+                skill.skillId = id;
+                skill.skillLevel = level;
+            }
+            ReceiveInventory(new (string, int, short)[0], new[] { ("ap", 5050000, (short)1, (short)1), ("sp", 5050001, (short)2, (short)1) });
+            EngineLoop.Run(30);
+            OpenTab("Cash");
+        }
+
+        [Fact]
+        public void ResetApMovesOnePointThroughTheServer()
+        {
+            EnterWithResetItems();
+            DoubleClick(Icon(1));
+            Assert.True(RunUntil(() => GameObject.Find("UICanvas/CharUI/ResetApPanel") != null, 5));
+            EngineLoop.Step();
+            Assert.Equal("4", TextOf("UICanvas/CharUI/ResetApPanel/Step1Panel/Str").text);
+
+            Click("UICanvas/CharUI/ResetApPanel/Step1Panel/StrDownBtn");
+            EngineLoop.Step();
+            // the stat just lowered cannot be the one raised
+            Click("UICanvas/CharUI/ResetApPanel/Step2Panel/StrUpBtn");
+            GameObject refused = Alert("AlertBlueOK");
+            Assert.Equal("不能对上一步降低的属性进行操作", refused.transform.Find("Text").GetComponent<Text>().text);
+            refused.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
+            Click("UICanvas/CharUI/ResetApPanel/Step2Panel/DexUpBtn");
+            EngineLoop.Step();
+            Assert.Equal("3(4-1)", TextOf("UICanvas/CharUI/ResetApPanel/Step3Panel/Image1/Number").text);
+            Assert.Equal("6(5+1)", TextOf("UICanvas/CharUI/ResetApPanel/Step3Panel/Image2/Number").text);
+
+            Click("UICanvas/CharUI/ResetApPanel/Step3Panel/BtOK2");
+            var reset = Expect(55).Body();
+            Assert.Equal("ap", reset.ReadUTF());
+            reset.ReadLong();
+            Assert.Equal("Str", reset.ReadUTF());
+            Assert.Equal("Dex", reset.ReadUTF());
+            Assert.True(RunUntil(() => GameObject.Find("UICanvas/CharUI/ResetApPanel") == null, 5));
+
+            // ←224: the four stats after the reset
+            var done = Packet(224);
+            foreach (short stat in new short[] { 3, 6, 6, 7 }) done.WriteShort(stat);
+            Receive(done, () => me.characterStatsBean.dexterity == 6);
+            Assert.Equal(3, me.characterStatsBean.strength);
+            Assert.Equal("能力值重新分配成功", Alert("AlertBlueOK").transform.Find("Text").GetComponent<Text>().text);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void ResetSpMovesOneSkillLevelThroughTheServer()
+        {
+            EnterWithResetItems();
+            DoubleClick(Icon(2));
+            Assert.True(RunUntil(() => GameObject.Find("UICanvas/CharUI/ResetSpPanel") != null, 5));
+            EngineLoop.Step();
+            // the first reset book reaches the first job grade only
+            Assert.False(Node("UICanvas/CharUI/ResetSpPanel/Step1Panel/Tab/2").activeSelf);
+            Transform lower = GameObject.Find("UICanvas/CharUI/ResetSpPanel/Step1Panel/ScrollView_1/Viewport/Content").transform;
+            Assert.Equal(2, lower.childCount);
+
+            PointerDown(lower.GetChild(0).Find("Reset.Common.BtDown.normal.0").gameObject);
+            EngineLoop.Step();
+            Transform raise = GameObject.Find("UICanvas/CharUI/ResetSpPanel/Step2Panel/ScrollView_1/Viewport/Content").transform;
+            DuringFrame(() => PointerDown(raise.GetChild(1).GetComponentInChildren<PeltaRen.ButtonEffect>().gameObject));
+            EngineLoop.Step();
+            Assert.Equal("2(3-1)", TextOf("UICanvas/CharUI/ResetSpPanel/Step3Panel/SkillItem1/Level").text);
+            Assert.Equal("2(1+1)", TextOf("UICanvas/CharUI/ResetSpPanel/Step3Panel/SkillItem2/Level").text);
+
+            Click("UICanvas/CharUI/ResetSpPanel/Step3Panel/BtOK2");
+            var reset = Expect(55).Body();
+            Assert.Equal("sp", reset.ReadUTF());
+            reset.ReadLong();
+            Assert.Equal(1001004, reset.ReadInt());
+            Assert.Equal(1001005, reset.ReadInt());
             AssertNoErrors();
         }
     }

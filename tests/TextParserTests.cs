@@ -26,11 +26,12 @@ namespace Tests
         [Fact]
         public void ColoursItemLinksAndChoicesBecomeRowsOfPieces()
         {
-            new TextParser(msg, "<color=red>快来</color>看\n#i3010000#坐#L2#买椅子#l");
+            new TextParser(msg, "<color=red>快来</color>看#fUI/UIWindow/Shop.meso#\n#i3010000#坐#L2#买椅子#l");
 
             Transform[] rows = Rows;
             Assert.Equal(2, rows.Length);
             Assert.Equal(new[] { "<color=red>快</color>", "<color=red>来</color>", "看" }, Texts(rows[0]));
+            Assert.Equal("/UI/UIWindow/Shop.meso.png", rows[0].GetChild(3).GetComponent<Image>().sprite.name);
 
             // the line break starts a row; the item link is its icon (with the item's tooltip), the choice a button
             Assert.Equal(15, rows[1].GetComponent<LayoutElement>().minHeight);

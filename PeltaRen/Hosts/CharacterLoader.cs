@@ -85,17 +85,22 @@ namespace PeltaRen
             ChangeMotion(motion, false, IsFacingRight());
         }
 
+        /// <summary>Plays a motion; a new motion ends the pause, the same one keeps it.</summary>
         public void ChangeMotion(string motion, bool isOnce, bool faceRight)
         {
             ToHotFix("ChangeMotion", motion, isOnce, faceRight);
+            if (characterMotion != motion)
+            {
+                isPauseMotionAnimate = false;
+            }
             characterMotion = motion;
-            isPauseMotionAnimate = false;
         }
 
-        /// <summary>Rebuilds the avatar after equipment changes.</summary>
+        /// <summary>Rebuilds the avatar after equipment changes; its motion plays again.</summary>
         public void ReloadAll()
         {
             ToHotFix("ReloadAll");
+            isPauseMotionAnimate = false;
         }
 
         /// <summary>True while the motion is an attack (swing*, stab*, shoot*, proneStab).</summary>

@@ -546,7 +546,7 @@ namespace HotFix_Project {
                 var skillItem = prefab.GetComponent<PeltaRen.SkillItem>();
                 skillItem.skillId = skillId;
                 skillItem.skillLevel = skillLevel;
-                var oldSkillLevelUp = prefab.GetComponentInChildren<PeltaRen.SkillLevelUp>();
+                var oldSkillLevelUp = prefab.GetComponentInChildren<PeltaRen.SkillLevelUp>(true);
                 var skillLevelUpObject = oldSkillLevelUp.gameObject;
                 UnityEngine.Object.DestroyImmediate(oldSkillLevelUp);
                 skillLevelUpObject.AddComponent<SkillLevelUp>().skillItem = skillItem;

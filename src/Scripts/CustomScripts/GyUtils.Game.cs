@@ -1028,15 +1028,10 @@ namespace HotFix_Project
             return null;
         }
 
-        /// <summary>地图中编号为 index 的宠物(GameCanvas/GamePanel/layer_7/pet 下)</summary>
+        /// <summary>地图中编号为 index 的宠物(出现在 layer_7/pet 下, 走动后在所站 foothold 那一层的 pet 下)</summary>
         public static Pet FindPetBean(short index)
         {
-            GameObject pets = GameObject.Find("GameCanvas/GamePanel/layer_7/pet");
-            if (null == pets)
-            {
-                return null;
-            }
-            foreach (Pet pet in pets.GetComponentsInChildren<Pet>(true))
+            foreach (Pet pet in FindInGamePanel<Pet>())
             {
                 if (index == pet.index)
                 {

@@ -218,7 +218,8 @@ namespace HotFix_Project
         public void GetWzStringOfItem(int itemId, Action<JSONObject> callback)
         {
             string key = itemId.ToString();
-            if (IsEquip(itemId))
+            // 脸型(2xxxx)和发型(3xxxx)也在 Eqp.img
+            if (IsEquip(itemId) || 0 == itemId / 1000000)
             {
                 GetJSON("/String/Eqp.img.xml", root =>
                 {

@@ -208,6 +208,7 @@ namespace HotFix_Project
             }
         }
 
+        /// <summary>回收节点树(立即离开原父节点); 没有对象池时立即销毁</summary>
         public void DeleteGameObjectToPool(GameObject go)
         {
             if (null == go)
@@ -217,7 +218,7 @@ namespace HotFix_Project
             Transform pool = MapLoader.Pool;
             if (null == pool)
             {
-                Object.Destroy(go);
+                Object.DestroyImmediate(go);
                 return;
             }
             ReturnToPool(go.transform, pool);

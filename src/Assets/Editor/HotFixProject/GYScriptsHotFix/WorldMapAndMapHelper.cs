@@ -201,7 +201,7 @@ namespace HotFix_Project
             {
                 nameNode = oldNode;
             }
-            selectedMapName = nameNode.GetComponentInChildren<Text>();
+            selectedMapName = nameNode.GetComponentInChildren<Text>(true);
         }
         
         public void OnPointerEnter(PointerEventData eventData)
