@@ -12,13 +12,6 @@ namespace Tests
         private const string Top = Shop + "MainPanel/Top/";
         private const string Items = Shop + "MainPanel/Center/ItemsPanel";
 
-        private static DataOutputStream Packet(short command)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            return dos;
-        }
-
         /// <summary>An equip as the server writes it (see GyUtils.ReadSingleEquipData).</summary>
         private static void WriteEquip(DataOutputStream dos, string uid, int equipId, short position)
         {
@@ -60,15 +53,11 @@ namespace Tests
             return dos;
         }
 
-        private static Transform Node(string path) => ShopWorld.Node(path);
+        private static Transform Node(string path) => FindNode(path);
 
         private static string AlertText(string alert) => GameObject.Find("UICanvas/" + alert + "/Text").GetComponent<Text>().text;
 
-        private static Transform PageButton(string caption)
-        {
-            Transform pages = Node(Shop + "MainPanel/Center/Pages");
-            return Enumerable.Range(0, pages.childCount).Select(pages.GetChild).First(t => t.GetComponent<Text>().text == caption);
-        }
+        private static Transform PageButton(string caption) => ShopWorld.PageButton(Node(Shop + "MainPanel/Center/Pages"), caption);
 
         private PeltaRen.CharacterBean EnterShop(PeltaRen.ItemEquipBean owned = null)
         {

@@ -30,14 +30,6 @@ namespace Tests
             return cb;
         }
 
-        /// <summary>A node by its full path, active or not.</summary>
-        public static Transform Node(string path)
-        {
-            int slash = path.IndexOf('/');
-            Transform root = GameObject.Find(slash < 0 ? path : path.Substring(0, slash)).transform;
-            return slash < 0 ? root : root.Find(path.Substring(slash + 1));
-        }
-
         public static void PointerDown(Transform node)
         {
             ExecuteEvents.Execute(node.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
@@ -49,6 +41,10 @@ namespace Tests
             GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
             EngineLoop.Step();
         }
+
+        /// <summary>The button of the page list that shows this caption.</summary>
+        public static Transform PageButton(Transform pages, string caption) =>
+            Enumerable.Range(0, pages.childCount).Select(pages.GetChild).First(t => t.GetComponent<Text>().text == caption);
 
         /// <summary>The open confirm box's yes button.</summary>
         public static void Confirm()
@@ -69,14 +65,7 @@ namespace Tests
         private const string Shop = "CashShopCanvas/Panel/";
         private const string Items = Shop + "CashShopPanel/ItemsPanel";
 
-        private static DataOutputStream Packet(short command)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            return dos;
-        }
-
-        private static Transform Node(string path) => ShopWorld.Node(path);
+        private static Transform Node(string path) => FindNode(path);
 
         private static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
@@ -84,11 +73,7 @@ namespace Tests
             Enumerable.Range(0, Node(Items).childCount).Select(i => Node(Items).GetChild(i).Find("ItemPrice").GetComponent<Text>().text).ToArray();
 
         /// <summary>The page bar's button with this caption ("首页", "&lt;", "2", "&gt;").</summary>
-        private static Transform PageButton(string caption)
-        {
-            Transform pages = Node(Shop + "CashShopPanel/Pages");
-            return Enumerable.Range(0, pages.childCount).Select(pages.GetChild).First(t => t.GetComponent<Text>().text == caption);
-        }
+        private static Transform PageButton(string caption) => ShopWorld.PageButton(Node(Shop + "CashShopPanel/Pages"), caption);
 
         private PeltaRen.CharacterBean EnterShop()
         {

@@ -62,12 +62,5 @@ namespace Tests
             dos.WriteSByte(0);
             return dos;
         }
-
-        public static DataOutputStream Packet(short command)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            return dos;
-        }
     }
 }

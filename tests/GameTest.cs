@@ -21,6 +21,8 @@ namespace Tests
 
         protected GameTest()
         {
+            // each test is a new program: the game's static state as a start leaves it
+            ProgramStart.Restore();
             Environment.SetEnvironmentVariable("PELTAREN_PERSISTENT_DATA_PATH", persistent);
             EngineLoop.Init(Path.Combine(AppContext.BaseDirectory, "Data"));
         }
@@ -86,6 +88,36 @@ namespace Tests
             return found;
         }
 
+        /// <summary>A server packet: the command, then each field as the client reads it (string UTF, int, short, sbyte, byte, bool, long).</summary>
+        protected static DataOutputStream Packet(short command, params object[] fields)
+        {
+            var dos = new DataOutputStream();
+            dos.WriteShort(command);
+            foreach (object field in fields)
+            {
+                switch (field)
+                {
+                    case string s: dos.WriteUTF(s); break;
+                    case int i: dos.WriteInt(i); break;
+                    case short h: dos.WriteShort(h); break;
+                    case sbyte b: dos.WriteSByte(b); break;
+                    case byte b: dos.WriteByte(b); break;
+                    case bool b: dos.WriteBool(b); break;
+                    case long l: dos.WriteLong(l); break;
+                    default: throw new ArgumentException(field.GetType().Name);
+                }
+            }
+            return dos;
+        }
+
+        /// <summary>The node at this path from a scene root, shown or hidden; null if there is none.</summary>
+        protected static Transform FindNode(string path)
+        {
+            int slash = path.IndexOf('/');
+            GameObject root = GameObject.Find("/" + (slash < 0 ? path : path.Substring(0, slash)));
+            return root == null ? null : slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+        }
+
         /// <summary>The server stand-in sends a packet down the channel socket; frames run until the condition holds.</summary>
         protected void Receive(DataOutputStream packet, Func<bool> handled)
         {
@@ -93,15 +125,9 @@ namespace Tests
             Assert.True(RunUntil(handled, 300), "the packet was not handled");
         }
 
+        /// <summary>The program ends: the server closes its sockets, the engine reset drops them with their waiting events.</summary>
         public virtual void Dispose()
         {
-            var ws = PeltaRen.WebSocketChannelClient.Ws;
-            if (ws != null)
-            {
-                // the socket's last events (closed, error) come on a later frame: let them come in this test, not the next
-                ws.Close();
-                RunUntil(() => ws.State == BestHTTP.WebSocket.WebSocketStates.Closed, 300);
-            }
             server?.Dispose();
             EngineLoop.Reset();
             if (Directory.Exists(persistent))

@@ -1,6 +1,7 @@
 using System.Linq;
 using HotFix_Project;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using GlobalCache = PeltaRen.GlobalCache;
@@ -84,6 +85,30 @@ namespace Tests
             string pet = null;
             PeltaRen.IniFile.ReadOrWrite(ini => pet = ini.ReadValue("Pet", "uid_" + MyUid, ""));
             Assert.Equal("p1", pet);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void HoveringAnItemShowsItsDetailAndAPetsSkills()
+        {
+            EnterWithInventory();
+            OpenTab("Consume");
+            Text Detail() => GameObject.Find("UICanvas/ItemDetailPanel/Middle/Right/Text")?.GetComponent<Text>();
+            ExecuteEvents.Execute(Icon(1), new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Assert.True(RunUntil(() => Detail()?.text == "红色药水"));
+            ExecuteEvents.Execute(Icon(1), new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+            Assert.True(RunUntil(() => Detail() == null));
+
+            // a pet: the panel asks for its skills (→254) and ←254 adds them
+            OpenTab("Cash");
+            ExecuteEvents.Execute(Icon(1), new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Assert.Equal("p1", Expect(254).Body().ReadUTF());
+            var skills = Packet(254);
+            skills.WriteUTF("p1");
+            skills.WriteShort(1);
+            skills.WriteInt(5190000);
+            Receive(skills, () => Detail() != null && Detail().text.Contains("捡取道具技能"));
+            Assert.StartsWith("棕色小猫", Detail().text);
             AssertNoErrors();
         }
 

@@ -165,9 +165,7 @@ UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=
         /// <summary>A node by its path from a scene root, shown or hidden.</summary>
         protected static GameObject Node(string path)
         {
-            int slash = path.IndexOf('/');
-            GameObject root = GameObject.Find(slash < 0 ? path : path.Substring(0, slash));
-            Transform t = root == null ? null : slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+            Transform t = FindNode(path);
             return t == null ? null : t.gameObject;
         }
 
@@ -180,13 +178,6 @@ UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=
             RunUntil(() => (alert = GameObject.Find("UICanvas/" + kind)) != null, 30);
             Assert.True(alert != null, "no " + kind);
             return alert;
-        }
-
-        protected static DataOutputStream Packet(short command)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            return dos;
         }
 
         /// <summary>One equip as the server writes it (GyUtils.ReadSingleEquipData): no lights, the potentials as JSON.</summary>

@@ -28,8 +28,7 @@ namespace Tests
             // EnterGame fades to black before it sends →12
             GyUtils.Instance.FadeIn(null);
 
-            var dos = new DataOutputStream();
-            dos.WriteShort(12);
+            var dos = Packet(12);
             dos.WriteInt(mapId);
             dos.WriteShort(0);
             dos.WriteLong(150);

@@ -60,26 +60,6 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             base.Dispose();
         }
 
-        /// <summary>A packet: the command, then each value as its type writes (int, short, sbyte, bool, long, UTF string).</summary>
-        protected static DataOutputStream Packet(short command, params object[] values)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            foreach (object v in values)
-            {
-                switch (v)
-                {
-                    case int i: dos.WriteInt(i); break;
-                    case short s: dos.WriteShort(s); break;
-                    case sbyte b: dos.WriteSByte(b); break;
-                    case bool b: dos.WriteBool(b); break;
-                    case long l: dos.WriteLong(l); break;
-                    case string s: dos.WriteUTF(s); break;
-                }
-            }
-            return dos;
-        }
-
         /// <summary>Waits until every request sent so far has arrived: a marker request goes last on the same socket.</summary>
         protected void Settle()
         {

@@ -56,6 +56,7 @@ namespace Tests
             Assert.StartsWith("/Item/Special/0900/09000000.iconRaw.", Icon("d2"));
             string mesoFrame = Icon("d2");
             Assert.True(RunUntil(() => Icon("d2") != mesoFrame, 10), "the mesos do not turn");
+            Assert.NotNull(DropNode("d2").GetComponent<MesoAnimate>());
 
             // ←38: the picked drop flies to the player and goes; ←37: the other one fades away
             var pick = Packet(38);

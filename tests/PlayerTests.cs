@@ -19,13 +19,6 @@ namespace Tests
             Input.SetAxis("Vertical", y);
         }
 
-        private static DataOutputStream Packet(short command)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            return dos;
-        }
-
         [Fact]
         public void MyPlayerWalksOnTheFootholdAndSendsItsPosition()
         {

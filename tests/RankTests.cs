@@ -7,17 +7,6 @@ namespace Tests
 {
     public class RankTests : GameTest
     {
-        private static DataOutputStream Packet(short command, params int[] ints)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            foreach (int i in ints)
-            {
-                dos.WriteInt(i);
-            }
-            return dos;
-        }
-
         [Fact]
         public void FamePanelPagesThroughTheServer()
         {
@@ -43,12 +32,12 @@ namespace Tests
 
         private static string Cell(int row, string name) => Rows().GetChild(row).Find(name).GetComponent<Text>().text;
 
-        private void Open(short command, params int[] ints)
+        private void Open(short command, params object[] fields)
         {
             LoadResources();
             new GameObject("UICanvas");
             ConnectChannel();
-            Receive(Packet(command, ints), () => GameObject.Find("UICanvas/RankPanel") != null);
+            Receive(Packet(command, fields), () => GameObject.Find("UICanvas/RankPanel") != null);
         }
 
         [Fact]

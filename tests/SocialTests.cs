@@ -159,34 +159,10 @@ GameCanvas/GamePanel/layer_7/otherPlayers
             return bean;
         }
 
-        /// <summary>A server packet: the command, then each field as the client reads it (string UTF, int, short, sbyte, byte, bool, long).</summary>
-        protected static DataOutputStream Packet(short command, params object[] fields)
-        {
-            var dos = new DataOutputStream();
-            dos.WriteShort(command);
-            foreach (object field in fields)
-            {
-                switch (field)
-                {
-                    case string s: dos.WriteUTF(s); break;
-                    case int i: dos.WriteInt(i); break;
-                    case short h: dos.WriteShort(h); break;
-                    case sbyte b: dos.WriteSByte(b); break;
-                    case byte b: dos.WriteByte(b); break;
-                    case bool b: dos.WriteBool(b); break;
-                    case long l: dos.WriteLong(l); break;
-                    default: throw new ArgumentException(field.GetType().Name);
-                }
-            }
-            return dos;
-        }
-
         /// <summary>The node at this path from a scene root, active or not.</summary>
         protected static GameObject Find(string path)
         {
-            int slash = path.IndexOf('/');
-            GameObject root = GameObject.Find("/" + (slash < 0 ? path : path.Substring(0, slash)));
-            Transform node = root == null ? null : slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+            Transform node = FindNode(path);
             Assert.True(node != null, path + " is missing");
             return node.gameObject;
         }

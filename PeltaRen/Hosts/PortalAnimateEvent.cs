@@ -1,21 +1,7 @@
-using UnityEngine;
-
 namespace PeltaRen
 {
-    /// <summary>A portal image node: receives the frame AnimationEvents and hands them to HotFix_Project.PortalAnimateEvent.</summary>
-    public class PortalAnimateEvent : MonoBehaviour
+    /// <summary>A portal image node: its frame AnimationEvents go to HotFix_Project.PortalAnimateEvent.</summary>
+    public class PortalAnimateEvent : AnimateEventHost
     {
-        public object hotFixEx;
-        /// <summary>The image node it drives.</summary>
-        public string nodeName;
-
-        private void Awake()
-        {
-            hotFixEx = HotFix.New("HotFix_Project.PortalAnimateEvent", this);
-        }
-
-        public void ChangeImage(AnimationEvent animationEvent) => HotFix.Call(hotFixEx, "ChangeImage", animationEvent);
-
-        public void NoAction() => HotFix.Call(hotFixEx, "NoAction");
     }
 }

@@ -6,6 +6,7 @@ namespace PeltaRen
     /// <summary>
     /// The tooltip of an equip icon. Creates HotFix_Project.ShowEquipDetail in Awake (so callers can fill it right after
     /// AddComponent) and hands it Start and the pointer events; without that type hotFixEx stays null.
+    /// Pointer enter opens the tooltip (ItemDetailTooltip), exit closes it.
     /// </summary>
     public class ShowEquipDetail : MonoBehaviour, IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler
     {
@@ -29,8 +30,16 @@ namespace PeltaRen
 
         public void OnPointerDown(PointerEventData eventData) => HotFix.Call(hotFixEx, "OnPointerDown", eventData);
 
-        public void OnPointerEnter(PointerEventData eventData) => HotFix.Call(hotFixEx, "OnPointerEnter", eventData);
+        public void OnPointerEnter(PointerEventData eventData)
+        {
+            HotFix.Call(hotFixEx, "OnPointerEnter", eventData);
+            ItemDetailTooltip.Open(this, null != itemEquipBean ? itemEquipBean.equipId : equipId, null);
+        }
 
-        public void OnPointerExit(PointerEventData eventData) => HotFix.Call(hotFixEx, "OnPointerExit", eventData);
+        public void OnPointerExit(PointerEventData eventData)
+        {
+            HotFix.Call(hotFixEx, "OnPointerExit", eventData);
+            ItemDetailTooltip.Close();
+        }
     }
 }

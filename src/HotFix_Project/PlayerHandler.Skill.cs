@@ -202,31 +202,25 @@ namespace HotFix_Project
 		// ←200: UTF uid, int skillId, sbyte skillLevel
 		public static void PlaySkillEffectAnimation(DataInputStream dis)
 		{
-			string uid = dis.ReadUTF();
-			int skillId = dis.ReadInt();
-			sbyte skillLevel = dis.ReadSByte();
-			GameObject player = GyUtils.Instance.FindPlayer(uid);
-			if (null != player)
-			{
-				GyUtils.Instance.PlaySkillEffectAnimate(player, skillId, skillLevel);
-			}
+			PlaySkillAnimateOnPlayer(dis, (player, skillId, skillLevel) => GyUtils.Instance.PlaySkillEffectAnimate(player, skillId, skillLevel));
 		}
 
 		// ←201: UTF uid, int skillId, sbyte skillLevel
 		public static void PlaySkillAffectedAnimation(DataInputStream dis)
 		{
-			string uid = dis.ReadUTF();
-			int skillId = dis.ReadInt();
-			sbyte skillLevel = dis.ReadSByte();
-			GameObject player = GyUtils.Instance.FindPlayer(uid);
-			if (null != player)
-			{
-				GyUtils.Instance.PlaySkillAffectedAnimate(player, skillId, skillLevel);
-			}
+			PlaySkillAnimateOnPlayer(dis, (player, skillId, skillLevel) => GyUtils.Instance.PlaySkillAffectedAnimate(player, skillId, skillLevel));
 		}
 
 		// ←314: UTF uid, int skillId, sbyte skillLevel
 		public static void PlaySkillSpecialAnimation(DataInputStream dis)
+		{
+			PlaySkillAnimateOnPlayer(dis, (player, skillId, skillLevel) => GyUtils.Instance.PlaySkillSpecialAnimate(player, skillId, skillLevel));
+		}
+
+		/// <summary>
+		/// UTF uid, int skillId, sbyte skillLevel: 角色在场时调 play
+		/// </summary>
+		private static void PlaySkillAnimateOnPlayer(DataInputStream dis, System.Action<GameObject, int, sbyte> play)
 		{
 			string uid = dis.ReadUTF();
 			int skillId = dis.ReadInt();
@@ -234,7 +228,7 @@ namespace HotFix_Project
 			GameObject player = GyUtils.Instance.FindPlayer(uid);
 			if (null != player)
 			{
-				GyUtils.Instance.PlaySkillSpecialAnimate(player, skillId, skillLevel);
+				play(player, skillId, skillLevel);
 			}
 		}
 
@@ -303,14 +297,7 @@ namespace HotFix_Project
 		{
 			string uid = dis.ReadUTF();
 			sbyte skillLevel = dis.ReadSByte();
-			short count = dis.ReadShort();
-			List<Vector2> points = new List<Vector2>();
-			for (int i = 0; i < count; ++i)
-			{
-				float x = dis.ReadFloat();
-				float y = dis.ReadFloat();
-				points.Add(new Vector2(x, y));
-			}
+			List<Vector2> points = ReadPoints(dis);
 			PeltaRen.CharacterLoader characterLoader = FindGyLoader(uid);
 			if (uid != GlobalCache.SelectedCharacterUid || null == characterLoader)
 			{
@@ -320,6 +307,22 @@ namespace HotFix_Project
 			{
 				HitTargetsInSkillRange(4211006, skillLevel, point, characterLoader.IsFacingRight());
 			}
+		}
+
+		/// <summary>
+		/// short count, count × (float x, float y)
+		/// </summary>
+		private static List<Vector2> ReadPoints(DataInputStream dis)
+		{
+			short count = dis.ReadShort();
+			List<Vector2> points = new List<Vector2>();
+			for (int i = 0; i < count; ++i)
+			{
+				float x = dis.ReadFloat();
+				float y = dis.ReadFloat();
+				points.Add(new Vector2(x, y));
+			}
+			return points;
 		}
 
 		// ←322: sbyte skillLevel, float x, float y (→322 的链环闪电 2221006 起点, 世界坐标); 打中范围内离起点最近的目标, 发送 →105/→106/→176
@@ -341,14 +344,7 @@ namespace HotFix_Project
 		{
 			string uid = dis.ReadUTF();
 			sbyte skillLevel = dis.ReadSByte();
-			short count = dis.ReadShort();
-			List<Vector2> points = new List<Vector2>();
-			for (int i = 0; i < count; ++i)
-			{
-				float x = dis.ReadFloat();
-				float y = dis.ReadFloat();
-				points.Add(new Vector2(x, y));
-			}
+			List<Vector2> points = ReadPoints(dis);
 			PeltaRen.CharacterLoader characterLoader = FindGyLoader(uid);
 			bool isFacingRight = null != characterLoader && characterLoader.IsFacingRight();
 			for (int i = 0; i < points.Count; ++i)
@@ -562,16 +558,7 @@ namespace HotFix_Project
 			int x = dis.ReadInt();
 			int y = dis.ReadInt();
 			bool isFacingRight = dis.ReadBool();
-			GyUtils.Instance.GetJSON($"/Mob/{mobId:D7}.img.xml", root =>
-			{
-				JSONObject info = null == root || null == root[motion] ? null : root[motion]["info"];
-				JSONObject frames = null == info ? null : info["hit"];
-				if (null == frames)
-				{
-					return;
-				}
-				PlayWzFrames(LoadEffectImageNodeAt(new Vector3(x, y), isFacingRight), frames, $"/Mob/{mobId:D7}/{motion}.info.hit.{{0}}.png", false);
-			}, true);
+			PlayMobInfoFrames(mobId, motion, x, y, isFacingRight, "hit");
 		}
 
 		// ←302: int mobId, sbyte effectType, sbyte effectIndex, UTF motion, int x, int y, bool isFacingRight (怪物攻击特效 {motion}/info/effect{type}/{index}, 世界坐标)
@@ -584,16 +571,26 @@ namespace HotFix_Project
 			int x = dis.ReadInt();
 			int y = dis.ReadInt();
 			bool isFacingRight = dis.ReadBool();
+			PlayMobInfoFrames(mobId, motion, x, y, isFacingRight, "effect" + effectType, effectIndex.ToString());
+		}
+
+		/// <summary>
+		/// 怪物 /Mob/{id}.img {motion}/info/{path...} 的帧, 在世界坐标 (x, y) 播放一次; 没有这个节点则不播
+		/// </summary>
+		private static void PlayMobInfoFrames(int mobId, string motion, int x, int y, bool isFacingRight, params string[] path)
+		{
 			GyUtils.Instance.GetJSON($"/Mob/{mobId:D7}.img.xml", root =>
 			{
-				JSONObject info = null == root || null == root[motion] ? null : root[motion]["info"];
-				JSONObject effect = null == info ? null : info["effect" + effectType];
-				JSONObject frames = null == effect ? null : effect[effectIndex.ToString()];
+				JSONObject frames = null == root || null == root[motion] ? null : root[motion]["info"];
+				foreach (string name in path)
+				{
+					frames = null == frames ? null : frames[name];
+				}
 				if (null == frames)
 				{
 					return;
 				}
-				PlayWzFrames(LoadEffectImageNodeAt(new Vector3(x, y), isFacingRight), frames, $"/Mob/{mobId:D7}/{motion}.info.effect{effectType}.{effectIndex}.{{0}}.png", false);
+				PlayWzFrames(LoadEffectImageNodeAt(new Vector3(x, y), isFacingRight), frames, $"/Mob/{mobId:D7}/{motion}.info.{string.Join(".", path)}.{{0}}.png", false);
 			}, true);
 		}
 

@@ -903,14 +903,25 @@ namespace HotFix_Project
 		}
 
 		/// <summary>
-		/// 清空排行榜的行, 显示页码, 返回行的父节点
+		/// 排行榜的一页: int totalPages, short size, [行]. 窗口已关则不读行; 否则记下总页数, 清空行, 显示页码, 每行调 readRow
 		/// </summary>
-		private static Transform ClearRankRows(Transform panel, int page, int totalPages)
+		private static void ShowRankPage<T>(DataInputStream dis, System.Func<T, int> page, System.Action<T, int> setTotalPages, System.Action<Transform> readRow) where T : MonoBehaviour
 		{
-			panel.Find("Page").GetComponent<Text>().text = string.Format("{0}/{1}", page + 1, Mathf.Max(1, totalPages));
-			Transform content = panel.Find("ScrollView").GetComponent<ScrollRect>().content;
+			int totalPages = dis.ReadInt();
+			T panel = FindRankPanel<T>();
+			if (null == panel)
+			{
+				return;
+			}
+			setTotalPages(panel, totalPages);
+			panel.transform.Find("Page").GetComponent<Text>().text = string.Format("{0}/{1}", page(panel) + 1, Mathf.Max(1, totalPages));
+			Transform content = panel.transform.Find("ScrollView").GetComponent<ScrollRect>().content;
 			GyUtils.Instance.DeleteAllChildren(content, true);
-			return content;
+			short size = dis.ReadShort();
+			for (int i = 0; i < size; i++)
+			{
+				readRow(content);
+			}
 		}
 
 		private static void AddRankRow(Transform content, int rank, string name, string job, string value)
@@ -923,19 +934,22 @@ namespace HotFix_Project
 		}
 
 		/// <summary>
+		/// 角色排行榜的行: [int rank, UTF name, int jobId, 值], 值由 readValue 读出并写成文字
+		/// </summary>
+		private static void ReadRankCharacterRow(DataInputStream dis, Transform content, System.Func<string> readValue)
+		{
+			int rank = dis.ReadInt();
+			string name = dis.ReadUTF();
+			int jobId = dis.ReadInt();
+			AddRankRow(content, rank, name, GyUtils.S2T(GyUtils.GetCharacterJobName(jobId)), readValue());
+		}
+
+		/// <summary>
 		/// 等级类排行榜的行: [int rank, UTF name, int jobId, short level]
 		/// </summary>
-		private static void ReadRankLevelRows(DataInputStream dis, Transform content)
+		private static void ReadRankLevelRow(DataInputStream dis, Transform content)
 		{
-			short size = dis.ReadShort();
-			for (int i = 0; i < size; i++)
-			{
-				int rank = dis.ReadInt();
-				string name = dis.ReadUTF();
-				int jobId = dis.ReadInt();
-				short level = dis.ReadShort();
-				AddRankRow(content, rank, name, GyUtils.S2T(GyUtils.GetCharacterJobName(jobId)), "Lv." + level);
-			}
+			ReadRankCharacterRow(dis, content, () => "Lv." + dis.ReadShort());
 		}
 
 		// ←325: int totalPages
@@ -947,23 +961,14 @@ namespace HotFix_Project
 		// ←326: int totalPages, short size, [int rank, UTF eventName, UTF memberNames, int passSeconds]
 		public static void OpenRankEventPassTimePage(DataInputStream dis)
 		{
-			int totalPages = dis.ReadInt();
-			RankEventPassTimePanel panel = FindRankPanel<RankEventPassTimePanel>();
-			if (null == panel)
-			{
-				return;
-			}
-			panel.totalPages = totalPages;
-			Transform content = ClearRankRows(panel.transform, panel.page, totalPages);
-			short size = dis.ReadShort();
-			for (int i = 0; i < size; i++)
+			ShowRankPage<RankEventPassTimePanel>(dis, p => p.page, (p, n) => p.totalPages = n, content =>
 			{
 				int rank = dis.ReadInt();
 				string eventName = dis.ReadUTF();
 				string memberNames = dis.ReadUTF();
 				int passSeconds = dis.ReadInt();
 				AddRankRow(content, rank, memberNames, eventName, string.Format("{0:D2}:{1:D2}", passSeconds / 60, passSeconds % 60));
-			}
+			});
 		}
 
 		// ←327: int totalPages
@@ -975,14 +980,7 @@ namespace HotFix_Project
 		// ←328: int totalPages, short size, [int rank, UTF name, int jobId, short level]
 		public static void OpenRankLevelPage(DataInputStream dis)
 		{
-			int totalPages = dis.ReadInt();
-			RankLevelPanel panel = FindRankPanel<RankLevelPanel>();
-			if (null == panel)
-			{
-				return;
-			}
-			panel.totalPages = totalPages;
-			ReadRankLevelRows(dis, ClearRankRows(panel.transform, panel.page, totalPages));
+			ShowRankPage<RankLevelPanel>(dis, p => p.page, (p, n) => p.totalPages = n, content => ReadRankLevelRow(dis, content));
 		}
 
 		// ←329: int totalPages, sbyte jobTypeId
@@ -998,14 +996,7 @@ namespace HotFix_Project
 		// ←330: int totalPages, short size, [int rank, UTF name, int jobId, short level]
 		public static void OpenRankLevelAndJobPage(DataInputStream dis)
 		{
-			int totalPages = dis.ReadInt();
-			RankLevelAndJobPanel panel = FindRankPanel<RankLevelAndJobPanel>();
-			if (null == panel)
-			{
-				return;
-			}
-			panel.totalPages = totalPages;
-			ReadRankLevelRows(dis, ClearRankRows(panel.transform, panel.page, totalPages));
+			ShowRankPage<RankLevelAndJobPanel>(dis, p => p.page, (p, n) => p.totalPages = n, content => ReadRankLevelRow(dis, content));
 		}
 
 		// ←331: int totalPages
@@ -1017,23 +1008,7 @@ namespace HotFix_Project
 		// ←332: int totalPages, short size, [int rank, UTF name, int jobId, long meso]
 		public static void OpenRankMesoPage(DataInputStream dis)
 		{
-			int totalPages = dis.ReadInt();
-			RankMesoPanel panel = FindRankPanel<RankMesoPanel>();
-			if (null == panel)
-			{
-				return;
-			}
-			panel.totalPages = totalPages;
-			Transform content = ClearRankRows(panel.transform, panel.page, totalPages);
-			short size = dis.ReadShort();
-			for (int i = 0; i < size; i++)
-			{
-				int rank = dis.ReadInt();
-				string name = dis.ReadUTF();
-				int jobId = dis.ReadInt();
-				long meso = dis.ReadLong();
-				AddRankRow(content, rank, name, GyUtils.S2T(GyUtils.GetCharacterJobName(jobId)), meso.ToString("N0"));
-			}
+			ShowRankPage<RankMesoPanel>(dis, p => p.page, (p, n) => p.totalPages = n, content => ReadRankCharacterRow(dis, content, () => dis.ReadLong().ToString("N0")));
 		}
 
 		// ←333: int totalPages
@@ -1045,23 +1020,7 @@ namespace HotFix_Project
 		// ←334: int totalPages, short size, [int rank, UTF name, int jobId, short fame]
 		public static void OpenRankFamePage(DataInputStream dis)
 		{
-			int totalPages = dis.ReadInt();
-			RankFamePanel panel = FindRankPanel<RankFamePanel>();
-			if (null == panel)
-			{
-				return;
-			}
-			panel.totalPages = totalPages;
-			Transform content = ClearRankRows(panel.transform, panel.page, totalPages);
-			short size = dis.ReadShort();
-			for (int i = 0; i < size; i++)
-			{
-				int rank = dis.ReadInt();
-				string name = dis.ReadUTF();
-				int jobId = dis.ReadInt();
-				short fame = dis.ReadShort();
-				AddRankRow(content, rank, name, GyUtils.S2T(GyUtils.GetCharacterJobName(jobId)), fame.ToString());
-			}
+			ShowRankPage<RankFamePanel>(dis, p => p.page, (p, n) => p.totalPages = n, content => ReadRankCharacterRow(dis, content, () => dis.ReadShort().ToString()));
 		}
 
 		// ←335: int totalPages
@@ -1073,23 +1032,14 @@ namespace HotFix_Project
 		// ←336: int totalPages, short size, [int rank, UTF guildName, UTF leaderName, int sumLevel]
 		public static void OpenRankGuildSumLevelPage(DataInputStream dis)
 		{
-			int totalPages = dis.ReadInt();
-			RankGuildSumLevelPanel panel = FindRankPanel<RankGuildSumLevelPanel>();
-			if (null == panel)
-			{
-				return;
-			}
-			panel.totalPages = totalPages;
-			Transform content = ClearRankRows(panel.transform, panel.page, totalPages);
-			short size = dis.ReadShort();
-			for (int i = 0; i < size; i++)
+			ShowRankPage<RankGuildSumLevelPanel>(dis, p => p.page, (p, n) => p.totalPages = n, content =>
 			{
 				int rank = dis.ReadInt();
 				string guildName = dis.ReadUTF();
 				string leaderName = dis.ReadUTF();
 				int sumLevel = dis.ReadInt();
 				AddRankRow(content, rank, guildName, leaderName, sumLevel.ToString());
-			}
+			});
 		}
 
 		// ←337: int totalPages, int jobId
@@ -1105,14 +1055,7 @@ namespace HotFix_Project
 		// ←338: int totalPages, short size, [int rank, UTF name, int jobId, short level]
 		public static void OpenRankLevelAndJobIdPage(DataInputStream dis)
 		{
-			int totalPages = dis.ReadInt();
-			RankLevelAndJobIdPanel panel = FindRankPanel<RankLevelAndJobIdPanel>();
-			if (null == panel)
-			{
-				return;
-			}
-			panel.totalPages = totalPages;
-			ReadRankLevelRows(dis, ClearRankRows(panel.transform, panel.page, totalPages));
+			ShowRankPage<RankLevelAndJobIdPanel>(dis, p => p.page, (p, n) => p.totalPages = n, content => ReadRankLevelRow(dis, content));
 		}
 
 		#endregion

@@ -23,30 +23,51 @@ namespace BestHTTP.WebSocket
 
     public sealed class WebSocket
     {
-        // Events waiting for the main thread; delivered once per frame by the engine loop.
-        private static readonly ConcurrentQueue<Action> mainThreadQueue = new ConcurrentQueue<Action>();
+        // Events waiting for the main thread, each with its socket; delivered once per frame by the engine loop.
+        private static readonly ConcurrentQueue<(WebSocket socket, Action action)> mainThreadQueue = new ConcurrentQueue<(WebSocket, Action)>();
+        // Sockets whose connection task still runs.
+        private static readonly System.Collections.Generic.List<WebSocket> running = new System.Collections.Generic.List<WebSocket>();
         // Marks the user's Close() in the send queue.
         private static readonly byte[] CloseRequest = new byte[0];
 
         static WebSocket()
         {
             EngineLoop.FixedStep += DeliverEvents;
+            EngineLoop.Resetting += DropAll;
         }
 
         private static void DeliverEvents()
         {
             int count = mainThreadQueue.Count;
-            while (count-- > 0 && mainThreadQueue.TryDequeue(out Action action))
+            while (count-- > 0 && mainThreadQueue.TryDequeue(out var e))
             {
+                if (e.socket.dropped)
+                {
+                    continue;
+                }
                 try
                 {
-                    action();
+                    e.action();
                 }
-                catch (Exception e)
+                catch (Exception x)
                 {
-                    Debug.LogException(e);
+                    Debug.LogException(x);
                 }
             }
+        }
+
+        // An engine reset ends the program: its sockets are dropped (connection aborted) and their waiting events with them.
+        private static void DropAll()
+        {
+            lock (running)
+            {
+                foreach (WebSocket ws in running)
+                {
+                    ws.dropped = true;
+                    ws.cancel.Cancel();
+                }
+            }
+            mainThreadQueue.Clear();
         }
 
         public event Action<WebSocket> OnOpen;
@@ -62,6 +83,7 @@ namespace BestHTTP.WebSocket
         private ClientWebSocket socket;
         private CancellationTokenSource cancel;
         private Channel<byte[]> sendQueue;
+        private volatile bool dropped;
 
         public WebSocket(Uri uri)
         {
@@ -81,6 +103,7 @@ namespace BestHTTP.WebSocket
             ClientWebSocket s = socket;
             CancellationTokenSource c = cancel;
             Channel<byte[]> q = sendQueue;
+            lock (running) { running.Add(this); }
             Task.Run(() => Run(s, q, c.Token));
         }
 
@@ -109,7 +132,10 @@ namespace BestHTTP.WebSocket
 
         private void Post(Action action)
         {
-            mainThreadQueue.Enqueue(action);
+            if (!dropped)
+            {
+                mainThreadQueue.Enqueue((this, action));
+            }
         }
 
         private async Task Run(ClientWebSocket s, Channel<byte[]> q, CancellationToken token)
@@ -189,6 +215,7 @@ namespace BestHTTP.WebSocket
             finally
             {
                 s.Dispose();
+                lock (running) { running.Remove(this); }
             }
         }
 

@@ -33,6 +33,7 @@ namespace GameServer
         private readonly List<Request> received = new List<Request>();
         private readonly Dictionary<short, Func<Request, IEnumerable<byte[]>>> script = new Dictionary<short, Func<Request, IEnumerable<byte[]>>>();
         private readonly List<(WebSocket socket, bool sealedFrames)> clients = new List<(WebSocket, bool)>();
+        private readonly List<Task> serving = new List<Task>();
 
         public GameServer(int port)
         {
@@ -81,7 +82,7 @@ namespace GameServer
                     context.Response.Close();
                     continue;
                 }
-                _ = Task.Run(() => Serve(context));
+                lock (serving) { serving.Add(Task.Run(() => Serve(context))); }
             }
         }
 
@@ -105,7 +106,10 @@ namespace GameServer
                     } while (!result.EndOfMessage);
                     if (result.MessageType == WebSocketMessageType.Close)
                     {
-                        await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                        if (socket.State == WebSocketState.CloseReceived)
+                        {
+                            lock (socket) { socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(); }
+                        }
                         break;
                     }
                     byte[] packet = sealedFrames ? AESUtils.DecodeAES(frame.ToArray()) : frame.ToArray();
@@ -139,8 +143,24 @@ namespace GameServer
             }
         }
 
+        /// <summary>Closes each open socket with the closing handshake (the client answers the close), then stops listening.</summary>
         public void Dispose()
         {
+            lock (clients)
+            {
+                foreach (var (socket, _) in clients)
+                {
+                    lock (socket)
+                    {
+                        try { socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(1000); }
+                        catch (Exception) { }
+                    }
+                }
+            }
+            Task[] open;
+            lock (serving) { open = serving.ToArray(); }
+            try { Task.WaitAll(open, 2000); }
+            catch (AggregateException) { }
             listener.Stop();
             listener.Close();
         }

@@ -10,6 +10,12 @@ namespace TouchControlsKit
         // Joysticks in the scene (from Awake to OnDestroy).
         internal static readonly List<TCKJoystick> joysticks = new List<TCKJoystick>();
 
+        // A new program (engine reset) starts with touch input on.
+        static TCKInput()
+        {
+            EngineLoop.Resetting += () => active = true;
+        }
+
         // Switches the whole touch input on or off; while off every axis reads zero.
         public static void SetActive(bool value)
         {

@@ -365,6 +365,33 @@ namespace HotFix_Project
                 {
                     canDownLie = false;
                 }
+
+                //键盘: 按住跳跃键跳跃, 按下技能键/消耗品键使用; 键盘锁定时不响应
+                jump = false;
+                foreach (PeltaRen.KeyboardBean bean in PeltaRen.GlobalCache.KeyBoardCache.Values)
+                {
+                    KeyCode key;
+                    if (KeyboardLock.isLock || 3 == bean.keyType || !System.Enum.TryParse(bean.keyName, out key))
+                    {
+                        continue;
+                    }
+                    if (0 == bean.keyType && "Jump" == bean.systemKeyName && Input.GetKey(key))
+                    {
+                        jump = true;
+                    }
+                    else if (1 == bean.keyType && Input.GetKeyDown(key))
+                    {
+                        var item = GyUtils.GetInventoryItem(int.Parse(bean.keyContent));
+                        if (null != item)
+                        {
+                            GyUtils.Instance.UseItem(item.GetItemId(), item.GetPosition());
+                        }
+                    }
+                    else if (2 == bean.keyType && Input.GetKeyDown(key))
+                    {
+                        characterLoaderEx.UseSkill(int.Parse(bean.keyContent));
+                    }
+                }
             }
 
             if (0.1 > arrowX && arrowX > -0.1)

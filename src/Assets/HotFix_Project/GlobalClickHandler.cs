@@ -18,6 +18,18 @@ namespace HotFix_Project {
         bool isItemMoveOrDrop = false ;
         bool isEquippedUndress = false ;
 
+        void Update ()
+        {
+            if (Input.GetMouseButtonDown (0)) {
+                if (MoveSkillIconToQuickKey () || ReuseQuickKey () || MoveQuickKey () || EquippedUndress ()) {
+                    return ;
+                }
+                NpcClick () ;
+            } else if (Input.GetMouseButtonUp (0)) {
+                EquippedUndress () ;
+            }
+        }
+
         bool MoveSkillIconToQuickKey()
         {
             var skillImage = GyUtils.Instance.GetClickRectTransformByTagName ("SkillIcon", false) ;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 using PeltaRen;
 
 namespace HotFix_Project
@@ -11,15 +10,7 @@ namespace HotFix_Project
     {
         public override void OnClick()
         {
-            List<string> itemUids = new List<string>();
-            foreach (RectTransform selectedItem in ShopItem.selectedItems)
-            {
-                IItem item = ShopItemSell.GetInventoryItem(selectedItem);
-                if (null != item && (GyUtils.IsDart(item.GetItemId()) || GyUtils.IsBullet(item.GetItemId())))
-                {
-                    itemUids.Add(item.GetUid());
-                }
-            }
+            List<string> itemUids = ShopItemSell.SelectedItemUids(item => GyUtils.IsDart(item.GetItemId()) || GyUtils.IsBullet(item.GetItemId()));
             if (0 == itemUids.Count)
             {
                 GyUtils.Instance.AlertBlueOK(GyUtils.S2T("请选择要充值的飞镖或子弹"));

@@ -12,15 +12,7 @@ namespace HotFix_Project
     {
         public override void OnClick()
         {
-            List<string> itemUids = new List<string>();
-            foreach (RectTransform selectedItem in ShopItem.selectedItems)
-            {
-                IItem item = GetInventoryItem(selectedItem);
-                if (null != item)
-                {
-                    itemUids.Add(item.GetUid());
-                }
-            }
+            List<string> itemUids = SelectedItemUids(item => true);
             if (0 == itemUids.Count)
             {
                 GyUtils.Instance.AlertBlueOK(GyUtils.S2T("请选择要出售的物品"));
@@ -34,9 +26,26 @@ namespace HotFix_Project
         }
 
         /// <summary>
+        /// 右边选中的背包行里合乎 filter 的物品的 uid
+        /// </summary>
+        public static List<string> SelectedItemUids(System.Predicate<IItem> filter)
+        {
+            List<string> itemUids = new List<string>();
+            foreach (RectTransform selectedItem in ShopItem.selectedItems)
+            {
+                IItem item = GetInventoryItem(selectedItem);
+                if (null != item && filter(item))
+                {
+                    itemUids.Add(item.GetUid());
+                }
+            }
+            return itemUids;
+        }
+
+        /// <summary>
         /// 右边背包行对应的物品
         /// </summary>
-        public static IItem GetInventoryItem(Transform shopItem)
+        private static IItem GetInventoryItem(Transform shopItem)
         {
             PeltaRen.ShowEquipDetail showEquipDetail = shopItem.GetComponentInChildren<PeltaRen.ShowEquipDetail>();
             if (null != showEquipDetail)

@@ -1,28 +1,10 @@
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
-
 namespace HotFix_Project {
     /// <summary>
-    /// 语音-麦克风开关(台服): 按下切换, 关闭时图标变暗
+    /// 语音-麦克风开关(台服), 默认关
     /// </summary>
-    public class GMEMicrophone : MonoBehaviour, IPointerDownHandler {
+    public class GMEMicrophone : GMESwitch {
         public static bool isOn = false;
 
-        void Start() {
-            Refresh();
-        }
-
-        public void OnPointerDown(PointerEventData eventData) {
-            isOn = !isOn;
-            Refresh();
-        }
-
-        void Refresh() {
-            var image = GetComponent<Image>();
-            if (null != image) {
-                image.color = isOn ? Color.white : Color.gray;
-            }
-        }
+        protected override bool IsOn { get => isOn; set => isOn = value; }
     }
 }

@@ -1,28 +1,10 @@
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
-
 namespace HotFix_Project {
     /// <summary>
-    /// 语音-扬声器开关(台服): 按下切换, 关闭时图标变暗
+    /// 语音-扬声器开关(台服), 默认开
     /// </summary>
-    public class GMEVolume : MonoBehaviour, IPointerDownHandler {
+    public class GMEVolume : GMESwitch {
         public static bool isOn = true;
 
-        void Start() {
-            Refresh();
-        }
-
-        public void OnPointerDown(PointerEventData eventData) {
-            isOn = !isOn;
-            Refresh();
-        }
-
-        void Refresh() {
-            var image = GetComponent<Image>();
-            if (null != image) {
-                image.color = isOn ? Color.white : Color.gray;
-            }
-        }
+        protected override bool IsOn { get => isOn; set => isOn = value; }
     }
 }

@@ -1,22 +1,15 @@
 using UnityEngine;
-using UnityEngine.UI;
-using PeltaRen;
 
 namespace HotFix_Project {
     /// <summary>
     /// 系统选项-背景音乐音量: 改 GyUtils.audioVolume 和 ini Game/audioVolume, 正在播放的背景音乐立即生效
     /// </summary>
-    public class SysOptBackgroundAudioVolumeSlider : MonoBehaviour {
-        void Start() {
-            var slider = GetComponent<Slider>();
-            slider.value = GyUtils.audioVolume;
-            slider.onValueChanged.AddListener(OnValueChanged);
-        }
+    public class SysOptBackgroundAudioVolumeSlider : SysOptSlider {
+        protected override string IniKey => "audioVolume";
 
-        void OnValueChanged(float value) {
-            GyUtils.audioVolume = value;
-            IniFile.ReadOrWrite(ini => ini.WriteValue("Game", "audioVolume", (double)value));
+        protected override float Value { get => GyUtils.audioVolume; set => GyUtils.audioVolume = value; }
 
+        protected override void Apply(float value) {
             var gamePanel = GameObject.Find("GamePanel");
             var audioSource = null == gamePanel ? null : gamePanel.GetComponent<AudioSource>();
             if (null != audioSource) {

@@ -1,23 +1,16 @@
 using UnityEngine;
-using UnityEngine.UI;
-using PeltaRen;
 using Cinemachine;
 
 namespace HotFix_Project {
     /// <summary>
     /// 系统选项-分辨率(镜头大小): 改 GyUtils.resolution 和 ini Game/resolution, 镜头立即生效. 范围由 Slider 的 minValue/maxValue 决定
     /// </summary>
-    public class SysOptResolutionSlider : MonoBehaviour {
-        void Start() {
-            var slider = GetComponent<Slider>();
-            slider.value = GyUtils.resolution;
-            slider.onValueChanged.AddListener(OnValueChanged);
-        }
+    public class SysOptResolutionSlider : SysOptSlider {
+        protected override string IniKey => "resolution";
 
-        void OnValueChanged(float value) {
-            GyUtils.resolution = value;
-            IniFile.ReadOrWrite(ini => ini.WriteValue("Game", "resolution", (double)value));
+        protected override float Value { get => GyUtils.resolution; set => GyUtils.resolution = value; }
 
+        protected override void Apply(float value) {
             var vcam = GameObject.Find("/CM vcam1");
             if (null == vcam) {
                 return;

@@ -250,34 +250,13 @@ namespace HotFix_Project
             });
         }
 
-        /// <summary>
-        /// 掉落的金币: 4 帧循环(/Item/{类型}/{id前4位}/{id8}.iconRaw.{帧}.png), 每帧 0.1 秒, 直到节点销毁或回到对象池; 视口外不换图
-        /// </summary>
+        /// <summary>掉落的金币: 节点上加 MesoAnimate(4 帧循环 /Item/{类型}/{id前4位}/{id8}.iconRaw.{帧}.png, 每帧 0.1 秒, 视口外不换图)</summary>
         public static void PlayMesoAnimation(GameObject node, string itemType, string id4, string id8, int frame)
         {
-            if (null == node || !node.activeInHierarchy)
-            {
-                return;
-            }
-            if (IsNearByCamera(node.transform.position))
-            {
-                Instance.GetImage($"/Item/{itemType}/{id4}/{id8}.iconRaw.{frame % 4}.png", sprite =>
-                {
-                    if (null == node)
-                    {
-                        return;
-                    }
-                    Image image = node.GetComponent<Image>();
-                    if (null == image)
-                    {
-                        return;
-                    }
-                    image.sprite = sprite;
-                    image.SetNativeSize();
-                    image.color = Color.white;
-                });
-            }
-            Instance.StartDelayExecute(() => PlayMesoAnimation(node, itemType, id4, id8, (frame + 1) % 4), 0.1f);
+            MesoAnimate mesoAnimate = node.AddComponent<MesoAnimate>();
+            mesoAnimate.itemType = itemType;
+            mesoAnimate.prev = id4;
+            mesoAnimate.id = id8;
         }
 
         /// <summary>怪物攻击的特效(/Mob/{id}.img {motion}/info/effect), 在怪物节点下, 朝向跟随怪物</summary>

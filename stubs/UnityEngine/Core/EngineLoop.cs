@@ -14,6 +14,8 @@ namespace UnityEngine
         public static string DataRoot { get; private set; } = Directory.GetCurrentDirectory();
         // Physics hooks run here, right after FixedUpdate.
         public static event Action FixedStep;
+        // Stand-ins that hold program state outside the scene (sockets) drop it here.
+        internal static event Action Resetting;
 
         static readonly List<Behaviour> behaviours = new List<Behaviour>();   // awoken, not destroyed
         static readonly List<Behaviour> startQueue = new List<Behaviour>();
@@ -53,10 +55,12 @@ namespace UnityEngine
         // Destroys every scene object, clears all queues and resets time, random and loaded assets (for tests).
         public static void Reset()
         {
+            Resetting?.Invoke();
             foreach (GameObject root in GameObject.sceneRoots.ToArray()) DestroyNow(root);
             GameObject.sceneRoots.Clear();
             behaviours.Clear(); startQueue.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear();
             Time.Reset();
+            Input.ResetKeys();
             Random.InitState(0);
             Resources.ClearCache();
             SceneManagement.SceneManager.ResetState();

@@ -106,12 +106,29 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
     }
 
-    // Axis values are whatever the host or a test sets (Unity reads them from devices).
+    // Axis values, keys and mouse buttons are whatever the host or a test sets (Unity reads them from devices).
+    // A press or release set between frames counts as "down"/"up" during the next frame.
     public static class Input
     {
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        static readonly Dictionary<KeyCode, int> changedFrame = new Dictionary<KeyCode, int>();
         public static Vector3 mousePosition { get; set; }
         public static void SetAxis(string axisName, float value) => axes[axisName] = Mathf.Clamp(value, -1f, 1f);
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            if (held.Contains(key) != pressed) changedFrame[key] = Time.frameCount + 1;
+            if (pressed) held.Add(key); else held.Remove(key);
+        }
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => held.Contains(key) && ChangedThisFrame(key);
+        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && ChangedThisFrame(key);
+        internal static void ResetKeys() { held.Clear(); changedFrame.Clear(); }
+        static bool ChangedThisFrame(KeyCode key) => changedFrame.TryGetValue(key, out int frame) && frame == Time.frameCount;
+        public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0 ? 1f : v < 0 ? -1f : 0f; }
         public static float GetAxis(string axisName)
         {

@@ -604,7 +604,6 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
-                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         GyUtils.Instance.GetImage("/UI" + (GyUtils.isTw ? "_tw" : "") + "/UIWindow/" + bean.keyContent + ".png", sprite =>
                         {
@@ -617,7 +616,6 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
-                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         break;
                     case 1:
@@ -626,14 +624,12 @@ namespace HotFix_Project
                         if (null != trans)
                         {
                             trans.gameObject.AddComponent<ShowConsumeItemIconAndAmount>().itemId = itemId;
-                            trans.gameObject.AddComponent<QuickKeyDragStart>();
                         }
 
                         trans = quickItemPanel.Find(bean.keyName);
                         if (null != trans)
                         {
                             trans.gameObject.AddComponent<ShowConsumeItemIconAndAmount>().itemId = itemId;
-                            trans.gameObject.AddComponent<QuickKeyDragStart>();
                         }
 
                         break;
@@ -651,7 +647,6 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
-                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         GyUtils.Instance.GetImage(string.Format("/Skill/{0:D3}/skill.{1:D7}.icon.png", job, skillId), sprite =>
                         {
@@ -665,7 +660,6 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
-                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         break;
                     case 3:
