@@ -604,6 +604,7 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
+                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         GyUtils.Instance.GetImage("/UI" + (GyUtils.isTw ? "_tw" : "") + "/UIWindow/" + bean.keyContent + ".png", sprite =>
                         {
@@ -616,6 +617,7 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
+                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         break;
                     case 1:
@@ -624,12 +626,14 @@ namespace HotFix_Project
                         if (null != trans)
                         {
                             trans.gameObject.AddComponent<ShowConsumeItemIconAndAmount>().itemId = itemId;
+                            trans.gameObject.AddComponent<QuickKeyDragStart>();
                         }
 
                         trans = quickItemPanel.Find(bean.keyName);
                         if (null != trans)
                         {
                             trans.gameObject.AddComponent<ShowConsumeItemIconAndAmount>().itemId = itemId;
+                            trans.gameObject.AddComponent<QuickKeyDragStart>();
                         }
 
                         break;
@@ -647,6 +651,7 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
+                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         GyUtils.Instance.GetImage(string.Format("/Skill/{0:D3}/skill.{1:D7}.icon.png", job, skillId), sprite =>
                         {
@@ -660,6 +665,7 @@ namespace HotFix_Project
                             Image image = t.GetComponent<Image>();
                             image.sprite = sprite;
                             image.color = Color.white;
+                            t.gameObject.AddComponent<QuickKeyDragStart>();
                         });
                         break;
                     case 3:
