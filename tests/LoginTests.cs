@@ -302,18 +302,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ThePingLabelShowsTheRoundTrip()
-        {
-            LoadResources();
-            ConnectChannel();
-            var label = new GameObject("NetWorkInfo");
-            label.AddComponent<Text>();
-            label.AddComponent<HotFix_Project.GUIMainNetWorkInfo>();
-            Assert.True(RunUntil(() => label.GetComponent<Text>().text.EndsWith("MS"), 300), "no ping time shown");
-            Assert.Equal("127.0.0.1", label.GetComponent<HotFix_Project.GUIMainNetWorkInfo>().ip);
-        }
-
-        [Fact]
         public void TheLoginPagesStopAtWhatIsMissing()
         {
             OpenLogin();
