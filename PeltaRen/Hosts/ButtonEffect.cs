@@ -29,7 +29,6 @@ namespace PeltaRen
         /// <summary>Shows the disabled state until ResetClick.</summary>
         public void NotAllowClick() => HotFix.Call(hotFixEx, "NotAllowClick");
 
-        public void DelayResetClick(float delay = 0) => HotFix.Call(hotFixEx, "DelayResetClick", delay);
 
         public void ResetClick() => HotFix.Call(hotFixEx, "ResetClick");
     }

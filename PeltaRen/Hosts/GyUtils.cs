@@ -26,9 +26,6 @@ namespace PeltaRen
             }
         }
 
-        /// <summary>The text of the last AlertBlueOK.</summary>
-        public string lastAlertText;
-
         private void Awake()
         {
             if (instance == null)
@@ -38,10 +35,9 @@ namespace PeltaRen
             }
         }
 
-        /// <summary>Shows a message to the player (logged; the text is kept in lastAlertText).</summary>
+        /// <summary>Shows a message to the player (logged).</summary>
         public void AlertBlueOK(string text)
         {
-            lastAlertText = text;
             Debug.Log("AlertBlueOK: " + text);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 
@@ -9,7 +8,7 @@ namespace PeltaRen
     /// <summary>
     /// Bridge to the hot-fix assembly "HotFix_Project", loaded by name (there is no compile-time reference):
     /// builds hot-fix classes and calls their methods by name, as ILRuntime did in the shipped game.
-    /// Everything is null-safe: no assembly, no type or no such method means nothing happens.
+    /// A missing type or method means nothing happens (as with Unity's messages).
     /// </summary>
     public static class HotFix
     {
@@ -19,33 +18,13 @@ namespace PeltaRen
         private const BindingFlags StaticFlags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         private static Assembly assembly;
-        private static bool loaded;
         private static readonly Dictionary<(Type, string, bool), MethodInfo[]> methodCache = new Dictionary<(Type, string, bool), MethodInfo[]>();
 
-        /// <summary>The hot-fix assembly, or null when it cannot be loaded.</summary>
-        public static Assembly Assembly
-        {
-            get
-            {
-                if (!loaded)
-                {
-                    loaded = true;
-                    try
-                    {
-                        assembly = Assembly.Load(AssemblyName);
-                    }
-                    catch (Exception e) when (e is FileNotFoundException || e is FileLoadException || e is BadImageFormatException)
-                    {
-                        UnityEngine.Debug.LogWarning("Hot-fix assembly not found: " + AssemblyName);
-                        assembly = null;
-                    }
-                }
-                return assembly;
-            }
-        }
+        /// <summary>The hot-fix assembly.</summary>
+        public static Assembly Assembly => assembly ??= Assembly.Load(AssemblyName);
 
         /// <summary>A hot-fix type by full name ("HotFix_Project.Mob"), or null.</summary>
-        public static Type GetType(string typeName) => Assembly?.GetType(typeName);
+        public static Type GetType(string typeName) => Assembly.GetType(typeName);
 
         /// <summary>Builds a hot-fix object through the constructor that takes these arguments; null if the type or constructor is missing.</summary>
         public static object New(string typeName, params object[] args)

@@ -28,10 +28,7 @@ namespace PeltaRen
             text.transform.parent.parent.SetParent(panel.transform, false);
             Text label = text.AddComponent<Text>();
             Type marker = HotFix.GetType("HotFix_Project.ItemDetailPanel");
-            if (null != marker)
-            {
-                marker.GetField("showItemDetail").SetValue(panel.AddComponent(marker), showItemDetail);
-            }
+            marker.GetField("showItemDetail").SetValue(panel.AddComponent(marker), showItemDetail);
             HotFix.Call(HotFix.CallStatic("HotFix_Project.GyUtils", "get_Instance"), "GetItemNameById", itemId,
                 (Action<string>)(name => { if (null != label) label.text = name + label.text; }));
             return ShowItemDetail.itemDetailPanel = panel;

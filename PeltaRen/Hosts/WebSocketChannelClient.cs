@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using WebSocket = BestHTTP.WebSocket.WebSocket;
 using WebSocketStates = BestHTTP.WebSocket.WebSocketStates;
@@ -8,14 +7,12 @@ namespace PeltaRen
 {
     /// <summary>
     /// The channel connection component (added to "Init" per connection by HotFix_Project.WebSocketChannelClient.ConnectServer).
-    /// It holds the channel socket and the address, makes sure the hot-fix WebSocketChannelClient (the packet
-    /// dispatcher) exists, and runs the one-shot connect callbacks: connectedAction when the socket is open,
+    /// It holds the channel socket and the address, and runs the one-shot connect callbacks: connectedAction when the socket is open,
     /// connectTimeoutAction when it has not opened within ConnectTimeout seconds (the attempt is then abandoned).
     /// </summary>
     public class WebSocketChannelClient : MonoBehaviour
     {
         public const float ConnectTimeout = 10f;
-        private const string HotFixType = "HotFix_Project.WebSocketChannelClient";
 
         /// <summary>The channel socket.</summary>
         public static WebSocket Ws { get; set; }
@@ -23,7 +20,6 @@ namespace PeltaRen
         /// <summary>The latest component.</summary>
         public static WebSocketChannelClient Instance { get; private set; }
 
-        public object hotFixEx;
         public string ip;
         public int port;
         public Action connectedAction;
@@ -35,7 +31,6 @@ namespace PeltaRen
         private void Awake()
         {
             Instance = this;
-            hotFixEx = HotFixDispatcher(this);
         }
 
         private void Update()
@@ -74,25 +69,6 @@ namespace PeltaRen
             var a = action;
             action = null;
             a?.Invoke();
-        }
-
-        /// <summary>
-        /// The hot-fix WebSocketChannelClient that dispatches the packets (its static Instance). When there is none,
-        /// one is built (from this component, or without argument) and made the Instance.
-        /// </summary>
-        internal static object HotFixDispatcher(WebSocketChannelClient host)
-        {
-            var ex = HotFix.CallStatic(HotFixType, "get_Instance");
-            if (ex != null)
-            {
-                return ex;
-            }
-            ex = HotFix.New(HotFixType, host) ?? HotFix.New(HotFixType);
-            if (ex != null && HotFix.CallStatic(HotFixType, "get_Instance") == null)
-            {
-                HotFix.GetType(HotFixType).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.SetValue(null, ex);
-            }
-            return ex;
         }
     }
 }

@@ -55,8 +55,7 @@ namespace PeltaRen
         private object Dispatcher()
         {
             return HotFix.CallStatic("HotFix_Project.WebSocketChannelClient", "get_Instance")
-                ?? (dispatcher ??= HotFix.New("HotFix_Project.WebSocketChannelClient", (WebSocketChannelClient)null)
-                                   ?? HotFix.New("HotFix_Project.WebSocketChannelClient"));
+                ?? (dispatcher ??= HotFix.New("HotFix_Project.WebSocketChannelClient"));
         }
 
         private void OnDestroy()

@@ -524,8 +524,7 @@ namespace HotFix_Project
 		{
 			short energy = dis.ReadShort();
 			short maxEnergy = dis.ReadShort();
-			GameObject uiCanvas = GameObject.Find("UICanvas");
-			Transform gauge = null == uiCanvas ? null : uiCanvas.transform.Find("CharUI/KeyDownBarPanel/Gauge");
+			Transform gauge = GameObject.Find("UICanvas").transform.Find("CharUI/KeyDownBarPanel/Gauge");
 			if (null == gauge)
 			{
 				return;

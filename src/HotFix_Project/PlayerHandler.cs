@@ -7,7 +7,7 @@ using UnityEngine.UI;
 namespace HotFix_Project
 {
 	/// <summary>
-	/// 玩家相关的服务器指令(WSCC-MS PlayerHandle 调用): 地图和位置, 属性和背包, 血条和名字, 人气和交易, 好友, 账号和防外挂, 排行榜, 其他面板.
+	/// 玩家相关的服务器指令(WebSocketChannelClient.PlayerHandle 调用): 地图和位置, 属性和背包, 血条和名字, 人气和交易, 好友, 账号和防外挂, 排行榜, 其他面板.
 	/// 技能, 召唤兽, 外观, 地图物体和任务见 PlayerHandler.Skill.cs
 	/// </summary>
 	public static partial class PlayerHandler
@@ -162,10 +162,6 @@ namespace HotFix_Project
 		{
 			int seconds = dis.ReadInt();
 			GameObject uiCanvas = GameObject.Find("UICanvas");
-			if (null == uiCanvas)
-			{
-				return;
-			}
 			Transform old = uiCanvas.transform.Find("ClockPanel");
 			if (null != old)
 			{
@@ -437,11 +433,6 @@ namespace HotFix_Project
 		{
 			string message = dis.ReadUTF();
 			GameObject uiCanvas = GameObject.Find("UICanvas");
-			if (null == uiCanvas)
-			{
-				GyUtils.Instance.PushChatBoxMessage(message, Color.yellow);
-				return;
-			}
 			Transform old = uiCanvas.transform.Find("FloatNotice");
 			if (null != old)
 			{
@@ -813,7 +804,7 @@ namespace HotFix_Project
 		public static void OpenMacroPanel(DataInputStream dis)
 		{
 			GameObject uiCanvas = GameObject.Find("UICanvas");
-			if (null == uiCanvas || null != uiCanvas.transform.Find("MacroPanel"))
+			if (null != uiCanvas.transform.Find("MacroPanel"))
 			{
 				return;
 			}

@@ -1,16 +1,8 @@
-// Stand-in for WzComparerR2's Wz_Structure: a loaded Wz file set (the value type of GyResourceManager.WZ_CACHE); Clear() releases what it holds.
-using System.Collections.Generic;
-
+// Stand-in for WzComparerR2's Wz_Structure: the value type of GyResourceManager.WZ_CACHE, which nothing fills (the game data is read from xml), so it holds nothing and Clear() has nothing to release.
 namespace WzComparerR2.WzLib
 {
     public class Wz_Structure
     {
-        // Paths of the Wz files opened into this structure.
-        public readonly List<string> wz_files = new List<string>();
-
-        public void Clear()
-        {
-            wz_files.Clear();
-        }
+        public void Clear() { }
     }
 }

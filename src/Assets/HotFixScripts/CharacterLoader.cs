@@ -180,7 +180,7 @@ namespace HotFix_Project
                     node.SetSiblingIndex(Mathf.Min(z, actionOffset.childCount - 1));
                 }
             }
-            if (gy.characterBean != null && gy.characterBean.uid == GlobalCache.SelectedCharacterUid)
+            if (null != gy.characterBean && gy.characterBean.uid == GlobalCache.SelectedCharacterUid)
             {
                 isInitedMyPlayerBody = true;
             }

@@ -162,8 +162,7 @@ namespace HotFix_Project
             GlobalCache.AccountUid = dis.ReadUTF();
             worldId = dis.ReadShort();
             int count = dis.ReadShort();
-            var uiPanel = GameObject.Find("UICanvas/UIPanel");
-            var slots = null == uiPanel ? new ChannelInfo[0] : uiPanel.GetComponentsInChildren<ChannelInfo>(true);
+            var slots = GameObject.Find("UICanvas/UIPanel").GetComponentsInChildren<ChannelInfo>(true);
             for (var i = 0; i < count; i++)
             {
                 var id = dis.ReadShort();
@@ -184,11 +183,7 @@ namespace HotFix_Project
                 slots[i].transform.parent.gameObject.SetActive(i < count);
             }
 
-            var goCharSelectPage = Object.FindObjectOfType<GoCharSelectPage>();
-            if (null != goCharSelectPage)
-            {
-                goCharSelectPage.worldId = worldId;
-            }
+            Object.FindObjectOfType<GoCharSelectPage>().worldId = worldId;
 
             ResetLoginButtons();
             MoveLoginCameras(CHANNEL_PAGE_Y);
@@ -864,25 +859,14 @@ namespace HotFix_Project
         // 经验条: CharUI/BottomStat/Gauge/ExpBar 的填充比例和 ExpText(同 HpBar, HpText)
         private static void UpdateExpBar(long exp, long levelUpExp)
         {
-            var uiCanvas = GameObject.Find("UICanvas");
-            var gauge = null == uiCanvas ? null : uiCanvas.transform.Find("CharUI/BottomStat/Gauge");
+            var gauge = GameObject.Find("UICanvas").transform.Find("CharUI/BottomStat/Gauge");
             if (null == gauge)
             {
                 return;
             }
 
-            var expBar = gauge.Find("ExpBar");
-            var image = null == expBar ? null : expBar.GetComponent<Image>();
-            if (null != image)
-            {
-                image.fillAmount = levelUpExp > 0 ? Mathf.Clamp01((float)exp / levelUpExp) : 0f;
-            }
-            var expText = gauge.Find("ExpText");
-            var text = null == expText ? null : expText.GetComponent<Text>();
-            if (null != text)
-            {
-                text.text = string.Format("[{0}/{1}]", exp, levelUpExp);
-            }
+            gauge.Find("ExpBar").GetComponent<Image>().fillAmount = levelUpExp > 0 ? Mathf.Clamp01((float)exp / levelUpExp) : 0f;
+            gauge.Find("ExpText").GetComponent<Text>().text = string.Format("[{0}/{1}]", exp, levelUpExp);
         }
 
         private static Transform CharSelectArea()
@@ -893,11 +877,7 @@ namespace HotFix_Project
         // 选角色页: 只显示第 page 页的3个角色
         private static void ShowCharSelectPage(int page)
         {
-            var charSelectPage = Object.FindObjectOfType<CharSelectPage>();
-            if (null != charSelectPage)
-            {
-                charSelectPage.page = page;
-            }
+            Object.FindObjectOfType<CharSelectPage>().page = page;
 
             var area = CharSelectArea();
             for (var i = 0; i < area.childCount; i++)

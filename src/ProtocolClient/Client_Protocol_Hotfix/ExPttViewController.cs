@@ -20,10 +20,7 @@ namespace HotFix_Project {
         }
 
         void Refresh() {
-            var image = GetComponent<Image>();
-            if (null != image) {
-                image.color = isRecording ? Color.red : Color.white;
-            }
+            GetComponent<Image>().color = isRecording ? Color.red : Color.white;
         }
     }
 }

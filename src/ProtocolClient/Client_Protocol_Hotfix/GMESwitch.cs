@@ -19,10 +19,7 @@ namespace HotFix_Project {
         }
 
         void Refresh() {
-            var image = GetComponent<Image>();
-            if (null != image) {
-                image.color = IsOn ? Color.white : Color.gray;
-            }
+            GetComponent<Image>().color = IsOn ? Color.white : Color.gray;
         }
     }
 }

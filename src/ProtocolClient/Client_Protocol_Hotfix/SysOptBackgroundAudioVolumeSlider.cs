@@ -10,8 +10,7 @@ namespace HotFix_Project {
         protected override float Value { get => GyUtils.audioVolume; set => GyUtils.audioVolume = value; }
 
         protected override void Apply(float value) {
-            var gamePanel = GameObject.Find("GamePanel");
-            var audioSource = null == gamePanel ? null : gamePanel.GetComponent<AudioSource>();
+            var audioSource = GameObject.Find("GamePanel").GetComponent<AudioSource>();
             if (null != audioSource) {
                 audioSource.volume = value;
             }

@@ -11,11 +11,7 @@ namespace HotFix_Project {
         protected override float Value { get => GyUtils.resolution; set => GyUtils.resolution = value; }
 
         protected override void Apply(float value) {
-            var vcam = GameObject.Find("/CM vcam1");
-            if (null == vcam) {
-                return;
-            }
-            vcam.GetComponent<CinemachineVirtualCamera>().m_Lens.OrthographicSize = value;
+            GameObject.Find("/CM vcam1").GetComponent<CinemachineVirtualCamera>().m_Lens.OrthographicSize = value;
             GyUtils.ResetCinemachineConfiner();
         }
     }

@@ -24,12 +24,7 @@ namespace HotFix_Project
             alert.transform.SetAsLastSibling();
             RectTransformCenter(alert);
             alert.transform.Find("Text").GetComponent<Text>().text = text;
-            ConfirmImp confirmImp = alert.GetComponent<ConfirmImp>();
-            if (null == confirmImp)
-            {
-                confirmImp = alert.AddComponent<ConfirmImp>();
-            }
-            return confirmImp;
+            return alert.GetComponent<ConfirmImp>();
         }
 
         /// <summary>点击按钮: 关闭提示框, 再执行回调</summary>
@@ -45,10 +40,6 @@ namespace HotFix_Project
 
         private static void CloseAlert(ConfirmImp confirmImp)
         {
-            if (null == confirmImp)
-            {
-                return;
-            }
             confirmImp.gameObject.SetActive(false);
             Object.Destroy(confirmImp.gameObject);
         }

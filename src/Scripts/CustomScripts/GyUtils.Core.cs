@@ -31,7 +31,7 @@ namespace HotFix_Project
             get { return Application.persistentDataPath; }
         }
 
-        /// <summary>GyUtils.cs 中当作 100 使用(页码循环上限, 职业除数)</summary>
+        /// <summary>100: 分页按钮调整的循环上限, 也是职业 id 的除数(百位为职业系)</summary>
         public const int PET_BUFF_ID = 100;
 
         /// <summary>音量(ini Game/audioVolume)</summary>
@@ -121,10 +121,6 @@ namespace HotFix_Project
 
         public void StopCoroutine(Coroutine coroutine)
         {
-            if (null == coroutine)
-            {
-                return;
-            }
             PeltaRen.GyUtils.Instance.StopCoroutine(coroutine);
         }
 

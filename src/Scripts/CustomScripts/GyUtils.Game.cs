@@ -603,7 +603,7 @@ namespace HotFix_Project
         /// <summary>
         /// 装备格子的边框光(borderLightColor): parent 下图标后面的 "BorderLight" 节点, 以 period 秒为周期呼吸闪烁
         /// </summary>
-        public static void ShowBorderLight(ItemEquipBeanEx ex, Transform parent, Action<RectTransform> layout, float period = 1.5f)
+        public static void ShowBorderLight(ItemEquipBeanEx ex, Transform parent, Action<RectTransform> layout, float period)
         {
             bool isNew = null == parent || null == parent.Find("BorderLight");
             Image image = LoadLightNode(parent, "BorderLight", ParseColor(null == ex ? null : ex.borderLightColor));
@@ -640,7 +640,7 @@ namespace HotFix_Project
         /// <summary>
         /// 装备图标的外发光(outLightColor): 图标后面一张同样的图, 放大 1 + 2 * size 倍, 节点 "OutLight"
         /// </summary>
-        public static void ShowOutLight(ItemEquipBeanEx ex, Image icon, float size = 0.05f)
+        public static void ShowOutLight(ItemEquipBeanEx ex, Image icon, float size)
         {
             if (null == icon)
             {

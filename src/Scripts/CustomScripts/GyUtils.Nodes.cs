@@ -112,7 +112,7 @@ namespace HotFix_Project
             return CreateNode(parent, name, false);
         }
 
-        public GameObject LoadNodeNotImage(GameObject parent, string name = "Panel")
+        public GameObject LoadNodeNotImage(GameObject parent, string name)
         {
             return CreateNode(null == parent ? null : parent.transform, name, false);
         }
@@ -211,10 +211,6 @@ namespace HotFix_Project
         /// <summary>回收节点树(立即离开原父节点); 没有对象池时立即销毁</summary>
         public void DeleteGameObjectToPool(GameObject go)
         {
-            if (null == go)
-            {
-                return;
-            }
             Transform pool = MapLoader.Pool;
             if (null == pool)
             {

@@ -47,8 +47,6 @@ namespace UnityEngine
     {
         // Resources.Load("Prefabs/X") reads {DataRoot}/Assets/Resources/Prefabs/X.prefab; sprites and other art are blank placeholders.
         public static T Load<T>(string path) where T : Object => (T)AssetStore.Load("Assets/Resources/" + path, typeof(T), true);
-        public static Object Load(string path) => AssetStore.Load("Assets/Resources/" + path, typeof(Object), true);
-        public static Object Load(string path, Type systemTypeInstance) => AssetStore.Load("Assets/Resources/" + path, systemTypeInstance, true);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
         internal static void ClearCache() => AssetStore.Clear();
     }
@@ -62,9 +60,6 @@ namespace UnityEngine
             return new AssetBundle { name = Path.GetFileName(path) };
         }
         public T LoadAsset<T>(string name) where T : Object => (T)AssetStore.Load(name, typeof(T), false);
-        public Object LoadAsset(string name) => AssetStore.Load(name, typeof(Object), false);
-        public Object LoadAsset(string name, Type type) => AssetStore.Load(name, type, false);
-        public void Unload(bool unloadAllLoadedObjects) => destroyed = true;
     }
 }
 
@@ -77,7 +72,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name) { sceneName = name; }
         public string name => sceneName;
         public bool isLoaded => sceneName != null && SceneManager.loadedScene == sceneName;
-        public bool IsValid() => sceneName != null;
     }
 
     public static class SceneManager

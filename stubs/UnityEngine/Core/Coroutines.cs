@@ -11,7 +11,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;        // the yielded value the coroutine waits for
         internal float resumeAt;          // WaitForSeconds
@@ -42,6 +41,5 @@ namespace UnityEngine
     {
         bool finished;
         public virtual bool isDone { get => finished; protected internal set => finished = value; }
-        public virtual float progress => isDone ? 1f : 0f;
     }
 }

@@ -96,11 +96,11 @@ namespace UnityEngine
             if (m != null) Invoke(m, c, args);
         }
 
-        internal static object CallMethod(Component c, string method, params object[] args)
+        internal static void CallMethod(Component c, string method)
         {
-            MethodInfo m = FindMethod(c.GetType(), method, args.Length);
-            if (m == null) { Debug.LogError($"Method '{method}' not found on {c.GetType().Name}"); return null; }
-            return Invoke(m, c, args);
+            MethodInfo m = FindMethod(c.GetType(), method, 0);
+            if (m == null) { Debug.LogError($"Method '{method}' not found on {c.GetType().Name}"); return; }
+            Invoke(m, c, null);
         }
 
         static void Call(Behaviour b, string message)
@@ -235,7 +235,7 @@ namespace UnityEngine
         static void DestroyComponent(Component c)
         {
             if (c is Transform || c.destroyed) return;
-            if (c is MonoBehaviour mb) { StopAllCoroutines(mb); CancelInvoke(mb, null); }
+            if (c is MonoBehaviour mb) { StopAllCoroutines(mb); CancelInvoke(mb); }
             if (c is Behaviour b && b.awoken) { Call(b, "OnDestroy"); behaviours.Remove(b); }
             c.destroyed = true;
         }
@@ -243,7 +243,7 @@ namespace UnityEngine
         // ---- coroutines ----
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, routine = routine };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);
@@ -251,10 +251,6 @@ namespace UnityEngine
         }
 
         internal static void StopCoroutine(Coroutine co) { co.done = true; coroutines.Remove(co); }
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in coroutines.Where(c => c.owner == (object)owner && c.routine == routine).ToArray()) StopCoroutine(co);
-        }
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in coroutines.Where(c => ReferenceEquals(c.owner, owner)).ToArray()) StopCoroutine(co);
@@ -318,8 +314,7 @@ namespace UnityEngine
         // ---- Invoke ----
         internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat) =>
             invokes.Add(new InvokeEntry { owner = owner, method = method, due = Time.time + Math.Max(0f, delay), repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour owner, string method) => invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => invokes.Any(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
+        internal static void CancelInvoke(MonoBehaviour owner) => invokes.RemoveAll(i => ReferenceEquals(i.owner, owner));
 
         static void RunInvokes()
         {

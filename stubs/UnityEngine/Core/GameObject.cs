@@ -62,10 +62,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (Component c in components) if (c is T t) return t; return default; }
         public Component GetComponent(Type type) { foreach (Component c in components) if (type.IsInstanceOfType(c)) return c; return null; }
-        public Component GetComponent(string type) { foreach (Component c in components) if (c.GetType().Name == type || c.GetType().FullName == type) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -73,15 +70,8 @@ namespace UnityEngine
             foreach (GameObject go in DepthFirst(includeInactive)) { T t = go.GetComponent<T>(); if (t != null) return t; }
             return default;
         }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            foreach (GameObject go in DepthFirst(includeInactive)) { Component c = go.GetComponent(type); if (c != null) return c; }
-            return null;
-        }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => DepthFirst(includeInactive).SelectMany(go => go.components.OfType<T>()).ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); result.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => DepthFirst(includeInactive).SelectMany(go => go.components.Where(type.IsInstanceOfType)).ToArray();
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
@@ -89,19 +79,6 @@ namespace UnityEngine
             for (Transform t = transform; t != null; t = t.parent)
                 if (includeInactive || t.gameObject.activeInHierarchy) { T c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
             return default;
-        }
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-                if (t.gameObject.activeInHierarchy) { Component c = t.gameObject.GetComponent(type); if (c != null) return c; }
-            return null;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.components.OfType<T>());
-            return list.ToArray();
         }
 
         // Self and descendants, depth-first in sibling order; inactive branches are skipped unless includeInactive.
@@ -160,7 +137,6 @@ namespace UnityEngine
             return null;
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => AllSceneObjects().Where(go => go.activeInHierarchy && go.objTag == tag).ToArray();
     }
 }

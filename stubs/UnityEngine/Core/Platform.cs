@@ -73,9 +73,6 @@ namespace UnityEngine
         static string Resolve(string path, string root) => Path.GetFullPath(Path.Combine(root, path)).Replace('\\', '/').TrimEnd('/');
 
         public static void Quit() => quitting?.Invoke();
-        public static void Quit(int exitCode) => Quit();
-        // For hosts/tests: raise the focus-changed event as Unity does when the window gains/loses focus.
-        public static void SetFocus(bool hasFocus) => focusChanged?.Invoke(hasFocus);
 
         internal static void RaiseLog(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
     }
@@ -97,11 +94,7 @@ namespace UnityEngine
         public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
     }
@@ -126,7 +119,6 @@ namespace UnityEngine
         internal static void ResetKeys() { held.Clear(); changedFrame.Clear(); }
         static bool ChangedThisFrame(KeyCode key) => changedFrame.TryGetValue(key, out int frame) && frame == Time.frameCount;
         public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0 ? 1f : v < 0 ? -1f : 0f; }

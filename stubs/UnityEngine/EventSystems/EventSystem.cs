@@ -17,7 +17,6 @@ namespace UnityEngine.EventSystems
             set => s_Current = value;
         }
 
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
         // True while a selection change is running (during the old object's OnDeselect).
         public bool alreadySelecting { get; private set; }
 
@@ -46,8 +45,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        protected readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData

@@ -11,9 +11,7 @@ namespace UnityEngine.Events
         readonly List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.RemoveAll(c => c == call);
-        public void RemoveAllListeners() => calls.Clear();
-        // Listeners added or removed during Invoke take effect on the next Invoke, as in Unity.
+        // Listeners added during Invoke take effect on the next Invoke, as in Unity.
         public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
     }
 
@@ -22,8 +20,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.RemoveAll(c => c == call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in calls.ToArray()) c(arg0); }
     }
 }

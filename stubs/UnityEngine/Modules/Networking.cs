@@ -43,7 +43,6 @@ namespace UnityEngine.Networking
         internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
         public UnityWebRequest webRequest { get; }
         public override bool isDone => webRequest.isDone;
-        public override float progress => webRequest.downloadProgress;
     }
 
     public class UnityWebRequest : IDisposable

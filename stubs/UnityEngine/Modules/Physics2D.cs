@@ -15,12 +15,11 @@ namespace UnityEngine
 
     public struct ContactFilter2D
     {
-        public bool useTriggers;
         public bool useLayerMask;
         public LayerMask layerMask;
 
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
-        internal bool Accepts(Collider2D c) => (useTriggers || !c.isTrigger) && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
+        internal bool Accepts(Collider2D c) => !c.isTrigger && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
     }
 
     public class Collision2D

@@ -151,7 +151,6 @@ namespace UnityEngine
     {
         // Takes PNG bytes (size from the header); other data is refused (false) and the texture is left as it was.
         public static bool LoadImage(this Texture2D tex, byte[] data) => tex.Load(data);
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.Load(data);
         public static byte[] EncodeToPNG(this Texture2D tex) => tex.Encode();
     }
 

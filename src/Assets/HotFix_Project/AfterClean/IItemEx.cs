@@ -5,8 +5,6 @@ namespace HotFix_Project
     /// </summary>
     public interface IItemEx
     {
-        bool GetLock();
-
         void SetLock(bool isLock);
     }
 }

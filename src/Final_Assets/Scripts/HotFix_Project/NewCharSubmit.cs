@@ -21,7 +21,7 @@ namespace HotFix_Project
 				return;
 			}
 
-			// the preview made by GoNewCharPage: a character node named "0", without CharacterBean
+			// GoNewCharPage 生成的预览角色: 名为 "0" 的角色节点, 没有 CharacterBean
 			PeltaRen.CharacterLoader loader = System.Array.Find(FindObjectsOfType<PeltaRen.CharacterLoader>(), l => "0" == l.name);
 			Transform stats = newCharPanel.GetComponentInChildren<DiceClick>().transform.parent;
 

@@ -8,11 +8,8 @@ namespace HotFix_Project
         public string shopWillBuyItemUid;
         public bool isShowSuitPanel;
 
-        private PeltaRen.ShowEquipDetail gyShowEquipDetail;
-
         public ShowEquipDetail(PeltaRen.ShowEquipDetail gyShowEquipDetail)
         {
-            this.gyShowEquipDetail = gyShowEquipDetail;
             gyShowEquipDetail.hotFixEx = this;
         }
     }

@@ -1,5 +1,4 @@
 using PeltaRen;
-using UnityEngine;
 
 namespace HotFix_Project
 {
@@ -13,11 +12,8 @@ namespace HotFix_Project
         public IItem item;
         public string shopWillBuyItemUid;
 
-        private PeltaRen.ShowItemDetail gyShowItemDetail;
-
         public ShowItemDetail(PeltaRen.ShowItemDetail gyShowItemDetail)
         {
-            this.gyShowItemDetail = gyShowItemDetail;
             gyShowItemDetail.hotFixEx = this;
         }
     }
