@@ -145,6 +145,10 @@ namespace Tests
             Assert.Equal(GamePanel.Find("layer_7/otherPlayers"), other.transform.parent);
             Assert.Equal(new Vector2(500, -400), ((RectTransform)other.transform).anchoredPosition);
             Assert.Equal("Rose", other.transform.Find("CharacterName").GetComponentInChildren<Text>().text);
+            // her dot on the minimap, beside mine
+            PeltaRen.MiniMapPlayer Dot(string name) => Object.FindObjectsOfType<PeltaRen.MiniMapPlayer>().FirstOrDefault(d => d.characterName == name);
+            Assert.True(Dot(My.GetComponent<PeltaRen.CharacterBean>().characterName).isMyPlayer);
+            Assert.False(Dot("Rose").isMyPlayer);
 
             // ←15: short channel index, bool facing right, float x, float y; the player glides there
             var move = Packet(15);
@@ -153,6 +157,9 @@ namespace Tests
             move.WriteFloat(560);
             move.WriteFloat(-400);
             Receive(move, () => ((RectTransform)other.transform).anchoredPosition == new Vector2(560, -400));
+            EngineLoop.Step();
+            var dotRt = (RectTransform)Dot("Rose").transform;
+            Assert.True(dotRt.anchoredPosition.x > ((RectTransform)Dot(My.GetComponent<PeltaRen.CharacterBean>().characterName).transform).anchoredPosition.x, "her dot is not to the right of mine");
             Assert.False(other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
             Assert.Equal(new Vector2(200, -400), MyRt.anchoredPosition);
 
@@ -173,6 +180,7 @@ namespace Tests
             leave.WriteUTF("20002");
             Receive(leave, () => null == GyUtils.Instance.FindPlayer("20002"));
             Assert.NotNull(My);
+            Assert.True(RunUntil(() => null == Dot("Rose"), 5), "her dot stayed on the minimap");
         }
 
         [Fact]

@@ -348,6 +348,7 @@ namespace HotFix_Project
 
             (characterLoader.hotFixEx as CharacterLoader).ReloadAll(true);
             go.AddComponent<PlayerMoveController>().index = index;
+            AddMiniMapPlayer(go, isMyPlayer);
             GyUtils.ReloadRingNameTag(characterBean);
             GyUtils.ReloadMedalNameTag(characterBean);
             return go;
@@ -419,7 +420,33 @@ namespace HotFix_Project
             }
             my.transform.SetParent(GameObject.Find("GameCanvas/GamePanel/layer_7/myPlayer").transform, false);
             my.AddComponent<PlayerMoveController>().index = (my.GetComponent<CharacterBean>().hotFixEx as CharacterBeanEx).index;
+            AddMiniMapPlayer(my, true);
             (my.GetComponent<PeltaRen.CharacterLoader>().hotFixEx as CharacterLoader).ReloadAll(true);
+        }
+
+        /**
+         * 小地图上的角色点, 跟随角色移动; 组队/家族/好友的颜色由各自的列表刷新
+         */
+        private static void AddMiniMapPlayer(GameObject player, bool isMyPlayer)
+        {
+            if (!MapLoader.isHaveMiniMap)
+            {
+                return;
+            }
+            var miniMapImage = GameObject.Find("UICanvas/CharUI/MiniMapPanel/MapMask/MiniMapImage");
+            var dot = GyUtils.Instance.LoadImageNode(miniMapImage, "MiniMapPlayer");
+            var miniMapPlayer = dot.AddComponent<MiniMapPlayer>();
+            miniMapPlayer.isMyPlayer = isMyPlayer;
+            miniMapPlayer.characterName = player.GetComponent<CharacterBean>().characterName;
+            miniMapPlayer.player = player.transform as RectTransform;
+            miniMapPlayer.origin = MapLoader.miniMapOrigin;
+            miniMapPlayer.scale = new Vector2(MapLoader.miniMapScaleX, MapLoader.miniMapScaleY);
+            var image = dot.GetComponent<Image>();
+            MapLoader.minimapSpriteAtlas.GetImage(isMyPlayer ? "/Map/MapHelper/minimap.user.png" : "/Map/MapHelper/minimap.another.png", sprite =>
+            {
+                image.sprite = sprite;
+                image.SetNativeSize();
+            });
         }
 
         /**
