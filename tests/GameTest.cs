@@ -19,6 +19,14 @@ namespace Tests
         protected readonly string persistent = Path.Combine(Path.GetTempPath(), "peltaren-test-" + Guid.NewGuid().ToString("N"));
         protected GameServer.GameServer server;
 
+        static GameTest()
+        {
+            // the client's and the server stand-in's sockets work on the thread pool and block on their sends:
+            // on a two-core machine they must not wait for the pool to grow
+            System.Threading.ThreadPool.GetMinThreads(out int workers, out int ports);
+            System.Threading.ThreadPool.SetMinThreads(Math.Max(workers, 32), Math.Max(ports, 32));
+        }
+
         protected GameTest()
         {
             // each test is a new program: the game's static state as a start leaves it

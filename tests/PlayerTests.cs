@@ -150,17 +150,21 @@ namespace Tests
             Assert.True(Dot(My.GetComponent<PeltaRen.CharacterBean>().characterName).isMyPlayer);
             Assert.False(Dot("Rose").isMyPlayer);
 
-            // ←15: short channel index, bool facing right, float x, float y; the player glides there
+            // a player far from the camera is only moved; she is shown (and turned) once the camera is near her
+            Assert.True(RunUntil(() => GyUtils.IsNearByCamera(other.transform.position), 50), "the camera is not near her");
+            EngineLoop.Run(2); // her components start (facing as she entered) before she moves
+
+            // ←15: short channel index, bool facing right, float x, float y; the player glides there (left, as she faces)
             var move = Packet(15);
             move.WriteShort(7);
             move.WriteBool(false);
-            move.WriteFloat(560);
+            move.WriteFloat(440);
             move.WriteFloat(-400);
-            Receive(move, () => ((RectTransform)other.transform).anchoredPosition == new Vector2(560, -400));
+            Receive(move, () => ((RectTransform)other.transform).anchoredPosition == new Vector2(440, -400));
             EngineLoop.Step();
             var dotRt = (RectTransform)Dot("Rose").transform;
             Assert.True(dotRt.anchoredPosition.x > ((RectTransform)Dot(My.GetComponent<PeltaRen.CharacterBean>().characterName).transform).anchoredPosition.x, "her dot is not to the right of mine");
-            Assert.False(other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
+            Assert.True(RunUntil(() => !other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight(), 20), "she does not face left");
             Assert.Equal(new Vector2(200, -400), MyRt.anchoredPosition);
 
             // ←80: UTF uid, UTF motion, bool facing right, bool on a ladder, sbyte layer, bool attacking
