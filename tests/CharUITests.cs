@@ -47,6 +47,61 @@ namespace Tests
             Assert.False(CharUI.Find("UserListPanel/FriendList").gameObject.activeSelf);
         }
 
+        private static PeltaRen.CharacterBean Me => My.GetComponent<PeltaRen.CharacterBean>();
+
+        /// <summary>The stat window opened, and its level-up button pressed.</summary>
+        private static void PressLevelUp()
+        {
+            GyUtils.Instance.ShowOrHidePanel("CharStatPanel");
+            Assert.True(ExecuteEvents.Execute(CharUI.Find("CharStatPanel/Level/LevelUp").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler));
+        }
+
+        [Fact]
+        public void TheLevelUpButtonAsksAndTheReplyFillsTheGauges()
+        {
+            EnterGame();
+            PressLevelUp();
+            Expect(49);
+
+            // ←49: uid, level, ap, sp, max hp, max mp, exp, exp to the next level
+            Receive(Packet(49, MyUid, (short)11, (short)5, (short)3, 200L, 150L, 40L, 100L), () => Me.level == 11);
+            Assert.Equal(5, Me.ap);
+            Assert.Equal(200, Me.characterStatsBean.hp);
+            Assert.Equal("11", CharUI.Find("CharStatPanel/Level").GetComponent<Text>().text);
+            Assert.Equal("200 / 200", CharUI.Find("CharStatPanel/Hp").GetComponent<Text>().text);
+            Assert.Equal("[40/100]", CharUI.Find("BottomStat/Gauge/ExpText").GetComponent<Text>().text);
+            Assert.Equal(0.4f, CharUI.Find("BottomStat/Gauge/ExpBar").GetComponent<Image>().fillAmount, 3);
+            // the level-up effect plays its frames over my player, then waits as "Idle"
+            Assert.NotNull(My.transform.Find("AnimationEffect/LevelUpAnimation"));
+            Assert.True(RunUntil(() => My.transform.Find("AnimationEffect/Idle") != null, 50));
+        }
+
+        [Theory]
+        [InlineData(200, "20000000")]
+        [InlineData(248, "1940344675")]
+        public void FromLevel200TheMesoCostIsConfirmedFirst(short level, string cost)
+        {
+            EnterGame();
+            Me.level = level;
+            PressLevelUp();
+            GameObject confirm = null;
+            Assert.True(RunUntil(() => (confirm = GameObject.Find("UICanvas/AlertBlueConfirm")) != null, 30));
+            Assert.Contains("#g" + cost + "#k", confirm.transform.Find("Text").GetComponent<Text>().text);
+            EngineLoop.Run(5);
+            Assert.DoesNotContain(server.Received, r => r.Command == 49);
+            confirm.transform.Find("BtYes").GetComponent<Button>().onClick.Invoke();
+            Expect(49);
+        }
+
+        [Fact]
+        public void TheQuestLogTabsSwitchLists()
+        {
+            EnterGame();
+            GyUtils.Instance.ShowOrHidePanel("QuestPanel");
+            ExecuteEvents.Execute(CharUI.Find("QuestPanel/Tab/Starting").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            Assert.Equal(new[] { false, true, false }, new[] { "CanStart", "Starting", "Ended" }.Select(t => CharUI.Find("QuestPanel/" + t + "ScrollView").gameObject.activeSelf));
+        }
+
         [Fact]
         public void ALineTypedIntoTheChatInputGoesToTheServer()
         {

@@ -155,6 +155,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AMapEventSwitchesOffTheNamedObject()
+        {
+            EnterGame();
+            // ←187: UTF the Wz name of a map object (the house)
+            GameObject house = GamePanel.Find("layer_0/obj/Obj.houseGS.house0.basic.0").gameObject;
+            Receive(Packet(187, "house"), () => !house.activeSelf);
+        }
+
+        [Fact]
         public void FallingBelowTheMapPutsMyPlayerBackAtTheSpawnPoint()
         {
             EnterGame();

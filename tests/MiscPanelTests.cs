@@ -202,7 +202,7 @@ GameCanvas/GamePanel
         }
 
         [Fact]
-        public void MapEventsPlayEffectsSoundsAndChanges()
+        public void MapEventsPlayEffectsAndSounds()
         {
             Enter(MiniMap);
             new MapLoader(GameObject.Find("GameCanvas/GamePanel"), 100000000);
@@ -227,14 +227,6 @@ GameCanvas/GamePanel
             sound.WriteInt(0);
             Receive(sound, () => GyUtils.Instance.lastAudioPath == "/Sound/Field.img/Party1/Clear");
 
-            // ←187: the named map object is switched off
-            var obj = GyUtils.Instance.LoadNodeNotImage(GameObject.Find("GameCanvas/GamePanel"), "obj");
-            GyUtils.Instance.LoadImageNode(obj);
-            obj.AddComponent<LayerObjRender>().obj = new JSONObject("{\"oS\":\"houseGS\",\"l0\":\"house0\",\"l1\":\"basic\",\"l2\":\"0\",\"x\":0,\"y\":0,\"z\":0,\"f\":0,\"name\":\"door\"}");
-            var change = Packet(187);
-            change.WriteUTF("door");
-            Receive(change, () => !obj.activeSelf);
-
             // ←222: an effect over a player, from an Effect file, then kept idle for the next one
             var overhead = Packet(222);
             overhead.WriteUTF(MyUid);
@@ -244,6 +236,11 @@ GameCanvas/GamePanel
             Receive(overhead, () => me.transform.Find("AnimationEffect/RootEffectFolderAnimation") != null);
             Assert.Equal("/Effect/BasicEff/LevelUp.0.png", me.transform.Find("AnimationEffect/RootEffectFolderAnimation").GetComponentInChildren<Image>().sprite.name);
             Assert.True(RunUntil(() => me.transform.Find("AnimationEffect/IdleImageCount_1") != null, 30));
+
+            // ←202: UTF uid; the teleport effect plays its frames over the player, then waits as "Idle"
+            Receive(Packet(202, MyUid), () => me.transform.Find("AnimationEffect/TeleportAnimation") != null);
+            Assert.Equal("/Effect/BasicEff/Teleport.0.png", me.transform.Find("AnimationEffect/TeleportAnimation").GetComponent<Image>().sprite.name);
+            Assert.True(RunUntil(() => me.transform.Find("AnimationEffect/Idle") != null, 30));
 
             // ←347: an NPC leaves the map
             var npc = GyUtils.Instance.LoadNodeNotImage(GameObject.Find("GameCanvas/GamePanel"), "npc");

@@ -188,6 +188,23 @@ namespace Tests
         }
 
         [Fact]
+        public void MyDeathDropsATombAndOffersTheWayBackToTown()
+        {
+            EnterGame();
+
+            // ←46: UTF uid; I die, and a tomb falls onto me
+            Receive(Packet(46, MyUid), () => null != My.transform.Find("DiedAnimation"));
+            Assert.Equal("dead", Motion);
+            var tomb = (RectTransform)My.transform.Find("DiedAnimation");
+            Assert.Equal("/Effect/Tomb/fall.0.png", tomb.GetComponentInChildren<Image>().sprite.name);
+            Assert.True(RunUntil(() => tomb.anchoredPosition == Vector2.zero, 60), "the tomb did not land");
+
+            // with no resurrection item the dialog only offers the way back to town: →48
+            GameObject.Find("UICanvas/AlertBlueOK/BtOk").GetComponent<Button>().onClick.Invoke();
+            Expect(48);
+        }
+
+        [Fact]
         public void TheCameraFollowsMyPlayerAndScrollsTheMinimap()
         {
             EnterGame();
@@ -217,9 +234,9 @@ namespace Tests
         {
             EnterGame();
 
-            // every 10 s →275 (short fps); the frame time is the expected one, so no →illegal
+            // every 10 s →275 (short fps, as measured: 50 frames a second); the frame time is the expected one, so no →illegal
             Assert.True(RunUntil(() => Time.time > 10.1f, 600));
-            Expect(ChannelCommandConstants.UPDATE_FPS);
+            Assert.Equal(50, Expect(ChannelCommandConstants.UPDATE_FPS).Body().ReadShort());
             Assert.DoesNotContain(server.Received, r => r.Command == ChannelCommandConstants.ILLEGAL_PROGRAM_DETECTION);
 
             // the app goes to the background: →228 (bool paused, long time)

@@ -9,7 +9,7 @@ namespace Tests
 {
     public class StatTests : ItemsTest
     {
-        // the stat window (an AP button per stat, the level-up button) and the bottom gauges
+        // the stat window (an AP button per stat) and the bottom gauges
         private const string StatPanel = @"
 UICanvas | Canvas
 UICanvas/CharUI/CharStatPanel/Strength | Text
@@ -19,7 +19,6 @@ UICanvas/CharUI/CharStatPanel/Luck/Stat.BtApUp.normal.0 | Image | PeltaRen.Butto
 UICanvas/CharUI/CharStatPanel/Ap | Text
 UICanvas/CharUI/CharStatPanel/Level | Text
 UICanvas/CharUI/CharStatPanel/Hp | Text
-UICanvas/CharUI/CharStatPanel/BtLevelUp | Image | PeltaRen.LevelUp
 UICanvas/CharUI/BottomStat/Gauge/HpBar | Image
 UICanvas/CharUI/BottomStat/Gauge/MpBar | Image
 UICanvas/CharUI/BottomStat/Gauge/HpText | Text
@@ -105,53 +104,6 @@ GameCanvas/GamePanel
             Assert.Equal("能力点数不足", Alert("AlertError").transform.Find("Text").GetComponent<Text>().text);
             EngineLoop.Run(5);
             Assert.DoesNotContain(server.Received, r => r.Command == 50);
-            AssertNoErrors();
-        }
-
-        [Fact]
-        public void LevelUpAsksAndTheReplyFillsTheGauges()
-        {
-            EnterStatPanel();
-            Press("UICanvas/CharUI/CharStatPanel/BtLevelUp");
-            Expect(49);
-
-            // ←49: uid, level, ap, sp, max hp, max mp, exp, exp to the next level
-            var reply = Packet(49);
-            reply.WriteUTF(MyUid);
-            reply.WriteShort(11);
-            reply.WriteShort(5);
-            reply.WriteShort(3);
-            reply.WriteLong(200);
-            reply.WriteLong(150);
-            reply.WriteLong(40);
-            reply.WriteLong(100);
-            Receive(reply, () => me.level == 11);
-            Assert.Equal(5, me.ap);
-            Assert.Equal(200, me.characterStatsBean.hp);
-            Assert.Equal("11", TextOf("UICanvas/CharUI/CharStatPanel/Level").text);
-            Assert.Equal("200 / 200", TextOf("UICanvas/CharUI/CharStatPanel/Hp").text);
-            Assert.Equal("[40/100]", TextOf("UICanvas/CharUI/BottomStat/Gauge/ExpText").text);
-            Assert.Equal(0.4f, GameObject.Find("UICanvas/CharUI/BottomStat/Gauge/ExpBar").GetComponent<Image>().fillAmount, 3);
-            // the level-up effect plays its frames over my player, then waits as "Idle"
-            Assert.NotNull(me.transform.Find("AnimationEffect/LevelUpAnimation"));
-            Assert.True(RunUntil(() => me.transform.Find("AnimationEffect/Idle") != null, 50));
-            AssertNoErrors();
-        }
-
-        [Theory]
-        [InlineData(200, "20000000")]
-        [InlineData(248, "1940344675")]
-        public void FromLevel200TheMesoCostIsConfirmedFirst(short level, string cost)
-        {
-            EnterStatPanel();
-            me.level = level;
-            Press("UICanvas/CharUI/CharStatPanel/BtLevelUp");
-            GameObject confirm = Alert("AlertBlueConfirm");
-            Assert.Contains("#g" + cost + "#k", confirm.transform.Find("Text").GetComponent<Text>().text);
-            EngineLoop.Run(5);
-            Assert.DoesNotContain(server.Received, r => r.Command == 49);
-            confirm.transform.Find("BtYes").GetComponent<Button>().onClick.Invoke();
-            Expect(49);
             AssertNoErrors();
         }
 
