@@ -93,6 +93,7 @@ namespace Tests
             Assert.Equal("5,000", Text(Shop + "CashPoint"));
             Assert.Equal("12,345", Text(Shop + "Coin"));
             Assert.Equal("1,000 点券", Prices()[0]);
+            Assert.Equal("透明帽子", Text(Items + "/CashShopItem/ItemName"));
 
             ShopWorld.Click(Items + "/CashShopItem/BuyBtn");
             ShopWorld.Confirm();

@@ -157,6 +157,22 @@ namespace Tests
         }
 
         [Fact]
+        public void APotionOnThePetsHpSlotBecomesItsAutoPotion()
+        {
+            EnterWithInventory();
+            OpenTab("Consume");
+            Transform slot = GameObject.Find("UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp").transform;
+            PutOn(Lift(Icon(1)), slot);
+            GameObject input = Alert("AlertBlueInput");
+            input.transform.Find("InputField").GetComponent<InputField>().text = "30";
+            input.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("设置成功, 重新放出宠物后生效", Alert("AlertBlueOK").transform.Find("Text").GetComponent<Text>().text);
+            // the slot shows the potion's icon at its Wz size
+            Assert.Equal(new Vector2(27, 27), ((RectTransform)slot.GetChild(0)).sizeDelta);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void DropsTheRulesRefuse()
         {
             EnterWithInventory();

@@ -76,6 +76,7 @@ UICanvas/CharUI/CharItemsPanel/BtCoin | Image | Button
 UICanvas/CharUI/CharItemsPanel/SortOutInventoryItemBtn | Image | Button
 UICanvas/CharUI/CharEquippedPanel | RectTransform anchoredPosition=-400,0 | Image
 UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=32,32 | Image
+UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp | RectTransform sizeDelta=32,32 | Image
 ";
 
         protected static Transform Grid => GameObject.Find("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content").transform;
