@@ -207,7 +207,7 @@ namespace Tests
             EnterWithInventory();
             var add = Packet(66);
             add.WriteBool(true);
-            WriteEquip(add, "e3", 1041000, 3); // a woman's coat
+            WriteEquip(add, "e3", 1041002, 3); // a woman's coat
             Receive(add, () => Grid.GetChild(2).childCount > 0);
             EngineLoop.Step();
             DoubleClick(Icon(3));
