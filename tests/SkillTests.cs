@@ -175,5 +175,56 @@ namespace Tests
             EngineLoop.Run(5);
             Assert.Single(server.Received.FindAll(r => r.Command == 21));
         }
+    
+
+        /// <summary>A key press, held for one frame.</summary>
+        private static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Step();
+            Input.SetKey(key, false);
+        }
+
+        [Fact]
+        public void AttackAndSkillKeysHitTheMobsNextToMeThenIWalk()
+        {
+            EnterGame();
+            // two snails standing still (this client does not run the mobs) on each side of me; heaven's hammer learnt,
+            // on the Insert key of the quick slot, and the attack on the left Ctrl key (←108)
+            Receive(Packet(82), () => !GyUtils.IsMainClient());
+            foreach (int index in new[] { 1, 2 })
+            {
+                Receive(SpawnMobPacket(index, 100100, (short)(100 * index), -400), () => GyUtils.Instance.FindMob(index) != null);
+            }
+            Receive(SkillList((1221011, 1)), () => GyUtils.Instance.FindSkillItem(1221011) != null);
+            Receive(Packet(108, (short)2, (sbyte)2, "Insert", "1221011", (sbyte)0, "LeftControl", "KeyConfig.icon.52", "Attack"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("Insert"));
+
+            // each key tells the server of the attack (skill 0 for the plain one); the replies show damage on both mobs;
+            // once the motion is over I walk again
+            Transform numbers = MapLoader.Instance.ShowHeadNumberRoot;
+            foreach ((KeyCode key, int skillId, sbyte level) in new[] { (KeyCode.LeftControl, 0, (sbyte)0), (KeyCode.Insert, 1221011, (sbyte)1) })
+            {
+                Press(key);
+                var use = Expect(102).Body();
+                Assert.Equal(skillId, use.ReadInt());
+                Assert.Equal(level, use.ReadSByte());
+                Assert.True(My.GetComponent<PeltaRen.CharacterLoader>().isAttacking);
+                foreach (int index in new[] { 1, 2 })
+                {
+                    Receive(Packet(31, index, skillId, true, true, (sbyte)1, false, 12), () => numbers.Cast<Transform>().Count(n => n.name == "NoRed") == index);
+                }
+                float x = MyRt.anchoredPosition.x;
+                Input.SetAxis("Horizontal", 1);
+                Assert.True(RunUntil(() => MyRt.anchoredPosition.x > x + 10, 100));
+                Input.SetAxis("Horizontal", 0);
+                Assert.True(RunUntil(() => numbers.childCount == 0, 100));
+            }
+
+            // the skill's key cools down (Wz cooltime): a second press sends nothing
+            Assert.NotNull(CharUI.Find("BottomStat/QuickSlot/QuickIconPanel/Insert").GetComponentInChildren<CoolTimeMask>());
+            Press(KeyCode.Insert);
+            EngineLoop.Run(5);
+            Assert.Equal(2, server.Received.FindAll(r => r.Command == 102).Count);
+        }
     }
 }

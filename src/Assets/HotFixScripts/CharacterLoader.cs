@@ -87,16 +87,86 @@ namespace HotFix_Project
             ReloadAll();
         }
 
+        /// <summary>
+        /// 使用技能窗口中该等级的技能: 未学会, MP不够(Wz mpCon), 冷却中时不使用(usingSkill 不变);
+        /// 有攻击动作的播放动作, 通知服务器(→102), 技能按键上开始冷却(Wz cooltime)
+        /// </summary>
         public void UseSkill(int skillId)
         {
-            usingSkill = new UsingSkill(skillId, 1);
-            gyCharacterLoader.isAttacking = true;
+            PeltaRen.SkillItem skillItem = GyUtils.Instance.FindSkillItem(skillId);
+            List<Transform> keys = FindSkillKeys(skillId);
+            if (null == skillItem || keys.Exists(key => null != key.GetComponentInChildren<CoolTimeMask>()))
+            {
+                return;
+            }
+            JSONObject data = null;
+            GyUtils.Instance.GetWzSkillSingleLevelData(skillId, skillItem.skillLevel, levelData => data = levelData);
+            if (null != data && null != data["mpCon"] && gyCharacterLoader.characterBean.characterStatsBean.mp < (int)data["mpCon"])
+            {
+                return;
+            }
+            usingSkill = new UsingSkill(skillId, skillItem.skillLevel);
+            if (GyUtils.IsSkillHaveAttackMotion(skillId))
+            {
+                PlayAttackMotion("swingO1", skillId);
+            }
+            SendUseSkill(skillId, skillItem.skillLevel);
+            for (int i = 0; null != data && null != data["cooltime"] && i < keys.Count; i++)
+            {
+                GameObject mask = GyUtils.Instance.LoadImageNode(keys[i].gameObject, "CoolTimeMask");
+                mask.GetComponent<Image>().color = new Color(0, 0, 0, 0.5f);
+                mask.AddComponent<CoolTimeMask>().cooltime = (float)data["cooltime"];
+            }
         }
 
+        /// <summary>普通攻击: 攻击动作, 通知服务器(→102, 技能 0)</summary>
         public void PlayAttackMotion(int type, int index)
         {
+            PlayAttackMotion(index > 0 ? "swingO1" : "stabO1", 0);
+            SendUseSkill(0, 0);
+        }
+
+        /// <summary>攻击动作, 播完(身体 /Character/00002000.img 该动作各帧的 delay)后可以行走</summary>
+        private void PlayAttackMotion(string motion, int skillId)
+        {
             gyCharacterLoader.isAttacking = true;
-            gyCharacterLoader.ChangeMotion(index > 0 ? "swingO1" : "stabO1", true, IsFacingRight());
+            gyCharacterLoader.ChangeMotion(motion, true, IsFacingRight());
+            float time = 0;
+            GyUtils.Instance.GetJSON("/Character/00002000.img.xml", root =>
+            {
+                foreach (JSONObject frame in root[motion].list)
+                {
+                    time += (float)frame["delay"] / 1000f;
+                }
+            }, true);
+            GyUtils.Instance.StartDelayExecute(() => StopAttack(skillId, true), time);
+        }
+
+        /// <summary>→102: int skillId, sbyte skillLevel, +t</summary>
+        private static void SendUseSkill(int skillId, sbyte skillLevel)
+        {
+            DataOutputStream dos = new DataOutputStream();
+            dos.WriteShort(102);
+            dos.WriteInt(skillId);
+            dos.WriteSByte(skillLevel);
+            dos.WriteLong(GyUtils.GetServerOnOpenTime());
+            WebSocketChannelClient.Send(dos.ToByteArray());
+        }
+
+        /// <summary>底部快捷栏中放着该技能的按键</summary>
+        private static List<Transform> FindSkillKeys(int skillId)
+        {
+            Transform quickIconPanel = GameObject.Find("UICanvas").transform.Find("CharUI/BottomStat/QuickSlot/QuickIconPanel");
+            List<Transform> keys = new List<Transform>();
+            foreach (KeyboardBean bean in GlobalCache.KeyBoardCache.Values)
+            {
+                Transform key = 2 == bean.keyType && skillId.ToString() == bean.keyContent ? quickIconPanel.Find(bean.keyName) : null;
+                if (null != key)
+                {
+                    keys.Add(key);
+                }
+            }
+            return keys;
         }
 
         public void StopAttack()

@@ -379,6 +379,10 @@ namespace HotFix_Project
                     {
                         jump = true;
                     }
+                    else if (0 == bean.keyType && "Attack" == bean.systemKeyName && Input.GetKeyDown(key))
+                    {
+                        characterLoaderEx.PlayAttackMotion(0, 1);
+                    }
                     else if (1 == bean.keyType && Input.GetKeyDown(key))
                     {
                         var item = GyUtils.GetInventoryItem(int.Parse(bean.keyContent));
