@@ -226,5 +226,27 @@ namespace Tests
             EngineLoop.Run(5);
             Assert.Equal(2, server.Received.FindAll(r => r.Command == 102).Count);
         }
+
+        [Fact]
+        public void SmokescreenKeepsTheMobsAttackOffMeUntilItsTimeIsOver()
+        {
+            EnterGame();
+            Receive(Packet(81), () => GyUtils.IsMainClient());
+            Receive(SpawnMobPacket(3, 2230100, 400, -400), () => GyUtils.Instance.FindMob(3) != null);
+            Transform effect = GamePanel.Find("effect");
+            Vector3 me = My.transform.position;
+            DataOutputStream AreaAttack() => Packet(281, 3, "attack2", 100, 100, 0, 10, (int)me.x, (int)me.y - 10);
+
+            // ←102 smokescreen (4221006): its smoke where I stand; the mob's area attack over me hits no one
+            Receive(UseSkill(MyUid, 4221006, true), () => effect.Find("Skill_4221006_Tile") != null);
+            Receive(AreaAttack(), () => effect.Find("MobSkillAreaWarning_2230100") != null);
+            EngineLoop.Run(20);
+            Assert.DoesNotContain(server.Received, r => r.Command == 277);
+
+            // after its Wz time (10 s) the smoke idles, and the same attack hits me
+            Assert.True(RunUntil(() => effect.Find("Skill_4221006_Tile_Idle") != null, 520));
+            Receive(AreaAttack(), () => server.Received.Exists(r => r.Command == 277));
+            Assert.Equal(MyUid, Expect(277).Body().ReadUTF());
+        }
     }
 }

@@ -479,7 +479,31 @@ namespace HotFix_Project {
                 }
             } else if (5201005 == skillId) {
                 GyUtils.Instance.PlaySkillSpecialAnimate(characterBean.gameObject, skillId, skillLevel);
+            } else if (2111002 == skillId) {
+                ShowSkillEffect("Skill_2111002_Spacial", typeof(Skill_2111002_Spacial), characterBean);
+            } else if (2111003 == skillId || 4221006 == skillId) {
+                var tile = ShowSkillEffect($"Skill_{skillId}_Tile", 2111003 == skillId ? typeof(Skill_2111003_Tile) : typeof(Skill_4221006_Tile), characterBean);
+                GyUtils.Instance.GetWzSkillSingleLevelData(skillId, skillLevel, data => GyUtils.Instance.StartDelayExecute(() => {
+                    if (null != tile) {
+                        tile.SetActive(false);
+                    }
+                }, (int)data["time"]));
             }
+        }
+
+        /*技能特效节点(放在角色的位置): 重用空闲的, 没有时从预制体生成*/
+        private GameObject ShowSkillEffect(string name, Type component, CharacterBean characterBean) {
+            var effect = GameObject.Find("GameCanvas/GamePanel/effect");
+            var skillEffect = effect.transform.Find(name + "_Idle") as RectTransform;
+            if (null == skillEffect) {
+                skillEffect = GyUtils.Instance.InstantiateGameObject(GyResourceManager.LoadAsset<GameObject>($"Assets/Editor/HotFixResources/Prefabs/Skill/{name}.prefab"), effect).transform as RectTransform;
+                skillEffect.gameObject.AddComponent(component);
+                skillEffect.gameObject.SetActive(false);
+            }
+
+            skillEffect.gameObject.SetActive(true);
+            skillEffect.anchoredPosition = (characterBean.transform as RectTransform).anchoredPosition;
+            return skillEffect.gameObject;
         }
 
         private void FixedRateHealHpMpByStandMotion(DataInputStream dis) {
