@@ -248,5 +248,30 @@ namespace Tests
             Receive(AreaAttack(), () => server.Received.Exists(r => r.Command == 277));
             Assert.Equal(MyUid, Expect(277).Body().ReadUTF());
         }
+
+        [Fact]
+        public void ComboOrbsTurnOverThePlayerUntilNoneAreLeft()
+        {
+            EnterGame();
+            // ←262: three combo orbs (1111002) over me, turning round
+            Receive(Packet(262, MyUid, (sbyte)3), () => My.transform.Find("Skill_1111002_State") != null);
+            Transform orbs = My.transform.Find("Skill_1111002_State/state");
+            Assert.Equal(3, orbs.childCount);
+            EngineLoop.Run(5);
+            Assert.NotEqual(0, orbs.localEulerAngles.z);
+
+            // none left: they go
+            Receive(Packet(262, MyUid, (sbyte)0), () => My.transform.Find("Skill_1111002_State") == null);
+        }
+
+        [Fact]
+        public void EnergyBarShowsOnceLearntAndFillsAsTheServerSays()
+        {
+            EnterGame();
+            // ←99 with energy charge (5110001) learnt: its bar on the char UI; ←346: 5 of 10 energy
+            Receive(SkillList((5110001, 1)), () => CharUI.Find("KeyDownBarPanel") != null);
+            Assert.True(CharUI.Find("KeyDownBarPanel").gameObject.activeInHierarchy);
+            Receive(Packet(346, (short)5, (short)10), () => CharUI.Find("KeyDownBarPanel/Gauge").GetComponent<Image>().fillAmount == 0.5f);
+        }
     }
 }
