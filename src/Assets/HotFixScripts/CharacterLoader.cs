@@ -126,7 +126,7 @@ namespace HotFix_Project
             SendUseSkill(0, 0);
         }
 
-        /// <summary>攻击动作, 播完(身体 /Character/00002000.img 该动作各帧的 delay)后可以行走</summary>
+        /// <summary>攻击动作, 播完(身体 /Character/00002000.img 该动作各帧的 delay)后可以行走, 正在使用的是这个技能时结束使用</summary>
         private void PlayAttackMotion(string motion, int skillId)
         {
             gyCharacterLoader.isAttacking = true;
@@ -139,7 +139,11 @@ namespace HotFix_Project
                     time += (float)frame["delay"] / 1000f;
                 }
             }, true);
-            GyUtils.Instance.StartDelayExecute(() => StopAttack(skillId, true), time);
+            GyUtils.Instance.StartDelayExecute(() =>
+            {
+                StopAttack(skillId, true);
+                gyCharacterLoader.isAttacking = false;
+            }, time);
         }
 
         /// <summary>→102: int skillId, sbyte skillLevel, +t</summary>
