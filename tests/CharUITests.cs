@@ -15,6 +15,28 @@ namespace Tests
         private static string[] Names(string scrollView) =>
             CharUI.Find(scrollView).GetComponent<ScrollRect>().content.GetComponentsInChildren<FriendItem>().Select(i => i.characterName).ToArray();
 
+        /// <summary>Unity's click: pointer down, up, then click.</summary>
+        private static void Click(string button)
+        {
+            GameObject go = CharUI.Find(button).gameObject;
+            var e = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(go, e, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(go, e, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(go, e, ExecuteEvents.pointerClickHandler);
+        }
+
+        [Fact]
+        public void AMenuEntryOpensItsWindowAndClosesTheMenu()
+        {
+            EnterGame();
+            Click("BottomStat/Right/BtShort.normal.0");
+            Transform menu = CharUI.Find("BottomStat/Right/BtShort.normal.0/Panel");
+            Assert.True(menu.gameObject.activeSelf);
+            Click("BottomStat/Right/BtShort.normal.0/Panel/Menus/BtStat.normal.0");
+            Assert.True(CharUI.Find("CharStatPanel").gameObject.activeSelf);
+            Assert.False(menu.gameObject.activeSelf);
+        }
+
         [Fact]
         public void TheUserListAsksForFriendsWhenOpenedAndItsTabsSwitchLists()
         {
@@ -73,7 +95,8 @@ namespace Tests
         {
             HotFix_Project.WebSocketChannelClient.channelId = 0;
             EnterGame();
-            GyUtils.Instance.ShowOrHidePanel("ChannelChangePanel");
+            Click("BottomStat/Right/BtMenu.normal.0");
+            Click("BottomStat/Right/BtMenu.normal.0/Panel/Menus/GameMenu.BtChannel.normal.0");
             EngineLoop.Step();
             Transform rows = CharUI.Find("ChannelChangePanel/bg/c");
             Assert.Equal(Color.white, rows.Find("0/bg2").GetComponent<Image>().color);
