@@ -15,6 +15,13 @@ namespace Tests
         private static string[] Names(string scrollView) =>
             CharUI.Find(scrollView).GetComponent<ScrollRect>().content.GetComponentsInChildren<FriendItem>().Select(i => i.characterName).ToArray();
 
+        private static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Step();
+            Input.SetKey(key, false);
+        }
+
         /// <summary>Unity's click: pointer down, up, then click.</summary>
         private static void Click(string button)
         {
@@ -41,7 +48,10 @@ namespace Tests
         public void TheUserListAsksForFriendsWhenOpenedAndItsTabsSwitchLists()
         {
             EnterGame();
-            GyUtils.Instance.ShowOrHidePanel("UserListPanel");
+            // ←108: the friends and guild functions on the B and G keys; B opens the list at the friends
+            Receive(Packet(108, (short)2, (sbyte)0, "B", "KeyConfig.icon.4", "Buddy", (sbyte)0, "G", "KeyConfig.icon.17", "Guild"),
+                () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("G"));
+            Press(KeyCode.B);
             Expect(163);
 
             // ←163: one friend online on channel 2, one offline
@@ -59,10 +69,11 @@ namespace Tests
             Assert.Equal(new[] { "Leaf" }, Names("UserListPanel/FriendList/OnlineScrollView"));
             Assert.Equal(new[] { "Stone" }, Names("UserListPanel/FriendList/OfflineScrollView"));
 
-            // the guild tab asks for the guild (→288) and shows its list in place of the friends
-            Transform guildTab = CharUI.Find("UserListPanel/Tab/Guild");
-            ExecuteEvents.Execute(guildTab.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            // G turns to the guild tab: it asks for the guild again (→288, as when the list opened) and shows its list in place of the friends
             Expect(288);
+            Press(KeyCode.G);
+            Expect(288);
+            Transform guildTab = CharUI.Find("UserListPanel/Tab/Guild");
             Assert.True(guildTab.Find("Selected").gameObject.activeSelf);
             Assert.False(CharUI.Find("UserListPanel/Tab/Friend/Selected").gameObject.activeSelf);
             Assert.True(CharUI.Find("UserListPanel/GuildList").gameObject.activeSelf);

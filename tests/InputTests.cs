@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using System.IO;
 using HotFix_Project;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -45,6 +48,75 @@ namespace Tests
             Assert.Equal(2, set.ReadSByte());
             Assert.Equal("Insert", set.ReadUTF());
             Assert.Null(GameObject.FindWithTag("DraggingItem"));
+        }
+
+        /// <summary>A key pressed for one frame.</summary>
+        private static void Tap(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Step();
+            Input.SetKey(key, false);
+        }
+
+        [Fact]
+        public void ThePickUpKeyPicksUpTheNearestDropInReach()
+        {
+            EnterGame();
+            Receive(Packet(108, (short)1, (sbyte)0, "Z", "KeyConfig.icon.50", "PickUp"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("Z"));
+            // ←35: mesos a step away and at my feet; they land
+            Vector2 at = MyRt.anchoredPosition;
+            Receive(Packet(35, (short)1, (int)at.x + 20, (int)at.y + 30, 9000000, "m2", (short)1), () => true);
+            Receive(Packet(35, (short)1, (int)at.x, (int)at.y + 30, 9000000, "m1", (short)1), () => GameObject.FindGameObjectsWithTag("DropItem").Length == 2);
+            EngineLoop.Run(50);
+
+            Tap(KeyCode.Z);
+            var pick = Expect(38).Body();
+            Assert.Equal("m1", pick.ReadUTF());
+            Assert.False(pick.ReadBool());
+        }
+
+        /// <summary>The program on a phone: the shipped data, with a copy of its settings that says so.</summary>
+        private void OnPhone()
+        {
+            string data = Path.Combine(persistent, "Data");
+            Directory.CreateDirectory(Path.Combine(data, "Settings"));
+            foreach (string entry in Directory.GetDirectories(EngineLoop.DataRoot))
+            {
+                if (Path.GetFileName(entry) != "Settings") Directory.CreateSymbolicLink(Path.Combine(data, Path.GetFileName(entry)), entry);
+            }
+            foreach (string file in Directory.GetFiles(Path.Combine(EngineLoop.DataRoot, "Settings")))
+            {
+                File.WriteAllText(Path.Combine(data, "Settings", Path.GetFileName(file)), File.ReadAllText(file).Replace("isMobilePlatform=false", "isMobilePlatform=true"));
+            }
+            EngineLoop.Init(data);
+        }
+
+        [Fact]
+        public void OnAPhoneTheStickMovesMeAndATouchKeyUsesItsPotion()
+        {
+            OnPhone();
+            var errors = new List<string>();
+            System.Action<string, string, LogType> onLog = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += onLog;
+            // the first touch key holds red potions on this phone, for the character picked
+            PeltaRen.GlobalCache.SelectedCharacterUid = MyUid;
+            GyUtils.SaveCacheDataToLocal("mobileKeyboard" + MyUid, new Dictionary<string, string> { { "Skill_1", new PeltaRen.KeyboardBean { keyName = "Skill_1", keyContent = "2000000", keyType = 1 }.ToString() } });
+            EnterGame();
+            Receive(Packet(65, (short)0, (short)1, "c1", 2000000, (short)1, (short)5, 0L), () => GyUtils.GetInventoryItem(2000000) != null);
+
+            // the stick pushed right walks me right
+            GameObject stick = GameObject.Find("TCK/_TCKCanvas/Panel/Joystick");
+            float x = MyRt.anchoredPosition.x;
+            ExecuteEvents.Execute(stick, new PointerEventData(EventSystem.current) { position = (Vector2)stick.transform.position + new Vector2(80, 0) }, ExecuteEvents.pointerDownHandler);
+            EngineLoop.Run(20);
+            ExecuteEvents.Execute(stick, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+            Assert.True(MyRt.anchoredPosition.x > x + 20);
+
+            // the touch key uses a potion (→55)
+            ExecuteEvents.Execute(GameObject.Find("TCK/_TCKCanvas/Panel/RightBottomPanel/Skill_1"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            Assert.Equal("c1", Expect(55).Body().ReadUTF());
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
         }
 
         [Fact]

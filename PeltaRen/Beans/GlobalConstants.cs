@@ -39,10 +39,10 @@ namespace PeltaRen
             var functions = new (string name, int icon)[]
             {
                 ("Equip", 0), ("Item", 1), ("Stat", 2), ("Skill", 3), ("Buddy", 4), ("WorldMap", 5),
-                ("Messenger", 6), ("MiniMap", 7), ("Quest", 8), ("KeyConfig", 9), ("ChatAll", 10),
+                ("MiniMap", 7), ("Quest", 8), ("KeyConfig", 9), ("ChatAll", 10),
                 ("Whisper", 11), ("ChatParty", 12), ("ChatBuddy", 13), ("Menu", 14), ("QuickSlot", 15),
                 ("ChatWindow", 16), ("Guild", 17), ("ChatGuild", 18), ("Party", 19), ("MonsterBook", 22),
-                ("CashShop", 23), ("PickUp", 50), ("Sit", 51), ("Attack", 52), ("Jump", 53), ("NpcChat", 54),
+                ("CashShop", 23), ("PickUp", 50), ("Attack", 52), ("Jump", 53), ("NpcChat", 54),
                 ("Face1", 100), ("Face2", 101), ("Face3", 102), ("Face4", 103), ("Face5", 104), ("Face6", 105), ("Face7", 106),
             };
             var map = new Dictionary<string, KeyboardBean>();

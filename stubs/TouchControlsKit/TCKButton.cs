@@ -1,4 +1,5 @@
-// Stand-in for TouchControlsKit's TCKButton: an on-screen button that shows its pressed sprite while held and its normal sprite otherwise.
+// Stand-in for TouchControlsKit's TCKButton: an on-screen button that shows its pressed sprite while held and its normal sprite
+// otherwise; TCKInput.GetAction reads it by identifier.
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -11,13 +12,35 @@ namespace TouchControlsKit
         public Sprite normalSprite;
         public Sprite pressedSprite;
 
+        // Held now; the frame in which the press reads as Down (the next one, as with Input's keys).
+        internal bool pressed;
+        internal int downFrame;
+
+        private void Awake()
+        {
+            TCKInput.buttons.Add(this);
+        }
+
+        private void OnDisable()
+        {
+            pressed = false;
+        }
+
+        private void OnDestroy()
+        {
+            TCKInput.buttons.Remove(this);
+        }
+
         public void OnPointerDown(PointerEventData eventData)
         {
+            pressed = true;
+            downFrame = Time.frameCount + 1;
             SetSprite(pressedSprite);
         }
 
         public void OnPointerUp(PointerEventData eventData)
         {
+            pressed = false;
             SetSprite(normalSprite);
         }
 

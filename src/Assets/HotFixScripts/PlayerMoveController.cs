@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
+using TouchControlsKit;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -321,6 +322,20 @@ namespace HotFix_Project
 
                     arrowY = 1;
                 }
+
+                //触屏按键: 按住跳跃键跳跃, 按下攻击键和自定义按键同键盘按键
+                jump = TCKInput.GetAction("Jump", EActionEvent.Press);
+                if (TCKInput.GetAction("Attack", EActionEvent.Down))
+                {
+                    SystemKey.Use(PeltaRen.GlobalConstants.KEYBOARD_BASE["Attack"], characterLoaderEx);
+                }
+                foreach (PeltaRen.KeyboardBean bean in CharacterLoader.mobileKeyboard.Values)
+                {
+                    if (TCKInput.GetAction(bean.keyName, EActionEvent.Down))
+                    {
+                        SystemKey.Use(bean, characterLoaderEx);
+                    }
+                }
             }
             else
             {
@@ -366,7 +381,7 @@ namespace HotFix_Project
                     canDownLie = false;
                 }
 
-                //键盘: 按住跳跃键跳跃, 按下技能键/消耗品键使用; 键盘锁定时不响应
+                //键盘: 按住跳跃键跳跃, 按下其他键执行其功能(消耗品/技能/系统功能); 键盘锁定时不响应
                 jump = false;
                 foreach (PeltaRen.KeyboardBean bean in PeltaRen.GlobalCache.KeyBoardCache.Values)
                 {
@@ -379,17 +394,9 @@ namespace HotFix_Project
                     {
                         jump = true;
                     }
-                    else if (1 == bean.keyType && Input.GetKeyDown(key))
+                    else if (Input.GetKeyDown(key))
                     {
-                        var item = GyUtils.GetInventoryItem(int.Parse(bean.keyContent));
-                        if (null != item)
-                        {
-                            GyUtils.Instance.UseItem(item.GetItemId(), item.GetPosition());
-                        }
-                    }
-                    else if (2 == bean.keyType && Input.GetKeyDown(key))
-                    {
-                        characterLoaderEx.UseSkill(int.Parse(bean.keyContent));
+                        SystemKey.Use(bean, characterLoaderEx);
                     }
                 }
             }

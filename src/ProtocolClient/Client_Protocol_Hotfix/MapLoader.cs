@@ -481,15 +481,15 @@ namespace HotFix_Project {
                 charSelectCanvas.transform.Find("BuffIconPanel").Translate(0f, -70f, 0f);
 
                 //cleanCharStatPanel
-                charSelectCanvas.transform.Find("CharStatPanel").GetComponentInChildren<ClosePanel>().gameObject.AddComponent<ResetClosePanelBtn>();
-                charSelectCanvas.transform.Find("CharEquippedPanel").GetComponentInChildren<ClosePanel>().gameObject.AddComponent<ResetClosePanelBtn>();
-                charSelectCanvas.transform.Find("CharItemsPanel").GetComponentInChildren<ClosePanel>().gameObject.AddComponent<ResetClosePanelBtn>();
-                charSelectCanvas.transform.Find("QuestPanel").GetComponentInChildren<ClosePanel>().gameObject.AddComponent<ResetClosePanelBtn>();
-                charSelectCanvas.transform.Find("SkillPanel").GetComponentInChildren<ClosePanel>().gameObject.AddComponent<ResetClosePanelBtn>();
+                charSelectCanvas.transform.Find("CharStatPanel").GetComponentInChildren<ClosePanel>(true).gameObject.AddComponent<ResetClosePanelBtn>();
+                charSelectCanvas.transform.Find("CharEquippedPanel").GetComponentInChildren<ClosePanel>(true).gameObject.AddComponent<ResetClosePanelBtn>();
+                charSelectCanvas.transform.Find("CharItemsPanel").GetComponentInChildren<ClosePanel>(true).gameObject.AddComponent<ResetClosePanelBtn>();
+                charSelectCanvas.transform.Find("QuestPanel").GetComponentInChildren<ClosePanel>(true).gameObject.AddComponent<ResetClosePanelBtn>();
+                charSelectCanvas.transform.Find("SkillPanel").GetComponentInChildren<ClosePanel>(true).gameObject.AddComponent<ResetClosePanelBtn>();
                 charSelectCanvas.transform.Find("KeyConfigPanel/KeyConfig.BtClose.normal.0").gameObject.AddComponent<ResetClosePanelBtn>();
 
                 Vector3 vector3 = new Vector3(2f, 2f, 2f);
-                charSelectCanvas.transform.Find("CharStatPanel").GetComponentInChildren<ClosePanel>().transform.localScale = vector3;
+                charSelectCanvas.transform.Find("CharStatPanel").GetComponentInChildren<ClosePanel>(true).transform.localScale = vector3;
                 (charSelectCanvas.transform.Find("CharStatPanel/Strength/Stat.BtApUp.normal.0") as RectTransform).localScale = vector3;
                 (charSelectCanvas.transform.Find("CharStatPanel/Strength/Stat.BtApUp.normal.0") as RectTransform).anchoredPosition = new Vector2(-82, 34);
                 (charSelectCanvas.transform.Find("CharStatPanel/Dexterity/Stat.BtApUp.normal.0") as RectTransform).localScale = vector3;
@@ -499,14 +499,14 @@ namespace HotFix_Project {
                 (charSelectCanvas.transform.Find("CharStatPanel/Luck/Stat.BtApUp.normal.0") as RectTransform).localScale = vector3;
                 (charSelectCanvas.transform.Find("CharStatPanel/Luck/Stat.BtApUp.normal.0") as RectTransform).anchoredPosition = new Vector2(-82, -32);
 
-                charSelectCanvas.transform.Find("CharEquippedPanel").GetComponentInChildren<ClosePanel>().transform.localScale = vector3;
-                charSelectCanvas.transform.Find("CharItemsPanel").GetComponentInChildren<ClosePanel>().transform.localScale = vector3;
-                charSelectCanvas.transform.Find("QuestPanel").GetComponentInChildren<ClosePanel>().transform.localScale = vector3;
-                charSelectCanvas.transform.Find("SkillPanel").GetComponentInChildren<ClosePanel>().transform.localScale = vector3;
+                charSelectCanvas.transform.Find("CharEquippedPanel").GetComponentInChildren<ClosePanel>(true).transform.localScale = vector3;
+                charSelectCanvas.transform.Find("CharItemsPanel").GetComponentInChildren<ClosePanel>(true).transform.localScale = vector3;
+                charSelectCanvas.transform.Find("QuestPanel").GetComponentInChildren<ClosePanel>(true).transform.localScale = vector3;
+                charSelectCanvas.transform.Find("SkillPanel").GetComponentInChildren<ClosePanel>(true).transform.localScale = vector3;
                 charSelectCanvas.transform.Find("KeyConfigPanel/KeyConfig.BtClose.normal.0").transform.localScale = vector3;
 
-                charSelectCanvas.transform.Find("UserListPanel").GetComponentInChildren<ClosePanel>().transform.localScale = vector3;
-                charSelectCanvas.transform.Find("SysOptPanel").GetComponentInChildren<ClosePanel>().transform.localScale = vector3;
+                charSelectCanvas.transform.Find("UserListPanel").GetComponentInChildren<ClosePanel>(true).transform.localScale = vector3;
+                charSelectCanvas.transform.Find("SysOptPanel").GetComponentInChildren<ClosePanel>(true).transform.localScale = vector3;
             }
 
             //NewCharPage更换隐藏到CharSelect,只是变一个位置而已

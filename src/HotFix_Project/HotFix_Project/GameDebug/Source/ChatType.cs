@@ -18,12 +18,18 @@ namespace HotFix_Project {
         }
 
         public void OnPointerDown(PointerEventData eventData) {
-            chatTypeId = (chatTypeId + 1) % 5;
-            if (2 == chatTypeId && string.IsNullOrEmpty(whisperPlayerName)) { // 没有悄悄话对象时跳过
-                chatTypeId = 3;
+            int id = (chatTypeId + 1) % 5;
+            if (2 == id && string.IsNullOrEmpty(whisperPlayerName)) { // 没有悄悄话对象时跳过
+                id = 3;
             }
-            t.text = GetLabel(chatTypeId);
+            SetChatType(id);
             GyUtils.Instance.PlayResourceAudio("UI/BtMouseClick");
+        }
+
+        /// <summary>设置聊天方式(点击或聊天键)</summary>
+        public static void SetChatType(int id) {
+            chatTypeId = id;
+            t.text = GetLabel(id);
         }
 
         private static string GetLabel(int id) {
