@@ -28,7 +28,9 @@ namespace Tests
             EnterGame();
             Transform panel = CharUI.Find("SkillPanel");
             Receive(Packet(99, (short)1, 1000, (sbyte)1), () => null != panel.GetComponentInChildren<PeltaRen.SkillItem>(true));
-            panel.gameObject.SetActive(true);
+            // ←108: the skill window on the K key
+            Receive(Packet(108, (short)1, (sbyte)0, "K", "KeyConfig.icon.3", "Skill"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("K"));
+            Tap(KeyCode.K);
             EngineLoop.Run(2);
             Transform icon = panel.GetComponentInChildren<PeltaRen.SkillItem>().skillIcon.transform;
             Transform quickKey = CharUI.Find("BottomStat/QuickSlot/QuickIconPanel/Insert");
