@@ -38,8 +38,12 @@ namespace HotFix_Project
                 characterLoaderEx.UseSkill(int.Parse(bean.keyContent));
                 return;
             }
-            Transform charUI = GameObject.Find("UICanvas/CharUI").transform;
             string name = bean.systemKeyName;
+            if (string.IsNullOrEmpty(name))
+            {
+                return; //还没有放入内容的自定义按键
+            }
+            Transform charUI = GameObject.Find("UICanvas/CharUI").transform;
             switch (name)
             {
                 case "Attack":
