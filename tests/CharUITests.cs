@@ -15,11 +15,43 @@ namespace Tests
         private static string[] Names(string scrollView) =>
             CharUI.Find(scrollView).GetComponent<ScrollRect>().content.GetComponentsInChildren<FriendItem>().Select(i => i.characterName).ToArray();
 
+        private static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Step();
+            Input.SetKey(key, false);
+        }
+
+        /// <summary>Unity's click: pointer down, up, then click.</summary>
+        private static void Click(string button)
+        {
+            GameObject go = CharUI.Find(button).gameObject;
+            var e = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(go, e, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(go, e, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(go, e, ExecuteEvents.pointerClickHandler);
+        }
+
+        [Fact]
+        public void AMenuEntryOpensItsWindowAndClosesTheMenu()
+        {
+            EnterGame();
+            Click("BottomStat/Right/BtShort.normal.0");
+            Transform menu = CharUI.Find("BottomStat/Right/BtShort.normal.0/Panel");
+            Assert.True(menu.gameObject.activeSelf);
+            Click("BottomStat/Right/BtShort.normal.0/Panel/Menus/BtStat.normal.0");
+            Assert.True(CharUI.Find("CharStatPanel").gameObject.activeSelf);
+            Assert.False(menu.gameObject.activeSelf);
+        }
+
         [Fact]
         public void TheUserListAsksForFriendsWhenOpenedAndItsTabsSwitchLists()
         {
             EnterGame();
-            GyUtils.Instance.ShowOrHidePanel("UserListPanel");
+            // ←108: the friends and guild functions on the B and G keys; B opens the list at the friends
+            Receive(Packet(108, (short)2, (sbyte)0, "B", "KeyConfig.icon.4", "Buddy", (sbyte)0, "G", "KeyConfig.icon.17", "Guild"),
+                () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("G"));
+            Press(KeyCode.B);
             Expect(163);
 
             // ←163: one friend online on channel 2, one offline
@@ -37,10 +69,11 @@ namespace Tests
             Assert.Equal(new[] { "Leaf" }, Names("UserListPanel/FriendList/OnlineScrollView"));
             Assert.Equal(new[] { "Stone" }, Names("UserListPanel/FriendList/OfflineScrollView"));
 
-            // the guild tab asks for the guild (→288) and shows its list in place of the friends
-            Transform guildTab = CharUI.Find("UserListPanel/Tab/Guild");
-            ExecuteEvents.Execute(guildTab.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            // G turns to the guild tab: it asks for the guild again (→288, as when the list opened) and shows its list in place of the friends
             Expect(288);
+            Press(KeyCode.G);
+            Expect(288);
+            Transform guildTab = CharUI.Find("UserListPanel/Tab/Guild");
             Assert.True(guildTab.Find("Selected").gameObject.activeSelf);
             Assert.False(CharUI.Find("UserListPanel/Tab/Friend/Selected").gameObject.activeSelf);
             Assert.True(CharUI.Find("UserListPanel/GuildList").gameObject.activeSelf);
@@ -128,7 +161,8 @@ namespace Tests
         {
             HotFix_Project.WebSocketChannelClient.channelId = 0;
             EnterGame();
-            GyUtils.Instance.ShowOrHidePanel("ChannelChangePanel");
+            Click("BottomStat/Right/BtMenu.normal.0");
+            Click("BottomStat/Right/BtMenu.normal.0/Panel/Menus/GameMenu.BtChannel.normal.0");
             EngineLoop.Step();
             Transform rows = CharUI.Find("ChannelChangePanel/bg/c");
             Assert.Equal(Color.white, rows.Find("0/bg2").GetComponent<Image>().color);
