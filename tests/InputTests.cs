@@ -48,6 +48,37 @@ namespace Tests
         }
 
         [Fact]
+        public void APointerDragTakesAWornEquipOffIntoAnEmptyBagBox()
+        {
+            EnterGame();
+            GyUtils.Instance.ShowOrHidePanel("CharEquippedPanel");
+            GyUtils.Instance.ShowOrHidePanel("CharItemsPanel");
+            Receive(Packet(125, (short)4, (short)4, (short)4, (short)4, (short)4), () => ItemMaxSlotBean.cashMaxSlot == 4);
+            var inventory = Packet(65, (short)1);
+            ItemsTest.WriteEquip(inventory, "e2", 1302000, -11);
+            inventory.WriteShort(0);
+            Transform sword = null;
+            Transform grid = CharUI.Find("CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
+            Receive(inventory, () => (sword = CharUI.Find("CharEquippedPanel/-11/Icon")) != null && grid.childCount == 4);
+            Transform box = grid.GetChild(0);
+            sword.position = new Vector3(900, 900, 0);
+            box.position = new Vector3(1100, 900, 0);
+            EngineLoop.Run(20);
+
+            // pressed on the worn sword, released over the empty box 1: →68 puts it there
+            Input.mousePosition = sword.position;
+            EngineLoop.Step();
+            Input.SetMouseButton(0, true);
+            EngineLoop.Step();
+            Input.mousePosition = box.position;
+            EngineLoop.Step();
+            Input.SetMouseButton(0, false);
+            var undress = Expect(68).Body();
+            Assert.Equal("e2", undress.ReadUTF());
+            Assert.Equal(1, undress.ReadShort());
+        }
+
+        [Fact]
         public void TheJumpKeyMakesMyPlayerJumpUnlessTheKeyboardIsLocked()
         {
             EnterGame();

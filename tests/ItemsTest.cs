@@ -181,7 +181,7 @@ UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=
         }
 
         /// <summary>One equip as the server writes it (GyUtils.ReadSingleEquipData): no lights, the potentials as JSON.</summary>
-        protected static void WriteEquip(DataOutputStream dos, string uid, int equipId, short position, string potentials = "{}")
+        internal static void WriteEquip(DataOutputStream dos, string uid, int equipId, short position, string potentials = "{}")
         {
             dos.WriteUTF(uid);
             dos.WriteInt(equipId);

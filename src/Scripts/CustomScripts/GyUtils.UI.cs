@@ -730,6 +730,16 @@ namespace HotFix_Project
                     Object.DestroyImmediate(oldIcon.gameObject);
                 }
                 ItemEquipBean itemEquipBean = FindByPosition(cb.itemEquipList, position);
+                // 格子自身也带该位置的 ShowEquipDetail(空格子 equipId 为 0, 不响应指针): 拖动卸下(GlobalClickHandler)和卷轴(ItemMoveOrDrop)读的是格子
+                PeltaRen.ShowEquipDetail boxDetail = box.GetComponent<PeltaRen.ShowEquipDetail>();
+                if (null == boxDetail)
+                {
+                    boxDetail = box.gameObject.AddComponent<PeltaRen.ShowEquipDetail>();
+                    boxDetail.position = position;
+                    boxDetail.enabled = false;
+                }
+                boxDetail.equipId = null == itemEquipBean ? 0 : itemEquipBean.equipId;
+                boxDetail.itemEquipBean = itemEquipBean;
                 if (null == itemEquipBean)
                 {
                     continue;
@@ -742,8 +752,6 @@ namespace HotFix_Project
                 showEquipDetail.position = position;
                 showEquipDetail.itemEquipBean = itemEquipBean;
                 icon.AddComponent<EquipUndressClick>();
-                // 卷轴拖到装备上(ItemMoveOrDrop)找的是带 ShowEquipDetail 的 EquippedBox
-                icon.tag = "EquippedBox";
             }
         }
 
