@@ -100,7 +100,9 @@ namespace Tests
             Assert.True(clouds.anchoredPosition.x < cloudsX);
             // layers 0-7 with their tiles and objects
             Assert.Equal(8, Enumerable.Range(0, 8).Count(i => GamePanel.Find("layer_" + i) != null));
-            Assert.NotNull(GamePanel.Find("layer_0/tile/tile-0/bsc.0"));
+            // sized from their Wz canvas
+            Assert.Equal(new Vector2(90, 60), ((RectTransform)GamePanel.Find("layer_0/tile/tile-0/bsc.0")).sizeDelta);
+            Assert.Equal(new Vector2(200, 160), GamePanel.Find("layer_0/obj/Obj.houseGS.house0.basic.0").GetComponentInChildren<PeltaRen.ObjAnimateEvent>().GetComponent<RectTransform>().sizeDelta);
             Assert.NotNull(GamePanel.Find("layer_0/obj/Obj.houseGS.house0.basic.0").GetComponent<ObjAnimateFrame>());
             // footholds with their colliders, the map edges as walls
             Assert.Equal(new[] { "1", "2", "3" }, GamePanel.Find("layer_0/fh").Cast<Transform>().Select(t => t.name).ToArray());

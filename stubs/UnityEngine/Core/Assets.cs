@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources, AssetBundle and SceneManager: prefabs and scenes are text layouts under EngineLoop.DataRoot; other asset types are blank placeholders.
+// Stand-in for Unity's Resources, AssetBundle and SceneManager: prefabs and scenes are text layouts under EngineLoop.DataRoot; other asset types are blank placeholders (from Resources only for the files the data folder holds).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,7 +37,16 @@ namespace UnityEngine
             if (cache.TryGetValue((type, key), out Object o) && o != null) return o;
             // Asset names drop the file extension; Resources paths have none (names such as "Common.BtStart.normal.0" keep their dots).
             string name = addPrefabExtension ? key.Substring(key.LastIndexOf('/') + 1) : Path.GetFileNameWithoutExtension(key);
+            // Resources answer only for a file the data folder holds at that path (any extension); a sprite atlas file lists its sprites' names, one a line.
+            string held = null;
+            if (addPrefabExtension)
+            {
+                string dir = Path.Combine(EngineLoop.DataRoot, Path.GetDirectoryName(key.TrimStart('/')) ?? "");
+                held = Directory.Exists(dir) ? Directory.EnumerateFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name) : null;
+                if (held == null) return null;
+            }
             Object placeholder = Placeholder.Create(type, name);
+            if (placeholder is U2D.SpriteAtlas atlas && held != null) atlas.spriteNames.UnionWith(File.ReadAllLines(held).Select(l => l.Trim()).Where(l => l.Length > 0));
             if (placeholder != null) cache[(type, key)] = placeholder;
             return placeholder;
         }
@@ -45,7 +54,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        // Resources.Load("Prefabs/X") reads {DataRoot}/Assets/Resources/Prefabs/X.prefab; sprites and other art are blank placeholders.
+        // Resources.Load("Prefabs/X") reads {DataRoot}/Assets/Resources/Prefabs/X.prefab; sprites and other art are blank placeholders of the files there, null when there is none.
         public static T Load<T>(string path) where T : Object => (T)AssetStore.Load("Assets/Resources/" + path, typeof(T), true);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
         internal static void ClearCache() => AssetStore.Clear();

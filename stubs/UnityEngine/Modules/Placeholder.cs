@@ -28,7 +28,10 @@ namespace UnityEngine.U2D
 {
     public class SpriteAtlas : Object
     {
-        // A blank placeholder sprite named as asked.
-        public Sprite GetSprite(string name) => Sprite.Blank(name);
+        // The names of the sprites it holds (from its file in the data folder).
+        internal readonly System.Collections.Generic.HashSet<string> spriteNames = new System.Collections.Generic.HashSet<string>();
+
+        // A blank placeholder sprite of that name if the atlas holds one, else null.
+        public Sprite GetSprite(string name) => spriteNames.Contains(name) ? Sprite.Blank(name) : null;
     }
 }
