@@ -20,6 +20,7 @@ namespace Tests
         {
             EnterGame();
             GyUtils.Instance.ShowOrHidePanel("UserListPanel");
+            Assert.Equal("MenuUp", PlayedSound);
             Expect(163);
 
             // ←163: one friend online on channel 2, one offline

@@ -118,6 +118,9 @@ namespace Tests
             return dos;
         }
 
+        /// <summary>The sound effect played last: the clip of the effect AudioSource (on the coroutine host).</summary>
+        protected static string PlayedSound => PeltaRen.GyUtils.Instance.GetComponent<AudioSource>()?.clip?.name;
+
         /// <summary>The node at this path from a scene root, shown or hidden; null if there is none.</summary>
         protected static Transform FindNode(string path)
         {

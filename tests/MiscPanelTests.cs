@@ -225,7 +225,7 @@ GameCanvas/GamePanel
             sound.WriteUTF("Sound/Field.img/Party1/Clear");
             sound.WriteInt(0);
             sound.WriteInt(0);
-            Receive(sound, () => GyUtils.Instance.lastAudioPath == "/Sound/Field.img/Party1/Clear");
+            Receive(sound, () => PlayedSound == "/Sound/Field.img/Party1/Clear");
 
             // ←187: the named map object is switched off
             var obj = GyUtils.Instance.LoadNodeNotImage(GameObject.Find("GameCanvas/GamePanel"), "obj");

@@ -163,7 +163,7 @@ namespace Tests
             Assert.True(RunUntil(() => ShownFrame(5).StartsWith("/Mob/0100100/hit1."), 5), ShownFrame(5));
             Assert.True(RunUntil(() => server.Received.Exists(r => r.Command == 240 && SentMotion(r) == "mob-5/5/hit1"), 50));
             Assert.NotNull(GameObject.Find("GameCanvas/GamePanel/effect/NoRed/1"));
-            Assert.Equal("/Mob/0100100.Damage", GyUtils.Instance.lastAudioPath);
+            Assert.Equal("/Mob/0100100.Damage", PlayedSound);
             Assert.True(RunUntil(() => GameObject.Find("GameCanvas/GamePanel/effect/NoRed/7") != null, 30));
 
             // ←316: the gauge shows the mob's name and what is left
@@ -179,7 +179,7 @@ namespace Tests
             var die = Packet(32);
             die.WriteInt(5);
             Receive(die, () => ShownFrame(5).StartsWith("/Mob/0100100/die1."));
-            Assert.Equal("/Mob/0100100.Die", GyUtils.Instance.lastAudioPath);
+            Assert.Equal("/Mob/0100100.Die", PlayedSound);
             Assert.True(RunUntil(() => MobNode(5) == null, 50));
         }
 

@@ -52,7 +52,7 @@ namespace Tests
             EngineLoop.Run(3);
             Mover.jump = false;
             Assert.Equal("jump", Motion);
-            Assert.Equal("/Game/Jump", GyUtils.Instance.lastAudioPath);
+            Assert.Equal("/Game/Jump", PlayedSound);
             float top = MyRt.anchoredPosition.y;
             Assert.True(RunUntil(() => { top = Mathf.Max(top, MyRt.anchoredPosition.y); return Mover.isGrounded; }, 100));
 

@@ -276,22 +276,48 @@ namespace HotFix_Project
             return Vector2.one;
         }
 
-        /// <summary>最后一次播放的声音路径(不发声)</summary>
-        public string lastAudioPath;
-
+        /// <summary>播放 Resources 中的声音 Sound/{path}("UI/BtMouseClick"), 缓存在 AUDIO_CACHE; 没有该声音时不播放</summary>
         public void PlayResourceAudio(string path)
         {
-            lastAudioPath = path;
+            AudioClip clip;
+            if (!GyResourceManager.AUDIO_CACHE.TryGetValue(path, out clip) || null == clip)
+            {
+                clip = Resources.Load<AudioClip>("Sound/" + path);
+                if (null != clip)
+                {
+                    GyResourceManager.AUDIO_CACHE[path] = clip;
+                }
+            }
+            PlayEffectAudio(clip);
         }
 
+        /// <summary>播放 Wz 声音("/Game/Jump", GetAudio)</summary>
         public void PlayHttpAudio(string wzPath)
         {
-            lastAudioPath = wzPath;
+            GetAudio(wzPath, PlayEffectAudio);
         }
 
         public void PlayHttpAudio(string wzPath, Vector3 position)
         {
-            lastAudioPath = wzPath;
+            PlayHttpAudio(wzPath);
+        }
+
+        /// <summary>音效: 在协程宿主(PeltaRen.GyUtils)的 AudioSource 上播放, 音量同背景音乐</summary>
+        private static void PlayEffectAudio(AudioClip clip)
+        {
+            if (null == clip)
+            {
+                return;
+            }
+            GameObject host = PeltaRen.GyUtils.Instance.gameObject;
+            AudioSource audioSource = host.GetComponent<AudioSource>();
+            if (null == audioSource)
+            {
+                audioSource = host.AddComponent<AudioSource>();
+            }
+            audioSource.clip = clip;
+            audioSource.volume = audioVolume;
+            audioSource.Play();
         }
 
         #endregion

@@ -293,7 +293,7 @@ namespace HotFix_Project
 
         #endregion
 
-        #region 声音(静音: 只记录路径)
+        #region 声音
 
         /// <summary>本地或 Wz 的声音(占位 AudioClip, 以路径命名, 缓存); 同步回调, callback 可为空</summary>
         public void GetAudio(string path, Action<AudioClip> callback)
@@ -311,7 +311,7 @@ namespace HotFix_Project
         /// <summary>播放本地声音("/gy/warning.mp3")</summary>
         public static void PlayAudio(string path)
         {
-            Instance.GetAudio(path, clip => Instance.lastAudioPath = path);
+            Instance.GetAudio(path, PlayEffectAudio);
         }
 
         /// <summary>
