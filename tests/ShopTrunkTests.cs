@@ -168,7 +168,7 @@ namespace Tests
             Assert.Equal(new[] { "蓝色木椅", "红色木椅" }, Names(List("TrunkPanel", "Right")));
             Press(List("TrunkPanel", "Right").GetChild(0).gameObject);
             Click("TrunkPanel/Right/BtPut");
-            Assert.Equal("保管一次需要#r100#k金币\n真要保管吗?", Alert("AlertBlueConfirm", "BtYes"));
+            Assert.Equal("保管一次需要<color=red>100</color>金币\n真要保管吗?", Alert("AlertBlueConfirm", "BtYes"));
             DataInputStream put = Expect(172).Body();
             Assert.Equal(("chair-1", (sbyte)3), (put.ReadUTF(), put.ReadSByte()));
 

@@ -117,7 +117,7 @@ namespace Tests
             {
                 PeltaRen.GlobalConstants.VERSION = version;
             }
-            Assert.Contains("客户端版本过低", AlertText("AlertError"));
+            Assert.Equal("<color=red>客户端版本过低</color>, 请下载最新客户端", AlertText("AlertError"));
             Assert.False(File.Exists(Persistent("/wzXml/xml.zip")));
         }
 

@@ -147,7 +147,7 @@ GameCanvas/GamePanel
             me.level = level;
             Press("UICanvas/CharUI/CharStatPanel/BtLevelUp");
             GameObject confirm = Alert("AlertBlueConfirm");
-            Assert.Contains("#g" + cost + "#k", confirm.transform.Find("Text").GetComponent<Text>().text);
+            Assert.Contains("<color=green>" + cost + "</color>", confirm.transform.Find("Text").GetComponent<Text>().text);
             EngineLoop.Run(5);
             Assert.DoesNotContain(server.Received, r => r.Command == 49);
             confirm.transform.Find("BtYes").GetComponent<Button>().onClick.Invoke();

@@ -15,7 +15,7 @@ namespace HotFix_Project
     {
         private const string ALERT_PREFAB_PATH = "Assets/Resources/Prefabs/UI/";
 
-        /// <summary>在 UICanvas(没有时在根)上显示提示框, 设置内容</summary>
+        /// <summary>在 UICanvas(没有时在根)上显示提示框, 设置内容(颜色和道具名等代码经 ParseAllTextColorAndId 解析)</summary>
         private ConfirmImp ShowAlert(string alertName, string text)
         {
             GameObject prefab = LoadPrefab(ALERT_PREFAB_PATH + alertName + ".prefab");
@@ -23,7 +23,7 @@ namespace HotFix_Project
             GameObject alert = InstantiateGameObject(prefab, null == uiCanvas ? null : uiCanvas.transform);
             alert.transform.SetAsLastSibling();
             RectTransformCenter(alert);
-            alert.transform.Find("Text").GetComponent<Text>().text = text;
+            alert.transform.Find("Text").GetComponent<Text>().text = ParseAllTextColorAndId(text);
             return alert.GetComponent<ConfirmImp>();
         }
 
