@@ -342,6 +342,9 @@ namespace Tests
             PressButton("Login.Title.BtLogin");
             Assert.True(RunUntil(() => Find<PeltaRen.ChannelInfo>(UIPanel + "ChannelPanel/0/ChannelSingle").port == LoginPort));
             PickChannel(0);
+            // the failed attempt left nothing behind: one channel client, one →4
+            Assert.Single(GameObject.Find("Init").GetComponents<PeltaRen.WebSocketChannelClient>());
+            Assert.Equal(1, server.Received.Count(r => r.Command == 4));
             PressButton("CharSelect.BtSelect");
             Assert.Equal("请先选择角色", AlertText("AlertError"));
             Find<Button>("UICanvas/AlertError/BtOk").onClick.Invoke();

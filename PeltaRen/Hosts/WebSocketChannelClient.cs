@@ -9,6 +9,7 @@ namespace PeltaRen
     /// The channel connection component (added to "Init" per connection by HotFix_Project.WebSocketChannelClient.ConnectServer).
     /// It holds the channel socket and the address, and runs the one-shot connect callbacks: connectedAction when the socket is open,
     /// connectTimeoutAction when it has not opened within ConnectTimeout seconds (the attempt is then abandoned).
+    /// An attempt whose socket closes without having opened (refused or abandoned) removes its component, callbacks and all.
     /// </summary>
     public class WebSocketChannelClient : MonoBehaviour
     {
@@ -26,6 +27,7 @@ namespace PeltaRen
         public Action connectTimeoutAction;
 
         private WebSocket watched;
+        private bool watchedOpened;
         private float connectStartTime;
 
         private void Awake()
@@ -43,12 +45,18 @@ namespace PeltaRen
             if (ws != watched)
             {
                 watched = ws;
+                watchedOpened = false;
                 connectStartTime = Time.time;
             }
             if (ws.IsOpen)
             {
+                watchedOpened = true;
                 connectTimeoutAction = null;
                 Fire(ref connectedAction);
+            }
+            else if (ws.State == WebSocketStates.Closed && !watchedOpened)
+            {
+                Destroy(this);
             }
             else if (ws.State == WebSocketStates.Connecting && connectTimeoutAction != null && Time.time - connectStartTime > ConnectTimeout)
             {
