@@ -231,6 +231,11 @@ namespace Tests
             Assert.Equal(new[] { "4" }, Shown());
             Find<Button>(UIPanel + "CharSelectPage/CharSelect.pageL").onClick.Invoke();
             Assert.Equal(new[] { "1", "2", "3" }, Shown());
+
+            // ←269 deletes the second: the fourth moves up into its place on this page
+            Receive(Packet(269, "2"), () => Character("2") == null);
+            Assert.Equal(new[] { "1", "3", "4" }, Shown());
+            Assert.Equal(new[] { 250f, 400f, 550f }, Shown().Select(uid => ((RectTransform)Character(uid).transform).anchoredPosition.x));
         }
 
         private static string[] Shown()

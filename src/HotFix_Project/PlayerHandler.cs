@@ -770,6 +770,7 @@ namespace HotFix_Project
 		{
 			string uid = dis.ReadUTF();
 			GyUtils.Instance.RemovePlayer(uid);
+			WebSocketChannelClient.ReloadCharSelectPage();
 			if (uid == GlobalCache.SelectedCharacterUid)
 			{
 				GlobalCache.SelectedCharacterUid = null;

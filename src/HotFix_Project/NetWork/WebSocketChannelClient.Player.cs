@@ -901,7 +901,7 @@ namespace HotFix_Project
             return GameObject.Find("GameCanvas/GamePanel/layer_7/otherPlayers").transform;
         }
 
-        // 选角色页: 只显示第 page 页的3个角色
+        // 选角色页: 角色按顺序排位, 只显示第 page 页的3个角色
         private static void ShowCharSelectPage(int page)
         {
             Object.FindObjectOfType<CharSelectPage>().page = page;
@@ -909,7 +909,18 @@ namespace HotFix_Project
             var area = CharSelectArea();
             for (var i = 0; i < area.childCount; i++)
             {
+                (area.GetChild(i) as RectTransform).anchoredPosition = new Vector2(CHAR_SELECT_X + CHAR_SELECT_SPACING * (i % 3), CHAR_SELECT_Y);
                 area.GetChild(i).gameObject.SetActive(i / 3 == page);
+            }
+        }
+
+        // 删除角色后: 剩下的角色重新排位, 留在当前页(该页已空时到最后一页)
+        internal static void ReloadCharSelectPage()
+        {
+            var charSelectPage = Object.FindObjectOfType<CharSelectPage>();
+            if (null != charSelectPage)
+            {
+                ShowCharSelectPage(Mathf.Min(charSelectPage.page, Mathf.Max(0, (CharSelectArea().childCount - 1) / 3)));
             }
         }
 
