@@ -141,6 +141,14 @@ namespace Tests
             ShopWorld.PointerDown(Node(Shop + "CashShopPanel/TabKinds/7000"));
             Assert.Empty(Prices());
             Assert.True(Node(Shop + "CashShopPanel/NoItem").gameObject.activeSelf);
+
+            // a row's reserve button keeps its item there, also for the next visit
+            ShopWorld.PointerDown(Node(Shop + "CashShopPanel/TabKinds/500"));
+            ShopWorld.Click(Items + "/CashShopItem/ReserveBtn");
+            server.Push(Packet(123).ToByteArray());
+            Expect(128);
+            ShopWorld.PointerDown(Node(Shop + "CashShopPanel/TabKinds/7000"));
+            Assert.Equal(new[] { "3,000 点券" }, Prices());
         }
 
         [Fact]

@@ -812,7 +812,7 @@ namespace HotFix_Project
 
         /// <summary>
         /// 商城: 在 /CashShopCanvas 的 Panel/CashShopPanel/ItemsPanel 显示第 page 页(从 1 开始, 每页 10 个)的商品,
-        /// 每个商品一个 CashShopItem.prefab(Icon, ItemName, ItemPrice, BuyBtn)
+        /// 每个商品一个 CashShopItem.prefab(Icon, ItemName, ItemPrice, BuyBtn, ReserveBtn)
         /// </summary>
         public static void ChangePageInCashShop(int page, HashSet<CashShopItemBean> cashShopItemBeans)
         {
@@ -855,8 +855,14 @@ namespace HotFix_Project
                 {
                     ChangeButtonImage_tw(buyBtn, "CSList.BtBuy.normal.0", "UI_tw/CashShop/");
                 }
+                Button reserveBtn = itemNode.Find("ReserveBtn").GetComponent<Button>();
+                if (isTw)
+                {
+                    ChangeButtonImage_tw(reserveBtn, "CSList.BtReserve.normal.0", "UI_tw/CashShop/");
+                }
                 CashShopItemBean item = bean;
                 buyBtn.onClick.AddListener(() => BuyCashShopItem(item));
+                reserveBtn.onClick.AddListener(() => ReserveCashShopItem(item));
                 itemNode.Find("Icon").GetComponent<Button>().onClick.AddListener(() => TryOnCashShopItem(item));
             }
         }
@@ -890,6 +896,19 @@ namespace HotFix_Project
                     break;
             }
             characterLoader.ReloadAll();
+        }
+
+        /// <summary>预约: 商品放进预约页(7000), 预约的商品(JSON)保存在本地 CASH_SHOP_RESERVE_ITEM_LIST, 进入商城时读回</summary>
+        private static void ReserveCashShopItem(CashShopItemBean item)
+        {
+            HashSet<CashShopItemBean> reserveItems = CashShopHandler.cashShopItems[7000];
+            reserveItems.Add(item);
+            List<string> list = new List<string>();
+            foreach (CashShopItemBean reserveItem in reserveItems)
+            {
+                list.Add(reserveItem.ToString());
+            }
+            SaveCacheDataToLocal("CASH_SHOP_RESERVE_ITEM_LIST", list);
         }
 
         /// <summary>确认后购买一个商品: →126 (long 时间, bool 使用抵用券, short 1, int sn)</summary>
