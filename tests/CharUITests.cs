@@ -52,6 +52,7 @@ namespace Tests
             Receive(Packet(108, (short)2, (sbyte)0, "B", "KeyConfig.icon.4", "Buddy", (sbyte)0, "G", "KeyConfig.icon.17", "Guild"),
                 () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("G"));
             Press(KeyCode.B);
+            Assert.Equal("MenuUp", PlayedSound);
             Expect(163);
 
             // ←163: one friend online on channel 2, one offline
@@ -119,7 +120,7 @@ namespace Tests
             PressLevelUp();
             GameObject confirm = null;
             Assert.True(RunUntil(() => (confirm = GameObject.Find("UICanvas/AlertBlueConfirm")) != null, 30));
-            Assert.Contains("#g" + cost + "#k", confirm.transform.Find("Text").GetComponent<Text>().text);
+            Assert.Contains("<color=green>" + cost + "</color>", confirm.transform.Find("Text").GetComponent<Text>().text);
             EngineLoop.Run(5);
             Assert.DoesNotContain(server.Received, r => r.Command == 49);
             confirm.transform.Find("BtYes").GetComponent<Button>().onClick.Invoke();

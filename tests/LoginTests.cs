@@ -231,6 +231,11 @@ namespace Tests
             Assert.Equal(new[] { "4" }, Shown());
             Find<Button>(UIPanel + "CharSelectPage/CharSelect.pageL").onClick.Invoke();
             Assert.Equal(new[] { "1", "2", "3" }, Shown());
+
+            // ←269 deletes the second: the fourth moves up into its place on this page
+            Receive(Packet(269, "2"), () => Character("2") == null);
+            Assert.Equal(new[] { "1", "3", "4" }, Shown());
+            Assert.Equal(new[] { 250f, 400f, 550f }, Shown().Select(uid => ((RectTransform)Character(uid).transform).anchoredPosition.x));
         }
 
         private static string[] Shown()
@@ -342,6 +347,9 @@ namespace Tests
             PressButton("Login.Title.BtLogin");
             Assert.True(RunUntil(() => Find<PeltaRen.ChannelInfo>(UIPanel + "ChannelPanel/0/ChannelSingle").port == LoginPort));
             PickChannel(0);
+            // the failed attempt left nothing behind: one channel client, one →4
+            Assert.Single(GameObject.Find("Init").GetComponents<PeltaRen.WebSocketChannelClient>());
+            Assert.Equal(1, server.Received.Count(r => r.Command == 4));
             PressButton("CharSelect.BtSelect");
             Assert.Equal("请先选择角色", AlertText("AlertError"));
             Find<Button>("UICanvas/AlertError/BtOk").onClick.Invoke();

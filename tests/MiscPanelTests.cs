@@ -225,7 +225,7 @@ GameCanvas/GamePanel
             sound.WriteUTF("Sound/Field.img/Party1/Clear");
             sound.WriteInt(0);
             sound.WriteInt(0);
-            Receive(sound, () => GyUtils.Instance.lastAudioPath == "/Sound/Field.img/Party1/Clear");
+            Receive(sound, () => PlayedSound == "/Sound/Field.img/Party1/Clear");
 
             // ←222: an effect over a player, from an Effect file, then kept idle for the next one
             var overhead = Packet(222);

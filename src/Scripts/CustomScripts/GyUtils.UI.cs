@@ -730,6 +730,16 @@ namespace HotFix_Project
                     Object.DestroyImmediate(oldIcon.gameObject);
                 }
                 ItemEquipBean itemEquipBean = FindByPosition(cb.itemEquipList, position);
+                // 格子自身也带该位置的 ShowEquipDetail(空格子 equipId 为 0, 不响应指针): 拖动卸下(GlobalClickHandler)和卷轴(ItemMoveOrDrop)读的是格子
+                PeltaRen.ShowEquipDetail boxDetail = box.GetComponent<PeltaRen.ShowEquipDetail>();
+                if (null == boxDetail)
+                {
+                    boxDetail = box.gameObject.AddComponent<PeltaRen.ShowEquipDetail>();
+                    boxDetail.position = position;
+                    boxDetail.enabled = false;
+                }
+                boxDetail.equipId = null == itemEquipBean ? 0 : itemEquipBean.equipId;
+                boxDetail.itemEquipBean = itemEquipBean;
                 if (null == itemEquipBean)
                 {
                     continue;
@@ -742,8 +752,6 @@ namespace HotFix_Project
                 showEquipDetail.position = position;
                 showEquipDetail.itemEquipBean = itemEquipBean;
                 icon.AddComponent<EquipUndressClick>();
-                // 卷轴拖到装备上(ItemMoveOrDrop)找的是带 ShowEquipDetail 的 EquippedBox
-                icon.tag = "EquippedBox";
             }
         }
 
@@ -804,7 +812,7 @@ namespace HotFix_Project
 
         /// <summary>
         /// 商城: 在 /CashShopCanvas 的 Panel/CashShopPanel/ItemsPanel 显示第 page 页(从 1 开始, 每页 10 个)的商品,
-        /// 每个商品一个 CashShopItem.prefab(Icon, ItemName, ItemPrice, BuyBtn)
+        /// 每个商品一个 CashShopItem.prefab(Icon, ItemName, ItemPrice, BuyBtn, ReserveBtn)
         /// </summary>
         public static void ChangePageInCashShop(int page, HashSet<CashShopItemBean> cashShopItemBeans)
         {
@@ -847,8 +855,14 @@ namespace HotFix_Project
                 {
                     ChangeButtonImage_tw(buyBtn, "CSList.BtBuy.normal.0", "UI_tw/CashShop/");
                 }
+                Button reserveBtn = itemNode.Find("ReserveBtn").GetComponent<Button>();
+                if (isTw)
+                {
+                    ChangeButtonImage_tw(reserveBtn, "CSList.BtReserve.normal.0", "UI_tw/CashShop/");
+                }
                 CashShopItemBean item = bean;
                 buyBtn.onClick.AddListener(() => BuyCashShopItem(item));
+                reserveBtn.onClick.AddListener(() => ReserveCashShopItem(item));
                 itemNode.Find("Icon").GetComponent<Button>().onClick.AddListener(() => TryOnCashShopItem(item));
             }
         }
@@ -882,6 +896,19 @@ namespace HotFix_Project
                     break;
             }
             characterLoader.ReloadAll();
+        }
+
+        /// <summary>预约: 商品放进预约页(7000), 预约的商品(JSON)保存在本地 CASH_SHOP_RESERVE_ITEM_LIST, 进入商城时读回</summary>
+        private static void ReserveCashShopItem(CashShopItemBean item)
+        {
+            HashSet<CashShopItemBean> reserveItems = CashShopHandler.cashShopItems[7000];
+            reserveItems.Add(item);
+            List<string> list = new List<string>();
+            foreach (CashShopItemBean reserveItem in reserveItems)
+            {
+                list.Add(reserveItem.ToString());
+            }
+            SaveCacheDataToLocal("CASH_SHOP_RESERVE_ITEM_LIST", list);
         }
 
         /// <summary>确认后购买一个商品: →126 (long 时间, bool 使用抵用券, short 1, int sn)</summary>
