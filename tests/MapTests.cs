@@ -173,6 +173,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ADropReportsWhereItLands()
+        {
+            EnterGame();
+            // ←35: one potion springs from (300, -400) and lands on the ground there; →39 reports that place once
+            server.Push(Packet(35, (short)1, 300, -400, 2000000, "d1", (short)1).ToByteArray());
+            var landed = Expect(39).Body();
+            Assert.Equal("d1", landed.ReadUTF());
+            Assert.Equal(new[] { 300, -400 }, new[] { landed.ReadInt(), landed.ReadInt() });
+            EngineLoop.Run(50);
+            Assert.Equal(1, server.Received.Count(r => r.Command == 39));
+        }
+
+        [Fact]
         public void TheMapEdgeStopsMyPlayerAndAPortalWantsTheUpKey()
         {
             EnterGame();
