@@ -155,6 +155,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AMapChangeWhileADamageNumberShowsKeepsTheNewMap()
+        {
+            EnterGame();
+            // ←44 (my player is hurt: its number rises for 1 s), and at once ←20 loads the next map
+            server.Push(Packet(44, MyUid, 25).ToByteArray());
+            Receive(Packet(20, HenesysHouse, "sp"), () => MapLoader.mapId == HenesysHouse && MapLoader.Instance.IsLoaded);
+            var nodes = GamePanel.GetComponentsInChildren<Transform>(true).Where(t => t.parent.name.StartsWith("layer_")).ToList();
+            EngineLoop.Run(60);
+            Assert.All(nodes, node => Assert.True(node != null && node.parent.name.StartsWith("layer_")));
+        }
+
+        [Fact]
         public void FallingBelowTheMapPutsMyPlayerBackAtTheSpawnPoint()
         {
             EnterGame();

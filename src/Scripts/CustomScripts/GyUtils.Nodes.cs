@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using PeltaRen;
 using UnityEngine;
 using UnityEngine.UI;
@@ -138,6 +139,9 @@ namespace HotFix_Project
 
         #region 对象池
 
+        /// <summary>对象池交出的节点: 只有它们回收, 别的节点可能还有 Destroy(node, t) 没到时间</summary>
+        private static readonly HashSet<GameObject> poolNodes = new HashSet<GameObject>();
+
         /// <summary>从对象池取节点(父节点就是对象池时新建, 用于预填充), 池中没有时新建</summary>
         public GameObject LoadNodeFromPool(GameObject parent, string name, bool withImage)
         {
@@ -145,7 +149,7 @@ namespace HotFix_Project
             Transform pool = MapLoader.Pool;
             if (null == pool || pool == parentTransform)
             {
-                return CreateNode(parentTransform, name, withImage);
+                return PoolNode(CreateNode(parentTransform, name, withImage));
             }
             for (int i = pool.childCount - 1; i >= 0; i--)
             {
@@ -160,7 +164,13 @@ namespace HotFix_Project
                 ResetNode(go);
                 return go;
             }
-            return CreateNode(parentTransform, name, withImage);
+            return PoolNode(CreateNode(parentTransform, name, withImage));
+        }
+
+        private static GameObject PoolNode(GameObject go)
+        {
+            poolNodes.Add(go);
+            return go;
         }
 
         public GameObject LoadImageNodeFromPool(Transform parent)
@@ -191,19 +201,20 @@ namespace HotFix_Project
             return true;
         }
 
-        /// <summary>回收节点树: 可回收的节点放回对象池, 其余立即销毁</summary>
+        /// <summary>回收节点树: 对象池交出的可回收节点放回对象池, 其余立即销毁</summary>
         private static void ReturnToPool(Transform node, Transform pool)
         {
             for (int i = node.childCount - 1; i >= 0; i--)
             {
                 ReturnToPool(node.GetChild(i), pool);
             }
-            if (IsPoolableNode(node.gameObject))
+            if (poolNodes.Contains(node.gameObject) && IsPoolableNode(node.gameObject))
             {
                 node.SetParent(pool, false);
             }
             else
             {
+                poolNodes.Remove(node.gameObject);
                 Object.DestroyImmediate(node.gameObject);
             }
         }
