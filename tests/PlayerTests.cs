@@ -43,6 +43,20 @@ namespace Tests
         }
 
         [Fact]
+        public void MyPlayerWalkingLeftFacesLeftAndKeepsItWhenItStops()
+        {
+            EnterGame();
+            Arrows(-1, 0);
+            EngineLoop.Run(10);
+            Assert.Equal("walk", Motion);
+            Assert.False(My.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
+            Arrows(0, 0);
+            EngineLoop.Run(5);
+            Assert.Equal("stand", Motion);
+            Assert.False(My.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
+        }
+
+        [Fact]
         public void MyPlayerJumpsAndLandsOnTheFoothold()
         {
             EnterGame();
@@ -176,7 +190,6 @@ namespace Tests
             motion.WriteSByte(0);
             motion.WriteBool(false);
             Receive(motion, () => "jump" == other.GetComponent<PeltaRen.CharacterLoader>().characterMotion);
-            Assert.True(other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
             Assert.Equal(GamePanel.Find("layer_0/otherPlayers"), other.transform.parent);
 
             // ←79: UTF uid

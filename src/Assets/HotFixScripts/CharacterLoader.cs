@@ -74,10 +74,10 @@ namespace HotFix_Project
             gyCharacterLoader.FaceToRight();
         }
 
+        /// <summary>换动作; 朝向不变: 调用者先用 FaceToLeft/FaceToRight 定朝向(PlayerMoveController 之后总是传 true)</summary>
         public void ChangeMotion(string motion, bool isOnce, bool faceRight)
         {
-            if (faceRight) { FaceToRight(); } else { FaceToLeft(); }
-            gyCharacterLoader.ChangeMotion(motion, isOnce, faceRight);
+            gyCharacterLoader.ChangeMotion(motion, isOnce, IsFacingRight());
             ReloadAll();
         }
 
