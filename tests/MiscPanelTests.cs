@@ -334,6 +334,7 @@ GameCanvas/GamePanel
             Click("UICanvas/ChangeHairPreviewPanel/BtNext");
             EngineLoop.Step();
             Assert.Equal(20001, GameObject.Find(preview).GetComponent<PeltaRen.CharacterLoader>().face);
+            Assert.Equal("/Character/Face/00020001/default.0.face.png", GameObject.Find(preview + "/ActionOffset/face").GetComponent<Image>().sprite.name);
             Assert.Equal("微笑脸", TextOf("UICanvas/ChangeHairPreviewPanel/Bar/HairName").text);
 
             // ←358: skins on offer replace it

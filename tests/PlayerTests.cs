@@ -166,7 +166,8 @@ namespace Tests
 
             // a player far from the camera is only moved; she is shown (and turned) once the camera is near her
             Assert.True(RunUntil(() => GyUtils.IsNearByCamera(other.transform.position), 50), "the camera is not near her");
-            EngineLoop.Run(2); // her components start (facing as she entered) before she moves
+            // she turns as she entered (0.5 s after ←78) before she moves
+            Assert.True(RunUntil(() => other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight(), 30));
 
             // ←15: short channel index, bool facing right, float x, float y; the player glides there (left, as she faces)
             var move = Packet(15);

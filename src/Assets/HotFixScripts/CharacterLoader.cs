@@ -43,6 +43,12 @@ namespace HotFix_Project
             gyCharacterLoader.hotFixEx = this;
         }
 
+        /// <summary>PeltaRen.CharacterLoader.Start: 按设好的装备拼出外观(GyUtils.CreatePlayer 建的预览角色等)</summary>
+        public void Start()
+        {
+            ReloadAll();
+        }
+
         public static void LoadZMap()
         {
             GyUtils.Instance.GetJSON("/Base/zmap.img.xml", root => {
