@@ -172,11 +172,13 @@ namespace Tests
             EnterGame();
             var mover = My.GetComponent<PlayerMoveController>();
 
-            // the ground ends at Wz 100 (anchored 500); the next piece starts at Wz 250
+            // the ground ends at Wz 100 (anchored 500); the next piece starts at Wz 250: a jump at the edge falls fast into the gap
             Input.SetAxis("Horizontal", 1);
-            Assert.True(RunUntil(() => !mover.isGrounded, 200));
+            RunUntil(() => MyRt.anchoredPosition.x >= 490, 200);
+            mover.jump = true;
+            EngineLoop.Step();
+            Assert.True(RunUntil(() => MyRt.anchoredPosition.x > 500 && MyRt.anchoredPosition.y < -300, 100));
             Input.SetAxis("Horizontal", 0);
-            Assert.InRange(MyRt.anchoredPosition.x, 500, 510);
 
             Assert.True(RunUntil(() => mover.isGrounded, 100));
             EngineLoop.Run(3);

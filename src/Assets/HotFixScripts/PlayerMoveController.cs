@@ -638,7 +638,7 @@ namespace HotFix_Project
                     {
                         continue;
                     }
-                    AmendPosition(0, -offset);
+                    AmendPosition(0, offset);
                 }
                 if (rt.anchoredPosition.y < PeltaRen.Foothold.MapLowestY && isMyPlayer)
                 {
@@ -784,7 +784,7 @@ namespace HotFix_Project
                     {
                         continue;
                     }
-                    AmendPosition(0, -offset);
+                    AmendPosition(0, offset);
                 }
                 if (rt.anchoredPosition.y < PeltaRen.Foothold.MapLowestY && isMyPlayer)
                 {

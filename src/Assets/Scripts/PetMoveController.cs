@@ -220,7 +220,7 @@ namespace HotFix_Project
                         var foothold = footholdColliders[0].transform.GetComponentInParent<PeltaRen.Foothold>();
                         if (!foothold.isWall)
                         {
-                            AmendPosition(0f, -fallDistance);
+                            AmendPosition(0f, fallDistance);
                         }
                     }
                 }

@@ -132,7 +132,7 @@ namespace HotFix_Project
                         var foothold = footholdColliders[0].transform.GetComponentInParent<PeltaRen.Foothold>();
                         if (false == foothold.isWall)
                         {
-                            AmendPosition(0, -speedDistance);
+                            AmendPosition(0, speedDistance);
                         }
                     }
                     if (pos.y < MapLoader.bottomMost - 50)

@@ -64,7 +64,7 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // Hits sorted by distance; a ray that starts inside a collider hits it at the origin; a negative distance hits nothing.
+        // Hits sorted by distance; a ray that starts inside a collider hits it at the origin; a negative distance casts the other way.
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
             => Cast(origin, Vector2.zero, direction, results, distance, layerMask, null);
 
@@ -87,8 +87,10 @@ namespace UnityEngine
 
         internal static int Cast(Vector2 origin, Vector2 half, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask, Collider2D ignore)
         {
-            if (distance < 0 || results.Length == 0) return 0;
-            Vector2 d = direction.normalized;
+            if (results.Length == 0) return 0;
+            // as Unity's, the cast runs from the origin to origin + direction * distance
+            Vector2 d = distance < 0 ? -direction.normalized : direction.normalized;
+            distance = Mathf.Abs(distance);
             var hits = new List<RaycastHit2D>();
             foreach (Collider2D c in ActiveColliders())
             {

@@ -404,7 +404,7 @@ namespace HotFix_Project
                     {
                         if (!footholdColliders[0].transform.GetComponentInParent<PeltaRen.Foothold>().isWall)
                         {
-                            AmendPosition(0, -distance);
+                            AmendPosition(0, distance);
                         }
                     }
                     //到达地图绝对最下边缘 强制传至出生点
