@@ -78,7 +78,7 @@ UICanvas/CharUI/CharEquippedPanel | RectTransform anchoredPosition=-400,0 | Imag
 UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=32,32 | Image
 ";
 
-        protected static Transform Grid => GameObject.Find("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content").transform;
+        protected static Transform Grid => FindNode("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
 
         protected static string[] GridNames() => Enumerable.Range(0, Grid.childCount).Select(i => Grid.GetChild(i).name).ToArray();
 

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 namespace PeltaRen
 {
     /// <summary>
-    /// The tooltip of an equip icon. Creates HotFix_Project.ShowEquipDetail in Awake (so callers can fill it right after
+    /// The tooltip of an equip icon. Creates HotFix_Project.ShowEquipDetail when it is made (so callers can fill it right after
     /// AddComponent) and hands it Start and the pointer events; without that type hotFixEx stays null.
     /// Pointer enter opens the tooltip (ItemDetailTooltip), exit closes it.
     /// </summary>
@@ -18,7 +18,9 @@ namespace PeltaRen
         /// <summary>Show the Wz base stats (shop, mob book, text links).</summary>
         public bool isShowOriginalXmlData;
 
-        private void Awake()
+        // made with the component, as Unity constructs it on AddComponent: the callers fill it right after AddComponent,
+        // also under a closed window, where Awake does not run yet
+        public ShowEquipDetail()
         {
             hotFixEx = HotFix.New("HotFix_Project.ShowEquipDetail", this);
         }

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 namespace PeltaRen
 {
     /// <summary>
-    /// The tooltip of an item icon. Creates HotFix_Project.ShowItemDetail in Awake (so callers can fill it right after
+    /// The tooltip of an item icon. Creates HotFix_Project.ShowItemDetail when it is made (so callers can fill it right after
     /// AddComponent) and hands it Start and the pointer events; without that type hotFixEx stays null.
     /// Pointer enter opens the tooltip (ItemDetailTooltip; for a pet it also asks the server for the pet's skills), exit closes it.
     /// </summary>
@@ -17,7 +17,9 @@ namespace PeltaRen
         public int itemId;
         public short position;
 
-        private void Awake()
+        // made with the component, as Unity constructs it on AddComponent: the callers fill it right after AddComponent,
+        // also under a closed window, where Awake does not run yet
+        public ShowItemDetail()
         {
             hotFixEx = HotFix.New("HotFix_Project.ShowItemDetail", this);
         }
