@@ -166,21 +166,48 @@ namespace Tests
         }
 
         [Fact]
+        public void AMapChangeWhileADamageNumberShowsKeepsTheNewMap()
+        {
+            EnterGame();
+            // ←44 (my player is hurt: its number rises for 1 s), and at once ←20 loads the next map
+            server.Push(Packet(44, MyUid, 25).ToByteArray());
+            Receive(Packet(20, HenesysHouse, "sp"), () => MapLoader.mapId == HenesysHouse && MapLoader.Instance.IsLoaded);
+            var nodes = GamePanel.GetComponentsInChildren<Transform>(true).Where(t => t.parent.name.StartsWith("layer_")).ToList();
+            EngineLoop.Run(60);
+            Assert.All(nodes, node => Assert.True(node != null && node.parent.name.StartsWith("layer_")));
+        }
+
+        [Fact]
         public void FallingBelowTheMapPutsMyPlayerBackAtTheSpawnPoint()
         {
             EnterGame();
             var mover = My.GetComponent<PlayerMoveController>();
 
-            // the ground ends at Wz 100 (anchored 500); the next piece starts at Wz 250
+            // the ground ends at Wz 100 (anchored 500); the next piece starts at Wz 250: a jump at the edge falls fast into the gap
             Input.SetAxis("Horizontal", 1);
-            Assert.True(RunUntil(() => !mover.isGrounded, 200));
+            RunUntil(() => MyRt.anchoredPosition.x >= 490, 200);
+            mover.jump = true;
+            EngineLoop.Step();
+            Assert.True(RunUntil(() => MyRt.anchoredPosition.x > 500 && MyRt.anchoredPosition.y < -300, 100));
             Input.SetAxis("Horizontal", 0);
-            Assert.InRange(MyRt.anchoredPosition.x, 500, 510);
 
             Assert.True(RunUntil(() => mover.isGrounded, 100));
             EngineLoop.Run(3);
             Assert.InRange(MyRt.anchoredPosition.x, 200, 205);
             Assert.Equal(-400, MyRt.anchoredPosition.y, 3);
+        }
+
+        [Fact]
+        public void ADropReportsWhereItLands()
+        {
+            EnterGame();
+            // ←35: one potion springs from (300, -400) and lands on the ground there; →39 reports that place once
+            server.Push(Packet(35, (short)1, 300, -400, 2000000, "d1", (short)1).ToByteArray());
+            var landed = Expect(39).Body();
+            Assert.Equal("d1", landed.ReadUTF());
+            Assert.Equal(new[] { 300, -400 }, new[] { landed.ReadInt(), landed.ReadInt() });
+            EngineLoop.Run(50);
+            Assert.Equal(1, server.Received.Count(r => r.Command == 39));
         }
 
         [Fact]

@@ -43,6 +43,20 @@ namespace Tests
         }
 
         [Fact]
+        public void MyPlayerWalkingLeftFacesLeftAndKeepsItWhenItStops()
+        {
+            EnterGame();
+            Arrows(-1, 0);
+            EngineLoop.Run(10);
+            Assert.Equal("walk", Motion);
+            Assert.False(My.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
+            Arrows(0, 0);
+            EngineLoop.Run(5);
+            Assert.Equal("stand", Motion);
+            Assert.False(My.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
+        }
+
+        [Fact]
         public void MyPlayerJumpsAndLandsOnTheFoothold()
         {
             EnterGame();
@@ -152,7 +166,8 @@ namespace Tests
 
             // a player far from the camera is only moved; she is shown (and turned) once the camera is near her
             Assert.True(RunUntil(() => GyUtils.IsNearByCamera(other.transform.position), 50), "the camera is not near her");
-            EngineLoop.Run(2); // her components start (facing as she entered) before she moves
+            // she turns as she entered (0.5 s after ←78) before she moves
+            Assert.True(RunUntil(() => other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight(), 30));
 
             // ←15: short channel index, bool facing right, float x, float y; the player glides there (left, as she faces)
             var move = Packet(15);
@@ -176,7 +191,6 @@ namespace Tests
             motion.WriteSByte(0);
             motion.WriteBool(false);
             Receive(motion, () => "jump" == other.GetComponent<PeltaRen.CharacterLoader>().characterMotion);
-            Assert.True(other.GetComponent<PeltaRen.CharacterLoader>().IsFacingRight());
             Assert.Equal(GamePanel.Find("layer_0/otherPlayers"), other.transform.parent);
 
             // ←79: UTF uid

@@ -43,6 +43,12 @@ namespace HotFix_Project
             gyCharacterLoader.hotFixEx = this;
         }
 
+        /// <summary>PeltaRen.CharacterLoader.Start: 按设好的装备拼出外观(GyUtils.CreatePlayer 建的预览角色等)</summary>
+        public void Start()
+        {
+            ReloadAll();
+        }
+
         public static void LoadZMap()
         {
             GyUtils.Instance.GetJSON("/Base/zmap.img.xml", root => {
@@ -74,10 +80,10 @@ namespace HotFix_Project
             gyCharacterLoader.FaceToRight();
         }
 
+        /// <summary>换动作; 朝向不变: 调用者先用 FaceToLeft/FaceToRight 定朝向(PlayerMoveController 之后总是传 true)</summary>
         public void ChangeMotion(string motion, bool isOnce, bool faceRight)
         {
-            if (faceRight) { FaceToRight(); } else { FaceToLeft(); }
-            gyCharacterLoader.ChangeMotion(motion, isOnce, faceRight);
+            gyCharacterLoader.ChangeMotion(motion, isOnce, IsFacingRight());
             ReloadAll();
         }
 

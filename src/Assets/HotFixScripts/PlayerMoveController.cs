@@ -645,7 +645,7 @@ namespace HotFix_Project
                     {
                         continue;
                     }
-                    AmendPosition(0, -offset);
+                    AmendPosition(0, offset);
                 }
                 if (rt.anchoredPosition.y < PeltaRen.Foothold.MapLowestY && isMyPlayer)
                 {
@@ -791,7 +791,7 @@ namespace HotFix_Project
                     {
                         continue;
                     }
-                    AmendPosition(0, -offset);
+                    AmendPosition(0, offset);
                 }
                 if (rt.anchoredPosition.y < PeltaRen.Foothold.MapLowestY && isMyPlayer)
                 {
