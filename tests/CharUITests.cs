@@ -15,13 +15,6 @@ namespace Tests
         private static string[] Names(string scrollView) =>
             CharUI.Find(scrollView).GetComponent<ScrollRect>().content.GetComponentsInChildren<FriendItem>().Select(i => i.characterName).ToArray();
 
-        private static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            EngineLoop.Step();
-            Input.SetKey(key, false);
-        }
-
         /// <summary>Unity's click: pointer down, up, then click.</summary>
         private static void Click(string button)
         {

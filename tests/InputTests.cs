@@ -30,7 +30,7 @@ namespace Tests
             Receive(Packet(99, (short)1, 1000, (sbyte)1), () => null != panel.GetComponentInChildren<PeltaRen.SkillItem>(true));
             // ←108: the skill window on the K key
             Receive(Packet(108, (short)1, (sbyte)0, "K", "KeyConfig.icon.3", "Skill"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("K"));
-            Tap(KeyCode.K);
+            Press(KeyCode.K);
             EngineLoop.Run(2);
             Transform icon = panel.GetComponentInChildren<PeltaRen.SkillItem>().skillIcon.transform;
             Transform quickKey = CharUI.Find("BottomStat/QuickSlot/QuickIconPanel/Insert");
@@ -52,14 +52,6 @@ namespace Tests
             Assert.Null(GameObject.FindWithTag("DraggingItem"));
         }
 
-        /// <summary>A key pressed for one frame.</summary>
-        private static void Tap(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            EngineLoop.Step();
-            Input.SetKey(key, false);
-        }
-
         [Fact]
         public void ThePickUpKeyPicksUpTheNearestDropInReach()
         {
@@ -71,7 +63,7 @@ namespace Tests
             Receive(Packet(35, (short)1, (int)at.x, (int)at.y + 30, 9000000, "m1", (short)1), () => GameObject.FindGameObjectsWithTag("DropItem").Length == 2);
             EngineLoop.Run(50);
 
-            Tap(KeyCode.Z);
+            Press(KeyCode.Z);
             var pick = Expect(38).Body();
             Assert.Equal("m1", pick.ReadUTF());
             Assert.False(pick.ReadBool());

@@ -37,6 +37,14 @@ namespace Tests
             Receive(dos, () => null != GyUtils.Instance.FindMyPlayer() && MapLoader.Instance.IsLoaded && PeltaRen.FadeInOut.IsFadeOut);
         }
 
+        /// <summary>A key pressed for one frame.</summary>
+        protected static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Step();
+            Input.SetKey(key, false);
+        }
+
         /// <summary>The character data of ←12, ←78: uid, channel index, name, stats, look, position, no equipment.</summary>
         protected static void WriteCharacter(DataOutputStream dos, string uid, short index, string name, float x, float y)
         {

@@ -177,14 +177,6 @@ namespace Tests
         }
     
 
-        /// <summary>A key press, held for one frame.</summary>
-        private static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            EngineLoop.Step();
-            Input.SetKey(key, false);
-        }
-
         [Fact]
         public void AttackAndSkillKeysHitTheMobsNextToMeThenIWalk()
         {
