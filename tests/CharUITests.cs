@@ -45,6 +45,35 @@ namespace Tests
         }
 
         [Fact]
+        public void TheItemWindowShowsTheInventorySentWhileItWasClosed()
+        {
+            EnterGame();
+            // before the window was ever opened: ←125 four boxes a tab, ←65 a sword in equip box 2 and potions in consume box 3
+            Receive(Packet(125, (short)4, (short)4, (short)4, (short)4, (short)4), () => ItemMaxSlotBean.cashMaxSlot == 4);
+            var all = Packet(65, (short)1);
+            ItemsTest.WriteEquip(all, "e1", 1302000, 2);
+            all.WriteShort(1);
+            ItemsTest.WriteItem(all, "c1", 2000000, 3, 5);
+            Receive(all, () => Me.itemConsumeList.Count == 1);
+            Click("BottomStat/Right/BtShort.normal.0");
+            Click("BottomStat/Right/BtShort.normal.0/Panel/Menus/BtItem.normal.0");
+            Assert.True(RunUntil(() => ItemsTest.GridNames().SequenceEqual(new[] { "0", "1302000", "0", "0" }), 30));
+            Click("CharItemsPanel/Tab/Consume");
+            Assert.Equal(new[] { "0", "0", "2000000", "0" }, ItemsTest.GridNames());
+
+            // closed on that tab, ←66 adds a potion in box 1: the hidden grid is drawn, and shows so when the window opens again
+            Click("CharItemsPanel/Close");
+            var add = Packet(66, false);
+            ItemsTest.WriteItem(add, "c2", 2000001, 1);
+            string[] drawn = { "2000001", "0", "2000000", "0" };
+            Receive(add, () => ItemsTest.GridNames().SequenceEqual(drawn));
+            Click("BottomStat/Right/BtShort.normal.0");
+            Click("BottomStat/Right/BtShort.normal.0/Panel/Menus/BtItem.normal.0");
+            EngineLoop.Run(15);
+            Assert.Equal(drawn, ItemsTest.GridNames());
+        }
+
+        [Fact]
         public void TheUserListAsksForFriendsWhenOpenedAndItsTabsSwitchLists()
         {
             EnterGame();

@@ -45,17 +45,6 @@ namespace Tests
         }
     
         [Fact]
-        public void TheInventoryIsDrawnUnderTheClosedWindow()
-        {
-            // the window has been open, and its close button hides it; ←65 draws its grid all the same
-            Enter(ItemsPanel + "UICanvas/CharUI/CharItemsPanel/Close | PeltaRen.ClosePanel");
-            PointerDown(GameObject.Find("UICanvas/CharUI/CharItemsPanel/Close"));
-            ReceiveInventory(new[] { ("e1", 1302000, (short)2), ("e2", 1040002, (short)3) }, new (string, int, short, short)[0]);
-            Assert.True(RunUntil(() => GridNames().SequenceEqual(new[] { "0", "1302000", "1040002", "0" })), string.Join(",", GridNames()));
-            AssertNoErrors();
-        }
-
-        [Fact]
         public void MesoDropAndSortAskTheServer()
         {
             Enter(ItemsPanel);

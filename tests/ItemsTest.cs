@@ -81,7 +81,7 @@ UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp | RectTransform
 
         protected static Transform Grid => FindNode("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
 
-        protected static string[] GridNames() => Enumerable.Range(0, Grid.childCount).Select(i => Grid.GetChild(i).name).ToArray();
+        internal static string[] GridNames() => Enumerable.Range(0, Grid.childCount).Select(i => Grid.GetChild(i).name).ToArray();
 
         /// <summary>The inventory window and the inventory: a sword in equip box 2 and a worn one, 5 red potions in box 1, a scroll in box 2, a pet in cash box 1.</summary>
         protected void EnterWithInventory()
@@ -200,7 +200,7 @@ UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp | RectTransform
         }
 
         /// <summary>One non-equip item (GyUtils.ReadSingleItemNotEquip).</summary>
-        protected static void WriteItem(DataOutputStream dos, string uid, int itemId, short position, short quantity = 1)
+        internal static void WriteItem(DataOutputStream dos, string uid, int itemId, short position, short quantity = 1)
         {
             dos.WriteUTF(uid);
             dos.WriteInt(itemId);
