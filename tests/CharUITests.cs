@@ -25,6 +25,13 @@ namespace Tests
             ExecuteEvents.Execute(go, e, ExecuteEvents.pointerClickHandler);
         }
 
+        /// <summary>The BtShort menu opened, and its entry for a window pressed.</summary>
+        private static void Open(string entry)
+        {
+            Click("BottomStat/Right/BtShort.normal.0");
+            Click("BottomStat/Right/BtShort.normal.0/Panel/Menus/" + entry + ".normal.0");
+        }
+
         [Fact]
         public void AMenuEntryOpensItsWindowAndClosesTheMenu()
         {
@@ -48,8 +55,7 @@ namespace Tests
             all.WriteShort(1);
             ItemsTest.WriteItem(all, "c1", 2000000, 3, 5);
             Receive(all, () => Me.itemConsumeList.Count == 1);
-            Click("BottomStat/Right/BtShort.normal.0");
-            Click("BottomStat/Right/BtShort.normal.0/Panel/Menus/BtItem.normal.0");
+            Open("BtItem");
             Assert.True(RunUntil(() => ItemsTest.GridNames().SequenceEqual(new[] { "0", "1302000", "0", "0" }), 30));
             Click("CharItemsPanel/Tab/Consume");
             Assert.Equal(new[] { "0", "0", "2000000", "0" }, ItemsTest.GridNames());
@@ -60,8 +66,7 @@ namespace Tests
             ItemsTest.WriteItem(add, "c2", 2000001, 1);
             string[] drawn = { "2000001", "0", "2000000", "0" };
             Receive(add, () => ItemsTest.GridNames().SequenceEqual(drawn));
-            Click("BottomStat/Right/BtShort.normal.0");
-            Click("BottomStat/Right/BtShort.normal.0/Panel/Menus/BtItem.normal.0");
+            Open("BtItem");
             EngineLoop.Run(15);
             Assert.Equal(drawn, ItemsTest.GridNames());
         }
@@ -108,7 +113,7 @@ namespace Tests
         /// <summary>The stat window opened, and its level-up button pressed.</summary>
         private static void PressLevelUp()
         {
-            GyUtils.Instance.ShowOrHidePanel("CharStatPanel");
+            Open("BtStat");
             Assert.True(ExecuteEvents.Execute(CharUI.Find("CharStatPanel/Level/LevelUp").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler));
         }
 
@@ -153,7 +158,7 @@ namespace Tests
         public void TheQuestLogTabsSwitchLists()
         {
             EnterGame();
-            GyUtils.Instance.ShowOrHidePanel("QuestPanel");
+            Open("BtQuest");
             ExecuteEvents.Execute(CharUI.Find("QuestPanel/Tab/Starting").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
             Assert.Equal(new[] { false, true, false }, new[] { "CanStart", "Starting", "Ended" }.Select(t => CharUI.Find("QuestPanel/" + t + "ScrollView").gameObject.activeSelf));
         }

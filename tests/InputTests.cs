@@ -117,8 +117,10 @@ namespace Tests
         public void APointerDragTakesAWornEquipOffIntoAnEmptyBagBox()
         {
             EnterGame();
-            GyUtils.Instance.ShowOrHidePanel("CharEquippedPanel");
-            GyUtils.Instance.ShowOrHidePanel("CharItemsPanel");
+            // ←108: the equip and item windows on the E and I keys, both opened
+            Receive(Packet(108, (short)2, (sbyte)0, "E", "KeyConfig.icon.0", "Equip", (sbyte)0, "I", "KeyConfig.icon.1", "Item"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("I"));
+            Press(KeyCode.E);
+            Press(KeyCode.I);
             Receive(Packet(125, (short)4, (short)4, (short)4, (short)4, (short)4), () => ItemMaxSlotBean.cashMaxSlot == 4);
             var inventory = Packet(65, (short)1);
             ItemsTest.WriteEquip(inventory, "e2", 1302000, -11);

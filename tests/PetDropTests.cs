@@ -3,11 +3,10 @@ using HotFix_Project;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.CombatPackets;
 
 namespace Tests
 {
-    public class PetDropTests : CombatTest
+    public class PetDropTests : InGameTest
     {
         private static GameObject DropNode(string unique) =>
             GameObject.FindGameObjectsWithTag("DropItem").FirstOrDefault(d => d.GetComponent<PeltaRen.DropDataBean>().unique == unique);
@@ -37,20 +36,21 @@ namespace Tests
         [Fact]
         public void DropsFallLandAndArePickedUpOrRemoved()
         {
-            BuildMap();
-            GameObject picker = GyUtils.Instance.LoadNodeNotImage(layer7.Find("otherPlayers"), "p2");
-            picker.AddComponent<PeltaRen.CharacterBean>().uid = "p2";
-            ((RectTransform)picker.transform).anchoredPosition = new Vector2(200, -300);
-            ConnectChannel();
+            EnterGame();
+            // ←78: p2 enters the map
+            var enter = Packet(78, (short)-1);
+            WriteCharacter(enter, "p2", 2, "Other", 200, -400);
+            enter.WriteBool(false);
+            Receive(enter, () => GyUtils.Instance.FindPlayer("p2") != null);
 
             // ←35: a potion and mesos spring from the mob's place, land on the foothold and report where
-            Receive(Drop(400, -250, (2000000, "d1"), (9000000, "d2")), () => DropNode("d1") != null && DropNode("d2") != null);
+            Receive(Drop(400, -350, (2000000, "d1"), (9000000, "d2")), () => DropNode("d1") != null && DropNode("d2") != null);
             Assert.True(RunUntil(() => DropNode("d1").GetComponent<ItemFloat>() != null && DropNode("d2").GetComponent<ItemFloat>() != null, 200));
             var landed = Expect(39).Body();
             string first = landed.ReadUTF();
             var other = Expect(39).Body();
             Assert.Equal(new[] { "d1", "d2" }, new[] { first, other.ReadUTF() }.OrderBy(u => u));
-            Assert.Equal(-300, ((RectTransform)DropNode("d1").transform).anchoredPosition.y, 0);
+            Assert.Equal(-400, ((RectTransform)DropNode("d1").transform).anchoredPosition.y, 0);
             Assert.True(((RectTransform)DropNode("d2").transform).anchoredPosition.x < 400);
             Assert.Equal("/Item/Consume/0200/02000000.info.iconRaw.png", Icon("d1"));
             Assert.StartsWith("/Item/Special/0900/09000000.iconRaw.", Icon("d2"));

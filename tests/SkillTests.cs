@@ -51,18 +51,12 @@ namespace Tests
         public void SkillWindowListsTheSkillsAndLevelsThemUp()
         {
             EnterGame();
-            // the tabs as MapLoader.InitCharUI sets them up, and the book header they fill (not in the CharUI layout)
             Transform panel = CharUI.Find("SkillPanel");
-            GyUtils.Instance.LoadImageNode(GyUtils.Instance.LoadNodeNotImage(panel, "Book"), "BookIcon");
-            GyUtils.Instance.LoadTextMeshProUGUINode(panel.Find("Book"), "").name = "BookName";
-            for (int i = 0; i < 5; i++)
-            {
-                panel.Find("Tab/" + i).gameObject.AddComponent<SkillTab>();
-            }
 
-            // ←99: one row per skill, in the tab of its job advancement; opened, the window shows icon, name and level
+            // ←99: one row per skill, in the tab of its job advancement; opened by its key (←108: K), the window shows icon, name and level
             Receive(SkillList((1000, 1), (2001004, 3)), () => Rows(1).Length == 1);
-            panel.gameObject.SetActive(true);
+            Receive(Packet(108, (short)1, (sbyte)0, "K", "KeyConfig.icon.3", "Skill"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("K"));
+            Press(KeyCode.K);
             EngineLoop.Run(2);
             PeltaRen.SkillItem snail = Rows(0).Single(), bolt = Rows(1).Single();
             Assert.Equal(1000, snail.skillId);
