@@ -22,6 +22,9 @@ namespace Tests
             EngineLoop.Step();
         }
 
+        private static void PointerDown(GameObject go) =>
+            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+
         [Fact]
         public void APointerPressDragsASkillIconToAQuickKey()
         {
@@ -150,19 +153,26 @@ namespace Tests
         public void TheJumpKeyMakesMyPlayerJumpUnlessTheKeyboardIsLocked()
         {
             EnterGame();
-            // ←108: the jump function on the left Alt key
-            Receive(Packet(108, (short)1, (sbyte)0, "LeftAlt", "KeyConfig.icon.53", "Jump"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("LeftAlt"));
+            // ←108: the jump function on the left Alt key, the item window on I; ←125, ←65: a teleport rock in cash box 1
+            Receive(Packet(108, (short)2, (sbyte)0, "LeftAlt", "KeyConfig.icon.53", "Jump", (sbyte)0, "I", "KeyConfig.icon.1", "Item"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("I"));
+            Receive(Packet(125, (short)4, (short)4, (short)4, (short)4, (short)4), () => ItemMaxSlotBean.cashMaxSlot == 4);
+            Receive(Packet(65, (short)0, (short)1, "r1", 5040000, (short)1, (short)1, 0L), () => GyUtils.GetInventoryItem(5040000) != null);
             float ground = MyRt.anchoredPosition.y;
 
-            // a panel that takes typing locks the keyboard: the key does nothing
-            var teleport = new GameObject("TeleportPanel");
-            teleport.AddComponent<KeyboardLock>();
+            // the rock double-clicked opens its panel, which takes typing and so locks the keyboard: the key does nothing
+            Press(KeyCode.I);
+            PointerDown(CharUI.Find("CharItemsPanel/Tab/Cash").gameObject);
+            EngineLoop.Run(20);
+            GameObject rock = CharUI.Find("CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content").GetChild(0).Find("1").gameObject;
+            PointerDown(rock);
+            PointerDown(rock);
+            Assert.True(RunUntil(() => CharUI.Find("TeleportPanel") != null, 10));
             Input.SetKey(KeyCode.LeftAlt, true);
             EngineLoop.Run(10);
             Assert.Equal(ground, MyRt.anchoredPosition.y);
 
             // closed, the key jumps
-            Object.Destroy(teleport);
+            PointerDown(CharUI.Find("TeleportPanel/BtClose").gameObject);
             EngineLoop.Run(10);
             Input.SetKey(KeyCode.LeftAlt, false);
             Assert.Equal("jump", My.GetComponent<PeltaRen.CharacterLoader>().characterMotion);
