@@ -37,6 +37,10 @@ namespace Tests
             Receive(dos, () => null != GyUtils.Instance.FindMyPlayer() && MapLoader.Instance.IsLoaded && PeltaRen.FadeInOut.IsFadeOut);
         }
 
+        /// <summary>←108: the jump function on the left Alt key.</summary>
+        protected void JumpOnLeftAlt() =>
+            Receive(Packet(108, (short)1, (sbyte)0, "LeftAlt", "KeyConfig.icon.53", "Jump"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("LeftAlt"));
+
         /// <summary>A key pressed for one frame.</summary>
         protected static void Press(KeyCode key)
         {
@@ -190,12 +194,12 @@ namespace Tests
         {
             EnterGame();
             var mover = My.GetComponent<PlayerMoveController>();
+            JumpOnLeftAlt();
 
             // the ground ends at Wz 100 (anchored 500); the next piece starts at Wz 250: a jump at the edge falls fast into the gap
             Input.SetAxis("Horizontal", 1);
             RunUntil(() => MyRt.anchoredPosition.x >= 490, 200);
-            mover.jump = true;
-            EngineLoop.Step();
+            Press(KeyCode.LeftAlt);
             Assert.True(RunUntil(() => MyRt.anchoredPosition.x > 500 && MyRt.anchoredPosition.y < -300, 100));
             Input.SetAxis("Horizontal", 0);
 

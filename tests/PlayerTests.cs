@@ -62,9 +62,10 @@ namespace Tests
             EnterGame();
 
             // the jump key
-            Mover.jump = true;
+            JumpOnLeftAlt();
+            Input.SetKey(KeyCode.LeftAlt, true);
             EngineLoop.Run(3);
-            Mover.jump = false;
+            Input.SetKey(KeyCode.LeftAlt, false);
             Assert.Equal("jump", Motion);
             Assert.Equal("/Game/Jump", PlayedSound);
             float top = MyRt.anchoredPosition.y;
