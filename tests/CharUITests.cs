@@ -143,7 +143,7 @@ namespace Tests
         public void FromLevel200TheMesoCostIsConfirmedFirst(short level, string cost)
         {
             EnterGame();
-            Me.level = level;
+            Receive(Packet(49, MyUid, level, (short)5, (short)3, 200L, 150L, 40L, 100L), () => Me.level == level);
             PressLevelUp();
             GameObject confirm = null;
             Assert.True(RunUntil(() => (confirm = GameObject.Find("UICanvas/AlertBlueConfirm")) != null, 30));
