@@ -39,8 +39,7 @@ namespace Tests
         [Fact]
         public void ChatLinesGoOutByTheChosenChatType()
         {
-            OpenGame();
-            MakePlayer(Me, "Me", mine: true);
+            EnterGame();
             Assert.Equal("全部", ChatType.t.text);
             Say("hello all");
             DataInputStream body = Expect(71).Body();
@@ -77,8 +76,7 @@ namespace Tests
         [Fact]
         public void ChatRefusesFloodsLongLinesAndRunsCommandsLocally()
         {
-            OpenGame();
-            MakePlayer(Me, "Me", mine: true);
+            EnterGame();
             for (int i = 0; i < 6; i++)
             {
                 Say("spam");
@@ -106,7 +104,7 @@ namespace Tests
         [Fact]
         public void ServerMessagesGoToTheChatBoxAndTheTopOfTheWindow()
         {
-            OpenGame();
+            EnterGame();
             Receive(Packet(40, "Welcome to the server", (byte)255, (byte)255, (byte)0, (byte)255, (byte)0, (byte)0, (byte)0, (byte)128),
                 () => ChatBox().Contains("Welcome to the server"));
             RectTransform content = Find(CharTarget + "/PlayerChatScrollView").GetComponent<ScrollRect>().content;
@@ -132,7 +130,7 @@ namespace Tests
         [Fact]
         public void ChatBoxCanBeHiddenAndShown()
         {
-            OpenGame();
+            EnterGame();
             Click(CharTarget + "/BtHideChat");
             Assert.Null(GameObject.Find(CharTarget + "/PlayerChatScrollView"));
             Assert.Null(GameObject.Find(CharTarget + "/BtHideChat"));

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using HotFix_Project;
 using PeltaRen;
 using GyUtils = HotFix_Project.GyUtils;
@@ -12,151 +11,31 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// The in-game state the social panels live in: the channel joined, the players in the map's player layer, and the
-    /// CharUI nodes of the user list and the chat box (CharUI's layout is the map's: the nodes are built here, and the
-    /// components added as MapLoader.LoadUI adds them).
-    /// </summary>
-    public abstract class SocialTest : GameTest
+    /// <summary>The game entered (my player "Maple"), with the user list on its keys: B friends, P party, G guild.</summary>
+    public abstract class SocialTest : InGameTest
     {
-        protected const string Me = "1001", Other = "1002";
+        protected const string Me = MyUid, Other = "1002";
         protected const string CharUIPath = "UICanvas/CharUI";
         protected const string UserList = CharUIPath + "/UserListPanel";
 
-        private const string Layout = @"
-UICanvas | Canvas
-UICanvas/CharUI
-UICanvas/CharUI/UserListPanel inactive
-UICanvas/CharUI/UserListPanel/Tab/Friend
-UICanvas/CharUI/UserListPanel/Tab/Friend/Selected | Image
-UICanvas/CharUI/UserListPanel/Tab/Friend/Normal inactive | Image
-UICanvas/CharUI/UserListPanel/Tab/Party
-UICanvas/CharUI/UserListPanel/Tab/Party/Selected inactive | Image
-UICanvas/CharUI/UserListPanel/Tab/Party/Normal | Image
-UICanvas/CharUI/UserListPanel/Tab/Guild
-UICanvas/CharUI/UserListPanel/Tab/Guild/Selected inactive | Image
-UICanvas/CharUI/UserListPanel/Tab/Guild/Normal | Image
-UICanvas/CharUI/UserListPanel/FriendList
-{FriendList}
-UICanvas/CharUI/UserListPanel/FriendList/FriendBtParty | Image | Button
-UICanvas/CharUI/UserListPanel/FriendList/FriendBtAdd | Image | Button
-UICanvas/CharUI/UserListPanel/FriendList/FriendBtDelete | Image | Button
-UICanvas/CharUI/UserListPanel/FriendList/FriendBtWhisper | Image | Button
-UICanvas/CharUI/UserListPanel/PartyList inactive
-{PartyList}
-UICanvas/CharUI/UserListPanel/PartyList/PartyBtCreate | Image | Button
-UICanvas/CharUI/UserListPanel/PartyList/PartyBtWithdraw | Image | Button
-UICanvas/CharUI/UserListPanel/PartyList/PartyBtInvite | Image | Button
-UICanvas/CharUI/UserListPanel/PartyList/PartyBtKick | Image | Button
-UICanvas/CharUI/UserListPanel/PartyList/PartyBtWhisper | Image | Button
-UICanvas/CharUI/UserListPanel/PartyList/PartyBtChangeBoss | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList inactive
-{GuildList}
-UICanvas/CharUI/UserListPanel/GuildList/GuildInfo/GuildIcon | Image
-UICanvas/CharUI/UserListPanel/GuildList/GuildInfo/GuildName | Text
-UICanvas/CharUI/UserListPanel/GuildList/Notice | InputField
-UICanvas/CharUI/UserListPanel/GuildList/MemberCount | Text
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtInvite | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtPartyInvite | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtWhisper | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtKick | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtWhere | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtPositionUp | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtPositionDown | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtChangeNotice | Image | Button
-UICanvas/CharUI/UserListPanel/GuildList/GuildBtWithdraw | Image | Button
-UICanvas/CharUI/BottomStat/Left/CharTarget/ChatType | Image
-UICanvas/CharUI/BottomStat/Left/CharTarget/ChatType/Text | Text
-UICanvas/CharUI/BottomStat/Left/CharTarget/ChatInput | Image | InputField | PeltaRen.PlayerChat
-UICanvas/CharUI/BottomStat/Left/CharTarget/BtHideChat | Image | Button
-UICanvas/CharUI/BottomStat/Left/CharTarget/BtShowChat inactive | Image | Button
-UICanvas/CharUI/BottomStat/Left/CharTarget/PlayerChatScrollView | ScrollRect content=@UICanvas/CharUI/BottomStat/Left/CharTarget/PlayerChatScrollView/Viewport/Content
-UICanvas/CharUI/BottomStat/Left/CharTarget/PlayerChatScrollView/Viewport/Content | VerticalLayoutGroup
-GameCanvas/GamePanel/layer_7/myPlayer
-GameCanvas/GamePanel/layer_7/otherPlayers
-";
-
-        protected SocialTest()
+        /// <summary>Another player enters my map (←78).</summary>
+        protected CharacterBean Enters(string uid, string name)
         {
-            // hot-fix statics live as long as the program: each test starts as a fresh program would
-            foreach (Type type in typeof(GyUtils).Assembly.GetTypes())
-            {
-                FieldInfo throttle = type.GetField("prevClickTime", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                throttle?.SetValue(null, 0f);
-            }
-            ChatType.whisperPlayerName = "";
-            HotFix_Project.WebSocketChannelClient.channelId = 0;
-            GlobalCache.SelectedCharacterUid = null;
+            var enter = Packet(78);
+            enter.WriteShort(-1);
+            WriteCharacter(enter, uid, 2, name, 250, -400);
+            enter.WriteBool(false);
+            Receive(enter, () => null != GyUtils.Instance.FindPlayer(uid));
+            return GyUtils.Instance.FindPlayer(uid).GetComponent<CharacterBean>();
         }
 
-        private static string ScrollViews(string list) => string.Join("\n", new[] { "OnlineScrollView", "OfflineScrollView" }.Select(view =>
-            $"{UserList}/{list}/{view} | ScrollRect content=@{UserList}/{list}/{view}/Viewport/Content\n{UserList}/{list}/{view}/Viewport/Content | VerticalLayoutGroup"));
-
-        /// <summary>Resources loaded, the channel joined, the CharUI nodes built and wired as MapLoader.LoadUI wires them.</summary>
-        protected Transform OpenGame()
+        /// <summary>←108 binds the user list's keys, then this one is pressed.</summary>
+        protected void OpenUserList(KeyCode key)
         {
-            LoadResources();
-            ConnectChannel();
-            string layout = Layout.Replace("{FriendList}", ScrollViews("FriendList")).Replace("{PartyList}", ScrollViews("PartyList")).Replace("{GuildList}", ScrollViews("GuildList"));
-            LayoutLoader.Parse(layout, "SocialTests", true);
-            Transform charUI = GameObject.Find(CharUIPath).transform;
-
-            Transform tab = charUI.Find("UserListPanel/Tab");
-            for (int i = 0; i < tab.childCount; ++i)
-            {
-                tab.GetChild(i).gameObject.AddComponent<UserListTab>();
-            }
-            charUI.Find("UserListPanel/FriendList/FriendBtParty").gameObject.AddComponent<FriendBtParty>();
-            charUI.Find("UserListPanel/FriendList/FriendBtAdd").gameObject.AddComponent<FriendBtAdd>();
-            charUI.Find("UserListPanel/FriendList/FriendBtDelete").gameObject.AddComponent<FriendBtDelete>();
-            charUI.Find("UserListPanel/FriendList/FriendBtWhisper").gameObject.AddComponent<FriendBtWhisper>();
-            charUI.Find("UserListPanel/PartyList/PartyBtCreate").gameObject.AddComponent<PartyBtCreate>();
-            charUI.Find("UserListPanel/PartyList/PartyBtWithdraw").gameObject.AddComponent<PartyBtWithdraw>();
-            charUI.Find("UserListPanel/PartyList/PartyBtInvite").gameObject.AddComponent<PartyBtInvite>();
-            charUI.Find("UserListPanel/PartyList/PartyBtKick").gameObject.AddComponent<PartyBtKick>();
-            charUI.Find("UserListPanel/PartyList/PartyBtWhisper").gameObject.AddComponent<PartyBtWhisper>();
-            charUI.Find("UserListPanel/PartyList/PartyBtChangeBoss").gameObject.AddComponent<PartyBtChangeBoss>();
-            charUI.Find("UserListPanel/GuildList/GuildBtInvite").gameObject.AddComponent<GuildBtInvite>();
-            charUI.Find("UserListPanel/GuildList/GuildBtPartyInvite").gameObject.AddComponent<GuildBtPartyInvite>();
-            charUI.Find("UserListPanel/GuildList/GuildBtWhisper").gameObject.AddComponent<GuildBtWhisper>();
-            charUI.Find("UserListPanel/GuildList/GuildBtKick").gameObject.AddComponent<GuildBtKick>();
-            charUI.Find("UserListPanel/GuildList/GuildBtWhere").gameObject.AddComponent<GuildBtWhere>();
-            charUI.Find("UserListPanel/GuildList/GuildBtPositionUp").gameObject.AddComponent<GuildBtPositionUp>();
-            charUI.Find("UserListPanel/GuildList/GuildBtPositionDown").gameObject.AddComponent<GuildBtPositionDown>();
-            charUI.Find("UserListPanel/GuildList/GuildBtChangeNotice").gameObject.AddComponent<GuildBtChangeNotice>();
-            charUI.Find("UserListPanel/GuildList/GuildBtWithdraw").gameObject.AddComponent<GuildBtWithdraw>();
-            charUI.Find("BottomStat/Left/CharTarget/ChatType").gameObject.AddComponent<ChatType>();
-            charUI.Find("BottomStat/Left/CharTarget/BtHideChat").gameObject.AddComponent<BtHideChat>();
-            charUI.Find("BottomStat/Left/CharTarget/BtShowChat").gameObject.AddComponent<BtShowChat>();
-            var windowTopMessage = DefaultControls.CreateImage(new DefaultControls.Resources());
-            windowTopMessage.transform.SetParent(charUI);
-            windowTopMessage.AddComponent<WindowTopMessage>();
+            Receive(Packet(108, (short)3, (sbyte)0, "B", "KeyConfig.icon.4", "Buddy", (sbyte)0, "P", "KeyConfig.icon.19", "Party", (sbyte)0, "G", "KeyConfig.icon.17", "Guild"),
+                () => GlobalCache.KeyBoardCache.ContainsKey("G"));
+            Press(key);
             EngineLoop.Run(2);
-            return charUI;
-        }
-
-        /// <summary>A player in the map as the enter-map replies leave it: named by uid, with its data and avatar; another player can be clicked.</summary>
-        protected static CharacterBean MakePlayer(string uid, string name, bool mine = false, short level = 10, int jobId = 0, short fame = 0)
-        {
-            if (mine)
-            {
-                GlobalCache.SelectedCharacterUid = uid;
-            }
-            GameObject go = GyUtils.Instance.CreatePlayer(uid);
-            var bean = go.AddComponent<CharacterBean>();
-            bean.uid = uid;
-            bean.characterName = name;
-            bean.level = level;
-            bean.jobId = jobId;
-            bean.fame = fame;
-            go.GetComponent<PeltaRen.CharacterLoader>().characterBean = bean;
-            GyUtils.Instance.LoadTextMeshProUGUINode(GyUtils.Instance.LoadNodeNotImage(go, "CharacterName").transform, name);
-            go.transform.SetParent(GameObject.Find("GameCanvas/GamePanel/layer_7/" + (mine ? "myPlayer" : "otherPlayers")).transform, false);
-            if (!mine)
-            {
-                go.AddComponent<PlayerMoveController>();
-            }
-            return bean;
         }
 
         /// <summary>The node at this path from a scene root, active or not.</summary>
@@ -243,9 +122,11 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void ClickingAPlayerShowsHisInfoAndItsButtonsAskTheServer()
         {
-            OpenGame();
-            MakePlayer(Me, "Me", mine: true);
-            CharacterBean alice = MakePlayer(Other, "Alice", level: 35, jobId: 210, fame: 7);
+            EnterGame();
+            CharacterBean alice = Enters(Other, "Alice");
+            alice.level = 35;
+            alice.jobId = 210;
+            alice.fame = 7;
             alice.itemEquipList.Add(new ItemEquipBean { uid = "sword", equipId = 1302000, position = -11 });
             alice.itemEquipList.Add(new ItemEquipBean { uid = "in-bag", equipId = 1302001, position = 3 });
 
@@ -266,7 +147,7 @@ GameCanvas/GamePanel/layer_7/otherPlayers
             Assert.Equal(Other, Expect(148).Body().ReadUTF());
 
             // the server's answer shows in the open panel
-            Receive(Packet(146, Other, "Me", (short)8), () => TextOf(panel, "Fame") == "8");
+            Receive(Packet(146, Other, "Maple", (short)8), () => TextOf(panel, "Fame") == "8");
             Assert.Equal(8, alice.fame);
 
             // only what she wears is listed, shown when the item button is pressed
@@ -281,13 +162,10 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void MyOwnInfoHasNoInviteOrFameButtonsAndInvitesAreThrottled()
         {
-            OpenGame();
-            // my avatar made as a clickable player (its own movement needs the map), then made mine
-            CharacterBean me = MakePlayer(Me, "Me");
-            GlobalCache.SelectedCharacterUid = Me;
-            CharacterBean alice = MakePlayer(Other, "Alice");
+            EnterGame();
+            CharacterBean alice = Enters(Other, "Alice");
 
-            PointerDown(me.gameObject);
+            PointerDown(My);
             Transform panel = Find(CharUIPath + "/UserInfoPanel").transform;
             foreach (string button in new[] { "BtPartyInvite", "BtTradeInvite", "BtFameUp", "BtFameDown" })
             {
@@ -319,9 +197,8 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         /// <summary>Alice invites me, I agree, and the server opens the room (←149: starter, receiver).</summary>
         private Transform OpenTradingRoom()
         {
-            OpenGame();
-            MakePlayer(Me, "Me", mine: true);
-            MakePlayer(Other, "Alice");
+            EnterGame();
+            Enters(Other, "Alice");
             Receive(Packet(148, Other, "Alice"), () => AlertText("AlertBlueConfirm") == "[Alice] 邀请您交易");
             Press("AlertBlueConfirm", "BtYes");
             Assert.Equal(Other, Expect(149).Body().ReadUTF());
@@ -335,7 +212,7 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         {
             Transform room = OpenTradingRoom();
             Assert.True(TradingRoomPanel.isOpen);
-            Assert.Equal("Me", TextOf(room, "Left/PlayerName"));
+            Assert.Equal("Maple", TextOf(room, "Left/PlayerName"));
             Assert.Equal("Alice", TextOf(room, "Right/PlayerName"));
             Assert.Equal(1, room.Find("Right/Player").childCount);
 
@@ -403,15 +280,13 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         /// <summary>Opens the user list (its tabs ask for the friend and guild lists) and answers the guild list.</summary>
         private void OpenGuildList()
         {
-            OpenGame();
-            MakePlayer(Me, "Me", mine: true);
-            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            EnterGame();
+            OpenUserList(KeyCode.G);
             Expect(288);
             Receive(Packet(288, "Heroes", "Welcome", 30, 2,
                     "2001", "Bob", (short)50, 110, true, 1, (sbyte)1,
                     "2002", "Carl", (short)20, 0, false, 0, (sbyte)0),
                 () => Find(GuildOnline).GetComponent<ScrollRect>().content.childCount == 1);
-            PointerDown(Find(UserList + "/Tab/Guild"));
         }
 
         [Fact]
@@ -483,7 +358,7 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void AGuildInviteIsAnsweredWithTheGuildId()
         {
-            OpenGame();
+            EnterGame();
             Receive(Packet(289, "Bob", "guild-7", "Heroes"), () => AlertText("AlertBlueConfirm") == "Bob 邀请你加入家族 Heroes");
             Press("AlertBlueConfirm", "BtYes");
             Assert.Equal("guild-7", Expect(290).Body().ReadUTF());
@@ -492,7 +367,7 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void GuildMarkEditorPagesTheMarksAndSendsTheChosenOne()
         {
-            OpenGame();
+            EnterGame();
             Receive(Packet(301), () => GameObject.Find("UICanvas/GuildMakeMarkPanel") != null);
             EngineLoop.Run(2);
             Transform panel = Find("UICanvas/GuildMakeMarkPanel").transform;
@@ -525,11 +400,8 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void PartyListShowsTheMembersAndItsButtonsActOnTheSelectedOne()
         {
-            OpenGame();
-            MakePlayer(Me, "Me", mine: true);
-            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
-            EngineLoop.Run(2);
-            PointerDown(Find(UserList + "/Tab/Party"));
+            EnterGame();
+            OpenUserList(KeyCode.P);
             Assert.True(Find(UserList + "/PartyList").activeSelf);
 
             Click(UserList + "/PartyList/PartyBtCreate");
@@ -538,11 +410,11 @@ GameCanvas/GamePanel/layer_7/otherPlayers
             Receive(Packet(135), () => Count(135) == 2);
 
             Receive(Packet(136, "room-9", (sbyte)2,
-                    "Me", (short)30, 100, true, true, true,
+                    "Maple", (short)30, 100, true, true, true,
                     "Bob", (short)20, 200, true, false, false),
                 () => Rows(PartyOnline).Length == 2);
             Assert.Equal("room-9", UserConfig.RoomID);
-            Transform me = Row(PartyOnline, "Me").transform, bob = Row(PartyOnline, "Bob").transform;
+            Transform me = Row(PartyOnline, "Maple").transform, bob = Row(PartyOnline, "Bob").transform;
             Assert.Equal(1f, me.Find("LeaderIcon").GetComponent<Image>().color.a);
             Assert.Equal(0f, bob.Find("LeaderIcon").GetComponent<Image>().color.a);
             Assert.Equal("魔法师", TextOf(bob, "JobName"));
@@ -566,10 +438,8 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void PartyKickNeedsASelectedMemberAndInvitesAreAnswered()
         {
-            OpenGame();
-            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
-            EngineLoop.Run(2);
-            PointerDown(Find(UserList + "/Tab/Party"));
+            EnterGame();
+            OpenUserList(KeyCode.P);
             Click(UserList + "/PartyList/PartyBtKick");
             Assert.Equal("请先选择组员", AlertText("AlertBlueOK"));
             Press("AlertBlueOK", "BtOk");
@@ -588,8 +458,8 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void FriendListShowsWhoIsOnlineAndItsButtonsAskTheServer()
         {
-            OpenGame();
-            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            EnterGame();
+            OpenUserList(KeyCode.B);
             Expect(163);
             Receive(Packet(163, (short)2, "3001", "Ann", true, (sbyte)1, "3002", "Ben", false, (sbyte)0),
                 () => Rows(FriendOnline).Length == 1);
@@ -627,8 +497,8 @@ GameCanvas/GamePanel/layer_7/otherPlayers
         [Fact]
         public void UserListTabsSwitchListsAndReloadOnlyFriendsAndGuild()
         {
-            OpenGame();
-            Find(CharUIPath).transform.Find("UserListPanel").gameObject.SetActive(true);
+            EnterGame();
+            OpenUserList(KeyCode.B);
             Expect(163);
             Expect(288);
             EngineLoop.Run(2);
