@@ -29,10 +29,11 @@ namespace Tests
             return GyUtils.Instance.FindPlayer(uid).GetComponent<CharacterBean>();
         }
 
-        /// <summary>←108 binds the user list's keys, then this one is pressed.</summary>
-        protected void OpenUserList(KeyCode key)
+        /// <summary>←108 binds B, P and G to the user list's tabs and I to the item window, then this key is pressed.</summary>
+        protected void PressBound(KeyCode key)
         {
-            Receive(Packet(108, (short)3, (sbyte)0, "B", "KeyConfig.icon.4", "Buddy", (sbyte)0, "P", "KeyConfig.icon.19", "Party", (sbyte)0, "G", "KeyConfig.icon.17", "Guild"),
+            Receive(Packet(108, (short)4, (sbyte)0, "B", "KeyConfig.icon.4", "Buddy", (sbyte)0, "P", "KeyConfig.icon.19", "Party",
+                    (sbyte)0, "G", "KeyConfig.icon.17", "Guild", (sbyte)0, "I", "KeyConfig.icon.1", "Item"),
                 () => GlobalCache.KeyBoardCache.ContainsKey("G"));
             Press(key);
             EngineLoop.Run(2);
@@ -197,7 +198,6 @@ namespace Tests
         /// <summary>Alice invites me, I agree, and the server opens the room (←149: starter, receiver).</summary>
         private Transform OpenTradingRoom()
         {
-            EnterGame();
             Enters(Other, "Alice");
             Receive(Packet(148, Other, "Alice"), () => AlertText("AlertBlueConfirm") == "[Alice] 邀请您交易");
             Press("AlertBlueConfirm", "BtYes");
@@ -210,21 +210,22 @@ namespace Tests
         [Fact]
         public void TradeRoomExchangesItemsMesoAndChatThroughTheServer()
         {
+            EnterGame();
+            // ←125 four boxes a tab, ←65 potions in consume box 1: shown in my item window
+            Receive(Packet(125, (short)4, (short)4, (short)4, (short)4, (short)4), () => ItemMaxSlotBean.cashMaxSlot == 4);
+            var items = Packet(65, (short)0, (short)1);
+            ItemsTest.WriteItem(items, "potion-1", 2000000, 1, 5);
+            Receive(items, () => GyUtils.Instance.FindMyPlayerData().itemConsumeList.Count == 1);
+            PressBound(KeyCode.I);
+            PointerDown(Find(CharUIPath + "/CharItemsPanel/Tab/Consume"));
             Transform room = OpenTradingRoom();
             Assert.True(TradingRoomPanel.isOpen);
             Assert.Equal("Maple", TextOf(room, "Left/PlayerName"));
             Assert.Equal("Alice", TextOf(room, "Right/PlayerName"));
             Assert.Equal(1, room.Find("Right/Player").childCount);
 
-            // an item clicked in my inventory goes on the table
-            CharacterBean me = GyUtils.Instance.FindMyPlayerData();
-            me.itemConsumeList.Add(new ItemConsumeBean { uid = "potion-1", itemId = 2000000, position = 1, quantity = 5 });
-            var icon = new GameObject("Icon", typeof(Image));
-            icon.AddComponent<PeltaRen.ShowItemDetail>().itemId = 2000000;
-            icon.GetComponent<PeltaRen.ShowItemDetail>().position = 1;
-            icon.AddComponent<ItemClick>();
-            EngineLoop.Run(30);
-            PointerDown(icon);
+            // a potion clicked in my item window goes on the table
+            PointerDown(Find(CharUIPath + "/CharItemsPanel").GetComponentInChildren<ItemClick>().gameObject);
             Assert.Equal("potion-1", Expect(150).Body().ReadUTF());
             // ←152 shows it on my side; a click on it takes it back
             Receive(Packet(152, Me, (short)1, false, "potion-1", 2000000, (short)1, (short)5, 0L), () => room.Find("Left/Items").childCount == 1);
@@ -258,6 +259,7 @@ namespace Tests
         [Fact]
         public void TradeCancelClosesTheRoomOnEitherSideAndMesoMustBeANumber()
         {
+            EnterGame();
             OpenTradingRoom();
             Click(Trade + "/Left/BtCoin");
             AnswerInput("lots");
@@ -281,7 +283,7 @@ namespace Tests
         private void OpenGuildList()
         {
             EnterGame();
-            OpenUserList(KeyCode.G);
+            PressBound(KeyCode.G);
             Expect(288);
             Receive(Packet(288, "Heroes", "Welcome", 30, 2,
                     "2001", "Bob", (short)50, 110, true, 1, (sbyte)1,
@@ -401,7 +403,7 @@ namespace Tests
         public void PartyListShowsTheMembersAndItsButtonsActOnTheSelectedOne()
         {
             EnterGame();
-            OpenUserList(KeyCode.P);
+            PressBound(KeyCode.P);
             Assert.True(Find(UserList + "/PartyList").activeSelf);
 
             Click(UserList + "/PartyList/PartyBtCreate");
@@ -439,7 +441,7 @@ namespace Tests
         public void PartyKickNeedsASelectedMemberAndInvitesAreAnswered()
         {
             EnterGame();
-            OpenUserList(KeyCode.P);
+            PressBound(KeyCode.P);
             Click(UserList + "/PartyList/PartyBtKick");
             Assert.Equal("请先选择组员", AlertText("AlertBlueOK"));
             Press("AlertBlueOK", "BtOk");
@@ -459,7 +461,7 @@ namespace Tests
         public void FriendListShowsWhoIsOnlineAndItsButtonsAskTheServer()
         {
             EnterGame();
-            OpenUserList(KeyCode.B);
+            PressBound(KeyCode.B);
             Expect(163);
             Receive(Packet(163, (short)2, "3001", "Ann", true, (sbyte)1, "3002", "Ben", false, (sbyte)0),
                 () => Rows(FriendOnline).Length == 1);
@@ -498,7 +500,7 @@ namespace Tests
         public void UserListTabsSwitchListsAndReloadOnlyFriendsAndGuild()
         {
             EnterGame();
-            OpenUserList(KeyCode.B);
+            PressBound(KeyCode.B);
             Expect(163);
             Expect(288);
             EngineLoop.Run(2);
