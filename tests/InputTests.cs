@@ -131,10 +131,10 @@ namespace Tests
             Transform sword = null;
             Transform grid = CharUI.Find("CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
             Receive(inventory, () => (sword = CharUI.Find("CharEquippedPanel/-11/Icon")) != null && grid.childCount == 4);
+            EngineLoop.Run(20); // the window's own redraw of the grid is done before its nodes are placed
             Transform box = grid.GetChild(0);
             sword.position = new Vector3(900, 900, 0);
             box.position = new Vector3(1100, 900, 0);
-            EngineLoop.Run(20);
 
             // pressed on the worn sword, released over the empty box 1: →68 puts it there
             Input.mousePosition = sword.position;
