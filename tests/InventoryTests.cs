@@ -214,7 +214,7 @@ namespace Tests
             Assert.Equal("性别不符", Alert("AlertBlueOK").transform.Find("Text").GetComponent<Text>().text);
 
             // while trading a click offers the item instead
-            new GameObject("TradingRoomPanel");
+            Receive(Packet(149, "2", MyUid), () => Node("UICanvas/CharUI/TradingRoomPanel") != null);
             PointerDown(Icon(2), 5000, 5000);
             Assert.Equal("e1", Expect(150).Body().ReadUTF());
             EngineLoop.Run(5);

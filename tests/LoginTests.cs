@@ -263,47 +263,31 @@ namespace Tests
             Assert.Equal("已经是首页了", AlertText("AlertError"));
         }
 
-        [Fact]
-        public void ChangingChannelReconnectsAndReentersTheMap()
+        /// <summary>In the game: the game menu's channel entry opens the channel window.</summary>
+        public class ChannelChange : InGameTest
         {
-            LoadResources();
-            new GameObject("UICanvas");
-            ConnectChannel();
-            PeltaRen.GlobalCache.SelectedCharacterUid = "1001";
-            var items = new GameObject("c").transform;
-            for (short id = 0; id < 2; id++)
+            [Fact]
+            public void ChangingChannelReconnectsAndReentersTheMap()
             {
-                var item = new GameObject(id.ToString());
-                item.transform.SetParent(items);
-                foreach (string child in new[] { "bg1", "bg2", "ch" })
-                {
-                    new GameObject(child).AddComponent<Image>().transform.SetParent(item.transform);
-                }
-                item.AddComponent<PeltaRen.ChannelInfo>().channelId = id;
-                item.AddComponent<HotFix_Project.ChannelChangeItem>();
+                EnterGame();
+                const string CharUI = "UICanvas/CharUI/";
+                LoginTests.Press(CharUI + "BottomStat/Right/BtMenu.normal.0");
+                LoginTests.Press(CharUI + "BottomStat/Right/BtMenu.normal.0/Panel/Menus/GameMenu.BtChannel.normal.0");
+
+                EngineLoop.Step();
+                // pick channel 1, change: →256 channel 1
+                LoginTests.Press(CharUI + "ChannelChangePanel/bg/c/1");
+                GameObject.Find(CharUI + "ChannelChangePanel/bg/s/BtChange").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(1, Expect(256).Body().ReadShort());
+
+                // ←256 names the new channel's server: the client connects there and re-enters with its character (→213)
+                int nextPort = FreePort();
+                using var next = new GameServer.GameServer(nextPort);
+                Receive(Packet(256, (short)1, "127.0.0.1", nextPort), () => next.Received.Exists(r => r.Command == 213));
+                Assert.Equal(MyUid, next.Received.Find(r => r.Command == 213).Body().ReadUTF());
+                Assert.Equal(1, HotFix_Project.WebSocketChannelClient.channelId);
+                Assert.Single(GameObject.Find("Init").GetComponents<PeltaRen.WebSocketChannelClient>());
             }
-            var change = new GameObject("BtChange");
-            change.AddComponent<Button>();
-            change.AddComponent<HotFix_Project.ChannelChangeBtChange>();
-            EngineLoop.Step();
-
-            // pick channel 1, change: →256 channel 1
-            Press(items.GetChild(1).gameObject);
-            change.GetComponent<Button>().onClick.Invoke();
-            Assert.Equal(1, Expect(256).Body().ReadShort());
-
-            // ←256 names the new channel's server: the client connects there and re-enters with its character (→213)
-            int nextPort = FreePort();
-            using var next = new GameServer.GameServer(nextPort);
-            var reply = new DataOutputStream();
-            reply.WriteShort(256);
-            reply.WriteShort(1);
-            reply.WriteUTF("127.0.0.1");
-            reply.WriteInt(nextPort);
-            Receive(reply, () => next.Received.Exists(r => r.Command == 213));
-            Assert.Equal("1001", next.Received.Find(r => r.Command == 213).Body().ReadUTF());
-            Assert.Equal(1, HotFix_Project.WebSocketChannelClient.channelId);
-            Assert.Single(GameObject.Find("Init").GetComponents<PeltaRen.WebSocketChannelClient>());
         }
 
         [Fact]

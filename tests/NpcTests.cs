@@ -367,15 +367,15 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             Assert.Single(server.Received, r => r.Command == 72);
         }
 
+    }
+
+    public class QuickNpcTests : InGameTest
+    {
         [Fact]
         public void QuickNpcButtonOpensTheHelper()
         {
-            GameObject bt = new GameObject("BtOpenQuickNpc");
-            bt.AddComponent<Image>();
-            Button button = bt.AddComponent<Button>();
-            bt.AddComponent<BtOpenQuickNpc>();
-            EngineLoop.Step();
-
+            EnterGame();
+            Button button = GameObject.Find("UICanvas/CharUI/BottomStat/Right/BtOpenQuickNpc").GetComponent<Button>();
             button.onClick.Invoke();
             Expect(343);
             Assert.Equal(9900004, Expect(72).Body().ReadInt());
