@@ -157,54 +157,10 @@ namespace Tests
             AssertNoErrors();
         }
 
-        private const string MiniMap = @"
-UICanvas | Canvas
-UICanvas/CharUI/MiniMapPanel | Image
-UICanvas/CharUI/MiniMapPanel/MapBtWorldMap | Image | Button
-TCK
-GameCanvas/GamePanel
-";
-
-        [Fact]
-        public void WorldMapShowsTheAreaOfMyMap()
-        {
-            Enter(MiniMap);
-            new MapLoader(GameObject.Find("GameCanvas/GamePanel"), 100000001);
-            GameObject.Find("UICanvas/CharUI/MiniMapPanel/MapBtWorldMap").AddComponent<MapBtWorldMap>();
-            EngineLoop.Step();
-
-            Click("UICanvas/CharUI/MiniMapPanel/MapBtWorldMap");
-            EngineLoop.Run(2);
-            Transform worldMap = GameObject.Find("UICanvas/CharUI/WorldMapPanel/WorldMap").transform;
-            Assert.Equal("/Map/WorldMap/WorldMap000/BaseImg.0.png", worldMap.GetComponent<Image>().sprite.name);
-            // a mark per map list entry, the arrow on the one holding my map
-            Assert.Equal(2, worldMap.childCount);
-            Transform henesys = worldMap.Find("100000000");
-            Assert.NotNull(henesys.Find("curPos"));
-            Assert.Null(worldMap.Find("101000000/curPos"));
-
-            // hovering a mark names its map
-            EngineLoop.Step();
-            UnityEngine.EventSystems.ExecuteEvents.Execute(henesys.gameObject, new UnityEngine.EventSystems.PointerEventData(null), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
-            Transform name = GameObject.Find("UICanvas/CharUI/WorldMapPanel/ShowMapName").transform;
-            Assert.Equal("射手村", name.GetComponentInChildren<Text>().text);
-
-            // the button closes it again
-            Click("UICanvas/CharUI/MiniMapPanel/MapBtWorldMap");
-            EngineLoop.Step();
-            Assert.Null(GameObject.Find("UICanvas/CharUI/WorldMapPanel"));
-
-            // a map in no world map
-            MapLoader.mapId = 999999999;
-            Click("UICanvas/CharUI/MiniMapPanel/MapBtWorldMap");
-            Assert.Equal("暂无此区域的大地图", Alert("AlertBlueOK").transform.Find("Text").GetComponent<Text>().text);
-            AssertNoErrors();
-        }
-
         [Fact]
         public void MapEventsPlayEffectsAndSounds()
         {
-            Enter(MiniMap);
+            Enter("UICanvas | Canvas\nUICanvas/CharUI\nTCK\nGameCanvas/GamePanel");
             new MapLoader(GameObject.Find("GameCanvas/GamePanel"), 100000000);
 
             // ←185: a screen effect plays its frames, then goes
@@ -356,62 +312,6 @@ GameCanvas/GamePanel
         }
 
         [Fact]
-        public void MobBookShowsTheCollectedCards()
-        {
-            Enter(@"
-UICanvas | Canvas
-UICanvas/CharUI/BottomStat/Right/BtShort.normal.0 | Image | PeltaRen.ButtonEffect
-UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel/Menus/BtMobbook | Image | Button
-TCK
-");
-            bool menuClosed = false;
-            GameObject.Find("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0").GetComponent<PeltaRen.ButtonEffect>().PointerDownAction = e => menuClosed = true;
-            GameObject.Find("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel/Menus/BtMobbook").AddComponent<OpenMobBookPanel>();
-
-            // ←363: the cards collected (id, count, special)
-            var cards = Packet(363);
-            cards.WriteShort(2);
-            cards.WriteInt(2380000); cards.WriteSByte(2); cards.WriteBool(false);
-            cards.WriteInt(2380001); cards.WriteSByte(1); cards.WriteBool(true);
-            Receive(cards, () => MobBookPanel.cardDictionary.Count == 2);
-
-            Click("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel/Menus/BtMobbook");
-            Assert.True(menuClosed);
-            EngineLoop.Run(2);
-            const string book = "UICanvas/CharUI/MobBookPanel/";
-            Assert.Equal("3", TextOf(book + "InfoPage/CollectCount").text);
-            Assert.Equal("1", TextOf(book + "InfoPage/SpecialCollectCount").text);
-            Assert.Equal("2", TextOf(book + "InfoPage/CommonCollectCount").text);
-            Assert.Equal("1", TextOf(book + "InfoPage/Level").text);
-
-            // the first grade of cards: collected ones lit, the rest grey
-            UnityEngine.EventSystems.ExecuteEvents.Execute(GameObject.Find(book + "LeftTab/1"), new UnityEngine.EventSystems.PointerEventData(null), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-            Assert.True(GameObject.Find(book + "MobListPage") != null);
-            EngineLoop.Step();
-            Assert.False(Node(book + "InfoPage").activeSelf);
-            Image first = GameObject.Find(book + "MobListPage/Grid/0").GetComponent<Image>();
-            Assert.Equal("/Item/Consume/0238/02380000.info.iconRaw.png", first.sprite.name);
-            Assert.Null(first.material);
-            Assert.Equal("GreyColor(Clone)", GameObject.Find(book + "MobListPage/Grid/2").GetComponent<Image>().material.name);
-
-            // 27 cards in this grade: a second page of two, and no third
-            Click(book + "MobListPage/BtnArrowRight");
-            Assert.Equal("/Item/Consume/0238/02380026.info.iconRaw.png", GameObject.Find(book + "MobListPage/Grid/1").GetComponent<Image>().sprite.name);
-            Assert.Equal(Color.clear, GameObject.Find(book + "MobListPage/Grid/2").GetComponent<Image>().color);
-            MobBookPanel panel = GameObject.Find("UICanvas/CharUI/MobBookPanel").GetComponent<MobBookPanel>();
-            Click(book + "MobListPage/BtnArrowRight");
-            Assert.Equal(1, panel.leftPageIndex);
-            Click(book + "MobListPage/BtnArrowLeft");
-            Click(book + "MobListPage/BtnArrowLeft");
-            Assert.Equal(0, panel.leftPageIndex);
-
-            Click(book + "BtnClose");
-            EngineLoop.Step();
-            Assert.Null(GameObject.Find("UICanvas/CharUI/MobBookPanel"));
-            AssertNoErrors();
-        }
-    
-        [Fact]
         public void AutoAttackLoopsTheChosenAttacks()
         {
             Enter(@"
@@ -465,41 +365,120 @@ UICanvas/CharUI/SkillPanel/ScrollView_4/Viewport/Content
             return value;
         }
 
-        [Fact]
-        public void PvpModeCyclesAndTellsTheServer()
+        /// <summary>In the game, through the CharUI that MapLoader builds.</summary>
+        public class InGame : InGameTest
         {
-            Enter("UICanvas | Canvas\nUICanvas/CharUI/BottomStat/Right/AttackPattern | Text");
-            GameObject pattern = GameObject.Find("UICanvas/CharUI/BottomStat/Right/AttackPattern");
-            pattern.AddComponent<AttackPattern>();
-            EngineLoop.Step();
-
-            // party mode by default, told to the server at the start
-            Assert.Equal("[组队攻击模式]", pattern.GetComponent<Text>().text);
-            Assert.Equal(1, Expect(229).Body().ReadInt());
-
-            foreach ((int id, string text) in new[] { (2, "[全体攻击模式]"), (3, "[善恶攻击模式]"), (0, "[和平攻击模式]") })
+            [Fact]
+            public void WorldMapShowsTheAreaOfMyMap()
             {
-                PointerDown(pattern);
-                Assert.Equal(text, pattern.GetComponent<Text>().text);
-                Assert.Equal(id, Expect(229).Body().ReadInt());
-                Assert.Equal(id, (int)(me.hotFixEx as CharacterBeanEx).attackPatternId);
+                EnterGame(HenesysHouse);
+
+                Click("UICanvas/CharUI/MiniMapPanel/MapBtWorldMap");
+                EngineLoop.Run(2);
+                Transform worldMap = GameObject.Find("UICanvas/CharUI/WorldMapPanel/WorldMap").transform;
+                Assert.Equal("/Map/WorldMap/WorldMap000/BaseImg.0.png", worldMap.GetComponent<Image>().sprite.name);
+                // a mark per map list entry, the arrow on the one holding my map
+                Assert.Equal(2, worldMap.childCount);
+                Transform henesys = worldMap.Find("100000000");
+                Assert.NotNull(henesys.Find("curPos"));
+                Assert.Null(worldMap.Find("101000000/curPos"));
+
+                // hovering a mark names its map
+                EngineLoop.Step();
+                UnityEngine.EventSystems.ExecuteEvents.Execute(henesys.gameObject, new UnityEngine.EventSystems.PointerEventData(null), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+                Transform name = GameObject.Find("UICanvas/CharUI/WorldMapPanel/ShowMapName").transform;
+                Assert.Equal("射手村", name.GetComponentInChildren<Text>().text);
+
+                // the button closes it again
+                Click("UICanvas/CharUI/MiniMapPanel/MapBtWorldMap");
+                EngineLoop.Step();
+                Assert.Null(GameObject.Find("UICanvas/CharUI/WorldMapPanel"));
+
+                // a map in no world map
+                MapLoader.mapId = 999999999;
+                Click("UICanvas/CharUI/MiniMapPanel/MapBtWorldMap");
+                Assert.Equal("暂无此区域的大地图", Alert("AlertBlueOK").transform.Find("Text").GetComponent<Text>().text);
             }
-            Assert.Equal(0, Ini(ini => ini.ReadValue(MyUid, "AttackPattern", -1)));
 
-            // peace mode hits no player; the others add the player layer (18) to what attacks hit
-            Assert.Equal(1, GyUtils.AttachLayerMaskByAttackPattern(1));
-            PointerDown(pattern);
-            Assert.Equal(1 | 1 << 18, GyUtils.AttachLayerMaskByAttackPattern(1));
+            [Fact]
+            public void MobBookShowsTheCollectedCards()
+            {
+                EnterGame();
 
-            // ←229 tells the mode of another player
-            GameObject other = GyUtils.Instance.CreatePlayer("2");
-            var otherBean = other.AddComponent<PeltaRen.CharacterBean>();
-            otherBean.uid = "2";
-            var mode = Packet(229);
-            mode.WriteUTF("2");
-            mode.WriteInt(3);
-            Receive(mode, () => (otherBean.hotFixEx as CharacterBeanEx).attackPatternId == 3);
-            AssertNoErrors();
+                // ←363: the cards collected (id, count, special)
+                Receive(Packet(363, (short)2, 2380000, (sbyte)2, false, 2380001, (sbyte)1, true), () => MobBookPanel.cardDictionary.Count == 2);
+
+                // the short menu's entry opens it and closes the menu
+                Transform menu = Node("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel").transform;
+                PointerDown(menu.parent.gameObject);
+                EngineLoop.Step();
+                menu.Find("Menus/BtMobbook").GetComponent<Button>().onClick.Invoke();
+                Assert.False(menu.gameObject.activeSelf);
+                EngineLoop.Run(2);
+                const string book = "UICanvas/CharUI/MobBookPanel/";
+                Assert.Equal("3", TextOf(book + "InfoPage/CollectCount").text);
+                Assert.Equal("1", TextOf(book + "InfoPage/SpecialCollectCount").text);
+                Assert.Equal("2", TextOf(book + "InfoPage/CommonCollectCount").text);
+                Assert.Equal("1", TextOf(book + "InfoPage/Level").text);
+
+                // the first grade of cards: collected ones lit, the rest grey
+                UnityEngine.EventSystems.ExecuteEvents.Execute(GameObject.Find(book + "LeftTab/1"), new UnityEngine.EventSystems.PointerEventData(null), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+                Assert.True(GameObject.Find(book + "MobListPage") != null);
+                EngineLoop.Step();
+                Assert.False(Node(book + "InfoPage").activeSelf);
+                Image first = GameObject.Find(book + "MobListPage/Grid/0").GetComponent<Image>();
+                Assert.Equal("/Item/Consume/0238/02380000.info.iconRaw.png", first.sprite.name);
+                Assert.Null(first.material);
+                Assert.Equal("GreyColor(Clone)", GameObject.Find(book + "MobListPage/Grid/2").GetComponent<Image>().material.name);
+
+                // 27 cards in this grade: a second page of two, and no third
+                Click(book + "MobListPage/BtnArrowRight");
+                Assert.Equal("/Item/Consume/0238/02380026.info.iconRaw.png", GameObject.Find(book + "MobListPage/Grid/1").GetComponent<Image>().sprite.name);
+                Assert.Equal(Color.clear, GameObject.Find(book + "MobListPage/Grid/2").GetComponent<Image>().color);
+                MobBookPanel panel = GameObject.Find("UICanvas/CharUI/MobBookPanel").GetComponent<MobBookPanel>();
+                Click(book + "MobListPage/BtnArrowRight");
+                Assert.Equal(1, panel.leftPageIndex);
+                Click(book + "MobListPage/BtnArrowLeft");
+                Click(book + "MobListPage/BtnArrowLeft");
+                Assert.Equal(0, panel.leftPageIndex);
+
+                Click(book + "BtnClose");
+                EngineLoop.Step();
+                Assert.Null(GameObject.Find("UICanvas/CharUI/MobBookPanel"));
+            }
+
+            [Fact]
+            public void PvpModeCyclesAndTellsTheServer()
+            {
+                EnterGame();
+                GameObject pattern = GameObject.Find("UICanvas/CharUI/BottomStat/Right/AttackPattern");
+
+                // party mode by default, told to the server at the start
+                Assert.Equal("[组队攻击模式]", pattern.GetComponent<Text>().text);
+                Assert.Equal(1, Expect(229).Body().ReadInt());
+
+                foreach ((int id, string text) in new[] { (2, "[全体攻击模式]"), (3, "[善恶攻击模式]"), (0, "[和平攻击模式]") })
+                {
+                    PointerDown(pattern);
+                    Assert.Equal(text, pattern.GetComponent<Text>().text);
+                    Assert.Equal(id, Expect(229).Body().ReadInt());
+                    Assert.Equal(id, (int)(My.GetComponent<PeltaRen.CharacterBean>().hotFixEx as CharacterBeanEx).attackPatternId);
+                }
+                Assert.Equal(0, Ini(ini => ini.ReadValue(MyUid, "AttackPattern", -1)));
+
+                // peace mode hits no player; the others add the player layer (18) to what attacks hit
+                Assert.Equal(1, GyUtils.AttachLayerMaskByAttackPattern(1));
+                PointerDown(pattern);
+                Assert.Equal(1 | 1 << 18, GyUtils.AttachLayerMaskByAttackPattern(1));
+
+                // ←229 tells the mode of another player
+                var enter = Packet(78, (short)-1);
+                WriteCharacter(enter, "20002", 2, "Other", 250, -400);
+                enter.WriteBool(false);
+                Receive(enter, () => GyUtils.Instance.FindPlayer("20002") != null);
+                var otherBean = GyUtils.Instance.FindPlayer("20002").GetComponent<PeltaRen.CharacterBean>();
+                Receive(Packet(229, "20002", 3), () => (otherBean.hotFixEx as CharacterBeanEx).attackPatternId == 3);
+            }
         }
     }
 }
