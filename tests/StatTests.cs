@@ -9,38 +9,6 @@ namespace Tests
 {
     public class StatTests : ItemsTest
     {
-        // the stat window (an AP button per stat) and the bottom gauges
-        private const string StatPanel = @"
-UICanvas | Canvas
-UICanvas/CharUI/CharStatPanel/Strength | Text
-UICanvas/CharUI/CharStatPanel/Strength/Stat.BtApUp.normal.0 | Image | PeltaRen.ButtonEffect | PeltaRen.StatUpByAp
-UICanvas/CharUI/CharStatPanel/Luck | Text
-UICanvas/CharUI/CharStatPanel/Luck/Stat.BtApUp.normal.0 | Image | PeltaRen.ButtonEffect | PeltaRen.StatUpByAp
-UICanvas/CharUI/CharStatPanel/Ap | Text
-UICanvas/CharUI/CharStatPanel/Level | Text
-UICanvas/CharUI/CharStatPanel/Hp | Text
-UICanvas/CharUI/BottomStat/Gauge/HpBar | Image
-UICanvas/CharUI/BottomStat/Gauge/MpBar | Image
-UICanvas/CharUI/BottomStat/Gauge/HpText | Text
-UICanvas/CharUI/BottomStat/Gauge/ExpBar | Image
-UICanvas/CharUI/BottomStat/Gauge/ExpText | Text
-GameCanvas/GamePanel
-";
-
-        /// <summary>The stat window as MapLoader.InitCharUI leaves it: the AP buttons run the hot-fix StatUpByAp.</summary>
-        private void EnterStatPanel(string more = "")
-        {
-            Enter(StatPanel + more);
-            new MapLoader(GameObject.Find("GameCanvas/GamePanel"), 100000000);
-            foreach (var item in GameObject.Find("UICanvas/CharUI/CharStatPanel").GetComponentsInChildren<PeltaRen.StatUpByAp>())
-            {
-                var go = item.gameObject;
-                Object.DestroyImmediate(item);
-                go.AddComponent<StatUpByAp>();
-            }
-            EngineLoop.Step();
-        }
-
         /// <summary>A press and release, as the player taps the sprite button.</summary>
         private static void Press(string path)
         {
@@ -49,100 +17,6 @@ GameCanvas/GamePanel
             ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
         }
 
-        [Fact]
-        public void ApRaisesAStatThroughTheServer()
-        {
-            EnterStatPanel();
-            me.ap = 3;
-            Press("UICanvas/CharUI/CharStatPanel/Strength/Stat.BtApUp.normal.0");
-            Expect(50);
-
-            // ←50: the new strength and the AP left
-            var reply = Packet(50);
-            reply.WriteShort(5);
-            reply.WriteShort(2);
-            Receive(reply, () => me.ap == 2);
-            Assert.Equal(5, me.characterStatsBean.strength);
-            Assert.Equal("5", TextOf("UICanvas/CharUI/CharStatPanel/Strength").text);
-            Assert.Equal("2", TextOf("UICanvas/CharUI/CharStatPanel/Ap").text);
-
-            // a second press within half a second is ignored; after it, luck asks too
-            EngineLoop.Run(30);
-            Press("UICanvas/CharUI/CharStatPanel/Luck/Stat.BtApUp.normal.0");
-            Press("UICanvas/CharUI/CharStatPanel/Luck/Stat.BtApUp.normal.0");
-            Expect(53);
-            EngineLoop.Run(5);
-            Assert.Single(server.Received, r => r.Command == 53);
-            AssertNoErrors();
-        }
-
-        [Fact]
-        public void WornPotentialsAddToTheShownStats()
-        {
-            EnterStatPanel(ItemsPanel.Replace("UICanvas | Canvas\n", ""));
-            me.ap = 1;
-            // ←66: a worn sword with strength potentials on two lines
-            var worn = Packet(66);
-            worn.WriteBool(true);
-            WriteEquip(worn, "e1", 1302000, -11, "{\"1\":{\"strength\":3},\"2\":{\"strength\":2,\"luck\":1}}");
-            Receive(worn, () => me.itemEquipList.Count == 1);
-            var reply = Packet(50);
-            reply.WriteShort(5);
-            reply.WriteShort(0);
-            Receive(reply, () => me.ap == 0);
-            Assert.Equal("5 (+5)", TextOf("UICanvas/CharUI/CharStatPanel/Strength").text);
-            Assert.Equal("0 (+1)", TextOf("UICanvas/CharUI/CharStatPanel/Luck").text);
-            AssertNoErrors();
-        }
-
-        [Fact]
-        public void NoApNoRaise()
-        {
-            EnterStatPanel();
-            me.ap = 0;
-            Press("UICanvas/CharUI/CharStatPanel/Strength/Stat.BtApUp.normal.0");
-            Assert.Equal("能力点数不足", Alert("AlertError").transform.Find("Text").GetComponent<Text>().text);
-            EngineLoop.Run(5);
-            Assert.DoesNotContain(server.Received, r => r.Command == 50);
-            AssertNoErrors();
-        }
-
-        [Fact]
-        public void PartyMembersShowAnHpMpBarOverhead()
-        {
-            EnterStatPanel();
-            GameObject mate = GyUtils.Instance.CreatePlayer("2");
-            mate.AddComponent<CharacterBean>().uid = "2";
-
-            // ←144: uid, hp, max hp, mp, max mp
-            var bar = Packet(144);
-            bar.WriteUTF("2");
-            bar.WriteLong(50);
-            bar.WriteLong(100);
-            bar.WriteLong(25);
-            bar.WriteLong(100);
-            Receive(bar, () => mate.transform.Find("HpMpBar") != null);
-            Transform hpMpBar = mate.transform.Find("HpMpBar");
-            EngineLoop.Run(30);
-            Assert.Equal(0.5f, hpMpBar.GetChild(0).GetComponent<Image>().fillAmount, 3);
-            Assert.Equal(0.25f, hpMpBar.GetChild(1).GetComponent<Image>().fillAmount, 3);
-
-            // a later ←144 moves the same bar
-            var healed = Packet(144);
-            healed.WriteUTF("2");
-            healed.WriteLong(100);
-            healed.WriteLong(100);
-            healed.WriteLong(25);
-            healed.WriteLong(100);
-            Receive(healed, () => hpMpBar.GetChild(0).GetComponent<Image>().fillAmount > 0.99f);
-            Assert.Single(mate.GetComponentsInChildren<HpMpBar>());
-
-            // ←145 takes it away
-            var remove = Packet(145);
-            remove.WriteUTF("2");
-            Receive(remove, () => mate.transform.Find("HpMpBar") == null);
-            AssertNoErrors();
-        }
     
         /// <summary>The inventory with the two reset items in cash boxes 1 and 2, my stats 4/5/6/7, and the skill window with two skills.</summary>
         private void EnterWithResetItems()
@@ -234,6 +108,114 @@ GameCanvas/GamePanel
             Assert.Equal(1001004, reset.ReadInt());
             Assert.Equal(1001005, reset.ReadInt());
             AssertNoErrors();
+        }
+
+        /// <summary>In the game: the stat window of CharUI, opened from the short menu.</summary>
+        public class InGame : InGameTest
+        {
+            private static CharacterBean Me => My.GetComponent<CharacterBean>();
+
+            private void EnterStatPanel()
+            {
+                EnterGame();
+                StatTests.Press("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0");
+                StatTests.Press("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel/Menus/BtStat.normal.0");
+                EngineLoop.Step();
+            }
+
+            [Fact]
+            public void ApRaisesAStatThroughTheServer()
+            {
+                EnterStatPanel();
+                Me.ap = 3;
+                StatTests.Press("UICanvas/CharUI/CharStatPanel/Strength/Stat.BtApUp.normal.0");
+                Expect(50);
+
+                // ←50: the new strength and the AP left
+                var reply = Packet(50);
+                reply.WriteShort(5);
+                reply.WriteShort(2);
+                Receive(reply, () => Me.ap == 2);
+                Assert.Equal(5, Me.characterStatsBean.strength);
+                Assert.Equal("5", TextOf("UICanvas/CharUI/CharStatPanel/Strength").text);
+                Assert.Equal("2", TextOf("UICanvas/CharUI/CharStatPanel/Ap").text);
+
+                // a second press within half a second is ignored; after it, luck asks too
+                EngineLoop.Run(30);
+                StatTests.Press("UICanvas/CharUI/CharStatPanel/Luck/Stat.BtApUp.normal.0");
+                StatTests.Press("UICanvas/CharUI/CharStatPanel/Luck/Stat.BtApUp.normal.0");
+                Expect(53);
+                EngineLoop.Run(5);
+                Assert.Single(server.Received, r => r.Command == 53);
+            }
+
+            [Fact]
+            public void WornPotentialsAddToTheShownStats()
+            {
+                EnterStatPanel();
+                Me.ap = 1;
+                // ←66: a worn sword with strength potentials on two lines
+                var worn = Packet(66);
+                worn.WriteBool(true);
+                WriteEquip(worn, "e1", 1302000, -11, "{\"1\":{\"strength\":3},\"2\":{\"strength\":2,\"luck\":1}}");
+                Receive(worn, () => Me.itemEquipList.Count == 1);
+                var reply = Packet(50);
+                reply.WriteShort(5);
+                reply.WriteShort(0);
+                Receive(reply, () => Me.ap == 0);
+                Assert.Equal("5 (+5)", TextOf("UICanvas/CharUI/CharStatPanel/Strength").text);
+                Assert.Equal("4 (+1)", TextOf("UICanvas/CharUI/CharStatPanel/Luck").text);
+            }
+
+            [Fact]
+            public void NoApNoRaise()
+            {
+                EnterStatPanel();
+                Me.ap = 0;
+                StatTests.Press("UICanvas/CharUI/CharStatPanel/Strength/Stat.BtApUp.normal.0");
+                Assert.Equal("能力点数不足", Alert("AlertError").transform.Find("Text").GetComponent<Text>().text);
+                EngineLoop.Run(5);
+                Assert.DoesNotContain(server.Received, r => r.Command == 50);
+            }
+
+            [Fact]
+            public void PartyMembersShowAnHpMpBarOverhead()
+            {
+                EnterStatPanel();
+                var enter = Packet(78, (short)-1);
+                WriteCharacter(enter, "2", 2, "Mate", 250, -400);
+                enter.WriteBool(false);
+                Receive(enter, () => GyUtils.Instance.FindPlayer("2") != null);
+                GameObject mate = GyUtils.Instance.FindPlayer("2");
+
+                // ←144: uid, hp, max hp, mp, max mp
+                var bar = Packet(144);
+                bar.WriteUTF("2");
+                bar.WriteLong(50);
+                bar.WriteLong(100);
+                bar.WriteLong(25);
+                bar.WriteLong(100);
+                Receive(bar, () => mate.transform.Find("HpMpBar") != null);
+                Transform hpMpBar = mate.transform.Find("HpMpBar");
+                EngineLoop.Run(30);
+                Assert.Equal(0.5f, hpMpBar.GetChild(0).GetComponent<Image>().fillAmount, 3);
+                Assert.Equal(0.25f, hpMpBar.GetChild(1).GetComponent<Image>().fillAmount, 3);
+
+                // a later ←144 moves the same bar
+                var healed = Packet(144);
+                healed.WriteUTF("2");
+                healed.WriteLong(100);
+                healed.WriteLong(100);
+                healed.WriteLong(25);
+                healed.WriteLong(100);
+                Receive(healed, () => hpMpBar.GetChild(0).GetComponent<Image>().fillAmount > 0.99f);
+                Assert.Single(mate.GetComponentsInChildren<HpMpBar>());
+
+                // ←145 takes it away
+                var remove = Packet(145);
+                remove.WriteUTF("2");
+                Receive(remove, () => mate.transform.Find("HpMpBar") == null);
+            }
         }
     }
 }
