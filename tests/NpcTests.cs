@@ -34,7 +34,6 @@ UICanvas/CharUI/QuestPanel/StartingScrollView | ScrollRect content=@UICanvas/Cha
 UICanvas/CharUI/QuestPanel/StartingScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/EndedScrollView | ScrollRect content=@UICanvas/CharUI/QuestPanel/EndedScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/EndedScrollView/Viewport/Content
-UICanvas/CharUI/QuestPanel/BtGiveUp | Image
 UICanvas/CharUI/MiniMapPanel/MapMask/MiniMapImage | Image
 GameCanvas | Canvas
 GameCanvas/GamePanel/layer_7/npc
@@ -186,32 +185,6 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             Assert.Equal(1001, IntAt(Expect(90), 1));
         }
 
-        [Fact]
-        public void QuestLogListsQuestsAndGivesUpAStartedOne()
-        {
-            GameObject.Find("QuestPanel/BtGiveUp").AddComponent<HotFix_Project.GiveUpQuest>();
-            QuestItem.selectedQuestId = 0;
-            Press(GameObject.Find("QuestPanel/BtGiveUp"));
-            Assert.Equal("请先选择进行中的任务", Alert("AlertBlueOK", "BtOk"));
-
-            // ←89: 1000 started, 1001 not yet
-            Transform started = GameObject.Find("StartingScrollView/Viewport/Content").transform;
-            Receive(QuestList(1000, 1, 1), () => Shown(started) == "玛亚的药");
-            Assert.Equal("玛亚的谢礼", Shown(GameObject.Find("CanStartScrollView/Viewport/Content").transform));
-
-            // a row shows its quest on the right; giving it up asks first: →95 quest
-            Press(started.GetChild(0).gameObject);
-            Assert.Equal("帮玛亚找到治病的药.", GameObject.Find("QuestPanel/QuestLimit").GetComponent<Text>().text);
-            Press(GameObject.Find("QuestPanel/BtGiveUp"));
-            Assert.Equal("真要放弃任务吗?", Alert("AlertBlueConfirm", "BtYes"));
-            Assert.Equal(1000, Expect(95).Body().ReadInt());
-
-            // ←95: done, and the list is asked again
-            Receive(Packet(95), () => GameObject.Find("UICanvas/AlertBlueOK") != null);
-            Assert.Equal("放弃任务成功", Alert("AlertBlueOK"));
-            Expect(89);
-        }
-
         /// <summary>←89 with one quest: npc, id, state, a kill requirement of 3 mushrooms, no items.</summary>
         private static DataOutputStream QuestList(int questId, sbyte state, short killed) =>
             Packet(89, 1, Maya, questId, state, 1, 120100, killed, (short)3, 0);
@@ -234,6 +207,43 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             DataInputStream more = Expect(86).Body();
             Assert.Equal(((sbyte)1, "1"), (more.ReadSByte(), more.ReadUTF()));
             Assert.True(RunUntil(() => TalkBox == null, 5));
+        }
+
+        /// <summary>In the game: the quest log of CharUI, opened from the short menu.</summary>
+        public class QuestLog : InGameTest
+        {
+            [Fact]
+            public void QuestLogListsQuestsAndGivesUpAStartedOne()
+            {
+                EnterGame();
+                const string Short = "UICanvas/CharUI/BottomStat/Right/BtShort.normal.0";
+                NpcTests.Press(GameObject.Find(Short));
+                NpcTests.Press(GameObject.Find(Short + "/Panel/Menus/BtQuest.normal.0"));
+                EngineLoop.Step();
+                GameObject giveUp = GameObject.Find("QuestPanel/GiveUp");
+                QuestItem.selectedQuestId = 0;
+                NpcTests.Press(giveUp);
+                Assert.Equal("请先选择进行中的任务", Alert("AlertBlueOK", "BtOk"));
+
+                // ←89: 1000 started, 1001 not yet
+                Receive(QuestList(1000, 1, 1), () => Shown(GameObject.Find("CanStartScrollView/Viewport/Content").transform) == "玛亚的谢礼");
+                NpcTests.Press(GameObject.Find("QuestPanel/Tab/Starting"));
+                EngineLoop.Step();
+                Transform started = GameObject.Find("StartingScrollView/Viewport/Content").transform;
+                Assert.Equal("玛亚的药", Shown(started));
+
+                // a row shows its quest on the right; giving it up asks first: →95 quest
+                NpcTests.Press(started.GetChild(0).gameObject);
+                Assert.Equal("帮玛亚找到治病的药.", GameObject.Find("QuestPanel/QuestLimit").GetComponent<Text>().text);
+                NpcTests.Press(giveUp);
+                Assert.Equal("真要放弃任务吗?", Alert("AlertBlueConfirm", "BtYes"));
+                Assert.Equal(1000, Expect(95).Body().ReadInt());
+
+                // ←95: done, and the list is asked again
+                Receive(Packet(95), () => GameObject.Find("UICanvas/AlertBlueOK") != null);
+                Assert.Equal("放弃任务成功", Alert("AlertBlueOK"));
+                Expect(89);
+            }
         }
 
         [Fact]
