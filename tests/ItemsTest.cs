@@ -79,7 +79,7 @@ UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=
 UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp | RectTransform sizeDelta=32,32 | Image
 ";
 
-        protected static Transform Grid => FindNode("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
+        internal static Transform Grid => FindNode("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
 
         internal static string[] GridNames() => Enumerable.Range(0, Grid.childCount).Select(i => Grid.GetChild(i).name).ToArray();
 

@@ -69,7 +69,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
         }
 
         /// <summary>A press and release, as the event system hands them to IPointerDownHandler / IPointerUpHandler.</summary>
-        protected static void Press(GameObject go)
+        internal static void Press(GameObject go)
         {
             var data = new PointerEventData(EventSystem.current);
             Assert.True(ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler), "nothing handles a press on " + go.name);
@@ -87,7 +87,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             return body.ReadInt();
         }
 
-        protected static void Click(string path) => GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
+        internal static void Click(string path) => GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
 
         /// <summary>←182 puts an NPC in the map; my character stands on it.</summary>
         protected GameObject SpawnNpc(int id, int index = 1)
@@ -120,7 +120,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
         protected static string TalkText() => Shown(TalkBox.transform.Find("Msg"));
 
         /// <summary>The text of the last alert of that kind, then presses its button.</summary>
-        protected static string Alert(string kind, string button = null)
+        internal static string Alert(string kind, string button = null)
         {
             Assert.True(RunUntil(() => GameObject.Find("UICanvas/" + kind) != null, 100), "no " + kind);
             Transform alert = GameObject.Find("UICanvas/" + kind).transform;

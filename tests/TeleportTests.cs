@@ -7,25 +7,25 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Teleport rock: a double click on the rock in the bag opens the panel of saved maps.</summary>
-    public class TeleportTests : InMapTest
+    public class TeleportTests : InGameTest
     {
         private const int Rock = 5040000;
         private const short Slot = 3;
 
         private Transform OpenPanel()
         {
-            me.gameObject.AddComponent<PeltaRen.CharacterLoader>();
-            me.itemCashList.Add(new ItemCashBean { uid = "rock-1", itemId = Rock, position = Slot, quantity = 5 });
-            GameObject icon = new GameObject("Icon");
-            icon.AddComponent<Image>();
-            PeltaRen.ShowItemDetail detail = icon.AddComponent<PeltaRen.ShowItemDetail>();
-            detail.itemId = Rock;
-            detail.position = Slot;
-            icon.AddComponent<ItemClick>();
+            // the rock in cash box 3 of the item window, opened from the short menu
+            EnterGame();
+            Receive(Packet(125, (short)4, (short)4, (short)4, (short)4, (short)4), () => ItemMaxSlotBean.cashMaxSlot == 4);
+            Receive(Packet(65, (short)0, (short)1, "rock-1", Rock, Slot, (short)5, 0L), () => HotFix_Project.GyUtils.GetInventoryItem(Rock) != null);
+            const string Short = "UICanvas/CharUI/BottomStat/Right/BtShort.normal.0";
+            InMapTest.Press(GameObject.Find(Short));
+            InMapTest.Press(GameObject.Find(Short + "/Panel/Menus/BtItem.normal.0"));
+            InMapTest.Press(GameObject.Find("UICanvas/CharUI/CharItemsPanel/Tab/Cash"));
             EngineLoop.Run(30);
-
-            Press(icon);
-            Press(icon);
+            GameObject icon = ItemsTest.Grid.GetChild(Slot - 1).Find(Slot.ToString()).gameObject;
+            InMapTest.Press(icon);
+            InMapTest.Press(icon);
             Assert.True(RunUntil(() => GameObject.Find("CharUI/TeleportPanel") != null, 10), "no teleport panel");
             Assert.Equal(Rock, Expect(241).Body().ReadInt());
 
@@ -42,13 +42,13 @@ namespace Tests
             Transform maps = OpenPanel();
 
             // register this map: →242 with the rock
-            Click("TeleportPanel/BtRegister");
+            InMapTest.Click("TeleportPanel/BtRegister");
             Assert.Equal(Rock, Expect(242).Body().ReadInt());
 
             // pick the second map and move: →245 rock, slot, saved uid; the panel closes
-            Press(maps.GetChild(1).gameObject);
+            InMapTest.Press(maps.GetChild(1).gameObject);
             Assert.Equal(Color.white, maps.GetChild(1).GetComponent<Image>().color);
-            Click("TeleportPanel/BtMove");
+            InMapTest.Click("TeleportPanel/BtMove");
             DataInputStream move = Expect(245).Body();
             Assert.Equal((Rock, Slot, "saved-2"), (move.ReadInt(), move.ReadShort(), move.ReadUTF()));
             Assert.True(RunUntil(() => GameObject.Find("CharUI/TeleportPanel") == null, 5));
@@ -60,23 +60,23 @@ namespace Tests
             Transform maps = OpenPanel();
             TeleportItem.selected = null;
 
-            Click("TeleportPanel/BtDelete");
-            Assert.Equal("请选择要删除的地图", Alert("AlertBlueOK", "BtOk"));
-            Click("TeleportPanel/BtMove");
-            Assert.Equal("请输入玩家名称或选择要传送的地图", Alert("AlertBlueOK", "BtOk"));
+            InMapTest.Click("TeleportPanel/BtDelete");
+            Assert.Equal("请选择要删除的地图", InMapTest.Alert("AlertBlueOK", "BtOk"));
+            InMapTest.Click("TeleportPanel/BtMove");
+            Assert.Equal("请输入玩家名称或选择要传送的地图", InMapTest.Alert("AlertBlueOK", "BtOk"));
 
             // delete the selected map after a yes: →243 rock, map id
-            Press(maps.GetChild(0).gameObject);
-            Press(maps.GetChild(1).gameObject);
+            InMapTest.Press(maps.GetChild(0).gameObject);
+            InMapTest.Press(maps.GetChild(1).gameObject);
             Assert.Equal(Color.clear, maps.GetChild(0).GetComponent<Image>().color);
-            Click("TeleportPanel/BtDelete");
-            Alert("AlertBlueConfirm", "BtYes");
+            InMapTest.Click("TeleportPanel/BtDelete");
+            InMapTest.Alert("AlertBlueConfirm", "BtYes");
             DataInputStream delete = Expect(243).Body();
             Assert.Equal((Rock, 101000000), (delete.ReadInt(), delete.ReadInt()));
 
             // a typed name wins over the selected map: →244 rock, slot, name
             GameObject.Find("TeleportPanel/InputPlayerName").GetComponent<InputField>().text = " Friend ";
-            Click("TeleportPanel/BtMove");
+            InMapTest.Click("TeleportPanel/BtMove");
             DataInputStream move = Expect(244).Body();
             Assert.Equal((Rock, Slot, "Friend"), (move.ReadInt(), move.ReadShort(), move.ReadUTF()));
             Assert.DoesNotContain(server.Received, r => r.Command == 245);
