@@ -45,29 +45,6 @@ namespace Tests
         }
     
         [Fact]
-        public void MesoDropAndSortAskTheServer()
-        {
-            Enter(ItemsPanel);
-            GameObject.Find("UICanvas/CharUI/CharItemsPanel/BtCoin").AddComponent<ItemsPanelBtCoin>();
-            GameObject.Find("UICanvas/CharUI/CharItemsPanel/SortOutInventoryItemBtn").AddComponent<SortOutInventoryItemBtn>();
-            ReceiveInventory(new (string, int, short)[0], new[] { ("c1", 2000000, (short)1, (short)5) });
-            EngineLoop.Step();
-
-            Click("UICanvas/CharUI/CharItemsPanel/BtCoin");
-            GameObject input = Alert("AlertBlueInput");
-            input.transform.Find("InputField").GetComponent<InputField>().text = "1000";
-            input.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
-            Assert.Equal(1000, Expect(159).Body().ReadInt());
-
-            // sorting empties the bag until the server sends it back, and holds the button for 5 s
-            Click("UICanvas/CharUI/CharItemsPanel/SortOutInventoryItemBtn");
-            Expect(279);
-            Assert.Empty(me.itemConsumeList);
-            Assert.False(GameObject.Find("UICanvas/CharUI/CharItemsPanel/SortOutInventoryItemBtn").GetComponent<Button>().interactable);
-            AssertNoErrors();
-        }
-
-        [Fact]
         public void DoubleClickUsesAPotionAndWearsAnEquip()
         {
             EnterWithInventory();
@@ -287,6 +264,31 @@ namespace Tests
             Assert.Equal("只支持消耗物品.", Alert("AlertBlueOK").transform.Find("Text").GetComponent<Text>().text);
             Assert.Single(server.Received, r => r.Command == 111);
             AssertNoErrors();
+        }
+
+        /// <summary>In the game: the item window of CharUI, opened from the short menu.</summary>
+        public class InGame : InGameTest
+        {
+            [Fact]
+            public void MesoDropAndSortAskTheServer()
+            {
+                EnterGame();
+                // ←65: five red potions in consume box 1
+                Receive(Packet(65, (short)0, (short)1, "c1", 2000000, (short)1, (short)5, 0L), () => HotFix_Project.GyUtils.GetInventoryItem(2000000) != null);
+                OpenFromShortMenu("BtItem.normal.0");
+
+                Click("UICanvas/CharUI/CharItemsPanel/BtCoin");
+                GameObject input = Alert("AlertBlueInput");
+                input.transform.Find("InputField").GetComponent<InputField>().text = "1000";
+                input.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(1000, Expect(159).Body().ReadInt());
+
+                // sorting empties the bag until the server sends it back, and holds the button for 5 s
+                Click("UICanvas/CharUI/CharItemsPanel/SortOutInventoryItemBtn");
+                Expect(279);
+                Assert.Empty(My.GetComponent<PeltaRen.CharacterBean>().itemConsumeList);
+                Assert.False(GameObject.Find("UICanvas/CharUI/CharItemsPanel/SortOutInventoryItemBtn").GetComponent<Button>().interactable);
+            }
         }
     }
 }

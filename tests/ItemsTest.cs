@@ -108,6 +108,20 @@ UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp | RectTransform
             PointerDown(icon);
         }
 
+        /// <summary>In the game: opens a CharUI window from the short menu, each button tapped (down, up, click).</summary>
+        internal static void OpenFromShortMenu(string entry)
+        {
+            foreach (string path in new[] { "", "/Panel/Menus/" + entry })
+            {
+                GameObject go = GameObject.Find("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0" + path);
+                var e = new PointerEventData(EventSystem.current);
+                ExecuteEvents.Execute(go, e, ExecuteEvents.pointerDownHandler);
+                ExecuteEvents.Execute(go, e, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.Execute(go, e, ExecuteEvents.pointerClickHandler);
+                EngineLoop.Step();
+            }
+        }
+
         /// <summary>A single click (after a pause, so not a double click) lifts the item: the half-clear icon follows the pointer.</summary>
         protected static GameObject Lift(GameObject icon)
         {

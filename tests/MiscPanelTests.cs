@@ -409,11 +409,8 @@ UICanvas/CharUI/SkillPanel/ScrollView_4/Viewport/Content
                 Receive(Packet(363, (short)2, 2380000, (sbyte)2, false, 2380001, (sbyte)1, true), () => MobBookPanel.cardDictionary.Count == 2);
 
                 // the short menu's entry opens it and closes the menu
-                Transform menu = Node("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel").transform;
-                PointerDown(menu.parent.gameObject);
-                EngineLoop.Step();
-                menu.Find("Menus/BtMobbook").GetComponent<Button>().onClick.Invoke();
-                Assert.False(menu.gameObject.activeSelf);
+                OpenFromShortMenu("BtMobbook");
+                Assert.False(Node("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel").activeSelf);
                 EngineLoop.Run(2);
                 const string book = "UICanvas/CharUI/MobBookPanel/";
                 Assert.Equal("3", TextOf(book + "InfoPage/CollectCount").text);

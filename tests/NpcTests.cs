@@ -216,10 +216,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             public void QuestLogListsQuestsAndGivesUpAStartedOne()
             {
                 EnterGame();
-                const string Short = "UICanvas/CharUI/BottomStat/Right/BtShort.normal.0";
-                NpcTests.Press(GameObject.Find(Short));
-                NpcTests.Press(GameObject.Find(Short + "/Panel/Menus/BtQuest.normal.0"));
-                EngineLoop.Step();
+                ItemsTest.OpenFromShortMenu("BtQuest.normal.0");
                 GameObject giveUp = GameObject.Find("QuestPanel/GiveUp");
                 QuestItem.selectedQuestId = 0;
                 NpcTests.Press(giveUp);

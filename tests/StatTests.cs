@@ -118,9 +118,7 @@ namespace Tests
             private void EnterStatPanel()
             {
                 EnterGame();
-                StatTests.Press("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0");
-                StatTests.Press("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0/Panel/Menus/BtStat.normal.0");
-                EngineLoop.Step();
+                OpenFromShortMenu("BtStat.normal.0");
             }
 
             [Fact]

@@ -18,9 +18,7 @@ namespace Tests
             EnterGame();
             Receive(Packet(125, (short)4, (short)4, (short)4, (short)4, (short)4), () => ItemMaxSlotBean.cashMaxSlot == 4);
             Receive(Packet(65, (short)0, (short)1, "rock-1", Rock, Slot, (short)5, 0L), () => HotFix_Project.GyUtils.GetInventoryItem(Rock) != null);
-            const string Short = "UICanvas/CharUI/BottomStat/Right/BtShort.normal.0";
-            InMapTest.Press(GameObject.Find(Short));
-            InMapTest.Press(GameObject.Find(Short + "/Panel/Menus/BtItem.normal.0"));
+            ItemsTest.OpenFromShortMenu("BtItem.normal.0");
             InMapTest.Press(GameObject.Find("UICanvas/CharUI/CharItemsPanel/Tab/Cash"));
             EngineLoop.Run(30);
             GameObject icon = ItemsTest.Grid.GetChild(Slot - 1).Find(Slot.ToString()).gameObject;
