@@ -158,56 +158,6 @@ namespace Tests
         }
 
         [Fact]
-        public void MapEventsPlayEffectsAndSounds()
-        {
-            Enter("UICanvas | Canvas\nUICanvas/CharUI\nTCK\nGameCanvas/GamePanel");
-            new MapLoader(GameObject.Find("GameCanvas/GamePanel"), 100000000);
-
-            // ←185: a screen effect plays its frames, then goes
-            var effect = Packet(185);
-            effect.WriteUTF("dojang.start");
-            Receive(effect, () => GameObject.Find("UICanvas/CharUI/dojang.start") != null);
-            Assert.Equal("/Map/Effect/dojang.start.0.png", GameObject.Find("UICanvas/CharUI/dojang.start").GetComponentInChildren<Image>().sprite.name);
-            Assert.True(RunUntil(() => GameObject.Find("UICanvas/CharUI/dojang.start") == null, 30));
-
-            // ←186: background music, then a sound near the camera
-            var bgm = Packet(186);
-            bgm.WriteBool(true);
-            bgm.WriteUTF("Bgm00/FloralLife");
-            Receive(bgm, () => PeltaRen.GlobalCache.BgmPath == "/Bgm00/FloralLife");
-            Assert.True(GameObject.Find("GameCanvas/GamePanel").GetComponent<AudioSource>().loop);
-            var sound = Packet(186);
-            sound.WriteBool(false);
-            sound.WriteUTF("Sound/Field.img/Party1/Clear");
-            sound.WriteInt(0);
-            sound.WriteInt(0);
-            Receive(sound, () => PlayedSound == "/Sound/Field.img/Party1/Clear");
-
-            // ←222: an effect over a player, from an Effect file, then kept idle for the next one
-            var overhead = Packet(222);
-            overhead.WriteUTF(MyUid);
-            overhead.WriteUTF("BasicEff");
-            overhead.WriteUTF("LevelUp");
-            overhead.WriteBool(true);
-            Receive(overhead, () => me.transform.Find("AnimationEffect/RootEffectFolderAnimation") != null);
-            Assert.Equal("/Effect/BasicEff/LevelUp.0.png", me.transform.Find("AnimationEffect/RootEffectFolderAnimation").GetComponentInChildren<Image>().sprite.name);
-            Assert.True(RunUntil(() => me.transform.Find("AnimationEffect/IdleImageCount_1") != null, 30));
-
-            // ←202: UTF uid; the teleport effect plays its frames over the player, then waits as "Idle"
-            Receive(Packet(202, MyUid), () => me.transform.Find("AnimationEffect/TeleportAnimation") != null);
-            Assert.Equal("/Effect/BasicEff/Teleport.0.png", me.transform.Find("AnimationEffect/TeleportAnimation").GetComponent<Image>().sprite.name);
-            Assert.True(RunUntil(() => me.transform.Find("AnimationEffect/Idle") != null, 30));
-
-            // ←347: an NPC leaves the map
-            var npc = GyUtils.Instance.LoadNodeNotImage(GameObject.Find("GameCanvas/GamePanel"), "npc");
-            npc.AddComponent<PeltaRen.Npc>().id = 1012009;
-            var remove = Packet(347);
-            remove.WriteInt(1012009);
-            Receive(remove, () => npc == null);
-            AssertNoErrors();
-        }
-
-        [Fact]
         public void HairPreviewBrowsesAndAsksForTheChosenStyle()
         {
             Enter();
@@ -368,6 +318,54 @@ UICanvas/CharUI/SkillPanel/ScrollView_4/Viewport/Content
         /// <summary>In the game, through the CharUI that MapLoader builds.</summary>
         public class InGame : InGameTest
         {
+            [Fact]
+            public void MapEventsPlayEffectsAndSounds()
+            {
+                EnterGame();
+
+                // ←185: a screen effect plays its frames, then goes
+                var effect = Packet(185);
+                effect.WriteUTF("dojang.start");
+                Receive(effect, () => GameObject.Find("UICanvas/CharUI/dojang.start") != null);
+                Assert.Equal("/Map/Effect/dojang.start.0.png", GameObject.Find("UICanvas/CharUI/dojang.start").GetComponentInChildren<Image>().sprite.name);
+                Assert.True(RunUntil(() => GameObject.Find("UICanvas/CharUI/dojang.start") == null, 30));
+
+                // ←186: background music, then a sound near the camera
+                var bgm = Packet(186);
+                bgm.WriteBool(true);
+                bgm.WriteUTF("Bgm00/FloralLife");
+                Receive(bgm, () => PeltaRen.GlobalCache.BgmPath == "/Bgm00/FloralLife");
+                Assert.True(GameObject.Find("GameCanvas/GamePanel").GetComponent<AudioSource>().loop);
+                var sound = Packet(186);
+                sound.WriteBool(false);
+                sound.WriteUTF("Sound/Field.img/Party1/Clear");
+                sound.WriteInt(0);
+                sound.WriteInt(0);
+                Receive(sound, () => PlayedSound == "/Sound/Field.img/Party1/Clear");
+
+                // ←222: an effect over a player, from an Effect file, then kept idle for the next one
+                var overhead = Packet(222);
+                overhead.WriteUTF(MyUid);
+                overhead.WriteUTF("BasicEff");
+                overhead.WriteUTF("LevelUp");
+                overhead.WriteBool(true);
+                Receive(overhead, () => My.transform.Find("AnimationEffect/RootEffectFolderAnimation") != null);
+                Assert.Equal("/Effect/BasicEff/LevelUp.0.png", My.transform.Find("AnimationEffect/RootEffectFolderAnimation").GetComponentInChildren<Image>().sprite.name);
+                Assert.True(RunUntil(() => My.transform.Find("AnimationEffect/IdleImageCount_1") != null, 30));
+
+                // ←202: UTF uid; the teleport effect plays its frames over the player, then waits as "Idle"
+                Receive(Packet(202, MyUid), () => My.transform.Find("AnimationEffect/TeleportAnimation") != null);
+                Assert.Equal("/Effect/BasicEff/Teleport.0.png", My.transform.Find("AnimationEffect/TeleportAnimation").GetComponent<Image>().sprite.name);
+                Assert.True(RunUntil(() => My.transform.Find("AnimationEffect/Idle") != null, 30));
+
+                // ←347: an NPC leaves the map
+                Receive(Packet(182, 1, 1012009, (short)100, (short)0, (short)0, (short)50, (short)0, (short)200, false), () => GyUtils.Instance.FindNpc(1012009) != null);
+                var npc = GyUtils.Instance.FindNpc(1012009);
+                var remove = Packet(347);
+                remove.WriteInt(1012009);
+                Receive(remove, () => npc == null);
+            }
+
             [Fact]
             public void WorldMapShowsTheAreaOfMyMap()
             {
