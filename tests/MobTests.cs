@@ -9,7 +9,7 @@ namespace Tests
 {
     public class MobTests : CombatTest
     {
-        private static GameObject MobNode(int index) => GameObject.Find("GameCanvas/GamePanel/layer_7/mob/" + index);
+        private static GameObject MobNode(int index) => GyUtils.Instance.FindMob(index)?.gameObject;
 
         private static Image MobImage(int index) => MobNode(index).transform.Find("Motion/Image").GetComponent<Image>();
 
@@ -143,44 +143,6 @@ namespace Tests
             // a client that does not run the mobs never drives them
             EngineLoop.Run(20);
             Assert.DoesNotContain(server.Received, r => r.Command == 306 || r.Command == 240);
-        }
-
-        [Fact]
-        public void HitMobShowsDamageAndHpThenDies()
-        {
-            BuildMap();
-            GameObject gage = GyUtils.Instance.LoadNodeNotImage(GyUtils.Instance.LoadNodeNotImage(new GameObject("UICanvas"), "CharUI"), "MobGagePanel");
-            GyUtils.Instance.LoadTextMeshProUGUINode(gage.transform, "").name = "MobName";
-            GyUtils.Instance.LoadTextMeshProUGUINode(gage.transform, "").name = "Percent";
-            GyUtils.Instance.LoadImageNode(gage, "Gage");
-            gage.AddComponent<MobGagePanel>();
-            ConnectChannel();
-            Receive(Packet(81), () => GyUtils.IsMainClient());
-            Spawn(5, 100100, 400);
-
-            // ←31: the hit motion (told to the others) and one number per blow, red for normal ones
-            Receive(Damage(5, 12, 7), () => GameObject.Find("GameCanvas/GamePanel/effect/NoRed") != null);
-            Assert.True(RunUntil(() => ShownFrame(5).StartsWith("/Mob/0100100/hit1."), 5), ShownFrame(5));
-            Assert.True(RunUntil(() => server.Received.Exists(r => r.Command == 240 && SentMotion(r) == "mob-5/5/hit1"), 50));
-            Assert.NotNull(GameObject.Find("GameCanvas/GamePanel/effect/NoRed/1"));
-            Assert.Equal("/Mob/0100100.Damage", PlayedSound);
-            Assert.True(RunUntil(() => GameObject.Find("GameCanvas/GamePanel/effect/NoRed/7") != null, 30));
-
-            // ←316: the gauge shows the mob's name and what is left
-            var hp = Packet(316);
-            hp.WriteInt(5);
-            hp.WriteLong(81);
-            hp.WriteLong(100);
-            Receive(hp, () => gage.GetComponent<MobGagePanel>().enabled);
-            Assert.Equal("蜗牛", gage.transform.Find("MobName").GetComponent<Text>().text);
-            Assert.Equal(81, (MobNode(5).GetComponent<PeltaRen.Mob>().hotFixEx as Mob).hp);
-
-            // ←32: the death motion plays to its end, then the mob is gone
-            var die = Packet(32);
-            die.WriteInt(5);
-            Receive(die, () => ShownFrame(5).StartsWith("/Mob/0100100/die1."));
-            Assert.Equal("/Mob/0100100.Die", PlayedSound);
-            Assert.True(RunUntil(() => MobNode(5) == null, 50));
         }
 
         [Fact]
@@ -321,6 +283,45 @@ namespace Tests
             Assert.True(RunUntil(() => GameObject.Find("GameCanvas/GamePanel/effect/Shoot_Skill_78") == null, 10));
             EngineLoop.Run(5);
             Assert.Equal(2, server.Received.FindAll(r => r.Command == 277).Count);
+        }
+
+        /// <summary>In the game: the mob gauge that MapLoader puts in CharUI.</summary>
+        public class InGame : InGameTest
+        {
+            [Fact]
+            public void HitMobShowsDamageAndHpThenDies()
+            {
+                EnterGame();
+                Transform gage = FindNode("UICanvas/CharUI/MobGagePanel");
+                Receive(Packet(81), () => GyUtils.IsMainClient());
+                Receive(SpawnMobPacket(5, 100100, 400, -400), () => MobNode(5)?.GetComponent<MobAnimateFrame>() != null);
+                Assert.True(RunUntil(() => ShownFrame(5) != null, 20));
+
+                // ←31: the hit motion (told to the others) and one number per blow, red for normal ones
+                Transform numbers = MapLoader.Instance.ShowHeadNumberRoot;
+                Receive(Damage(5, 12, 7), () => numbers.Find("NoRed") != null);
+                Assert.True(RunUntil(() => ShownFrame(5).StartsWith("/Mob/0100100/hit1."), 5), ShownFrame(5));
+                Assert.True(RunUntil(() => server.Received.Exists(r => r.Command == 240 && SentMotion(r) == "mob-5/5/hit1"), 50));
+                Assert.NotNull(numbers.Find("NoRed/1"));
+                Assert.Equal("/Mob/0100100.Damage", PlayedSound);
+                Assert.True(RunUntil(() => numbers.Find("NoRed/7") != null, 30));
+
+                // ←316: the gauge shows the mob's name and what is left
+                var hp = Packet(316);
+                hp.WriteInt(5);
+                hp.WriteLong(81);
+                hp.WriteLong(100);
+                Receive(hp, () => gage.GetComponent<MobGagePanel>().enabled);
+                Assert.Equal("蜗牛", gage.Find("MobName").GetComponent<Text>().text);
+                Assert.Equal(81, (MobNode(5).GetComponent<PeltaRen.Mob>().hotFixEx as Mob).hp);
+
+                // ←32: the death motion plays to its end, then the mob is gone
+                var die = Packet(32);
+                die.WriteInt(5);
+                Receive(die, () => ShownFrame(5).StartsWith("/Mob/0100100/die1."));
+                Assert.Equal("/Mob/0100100.Die", PlayedSound);
+                Assert.True(RunUntil(() => MobNode(5) == null, 50));
+            }
         }
     }
 }
