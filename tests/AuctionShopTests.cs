@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class AuctionShopTests : GameTest
+    public class AuctionShopTests : InGameTest
     {
         private const string Shop = "AuctionShopCanvas/Panel/";
         private const string Top = Shop + "MainPanel/Top/";
@@ -61,13 +61,12 @@ namespace Tests
 
         private PeltaRen.CharacterBean EnterShop(PeltaRen.ItemEquipBean owned = null)
         {
-            LoadResources();
-            PeltaRen.CharacterBean cb = ShopWorld.Enter();
+            EnterGame();
+            PeltaRen.CharacterBean cb = ShopWorld.Me();
             if (owned != null)
             {
                 cb.itemEquipList.Add(owned);
             }
-            ConnectChannel();
             Receive(Packet(190), () => server.Received.Exists(r => r.Command == 197));
             Expect(194);
             EngineLoop.Run(2);
@@ -78,7 +77,7 @@ namespace Tests
         public void EnterSearchesEverythingThenByWords()
         {
             EnterShop();
-            Assert.Equal("Tester", Node(Shop + "PlayerName").GetComponent<Text>().text);
+            Assert.Equal("Maple", Node(Shop + "PlayerName").GetComponent<Text>().text);
             DataInputStream all = Expect(197).Body();
             Assert.Equal("", all.ReadUTF());
             Assert.Equal(new[] { false, true, true }, new[] { all.ReadBool(), all.ReadBool(), all.ReadBool() });

@@ -7,24 +7,15 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// What the shops need from the game before them: the UI canvas, a loaded map, my character (uid "1") with points,
-    /// meso and inventory sizes.
-    /// </summary>
+    /// <summary>The shops' common steps.</summary>
     internal static class ShopWorld
     {
-        public static PeltaRen.CharacterBean Enter()
+        /// <summary>My character in the game, with points, meso and inventory sizes.</summary>
+        public static PeltaRen.CharacterBean Me()
         {
-            new GameObject("UICanvas");
-            new MapLoader(new GameObject("GamePanel"), 100000000);
-            PeltaRen.GlobalCache.SelectedCharacterUid = "1";
-            var me = new GameObject("1");
-            var cb = me.AddComponent<PeltaRen.CharacterBean>();
-            cb.uid = "1";
-            cb.characterName = "Tester";
+            var cb = GyUtils.Instance.FindMyPlayer().GetComponent<PeltaRen.CharacterBean>();
             cb.meso = 12345;
             ((CharacterBeanEx)cb.hotFixEx).cashPoint = 5000;
-            me.AddComponent<PeltaRen.CharacterLoader>();
             ItemMaxSlotBean.equipMaxSlot = ItemMaxSlotBean.consumeMaxSlot = ItemMaxSlotBean.installMaxSlot = 24;
             ItemMaxSlotBean.etcMaxSlot = ItemMaxSlotBean.cashMaxSlot = 24;
             return cb;
@@ -60,7 +51,7 @@ namespace Tests
         }
     }
 
-    public class CashShopTests : GameTest
+    public class CashShopTests : InGameTest
     {
         private const string Shop = "CashShopCanvas/Panel/";
         private const string Items = Shop + "CashShopPanel/ItemsPanel";
@@ -77,9 +68,8 @@ namespace Tests
 
         private PeltaRen.CharacterBean EnterShop()
         {
-            LoadResources();
-            PeltaRen.CharacterBean cb = ShopWorld.Enter();
-            ConnectChannel();
+            EnterGame();
+            PeltaRen.CharacterBean cb = ShopWorld.Me();
             Receive(Packet(123), () => GameObject.Find(Items) != null && Node(Items).childCount == 10);
             Expect(128);
             return cb;
@@ -89,7 +79,7 @@ namespace Tests
         public void EnterShowsTheFirstTabAndBuysAnItem()
         {
             EnterShop();
-            Assert.Equal("Tester", Text(Shop + "PlayerName"));
+            Assert.Equal("Maple", Text(Shop + "PlayerName"));
             Assert.Equal("5,000", Text(Shop + "CashPoint"));
             Assert.Equal("12,345", Text(Shop + "Coin"));
             Assert.Equal("1,000 点券", Prices()[0]);
