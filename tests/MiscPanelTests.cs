@@ -261,53 +261,6 @@ namespace Tests
             AssertNoErrors();
         }
 
-        [Fact]
-        public void AutoAttackLoopsTheChosenAttacks()
-        {
-            Enter(@"
-UICanvas | Canvas
-UICanvas/CharUI/SkillPanel/ScrollView_0/Viewport/Content
-UICanvas/CharUI/SkillPanel/ScrollView_1/Viewport/Content
-UICanvas/CharUI/SkillPanel/ScrollView_2/Viewport/Content
-UICanvas/CharUI/SkillPanel/ScrollView_3/Viewport/Content
-UICanvas/CharUI/SkillPanel/ScrollView_4/Viewport/Content
-");
-            Transform skills = GameObject.Find("UICanvas/CharUI/SkillPanel/ScrollView_1/Viewport/Content").transform;
-            foreach (int id in new[] { 2001004, 2000000 }) // an attack and a passive skill
-            {
-                var skill = GyUtils.Instance.InstantiateGameObject("Assets/Resources/Prefabs/Skill/SkillItem.prefab", skills).GetComponent<PeltaRen.SkillItem>();
-                skill.skillId = id;
-                skill.skillLevel = 1;
-            }
-
-            // ←362 opens the panel: none, the normal attack and the attack skills to choose from
-            Receive(Packet(362), () => GameObject.Find("UICanvas/CharUI/AutoAttackMonsterPanel") != null);
-            EngineLoop.Run(2);
-            const string panel = "UICanvas/CharUI/AutoAttackMonsterPanel/";
-            Dropdown first = GameObject.Find(panel + "Group/Box_0/SkillListDropdown").GetComponent<Dropdown>();
-            Assert.Equal(new[] { "无", "普通攻击", "能量箭" }, first.options.ConvertAll(o => o.text));
-            Assert.Equal("开始挂机", TextOf(panel + "StartOrStopAutoAttackMonsterBtn/Text").text);
-
-            // normal attack every 0.1 s (a shorter interval is raised to 0.1 s)
-            first.value = 1;
-            GameObject.Find(panel + "Group/Box_0/DuringInputField").GetComponent<InputField>().text = "0.01";
-            Click(panel + "StartOrStopAutoAttackMonsterBtn");
-            Assert.Equal("停止挂机", TextOf(panel + "StartOrStopAutoAttackMonsterBtn/Text").text);
-            Assert.Equal(0.1f, AutoAttackMonsterPanel.duringTimeList[0]);
-            Assert.Equal("普通攻击", Ini(ini => ini.ReadValue("AutoAttackMonsterController", "captionText_0", "")));
-            Assert.NotNull(me.transform.Find("AutoAttackMonsterController"));
-            Assert.True(RunUntil(() => me.GetComponent<PeltaRen.CharacterLoader>().characterMotion == "swingO1", 30));
-
-            // stop, then leave
-            Click(panel + "StartOrStopAutoAttackMonsterBtn");
-            Assert.Null(me.transform.Find("AutoAttackMonsterController"));
-            Assert.Equal("开始挂机", TextOf(panel + "StartOrStopAutoAttackMonsterBtn/Text").text);
-            Click(panel + "ExitAutoAttackMonsterPanelBtn");
-            EngineLoop.Step();
-            Assert.Null(GameObject.Find("UICanvas/CharUI/AutoAttackMonsterPanel"));
-            AssertNoErrors();
-        }
-
         private static T Ini<T>(System.Func<INIParser, T> read)
         {
             T value = default;
@@ -364,6 +317,40 @@ UICanvas/CharUI/SkillPanel/ScrollView_4/Viewport/Content
                 var remove = Packet(347);
                 remove.WriteInt(1012009);
                 Receive(remove, () => npc == null);
+            }
+
+            [Fact]
+            public void AutoAttackLoopsTheChosenAttacks()
+            {
+                EnterGame();
+                // ←99: my skills, an attack and a passive one; the skill window stays closed
+                Receive(Packet(99, (short)2, 2001004, (sbyte)1, 2000000, (sbyte)1), () => Node("UICanvas/CharUI/SkillPanel").GetComponentsInChildren<PeltaRen.SkillItem>(true).Length == 2);
+
+                // ←362 opens the panel: none, the normal attack and the attack skills to choose from
+                Receive(Packet(362), () => GameObject.Find("UICanvas/CharUI/AutoAttackMonsterPanel") != null);
+                EngineLoop.Run(2);
+                const string panel = "UICanvas/CharUI/AutoAttackMonsterPanel/";
+                Dropdown first = GameObject.Find(panel + "Group/Box_0/SkillListDropdown").GetComponent<Dropdown>();
+                Assert.Equal(new[] { "无", "普通攻击", "能量箭" }, first.options.ConvertAll(o => o.text));
+                Assert.Equal("开始挂机", TextOf(panel + "StartOrStopAutoAttackMonsterBtn/Text").text);
+
+                // normal attack every 0.1 s (a shorter interval is raised to 0.1 s)
+                first.value = 1;
+                GameObject.Find(panel + "Group/Box_0/DuringInputField").GetComponent<InputField>().text = "0.01";
+                Click(panel + "StartOrStopAutoAttackMonsterBtn");
+                Assert.Equal("停止挂机", TextOf(panel + "StartOrStopAutoAttackMonsterBtn/Text").text);
+                Assert.Equal(0.1f, AutoAttackMonsterPanel.duringTimeList[0]);
+                Assert.Equal("普通攻击", Ini(ini => ini.ReadValue("AutoAttackMonsterController", "captionText_0", "")));
+                Assert.NotNull(My.transform.Find("AutoAttackMonsterController"));
+                Assert.True(RunUntil(() => My.GetComponent<PeltaRen.CharacterLoader>().characterMotion == "swingO1", 30));
+
+                // stop, then leave
+                Click(panel + "StartOrStopAutoAttackMonsterBtn");
+                Assert.Null(My.transform.Find("AutoAttackMonsterController"));
+                Assert.Equal("开始挂机", TextOf(panel + "StartOrStopAutoAttackMonsterBtn/Text").text);
+                Click(panel + "ExitAutoAttackMonsterPanelBtn");
+                EngineLoop.Step();
+                Assert.Null(GameObject.Find("UICanvas/CharUI/AutoAttackMonsterPanel"));
             }
 
             [Fact]

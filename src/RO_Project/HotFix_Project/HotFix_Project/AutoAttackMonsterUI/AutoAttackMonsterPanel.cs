@@ -36,7 +36,7 @@ namespace HotFix_Project
             for (int index = skillPanelScrollViewContents.Length - 1; index >= 0; index--)
             {
 
-                PeltaRen.SkillItem[] skillItems = skillPanelScrollViewContents[index].gameObject.GetComponentsInChildren<PeltaRen.SkillItem>();
+                PeltaRen.SkillItem[] skillItems = skillPanelScrollViewContents[index].gameObject.GetComponentsInChildren<PeltaRen.SkillItem>(true);
                 foreach (PeltaRen.SkillItem skillItem in skillItems)
                 {
 
