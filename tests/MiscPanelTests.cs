@@ -157,110 +157,6 @@ namespace Tests
             AssertNoErrors();
         }
 
-        [Fact]
-        public void HairPreviewBrowsesAndAsksForTheChosenStyle()
-        {
-            Enter();
-            new MapLoader(GameObject.Find("UICanvas"), 100000000);
-            me.GetComponent<PeltaRen.CharacterLoader>().hair = 30000;
-
-            // ←284: npc, message, the hairs on offer
-            var open = Packet(284);
-            open.WriteInt(1012009);
-            open.WriteUTF("选一个发型吧");
-            open.WriteShort(3);
-            foreach (int hair in new[] { 30000, 30020, 30030 }) open.WriteInt(hair);
-            Receive(open, () => GameObject.Find("UICanvas/ChangeHairPreviewPanel") != null);
-            EngineLoop.Step();
-            const string panel = "UICanvas/ChangeHairPreviewPanel/";
-            Assert.Equal("黑色短发", TextOf(panel + "Bar/HairName").text);
-            Assert.Equal(30000, GameObject.Find(panel + "Player/ChangeHairPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().hair);
-            Assert.NotNull(GameObject.Find(panel + "Npc/1012009"));
-
-            // my own hair cannot be chosen
-            Click(panel + "BtNext");
-            Click(panel + "BtOk");
-            GameObject same = Alert("AlertBlueOK");
-            Assert.Equal("不能选择相同发型", same.transform.Find("Text").GetComponent<Text>().text);
-            same.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
-
-            // next, next (stops at the last), prev: the second hair
-            Click(panel + "BtNext");
-            Click(panel + "BtNext");
-            Click(panel + "BtNext");
-            Click(panel + "BtPrev");
-            EngineLoop.Step();
-            Assert.Equal("黑色长发", TextOf(panel + "Bar/HairName").text);
-            Assert.Equal(30020, GameObject.Find(panel + "Player/ChangeHairPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().hair);
-
-            // off shows my own look and clears the choice
-            Click(panel + "BtOff");
-            EngineLoop.Step();
-            Assert.Equal(30000, GameObject.Find(panel + "Player/ChangeHairPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().hair);
-            Click(panel + "BtOk");
-            GameObject none = Alert("AlertBlueOK");
-            Assert.Equal("请选择一个发型", none.transform.Find("Text").GetComponent<Text>().text);
-            none.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
-
-            // ok asks for the chosen index
-            Click(panel + "BtNext");
-            Click(panel + "BtNext");
-            Click(panel + "BtOk");
-            var ok = Expect(86).Body();
-            Assert.Equal(1, ok.ReadSByte());
-            Assert.Equal("1", ok.ReadUTF());
-            EngineLoop.Step();
-            Assert.Null(GameObject.Find("UICanvas/ChangeHairPreviewPanel"));
-            AssertNoErrors();
-        }
-    
-        [Fact]
-        public void FaceAndSkinPreviewsShowTheChosenLook()
-        {
-            Enter();
-            new MapLoader(GameObject.Find("UICanvas"), 100000000);
-            var mine = me.GetComponent<PeltaRen.CharacterLoader>();
-            mine.face = 20000;
-            mine.skin = 0;
-            const string preview = "UICanvas/ChangeHairPreviewPanel/Player/ChangeHairPreviewPlayer";
-
-            // ←285: faces on offer, named from String/Eqp
-            var faces = Packet(285);
-            faces.WriteInt(1012009);
-            faces.WriteUTF("");
-            faces.WriteShort(2);
-            faces.WriteInt(20000);
-            faces.WriteInt(20001);
-            Receive(faces, () => GameObject.Find("UICanvas/ChangeHairPreviewPanel") != null);
-            EngineLoop.Step();
-            Click("UICanvas/ChangeHairPreviewPanel/BtNext");
-            Click("UICanvas/ChangeHairPreviewPanel/BtNext");
-            EngineLoop.Step();
-            Assert.Equal(20001, GameObject.Find(preview).GetComponent<PeltaRen.CharacterLoader>().face);
-            Assert.Equal("/Character/Face/00020001/default.0.face.png", GameObject.Find(preview + "/ActionOffset/face").GetComponent<Image>().sprite.name);
-            Assert.Equal("微笑脸", TextOf("UICanvas/ChangeHairPreviewPanel/Bar/HairName").text);
-
-            // ←358: skins on offer replace it
-            var skins = Packet(358);
-            skins.WriteInt(1012009);
-            skins.WriteUTF("");
-            skins.WriteShort(2);
-            skins.WriteInt(0);
-            skins.WriteInt(3);
-            Receive(skins, () => Object.FindObjectOfType<ChangeSkinPreviewPanel>() != null);
-            EngineLoop.Step();
-            Assert.Null(Object.FindObjectOfType<ChangeFacePreviewPanel>());
-            Click("UICanvas/ChangeHairPreviewPanel/BtNext");
-            Click("UICanvas/ChangeHairPreviewPanel/BtNext");
-            EngineLoop.Step();
-            Assert.Equal(3, GameObject.Find("UICanvas/ChangeHairPreviewPanel/Player/ChangeSkinPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().skin);
-            Click("UICanvas/ChangeHairPreviewPanel/BtOk");
-            var ok = Expect(86).Body();
-            Assert.Equal(1, ok.ReadSByte());
-            Assert.Equal("1", ok.ReadUTF());
-            AssertNoErrors();
-        }
-
         private static T Ini<T>(System.Func<INIParser, T> read)
         {
             T value = default;
@@ -351,6 +247,102 @@ namespace Tests
                 Click(panel + "ExitAutoAttackMonsterPanelBtn");
                 EngineLoop.Step();
                 Assert.Null(GameObject.Find("UICanvas/CharUI/AutoAttackMonsterPanel"));
+            }
+
+            [Fact]
+            public void HairPreviewBrowsesAndAsksForTheChosenStyle()
+            {
+                EnterGame(); // my hair 30000
+
+                // ←284: npc, message, the hairs on offer
+                var open = Packet(284);
+                open.WriteInt(1012009);
+                open.WriteUTF("选一个发型吧");
+                open.WriteShort(3);
+                foreach (int hair in new[] { 30000, 30020, 30030 }) open.WriteInt(hair);
+                Receive(open, () => GameObject.Find("UICanvas/ChangeHairPreviewPanel") != null);
+                EngineLoop.Step();
+                const string panel = "UICanvas/ChangeHairPreviewPanel/";
+                Assert.Equal("黑色短发", TextOf(panel + "Bar/HairName").text);
+                Assert.Equal(30000, GameObject.Find(panel + "Player/ChangeHairPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().hair);
+                Assert.NotNull(GameObject.Find(panel + "Npc/1012009"));
+
+                // my own hair cannot be chosen
+                Click(panel + "BtNext");
+                Click(panel + "BtOk");
+                GameObject same = Alert("AlertBlueOK");
+                Assert.Equal("不能选择相同发型", same.transform.Find("Text").GetComponent<Text>().text);
+                same.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
+
+                // next, next (stops at the last), prev: the second hair
+                Click(panel + "BtNext");
+                Click(panel + "BtNext");
+                Click(panel + "BtNext");
+                Click(panel + "BtPrev");
+                EngineLoop.Step();
+                Assert.Equal("黑色长发", TextOf(panel + "Bar/HairName").text);
+                Assert.Equal(30020, GameObject.Find(panel + "Player/ChangeHairPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().hair);
+
+                // off shows my own look and clears the choice
+                Click(panel + "BtOff");
+                EngineLoop.Step();
+                Assert.Equal(30000, GameObject.Find(panel + "Player/ChangeHairPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().hair);
+                Click(panel + "BtOk");
+                GameObject none = Alert("AlertBlueOK");
+                Assert.Equal("请选择一个发型", none.transform.Find("Text").GetComponent<Text>().text);
+                none.transform.Find("BtOk").GetComponent<Button>().onClick.Invoke();
+
+                // ok asks for the chosen index
+                Click(panel + "BtNext");
+                Click(panel + "BtNext");
+                Click(panel + "BtOk");
+                var ok = Expect(86).Body();
+                Assert.Equal(1, ok.ReadSByte());
+                Assert.Equal("1", ok.ReadUTF());
+                EngineLoop.Step();
+                Assert.Null(GameObject.Find("UICanvas/ChangeHairPreviewPanel"));
+            }
+
+            [Fact]
+            public void FaceAndSkinPreviewsShowTheChosenLook()
+            {
+                EnterGame(); // my face 20000, skin 0
+                const string preview = "UICanvas/ChangeHairPreviewPanel/Player/ChangeHairPreviewPlayer";
+
+                // ←285: faces on offer, named from String/Eqp
+                var faces = Packet(285);
+                faces.WriteInt(1012009);
+                faces.WriteUTF("");
+                faces.WriteShort(2);
+                faces.WriteInt(20000);
+                faces.WriteInt(20001);
+                Receive(faces, () => GameObject.Find("UICanvas/ChangeHairPreviewPanel") != null);
+                EngineLoop.Step();
+                Click("UICanvas/ChangeHairPreviewPanel/BtNext");
+                Click("UICanvas/ChangeHairPreviewPanel/BtNext");
+                EngineLoop.Step();
+                Assert.Equal(20001, GameObject.Find(preview).GetComponent<PeltaRen.CharacterLoader>().face);
+                Assert.Equal("/Character/Face/00020001/default.0.face.png", GameObject.Find(preview + "/ActionOffset/face").GetComponent<Image>().sprite.name);
+                Assert.Equal("微笑脸", TextOf("UICanvas/ChangeHairPreviewPanel/Bar/HairName").text);
+
+                // ←358: skins on offer replace it
+                var skins = Packet(358);
+                skins.WriteInt(1012009);
+                skins.WriteUTF("");
+                skins.WriteShort(2);
+                skins.WriteInt(0);
+                skins.WriteInt(3);
+                Receive(skins, () => Object.FindObjectOfType<ChangeSkinPreviewPanel>() != null);
+                EngineLoop.Step();
+                Assert.Null(Object.FindObjectOfType<ChangeFacePreviewPanel>());
+                Click("UICanvas/ChangeHairPreviewPanel/BtNext");
+                Click("UICanvas/ChangeHairPreviewPanel/BtNext");
+                EngineLoop.Step();
+                Assert.Equal(3, GameObject.Find("UICanvas/ChangeHairPreviewPanel/Player/ChangeSkinPreviewPlayer").GetComponent<PeltaRen.CharacterLoader>().skin);
+                Click("UICanvas/ChangeHairPreviewPanel/BtOk");
+                var ok = Expect(86).Body();
+                Assert.Equal(1, ok.ReadSByte());
+                Assert.Equal("1", ok.ReadUTF());
             }
 
             [Fact]
