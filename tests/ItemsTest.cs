@@ -79,7 +79,7 @@ UICanvas/CharUI/CharEquippedPanel/-11 tag=EquippedBox | RectTransform sizeDelta=
 UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp | RectTransform sizeDelta=32,32 | Image
 ";
 
-        protected static Transform Grid => FindNode("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
+        internal static Transform Grid => FindNode("UICanvas/CharUI/CharItemsPanel/ItemsPanel/InventoryScrollView/Viewport/Content");
 
         internal static string[] GridNames() => Enumerable.Range(0, Grid.childCount).Select(i => Grid.GetChild(i).name).ToArray();
 
@@ -106,6 +106,20 @@ UICanvas/CharUI/CharEquippedPanel/PetEquippedPanel/PetEquippedHp | RectTransform
         {
             PointerDown(icon);
             PointerDown(icon);
+        }
+
+        /// <summary>In the game: opens a CharUI window from the short menu, each button tapped (down, up, click).</summary>
+        internal static void OpenFromShortMenu(string entry)
+        {
+            foreach (string path in new[] { "", "/Panel/Menus/" + entry })
+            {
+                GameObject go = GameObject.Find("UICanvas/CharUI/BottomStat/Right/BtShort.normal.0" + path);
+                var e = new PointerEventData(EventSystem.current);
+                ExecuteEvents.Execute(go, e, ExecuteEvents.pointerDownHandler);
+                ExecuteEvents.Execute(go, e, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.Execute(go, e, ExecuteEvents.pointerClickHandler);
+                EngineLoop.Step();
+            }
         }
 
         /// <summary>A single click (after a pause, so not a double click) lifts the item: the half-clear icon follows the pointer.</summary>

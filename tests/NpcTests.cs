@@ -34,7 +34,6 @@ UICanvas/CharUI/QuestPanel/StartingScrollView | ScrollRect content=@UICanvas/Cha
 UICanvas/CharUI/QuestPanel/StartingScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/EndedScrollView | ScrollRect content=@UICanvas/CharUI/QuestPanel/EndedScrollView/Viewport/Content
 UICanvas/CharUI/QuestPanel/EndedScrollView/Viewport/Content
-UICanvas/CharUI/QuestPanel/BtGiveUp | Image
 UICanvas/CharUI/MiniMapPanel/MapMask/MiniMapImage | Image
 GameCanvas | Canvas
 GameCanvas/GamePanel/layer_7/npc
@@ -70,7 +69,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
         }
 
         /// <summary>A press and release, as the event system hands them to IPointerDownHandler / IPointerUpHandler.</summary>
-        protected static void Press(GameObject go)
+        internal static void Press(GameObject go)
         {
             var data = new PointerEventData(EventSystem.current);
             Assert.True(ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler), "nothing handles a press on " + go.name);
@@ -88,7 +87,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             return body.ReadInt();
         }
 
-        protected static void Click(string path) => GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
+        internal static void Click(string path) => GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
 
         /// <summary>←182 puts an NPC in the map; my character stands on it.</summary>
         protected GameObject SpawnNpc(int id, int index = 1)
@@ -121,7 +120,7 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
         protected static string TalkText() => Shown(TalkBox.transform.Find("Msg"));
 
         /// <summary>The text of the last alert of that kind, then presses its button.</summary>
-        protected static string Alert(string kind, string button = null)
+        internal static string Alert(string kind, string button = null)
         {
             Assert.True(RunUntil(() => GameObject.Find("UICanvas/" + kind) != null, 100), "no " + kind);
             Transform alert = GameObject.Find("UICanvas/" + kind).transform;
@@ -186,32 +185,6 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             Assert.Equal(1001, IntAt(Expect(90), 1));
         }
 
-        [Fact]
-        public void QuestLogListsQuestsAndGivesUpAStartedOne()
-        {
-            GameObject.Find("QuestPanel/BtGiveUp").AddComponent<HotFix_Project.GiveUpQuest>();
-            QuestItem.selectedQuestId = 0;
-            Press(GameObject.Find("QuestPanel/BtGiveUp"));
-            Assert.Equal("请先选择进行中的任务", Alert("AlertBlueOK", "BtOk"));
-
-            // ←89: 1000 started, 1001 not yet
-            Transform started = GameObject.Find("StartingScrollView/Viewport/Content").transform;
-            Receive(QuestList(1000, 1, 1), () => Shown(started) == "玛亚的药");
-            Assert.Equal("玛亚的谢礼", Shown(GameObject.Find("CanStartScrollView/Viewport/Content").transform));
-
-            // a row shows its quest on the right; giving it up asks first: →95 quest
-            Press(started.GetChild(0).gameObject);
-            Assert.Equal("帮玛亚找到治病的药.", GameObject.Find("QuestPanel/QuestLimit").GetComponent<Text>().text);
-            Press(GameObject.Find("QuestPanel/BtGiveUp"));
-            Assert.Equal("真要放弃任务吗?", Alert("AlertBlueConfirm", "BtYes"));
-            Assert.Equal(1000, Expect(95).Body().ReadInt());
-
-            // ←95: done, and the list is asked again
-            Receive(Packet(95), () => GameObject.Find("UICanvas/AlertBlueOK") != null);
-            Assert.Equal("放弃任务成功", Alert("AlertBlueOK"));
-            Expect(89);
-        }
-
         /// <summary>←89 with one quest: npc, id, state, a kill requirement of 3 mushrooms, no items.</summary>
         private static DataOutputStream QuestList(int questId, sbyte state, short killed) =>
             Packet(89, 1, Maya, questId, state, 1, 120100, killed, (short)3, 0);
@@ -234,6 +207,40 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             DataInputStream more = Expect(86).Body();
             Assert.Equal(((sbyte)1, "1"), (more.ReadSByte(), more.ReadUTF()));
             Assert.True(RunUntil(() => TalkBox == null, 5));
+        }
+
+        /// <summary>In the game: the quest log of CharUI, opened from the short menu.</summary>
+        public class QuestLog : InGameTest
+        {
+            [Fact]
+            public void QuestLogListsQuestsAndGivesUpAStartedOne()
+            {
+                EnterGame();
+                ItemsTest.OpenFromShortMenu("BtQuest.normal.0");
+                GameObject giveUp = GameObject.Find("QuestPanel/GiveUp");
+                QuestItem.selectedQuestId = 0;
+                NpcTests.Press(giveUp);
+                Assert.Equal("请先选择进行中的任务", Alert("AlertBlueOK", "BtOk"));
+
+                // ←89: 1000 started, 1001 not yet
+                Receive(QuestList(1000, 1, 1), () => Shown(GameObject.Find("CanStartScrollView/Viewport/Content").transform) == "玛亚的谢礼");
+                NpcTests.Press(GameObject.Find("QuestPanel/Tab/Starting"));
+                EngineLoop.Step();
+                Transform started = GameObject.Find("StartingScrollView/Viewport/Content").transform;
+                Assert.Equal("玛亚的药", Shown(started));
+
+                // a row shows its quest on the right; giving it up asks first: →95 quest
+                NpcTests.Press(started.GetChild(0).gameObject);
+                Assert.Equal("帮玛亚找到治病的药.", GameObject.Find("QuestPanel/QuestLimit").GetComponent<Text>().text);
+                NpcTests.Press(giveUp);
+                Assert.Equal("真要放弃任务吗?", Alert("AlertBlueConfirm", "BtYes"));
+                Assert.Equal(1000, Expect(95).Body().ReadInt());
+
+                // ←95: done, and the list is asked again
+                Receive(Packet(95), () => GameObject.Find("UICanvas/AlertBlueOK") != null);
+                Assert.Equal("放弃任务成功", Alert("AlertBlueOK"));
+                Expect(89);
+            }
         }
 
         [Fact]
@@ -367,15 +374,15 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
             Assert.Single(server.Received, r => r.Command == 72);
         }
 
+    }
+
+    public class QuickNpcTests : InGameTest
+    {
         [Fact]
         public void QuickNpcButtonOpensTheHelper()
         {
-            GameObject bt = new GameObject("BtOpenQuickNpc");
-            bt.AddComponent<Image>();
-            Button button = bt.AddComponent<Button>();
-            bt.AddComponent<BtOpenQuickNpc>();
-            EngineLoop.Step();
-
+            EnterGame();
+            Button button = GameObject.Find("UICanvas/CharUI/BottomStat/Right/BtOpenQuickNpc").GetComponent<Button>();
             button.onClick.Invoke();
             Expect(343);
             Assert.Equal(9900004, Expect(72).Body().ReadInt());
