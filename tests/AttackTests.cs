@@ -85,11 +85,7 @@ namespace Tests
         public void OtherPlayersShotsAreShownButNotReported()
         {
             EnterGame();
-            var enter = Packet(78);
-            enter.WriteShort(-1);
-            WriteCharacter(enter, "20002", 2, "Other", 250, -400);
-            enter.WriteBool(false);
-            Receive(enter, () => GyUtils.Instance.FindPlayer("20002") != null);
+            Enters("20002", "Other");
             MobInFront(4);
 
             // their star and ball fly through the snail; only the shooter's own client reports hits

@@ -41,6 +41,16 @@ namespace Tests
         protected void JumpOnLeftAlt() =>
             Receive(Packet(108, (short)1, (sbyte)0, "LeftAlt", "KeyConfig.icon.53", "Jump"), () => PeltaRen.GlobalCache.KeyBoardCache.ContainsKey("LeftAlt"));
 
+        /// <summary>Another player enters my map (←78: short spawn point -1, the character, bool facing right).</summary>
+        protected GameObject Enters(string uid, string name, float x = 250, short index = 2, bool facingRight = false)
+        {
+            var enter = Packet(78, (short)-1);
+            WriteCharacter(enter, uid, index, name, x, -400);
+            enter.WriteBool(facingRight);
+            Receive(enter, () => null != GyUtils.Instance.FindPlayer(uid));
+            return GyUtils.Instance.FindPlayer(uid);
+        }
+
         /// <summary>A key pressed for one frame.</summary>
         protected static void Press(KeyCode key)
         {

@@ -446,11 +446,7 @@ namespace Tests
                 Assert.Equal(1 | 1 << 18, GyUtils.AttachLayerMaskByAttackPattern(1));
 
                 // ←229 tells the mode of another player
-                var enter = Packet(78, (short)-1);
-                WriteCharacter(enter, "20002", 2, "Other", 250, -400);
-                enter.WriteBool(false);
-                Receive(enter, () => GyUtils.Instance.FindPlayer("20002") != null);
-                var otherBean = GyUtils.Instance.FindPlayer("20002").GetComponent<PeltaRen.CharacterBean>();
+                var otherBean = Enters("20002", "Other").GetComponent<PeltaRen.CharacterBean>();
                 Receive(Packet(229, "20002", 3), () => (otherBean.hotFixEx as CharacterBeanEx).attackPatternId == 3);
             }
         }

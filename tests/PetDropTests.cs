@@ -38,10 +38,7 @@ namespace Tests
         {
             EnterGame();
             // ←78: p2 enters the map
-            var enter = Packet(78, (short)-1);
-            WriteCharacter(enter, "p2", 2, "Other", 200, -400);
-            enter.WriteBool(false);
-            Receive(enter, () => GyUtils.Instance.FindPlayer("p2") != null);
+            Enters("p2", "Other", 200);
 
             // ←35: a potion and mesos spring from the mob's place, land on the foothold and report where
             Receive(Drop(400, -350, (2000000, "d1"), (9000000, "d2")), () => DropNode("d1") != null && DropNode("d2") != null);
@@ -153,11 +150,7 @@ namespace Tests
         public void OtherPlayersPetMovesWhereTheServerSays()
         {
             EnterGame();
-            var enter = Packet(78);
-            enter.WriteShort(-1);
-            WriteCharacter(enter, "20002", 2, "Other", 300, -400);
-            enter.WriteBool(false);
-            Receive(enter, () => GyUtils.Instance.FindPlayer("20002") != null);
+            Enters("20002", "Other", 300);
 
             // another player's pet shows here and sends nothing
             Receive(Spawn("20002", 2), () => PetNode(2) != null && PetFrame(2) != null);

@@ -150,13 +150,8 @@ namespace Tests
         {
             EnterGame();
 
-            // ←78: short spawnPoint (-1: where the data says), the character, bool facing right
-            var enter = Packet(78);
-            enter.WriteShort(-1);
-            WriteCharacter(enter, "20002", 7, "Rose", 500, -400);
-            enter.WriteBool(true);
-            Receive(enter, () => null != GyUtils.Instance.FindPlayer("20002"));
-            var other = GyUtils.Instance.FindPlayer("20002");
+            // ←78: Rose enters, facing right
+            var other = Enters("20002", "Rose", 500, 7, true);
             Assert.Equal(GamePanel.Find("layer_7/otherPlayers"), other.transform.parent);
             Assert.Equal(new Vector2(500, -400), ((RectTransform)other.transform).anchoredPosition);
             Assert.Equal("Rose", other.transform.Find("CharacterName").GetComponentInChildren<Text>().text);

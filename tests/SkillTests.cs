@@ -160,11 +160,7 @@ namespace Tests
             Assert.Equal(150, MyRt.anchoredPosition.x, 0);
 
             // the same skill used by someone else moves only them, and nothing is sent
-            var enter = Packet(78);
-            enter.WriteShort(-1);
-            WriteCharacter(enter, "20002", 2, "Other", 300, -400);
-            enter.WriteBool(false);
-            Receive(enter, () => GyUtils.Instance.FindPlayer("20002") != null);
+            Enters("20002", "Other", 300);
             Receive(UseSkill("20002", 1121006, true), () => GyUtils.Instance.FindPlayer("20002").transform.Find("AnimationEffect/PlaySkillEffectAnimate_1121006_0") != null);
             EngineLoop.Run(5);
             Assert.Single(server.Received.FindAll(r => r.Command == 21));

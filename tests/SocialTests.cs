@@ -18,17 +18,6 @@ namespace Tests
         protected const string CharUIPath = "UICanvas/CharUI";
         protected const string UserList = CharUIPath + "/UserListPanel";
 
-        /// <summary>Another player enters my map (←78).</summary>
-        protected CharacterBean Enters(string uid, string name)
-        {
-            var enter = Packet(78);
-            enter.WriteShort(-1);
-            WriteCharacter(enter, uid, 2, name, 250, -400);
-            enter.WriteBool(false);
-            Receive(enter, () => null != GyUtils.Instance.FindPlayer(uid));
-            return GyUtils.Instance.FindPlayer(uid).GetComponent<CharacterBean>();
-        }
-
         /// <summary>←108 binds B, P and G to the user list's tabs and I to the item window, then this key is pressed.</summary>
         protected void PressBound(KeyCode key)
         {
@@ -124,7 +113,7 @@ namespace Tests
         public void ClickingAPlayerShowsHisInfoAndItsButtonsAskTheServer()
         {
             EnterGame();
-            CharacterBean alice = Enters(Other, "Alice");
+            CharacterBean alice = Enters(Other, "Alice").GetComponent<CharacterBean>();
             alice.level = 35;
             alice.jobId = 210;
             alice.fame = 7;
@@ -164,7 +153,7 @@ namespace Tests
         public void MyOwnInfoHasNoInviteOrFameButtonsAndInvitesAreThrottled()
         {
             EnterGame();
-            CharacterBean alice = Enters(Other, "Alice");
+            CharacterBean alice = Enters(Other, "Alice").GetComponent<CharacterBean>();
 
             PointerDown(My);
             Transform panel = Find(CharUIPath + "/UserInfoPanel").transform;

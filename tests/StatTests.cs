@@ -180,11 +180,7 @@ namespace Tests
             public void PartyMembersShowAnHpMpBarOverhead()
             {
                 EnterStatPanel();
-                var enter = Packet(78, (short)-1);
-                WriteCharacter(enter, "2", 2, "Mate", 250, -400);
-                enter.WriteBool(false);
-                Receive(enter, () => GyUtils.Instance.FindPlayer("2") != null);
-                GameObject mate = GyUtils.Instance.FindPlayer("2");
+                GameObject mate = Enters("2", "Mate");
 
                 // ←144: uid, hp, max hp, mp, max mp
                 var bar = Packet(144);
