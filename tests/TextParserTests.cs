@@ -67,5 +67,16 @@ namespace Tests
             Assert.True(RunUntil(() => Texts(Rows[0]).Length == 3, 20));
             Assert.Equal("7", (string)msg.GetComponentInChildren<TextButton>().buttonId);
         }
+
+        [Fact]
+        public void AnUnclosedColourIsPlainTextAndAWrittenLineBreakStartsARow()
+        {
+            new TextParser(msg, @"<color=red>快\n来");
+
+            Transform[] rows = Rows;
+            Assert.Equal(2, rows.Length);
+            Assert.Equal("<color=red>快", string.Concat(Texts(rows[0])));
+            Assert.Equal(new[] { "来" }, Texts(rows[1]));
+        }
     }
 }

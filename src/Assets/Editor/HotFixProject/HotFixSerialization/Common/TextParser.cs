@@ -49,6 +49,11 @@ namespace HotFix_Project
                 return;
             }
             int endIndex = msg.IndexOf("</color>");                                                       // 获取第一个结束标签的位置
+            if (endIndex == -1)
+            {
+                list.Add(msg);
+                return;
+            }
             if (startIndex != 0)
             {
                 string str = msg.Substring(0, startIndex);
@@ -272,7 +277,7 @@ namespace HotFix_Project
             List<TextItem> textItemList = new List<TextItem>();
             foreach (var item in textItems)
             {
-                string itemText = item.text.Replace(@"\n", "n");
+                string itemText = item.text.Replace(@"\\n", @"\n");
                 if (!itemText.Contains(@"\n"))
                 {
                     textItemList.Add(item);
