@@ -60,7 +60,7 @@ namespace HotFix_Project
         public override void OnClick()
         {
             CameraMove camera = GameObject.Find("/GameCamera").GetComponent<CameraMove>();
-            if (IsControlMob())
+            if (null != control && null != control.mobAnimateFrame)
             {
                 control.GetComponentInChildren<Text>().text = "开始控制";
                 camera.mapPreviewObj = null;
