@@ -254,12 +254,35 @@ namespace HotFix_Project
                 if (aniIndex < (int)aniArr["repeat"]) return;
 
                 count++;
+                var l2 = this.l2;
                 var node = aniArr[arrIndex];
-                if (!node.HasField("origin"))
+                while (node.IsString)
                 {
-                    var key = (string)node;
-                    node = aniArr[key];
-                    arrIndex = key;
+                    var linkPath = (string)node;
+                    node = node.ParentNode;
+                    arrIndex = null;
+                    var arr = linkPath.Split('/');
+                    for (int j = 0, len = arr.Length; j < len; ++j)
+                    {
+                        var str = arr[j];
+                        if (".." == str)
+                        {
+                            node = node.ParentNode;
+                            continue;
+                        }
+
+                        if (len >= 3 && ".." == arr[0] && 1 == j)
+                        {
+                            l2 = str;
+                        }
+
+                        if (j == len - 1)
+                        {
+                            arrIndex = str;
+                        }
+
+                        node = node[str];
+                    }
                 }
 
                 var origin = (Vector2)node["origin"];
