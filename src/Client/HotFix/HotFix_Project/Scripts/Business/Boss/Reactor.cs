@@ -112,7 +112,24 @@ namespace HotFix_Project
                 aniItem = stateNode[frameIndex.ToString()];
             }
             var eventNode = stateNode["event"];
-            GyUtils.Instance.GetImage($"/Reactor/{id:D7}/{state}.{frameIndex}.png", delegate (Sprite sprite)
+            var imageUrl = $"{state}.{frameIndex}";
+            if (aniItem.IsString)
+            {
+                imageUrl = state.ToString();
+                foreach (var str in ((string)aniItem).Split('/'))
+                {
+                    if (".." == str)
+                    {
+                        var dotIndex = imageUrl.LastIndexOf('.');
+                        imageUrl = dotIndex < 0 ? "" : imageUrl.Substring(0, dotIndex);
+                    }
+                    else
+                    {
+                        imageUrl = 0 == imageUrl.Length ? str : imageUrl + "." + str;
+                    }
+                }
+            }
+            GyUtils.Instance.GetImage($"/Reactor/{id:D7}/{imageUrl}.png", delegate (Sprite sprite)
             {
                 if (state != this.state) return;
 
