@@ -140,6 +140,7 @@ namespace Tests
         [Theory]
         [InlineData(200, "20000000")]
         [InlineData(248, "1940344675")]
+        [InlineData(249, "1940344675")]
         public void FromLevel200TheMesoCostIsConfirmedFirst(short level, string cost)
         {
             EnterGame();

@@ -68,7 +68,7 @@ namespace HotFix_Project
 				1763949705,
 				1940344675
             };
-            int money = moneyArr[characterBean.level - 200];
+            int money = moneyArr[System.Math.Min(characterBean.level - 200, moneyArr.Length - 1)];
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T($"本次升级将花费#g{money}#k{((GyUtils.isTw) ? "枫币" : "金币")}，获得#r双倍#k能力点数，是否升级？"), (yes) =>
             {
                 DataOutputStream dos = new DataOutputStream();
