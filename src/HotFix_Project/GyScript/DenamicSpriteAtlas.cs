@@ -214,7 +214,7 @@ namespace HotFix_Project
                     x = Mathf.Max(x, rect.x + rect.width);
                     maxHeight = Mathf.Max(maxHeight, rect.y + rect.height);
                 }
-                if (x + spriteWidth + 2 <= textureWidth)
+                if (x + spriteWidth + 2 <= textureWidth && (row == rows[rows.Count - 1] || y + 2 + spriteHeight <= maxHeight))
                 {
                     break;
                 }
