@@ -179,7 +179,7 @@ namespace HotFix_Project {
                 aniIndex = 0;
                 frame = anim[aniIndex.ToString()];
             }
-            else if (frame.IsString)
+            if (frame.IsString)
             {
                 frame = GyUtils.GetRealNode(frame);
             }
