@@ -54,6 +54,14 @@ namespace Tests
             OpenTab("Consume");
             DoubleClick(Icon(1));
             Assert.Equal("c1", Expect(55).Body().ReadUTF());
+            // a slower double click (0.3 s between the presses) only uses it too: nothing is lifted first
+            EngineLoop.Run(30);
+            PointerDown(Icon(1));
+            EngineLoop.Run(15);
+            PointerDown(Icon(1));
+            Assert.Equal("c1", Expect(55).Body().ReadUTF());
+            EngineLoop.Run(30);
+            Assert.Null(GameObject.FindWithTag("DraggingItem"));
 
             // a pet is called out, and remembered for the next start
             OpenTab("Cash");

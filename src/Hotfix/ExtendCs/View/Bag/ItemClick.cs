@@ -337,7 +337,7 @@ namespace HotFix_Project
                 coroutine = GyUtils.Instance.StartDelayExecute(() =>
                 {
                     singleClick.Invoke();
-                }, 0.2f);
+                }, interval);
             }
         }
     }
