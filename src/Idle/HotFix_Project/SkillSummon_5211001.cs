@@ -19,6 +19,7 @@ namespace HotFix_Project
         private string motion;
         private float prevTime;
         private CharacterBean characterBean;
+        private int playSerial;
 
         private void Start()
         {
@@ -103,6 +104,7 @@ namespace HotFix_Project
                 PeltaRen.GyUtils.Instance.StopCoroutine(startedCoroutine);
             }
             motion = aniName;
+            int serial = ++playSerial;
             JSONObject aniNode = summon[aniName];
             if (null == aniNode)
             {
@@ -180,6 +182,10 @@ namespace HotFix_Project
                 if (null == image)
                 {
                     // 因为是异步请求，有可能在异步中image被上级delete
+                    return;
+                }
+                if (serial != playSerial)
+                {
                     return;
                 }
                 image.sprite = sprite;
