@@ -1,3 +1,5 @@
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using HotFix_Project;
@@ -160,6 +162,30 @@ GameCanvas/GamePanel/layer_7/myPlayer/1/ActionOffset
 
             // ←347 takes it off the map
             Receive(Packet(347, Maya), () => GameObject.Find("layer_7/npc/" + Maya) == null);
+        }
+
+        [Fact]
+        public void AStringFileLargerThanOneReadOfItsZipEntryIsReadWhole()
+        {
+            // the game's String/Npc names thousands of NPCs: a patch holding such a file, Maya at its end
+            string xml;
+            using (var zip = ZipFile.OpenRead(Path.Combine(EngineLoop.DataRoot, "StreamingAssets/wzXml/xml.zip")))
+            using (var reader = new StreamReader(zip.GetEntry("String/Npc.img.xml").Open()))
+            {
+                xml = reader.ReadToEnd();
+            }
+            string others = string.Concat(Enumerable.Range(0, 5000).Select(i => $"<imgdir name=\"{9000000 + i}\"><string name=\"name\" value=\"npc{i}\"/></imgdir>"));
+            string patch = Path.Combine(persistent, "xmlPatch_cn.zip");
+            Directory.CreateDirectory(persistent);
+            using (var zip = ZipFile.Open(patch, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("String/Npc.img.xml").Open()))
+            {
+                writer.Write(xml.Replace("<imgdir name=\"Npc.img\">", "<imgdir name=\"Npc.img\">" + others));
+            }
+            GyResourceManager.LoadZipArchive(patch);
+
+            GameObject npc = SpawnNpc(Maya);
+            Assert.True(RunUntil(() => npc.transform.Find("NpcName/Text").GetComponent<Text>().text == "玛亚", 10));
         }
 
         [Fact]

@@ -200,7 +200,7 @@ namespace HotFix_Project
                 var bytes = new byte[length];
                 using (var stream = patchZipArchiveEntry.Open())
                 {
-                    stream.Read(bytes, 0, (int)length);
+                    stream.CopyTo(new MemoryStream(bytes));
                 }
                 return bytes;
             }
@@ -216,7 +216,7 @@ namespace HotFix_Project
                 var binaryData = new byte[length];
                 using (var stream = imageZipArchiveEntry.Open())
                 {
-                    stream.Read(binaryData, 0, (int)length);
+                    stream.CopyTo(new MemoryStream(binaryData));
                 }
                 return binaryData;
             }
@@ -245,7 +245,7 @@ namespace HotFix_Project
                 var bytes = new byte[length];
                 using (var stream = entry.Open())
                 {
-                    stream.Read(bytes, 0, (int)length);
+                    stream.CopyTo(new MemoryStream(bytes));
                 }
                 return bytes;
             }
