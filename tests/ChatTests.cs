@@ -108,9 +108,9 @@ namespace Tests
             Receive(Packet(40, "Welcome to the server", (byte)255, (byte)255, (byte)0, (byte)255, (byte)0, (byte)0, (byte)0, (byte)128),
                 () => ChatBox().Contains("Welcome to the server"));
             RectTransform content = Find(CharTarget + "/PlayerChatScrollView").GetComponent<ScrollRect>().content;
-            Text line = content.GetChild(content.childCount - 1).GetComponent<Text>();
-            Assert.Equal(new Color(1, 1, 0, 1), line.color);
-            Assert.Equal(128 / 255f, line.GetComponent<Image>().color.a, 3);
+            Transform background = content.GetChild(content.childCount - 1);
+            Assert.Equal(new Color(1, 1, 0, 1), background.GetComponentInChildren<Text>().color);
+            Assert.Equal(128 / 255f, background.GetComponent<Image>().color.a, 3);
 
             Receive(Packet(345, "Boss appears", (byte)255, (byte)0, (byte)0), () => TopMessage() != null);
             Text top = TopMessage();

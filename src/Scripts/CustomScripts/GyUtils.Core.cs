@@ -335,12 +335,17 @@ namespace HotFix_Project
                 Debug.Log(message);
                 return;
             }
-            Text text = LoadTextMeshProUGUINode(scrollRect.content, message);
-            text.color = color ?? Color.white;
+            Transform parent = scrollRect.content;
             if (default(Color) != backgroundColor)
             {
-                text.gameObject.AddComponent<Image>().color = backgroundColor;
+                // 一个节点只能有一个 Graphic: 背景色放在包住文字的节点上
+                GameObject background = CreateNode(parent, "Background", true);
+                background.GetComponent<Image>().color = backgroundColor;
+                background.AddComponent<VerticalLayoutGroup>();
+                parent = background.transform;
             }
+            Text text = LoadTextMeshProUGUINode(parent, message);
+            text.color = color ?? Color.white;
         }
 
         #endregion
