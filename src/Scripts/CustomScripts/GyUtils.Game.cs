@@ -373,7 +373,7 @@ namespace HotFix_Project
                 return;
             }
             GameObject node = LoadNodeNotImage(root, style);
-            RectTransform rt = node.transform;
+            RectTransform rt = (RectTransform)node.transform;
             Vector2 start = anchoredPos + new Vector2(0, offsetY);
             rt.anchoredPosition = start;
             string digits = damage.ToString();
@@ -962,7 +962,7 @@ namespace HotFix_Project
             }
             int style = Mathf.Max(0, FindEquippedInfoValue(cb, "chatBalloon", out _));
             GameObject balloon = Instance.LoadImageNode(cb.transform, "ChatBalloon");
-            RectTransform rt = balloon.transform;
+            RectTransform rt = (RectTransform)balloon.transform;
             rt.anchoredPosition = new Vector2(0, 90);
             Image image = balloon.GetComponent<Image>();
             image.raycastTarget = false;
