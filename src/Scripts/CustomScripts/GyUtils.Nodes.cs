@@ -79,7 +79,7 @@ namespace HotFix_Project
 
         private static void ResetNode(GameObject go)
         {
-            RectTransform rt = go.transform;
+            RectTransform rt = go.transform as RectTransform ?? go.AddComponent<RectTransform>();
             Instance.InitRectTransform(rt);
             rt.sizeDelta = Vector2.zero;
             go.layer = 0;
@@ -274,7 +274,7 @@ namespace HotFix_Project
         /// <summary>居中于父节点</summary>
         public void RectTransformCenter(GameObject go)
         {
-            RectTransform rt = go.transform;
+            RectTransform rt = go.transform as RectTransform;
             rt.anchorMin = new Vector2(0.5f, 0.5f);
             rt.anchorMax = new Vector2(0.5f, 0.5f);
             rt.pivot = new Vector2(0.5f, 0.5f);
