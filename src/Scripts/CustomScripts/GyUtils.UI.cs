@@ -53,7 +53,7 @@ namespace HotFix_Project
             GameObject lockNode = Instance.LoadImageNode(panel.transform, "BigBackgroundLock");
             lockNode.transform.SetAsFirstSibling();
             Instance.RectTransformCenter(lockNode);
-            lockNode.transform.sizeDelta = new Vector2(10000, 10000);
+            ((RectTransform)lockNode.transform).sizeDelta = new Vector2(10000, 10000);
             lockNode.GetComponent<Image>().color = new Color(0, 0, 0, 0);
         }
 
@@ -421,14 +421,27 @@ namespace HotFix_Project
         {
             Vector3 pointer = Input.mousePosition;
             List<RectTransform> hits = new List<RectTransform>();
+            List<Graphic> graphics = new List<Graphic>();
             foreach (Graphic graphic in Object.FindObjectsOfType<Graphic>())
             {
                 if (graphic.enabled && graphic.raycastTarget && IsScreenPointInRect(graphic.rectTransform, pointer))
                 {
-                    hits.Insert(0, graphic.rectTransform);
+                    graphics.Add(graphic);
                 }
             }
+            graphics.Sort(CompareTopmostFirst);
+            foreach (Graphic graphic in graphics)
+            {
+                hits.Add(graphic.rectTransform);
+            }
             return hits;
+        }
+
+        private static int CompareTopmostFirst(Graphic a, Graphic b)
+        {
+            int orderA = null == a.canvas ? 0 : a.canvas.sortingOrder;
+            int orderB = null == b.canvas ? 0 : b.canvas.sortingOrder;
+            return orderA != orderB ? orderB.CompareTo(orderA) : b.depth.CompareTo(a.depth);
         }
 
         /// <summary>屏幕坐标是否在节点内: 画布有 worldCamera 时经它换算, 否则屏幕坐标即世界坐标</summary>
@@ -720,7 +733,7 @@ namespace HotFix_Project
             foreach (RectTransform box in panel.GetComponentsInChildren<RectTransform>(true))
             {
                 short position;
-                if (!box.CompareTag("EquippedBox") || !short.TryParse(box.name, out position))
+                if (null == box || !box.CompareTag("EquippedBox") || !short.TryParse(box.name, out position))
                 {
                     continue;
                 }
@@ -1094,7 +1107,7 @@ namespace HotFix_Project
             GameObject root = new GameObject("FadeInOut");
             root.AddComponent<Canvas>();
             GameObject mask = LoadImageNode(root.transform, "Mask");
-            RectTransform rt = mask.transform;
+            RectTransform rt = (RectTransform)mask.transform;
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.one;
             rt.sizeDelta = Vector2.zero;

@@ -4,6 +4,7 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
     }
 
     public class CanvasGroup : Behaviour
