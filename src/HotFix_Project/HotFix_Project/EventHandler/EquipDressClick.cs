@@ -223,7 +223,7 @@ namespace HotFix_Project
                 coroutine = GyUtils.Instance.StartDelayExecute(delegate ()
                 {
                     singleClick.Invoke();
-                }, 0.2F);
+                }, interval);
 
 
 

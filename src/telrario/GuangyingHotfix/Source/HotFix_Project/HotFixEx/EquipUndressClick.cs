@@ -112,7 +112,7 @@ namespace HotFix_Project
                 firstClicked = secondClicked;
                 coroutine = GyUtils.Instance.StartDelayExecute(() => {
                     singleClick.Invoke();
-                }, 0.2f);
+                }, interval);
             }
 
         }
