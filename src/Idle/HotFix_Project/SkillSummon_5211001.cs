@@ -141,7 +141,7 @@ namespace HotFix_Project
                 aniIndex = 0;
                 realNode = aniNode[aniIndex + ""];
             }
-            else if (realNode.IsString)
+            if (realNode.IsString)
             {
                 realNode = GyUtils.GetRealNode(realNode);
             }
