@@ -15,6 +15,7 @@ namespace HotFix_Project {
         private UnityEngine.UI.Image image;
         private Coroutine startedCoroutine;
         private string motion;
+        private int playSerial;
 
         void Start() {
             this.prevTime = Time.time; // 第一次出现的时候不需要进行攻击
@@ -148,6 +149,7 @@ namespace HotFix_Project {
                 PeltaRen.GyUtils.Instance.StopCoroutine(this.startedCoroutine);
             }
             this.motion = aniName;
+            int serial = ++this.playSerial;
             var anim = this.summon[aniName];
             if (null == anim)
             {
@@ -196,6 +198,10 @@ namespace HotFix_Project {
             GyUtils.Instance.GetImage(string.Format("/Skill/{0:D3}/skill.{1:D7}.summon.{2}.{3}.png", skillIdxPath, skillId, aniName, aniIndex), (sprite) =>
             {
                 if (null == this.image)
+                {
+                    return;
+                }
+                if (serial != this.playSerial)
                 {
                     return;
                 }
