@@ -22,7 +22,7 @@ namespace HotFix_Project
             AuctionShopSellingItem.selectedItem = null;
 
             DataOutputStream dataOut = new DataOutputStream();
-            dataOut.WriteShort(195);
+            dataOut.WriteShort(ChannelCommandConstants.AUCTION_SHOP_CANCEL_SELL);
 
             dataOut.WriteUTF(item.item.GetUid());
             dataOut.WriteByte(GyUtils.Instance.GetItemTypeId(item.item.GetItemId()));

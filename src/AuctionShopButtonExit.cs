@@ -10,7 +10,7 @@ namespace HotFix_Project
             GyUtils.Instance.FadeIn(() =>
             {
                 DataOutputStream dataOut = new DataOutputStream();
-                dataOut.WriteShort(191);
+                dataOut.WriteShort(ChannelCommandConstants.EXIT_AUCTION_SHOP);
                 dataOut.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOut.ToByteArray());
             });

@@ -113,7 +113,7 @@ namespace HotFix_Project
             int pageIndex = 0;
 
             DataOutputStream dataOut = new DataOutputStream();
-            dataOut.WriteShort(197);
+            dataOut.WriteShort(ChannelCommandConstants.AUCTION_SHOP_SEARCH_SELLING_ITEMS);
             dataOut.WriteUTF(searchContentWord);
             dataOut.WriteBool(isFuzzySearch);
             dataOut.WriteBool(isCashSearch);

@@ -45,7 +45,7 @@ namespace HotFix_Project
             AuctionShopButtonSearch.dropdownGender = -1;
             int pageIndex = 0;
             var outputStream = new DataOutputStream();
-            outputStream.WriteShort(197);
+            outputStream.WriteShort(ChannelCommandConstants.AUCTION_SHOP_SEARCH_SELLING_ITEMS);
             outputStream.WriteUTF(searchContent);
             outputStream.WriteBool(isFuzzySearch);
             outputStream.WriteBool(isCashSearch);

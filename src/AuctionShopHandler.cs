@@ -34,7 +34,7 @@ namespace HotFix_Project
             }
 
             DataOutputStream outStream = new DataOutputStream();
-            outStream.WriteShort(194);
+            outStream.WriteShort(ChannelCommandConstants.AUCTION_SHOP_RELOAD_SELLING_INVENTORY);
             outStream.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(outStream.ToByteArray());
         }
@@ -56,7 +56,7 @@ namespace HotFix_Project
 
             {
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(194);
+                outStream.WriteShort(ChannelCommandConstants.AUCTION_SHOP_RELOAD_SELLING_INVENTORY);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream.ToByteArray());
             }
@@ -111,7 +111,7 @@ namespace HotFix_Project
 
             {
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(194);
+                outStream.WriteShort(ChannelCommandConstants.AUCTION_SHOP_RELOAD_SELLING_INVENTORY);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream.ToByteArray());
             }
@@ -270,7 +270,7 @@ namespace HotFix_Project
                     GyUtils.Instance.AlertBlueOK(text, null);
                     {
                         DataOutputStream outStream = new DataOutputStream();
-                        outStream.WriteShort(194);
+                        outStream.WriteShort(ChannelCommandConstants.AUCTION_SHOP_RELOAD_SELLING_INVENTORY);
                         outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                         WebSocketChannelClient.Send(outStream.ToByteArray());
                     }
@@ -293,7 +293,7 @@ namespace HotFix_Project
 
             {
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(194);
+                outStream.WriteShort(ChannelCommandConstants.AUCTION_SHOP_RELOAD_SELLING_INVENTORY);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream.ToByteArray());
             }

@@ -39,7 +39,7 @@ namespace HotFix_Project
             var itemName = "?";
             GyUtils.Instance.GetItemNameById(item.GetItemId(), n => { itemName = n; });
             var outputStream = new DataOutputStream();
-            outputStream.WriteShort(192);
+            outputStream.WriteShort(ChannelCommandConstants.AUCTION_SHOP_SELL_REGISTRATION);
             outputStream.WriteUTF(itemName);
             outputStream.WriteByte(GyUtils.Instance.GetItemTypeId(item.GetItemId()));
             outputStream.WriteShort(item.GetPosition());

@@ -23,7 +23,7 @@ namespace HotFix_Project
             NpcHandler.CloseOpenedNpc();
             NpcHandler.openedNpcId = npcId;
             DataOutputStream writer = new DataOutputStream();
-            writer.WriteShort(72);
+            writer.WriteShort(ChannelCommandConstants.OPEN_NPC);
             writer.WriteInt(npcId);
             writer.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(writer.ToByteArray());

@@ -26,7 +26,7 @@ namespace HotFix_Project
 
                 // 发送请求
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(268);
+                dataOutputStream.WriteShort(ChannelCommandConstants.DELETE_CHARACTER);
 
                 dataOutputStream.WriteUTF(GlobalCache.AccountUid);
                 dataOutputStream.WriteUTF(selectedCharacterUid);

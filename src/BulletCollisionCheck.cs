@@ -351,7 +351,7 @@ namespace HotFix_Project
                     if (isMyPlayer)
                     {
                         DataOutputStream dos = new DataOutputStream();
-                        dos.WriteShort(28);
+                        dos.WriteShort(ChannelCommandConstants.HIT_MOB);
                         dos.WriteUTF(mobUid);
                         dos.WriteInt(mob.index);
                         dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -391,7 +391,7 @@ namespace HotFix_Project
                     if (isMyPlayer)
                     {
                         DataOutputStream dos = new DataOutputStream();
-                        dos.WriteShort(174);
+                        dos.WriteShort(ChannelCommandConstants.HIT_PLAYER);
                         dos.WriteUTF(uid);
                         dos.WriteLong(GyUtils.GetServerOnOpenTime());
                         WebSocketChannelClient.Send(dos.ToByteArray());

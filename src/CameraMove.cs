@@ -28,7 +28,7 @@ namespace HotFix_Project
             if (null != tradingRoomPanel)
             {
                 var dos = new DataOutputStream();
-                dos.WriteShort((short)ChannelCommandConstants.TRADE_CANCEL);
+                dos.WriteShort(ChannelCommandConstants.TRADE_CANCEL);
                 WebSocketChannelClient.Send(dos.ToByteArray());
                 Destroy(tradingRoomPanel);
             }
@@ -44,7 +44,7 @@ namespace HotFix_Project
                 PeltaRen.MobMove.isMainClient = false;
 
                 var dos = new DataOutputStream();
-                dos.WriteShort((short)ChannelCommandConstants.UPDATE_BACKSTAGE_PAUSE_STATE);
+                dos.WriteShort(ChannelCommandConstants.UPDATE_BACKSTAGE_PAUSE_STATE);
                 dos.WriteBool(pause);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());
@@ -90,7 +90,7 @@ namespace HotFix_Project
             if (null != WebSocketChannelClient.Ws)
             {
                 var dos = new DataOutputStream();
-                dos.WriteShort((short)ChannelCommandConstants.UPDATE_FPS);
+                dos.WriteShort(ChannelCommandConstants.UPDATE_FPS);
                 dos.WriteShort((short)PeltaRen.ShowFPS.Fps);
                 WebSocketChannelClient.Send(dos.ToByteArray());
             }

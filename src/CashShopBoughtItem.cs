@@ -32,7 +32,7 @@ namespace HotFix_Project
             prevClickTime = now;
             prevClickItemUid = itemUid;
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(129);
+            dataOutputStream.WriteShort(ChannelCommandConstants.CASH_SHOP_BOUGHT_ITEM_MOVE_TO_INVENTORY);
             dataOutputStream.WriteUTF(itemUid);
             dataOutputStream.WriteInt(itemId);
             dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());

@@ -26,7 +26,7 @@ namespace HotFix_Project
             GyUtils.Instance.FadeIn(() =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(124);
+                dataOutputStream.WriteShort(ChannelCommandConstants.EXIT_CASH_SHOP);
                 dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
@@ -134,7 +134,7 @@ namespace HotFix_Project
             string content = "";
             int costNum = 0;
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(126);
+            dos.WriteShort(ChannelCommandConstants.CASH_SHOP_ITEM_BUY);
             dos.WriteLong(GyUtils.GetServerOnOpenTime());
             dos.WriteBool(CashShopCanvas.isUseVoucherPoint);
             dos.WriteShort(tryOnCashShopItemBeans.Count);
@@ -161,7 +161,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("需消耗[600]"+(GyUtils.isTw?"点数":"点券")+", 是否进行仓库扩充?"), confirmAdd =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(225);
+                dataOutputStream.WriteShort(ChannelCommandConstants.INVENTORY_EXPANSION);
                 dataOutputStream.WriteByte(0);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
@@ -175,7 +175,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("需消耗[600]" + (GyUtils.isTw ? "点数" : "点券") + ", 是否进行装备窗扩充?"), yes =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(225);
+                dataOutputStream.WriteShort(ChannelCommandConstants.INVENTORY_EXPANSION);
                 dataOutputStream.WriteByte(1);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
@@ -189,7 +189,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("需消耗[600]" + (GyUtils.isTw ? "点数" : "点券") + ", 是否进行消耗窗扩充?"), yes =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(225);
+                dataOutputStream.WriteShort(ChannelCommandConstants.INVENTORY_EXPANSION);
                 dataOutputStream.WriteByte(2);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
@@ -203,7 +203,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("需消耗[600]" + (GyUtils.isTw ? "点数" : "点券") + ", 是否进行设置窗扩充?"), yes =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(225);
+                dataOutputStream.WriteShort(ChannelCommandConstants.INVENTORY_EXPANSION);
                 dataOutputStream.WriteByte(3);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
@@ -217,7 +217,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("需消耗[600]" + (GyUtils.isTw ? "点数" : "点券") + ", 是否进行其他窗扩充?"), yes =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(225);
+                dataOutputStream.WriteShort(ChannelCommandConstants.INVENTORY_EXPANSION);
                 dataOutputStream.WriteByte(4);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
@@ -231,7 +231,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("需消耗[600]" + (GyUtils.isTw ? "点数" : "点券") + ", 是否进行" + (GyUtils.isTw?"特殊":"宠物") + "窗扩充?"), yes =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(225);
+                dataOutputStream.WriteShort(ChannelCommandConstants.INVENTORY_EXPANSION);
                 dataOutputStream.WriteByte(5);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
@@ -247,7 +247,7 @@ namespace HotFix_Project
                 yes =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(131);
+                dataOutputStream.WriteShort(ChannelCommandConstants.CASH_SHOP_REBATE);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });
         }

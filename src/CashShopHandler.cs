@@ -133,7 +133,7 @@ namespace HotFix_Project
             }
 
             DataOutputStream outStream = new DataOutputStream();
-            outStream.WriteShort(128);
+            outStream.WriteShort(ChannelCommandConstants.CASH_SHOP_RELOAD_BOUGHT_INVENTORY);
             outStream.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(outStream.ToByteArray());
         }
@@ -150,7 +150,7 @@ namespace HotFix_Project
 
             {
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(128);
+                outStream.WriteShort(ChannelCommandConstants.CASH_SHOP_RELOAD_BOUGHT_INVENTORY);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream.ToByteArray());
             }
@@ -225,7 +225,7 @@ namespace HotFix_Project
 
             {
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(128);
+                outStream.WriteShort(ChannelCommandConstants.CASH_SHOP_RELOAD_BOUGHT_INVENTORY);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream.ToByteArray());
             }
@@ -284,7 +284,7 @@ namespace HotFix_Project
 
             {
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(128);
+                outStream.WriteShort(ChannelCommandConstants.CASH_SHOP_RELOAD_BOUGHT_INVENTORY);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream.ToByteArray());
             }
@@ -307,7 +307,7 @@ namespace HotFix_Project
 
             {
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(128);
+                outStream.WriteShort(ChannelCommandConstants.CASH_SHOP_RELOAD_BOUGHT_INVENTORY);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream.ToByteArray());
             }

@@ -24,7 +24,7 @@ namespace HotFix_Project
             }
             
             DataOutputStream writer88 = new DataOutputStream();
-            writer88.WriteShort(86);
+            writer88.WriteShort(ChannelCommandConstants.NPC_MORE_TALK);
             writer88.WriteSByte(1);
             writer88.WriteUTF(panel.index.ToString());
             writer88.WriteLong(GyUtils.GetServerOnOpenTime());

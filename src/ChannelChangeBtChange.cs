@@ -19,7 +19,7 @@ namespace HotFix_Project
                 channelId = ChannelChangeItem.selected.channelInfo.channelId;
             }
             DataOutputStream writer256 = new DataOutputStream();
-            writer256.WriteShort(256);
+            writer256.WriteShort(ChannelCommandConstants.PRE_CHANGE_CHANNEL);
             writer256.WriteShort(channelId);
             writer256.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(writer256.ToByteArray());

@@ -443,7 +443,7 @@ namespace HotFix_Project
 
             GlobalCache.MapSpawnPoint = (short) sp;
             DataOutputStream dataOutputStream = new DataOutputStream(4);
-                dataOutputStream.WriteShort((short) 61);
+                dataOutputStream.WriteShort(ChannelCommandConstants.UPDATE_MAP_SPAWN_POINT);
                 dataOutputStream.WriteShort((short) sp);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
 
@@ -458,7 +458,7 @@ namespace HotFix_Project
                 if (uid != GlobalCache.SelectedCharacterUid)
                     return;
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort((short) 17);
+                dataOutputStream.WriteShort(ChannelCommandConstants.FACE_TO_RIGHT);
                 dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             }
@@ -468,7 +468,7 @@ namespace HotFix_Project
                 if (uid != GlobalCache.SelectedCharacterUid)
                     return;
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort((short) 16);
+                dataOutputStream.WriteShort(ChannelCommandConstants.FACE_TO_LEFT);
                 dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             }

@@ -156,7 +156,7 @@ namespace HotFix_Project
         private static void SendUseSkill(int skillId, sbyte skillLevel)
         {
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(102);
+            dos.WriteShort(ChannelCommandConstants.USE_SKILL);
             dos.WriteInt(skillId);
             dos.WriteSByte(skillLevel);
             dos.WriteLong(GyUtils.GetServerOnOpenTime());

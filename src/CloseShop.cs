@@ -25,7 +25,7 @@ namespace HotFix_Project
             UnityEngine.Object.Destroy(this.gyCloseShop.transform.parent.parent.gameObject);
 
             DataOutputStream dataOutput = new DataOutputStream();
-            dataOutput.WriteShort(343);
+            dataOutput.WriteShort(ChannelCommandConstants.CLOSE_SHOP);
             WebSocketChannelClient.Send(dataOutput);
         }
     }

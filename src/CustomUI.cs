@@ -200,7 +200,7 @@ namespace HotFix_Project
                     var gameObjectName = "_TCKCanvas_" + GlobalCache.SelectedCharacterUid;
 
                     DataOutputStream dataOutputStream = new DataOutputStream();
-                    dataOutputStream.WriteShort(356);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.CUSTOM_UI_UPLOAD);
                     dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
 
                     var keyName = customUI.Find("Joystick").GetComponent<TCKJoystick>().name;
@@ -283,7 +283,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("确定从云端下载方案吗?"), (PointerEventData yes) =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(357);
+                dataOutputStream.WriteShort(ChannelCommandConstants.CUSTOM_UI_DOWNLOAD);
                 dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOutputStream);
                 GyUtils.Instance.AlertBlueOK(GyUtils.S2T("下载中..."), null);

@@ -143,7 +143,7 @@ namespace HotFix_Project
                             PeltaRen.GyUtils.Instance.StartCoroutine(GyUtils.Instance.MovePosition(rt, portalTrans.position, 0.2f));
                             var portalAnchoredPosition = portalTrans.anchoredPosition;
                             var dropItemPositionPacket = new DataOutputStream();
-                            dropItemPositionPacket.WriteShort((short)ChannelCommandConstants.UPDATE_DROP_ITEM_POSITION);
+                            dropItemPositionPacket.WriteShort(ChannelCommandConstants.UPDATE_DROP_ITEM_POSITION);
                             dropItemPositionPacket.WriteUTF(dropDataBean.unique);
                             dropItemPositionPacket.WriteInt((int)portalAnchoredPosition.x);
                             dropItemPositionPacket.WriteInt((int)portalAnchoredPosition.y);
@@ -185,7 +185,7 @@ namespace HotFix_Project
                     rt.SetParent(parent.Find("drop"));
                     var rtAnchoredPosition = rt.anchoredPosition;
                     DataOutputStream writeUnityBasePacket = new DataOutputStream();
-                    writeUnityBasePacket.WriteShort((short)ChannelCommandConstants.UPDATE_DROP_ITEM_POSITION);
+                    writeUnityBasePacket.WriteShort(ChannelCommandConstants.UPDATE_DROP_ITEM_POSITION);
                     writeUnityBasePacket.WriteUTF(dropDataBean.unique);
                     writeUnityBasePacket.WriteInt((int)rtAnchoredPosition.x);
                     writeUnityBasePacket.WriteInt((int)rtAnchoredPosition.y);
@@ -272,7 +272,7 @@ namespace HotFix_Project
                     var dropRtAnchoredPosition = rt.anchoredPosition;
                     //判断如果碰撞的是窗口或其他物体的则下落，如果是场景的窗口是为下落物添加到该场景
                     var dropItemPositionPacket = new DataOutputStream();
-                    dropItemPositionPacket.WriteShort((short)ChannelCommandConstants.UPDATE_DROP_ITEM_POSITION);
+                    dropItemPositionPacket.WriteShort(ChannelCommandConstants.UPDATE_DROP_ITEM_POSITION);
                     dropItemPositionPacket.WriteUTF(dropDataBean.unique);
                     dropItemPositionPacket.WriteInt((int)dropRtAnchoredPosition.x);
                     dropItemPositionPacket.WriteInt((int)dropRtAnchoredPosition.y);
@@ -300,7 +300,7 @@ namespace HotFix_Project
                     if (GyUtils.IsMainClient())
                     {
                         DataOutputStream writeReactorRefreshPacket = new DataOutputStream();
-                        writeReactorRefreshPacket.WriteShort((short)ChannelCommandConstants.REACTOR_TRIGGER_BY_DROP_ITEM);
+                        writeReactorRefreshPacket.WriteShort(ChannelCommandConstants.REACTOR_TRIGGER_BY_DROP_ITEM);
                         writeReactorRefreshPacket.WriteUTF(dropDataBean.unique);
                         writeReactorRefreshPacket.WriteInt(reactor.index);
                         writeReactorRefreshPacket.WriteLong(GyUtils.GetServerOnOpenTime());

@@ -11,7 +11,7 @@ namespace HotFix_Project
             GyUtils.Instance.FadeIn(() =>
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(190);
+                dataOutputStream.WriteShort(ChannelCommandConstants.ENTER_AUCTION_SHOP);
                 dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });

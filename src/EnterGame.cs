@@ -25,7 +25,7 @@ namespace HotFix_Project
             GyUtils.Instance.PlayHttpAudio("/Game/GameIn");
             GyUtils.Instance.FadeIn(delegate {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(12);
+                dataOutputStream.WriteShort(ChannelCommandConstants.ENTER_GAME);
                 dataOutputStream.WriteUTF(GlobalCache.SelectedCharacterUid);
                 dataOutputStream.WriteUTF(GyResourceManager.XML_ZIP_MD5);
                 dataOutputStream.WriteUTF(GyResourceManager.XML_PATCH_ZIP_MD5);

@@ -48,7 +48,7 @@ namespace HotFix_Project
             {
                 IItem itemBean = GyUtils.Instance.GetInventoryItem(showEquipDetail.equipId, showEquipDetail.position, null);
                 DataOutputStream dataOutput = new DataOutputStream();
-                dataOutput.WriteShort(150);    // 客户端请求查询商店寄卖系统价格
+                dataOutput.WriteShort(ChannelCommandConstants.TRADE_ITEM_ADD);    // 客户端请求查询商店寄卖系统价格
                 dataOutput.WriteUTF(itemBean.GetUid());
                 WebSocketChannelClient.Send(dataOutput.ToByteArray());
                 return;
@@ -202,7 +202,7 @@ namespace HotFix_Project
         {
             IItem itemBean = GyUtils.Instance.GetInventoryItem(showEquipDetail.equipId, showEquipDetail.position, null);
             DataOutputStream dataOutput = new DataOutputStream();
-            dataOutput.WriteShort(69);
+            dataOutput.WriteShort(ChannelCommandConstants.EQUIP_DRESS);
             dataOutput.WriteUTF(itemBean.GetUid());
             dataOutput.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dataOutput.ToByteArray());

@@ -79,7 +79,7 @@ namespace HotFix_Project
             IItem equip = GyUtils.Instance.GetInventoryItem(itemId, position);
 
             //协议
-            dataOutputStream.WriteShort(68);
+            dataOutputStream.WriteShort(ChannelCommandConstants.ITEM_MOVE);
             dataOutputStream.WriteUTF(equip.GetUid());
             dataOutputStream.WriteShort((short)futurePosition);
             dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());

@@ -59,7 +59,7 @@ namespace HotFix_Project {
                     DropDataBean dropDataBean = other.gameObject.GetComponent<DropDataBean>();
                     Vector2 position = (other.transform as RectTransform).anchoredPosition;
                     DataOutputStream outputStream = new DataOutputStream();
-                    outputStream.WriteShort(39);
+                    outputStream.WriteShort(ChannelCommandConstants.UPDATE_DROP_ITEM_POSITION);
                     outputStream.WriteUTF(dropDataBean.unique);
                     outputStream.WriteInt((int)position.x);
                     outputStream.WriteInt((int)position.y);

@@ -14,7 +14,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueInput(GyUtils.S2T("请输入名称"), delegate (string invitedPlayerName)
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(161);
+                dataOutputStream.WriteShort(ChannelCommandConstants.FRIEND_ADD);
                 dataOutputStream.WriteUTF(invitedPlayerName);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });

@@ -22,7 +22,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(string.Format(GyUtils.S2T("确定删除好友 {0} 吗?"), uname), delegate (UnityEngine.EventSystems.PointerEventData yes)
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(166);
+                dataOutputStream.WriteShort(ChannelCommandConstants.FRIEND_DELETE);
                 dataOutputStream.WriteUTF(FriendItem.preClick.characterUid);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             });

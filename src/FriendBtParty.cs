@@ -31,7 +31,7 @@ namespace HotFix_Project
             prevClickTime = Time.time + 3;
 
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(138);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PARTY_INVITE);
             dataOutputStream.WriteUTF(selected.characterName);
             WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
         }

@@ -20,7 +20,7 @@ namespace HotFix_Project
             {
                 prevClickTime = Time.time + 3.0f;
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(295);
+                dos.WriteShort(ChannelCommandConstants.GUILD_CHANGE_NOTICE);
                 dos.WriteUTF(notice);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());

@@ -20,7 +20,7 @@ namespace HotFix_Project
             {
                 prevClickTime = Time.time + 3.0f;
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(289);
+                dos.WriteShort(ChannelCommandConstants.GUILD_INVITE);
                 dos.WriteUTF(playerName);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());

@@ -27,7 +27,7 @@ namespace HotFix_Project
             {
                 prevClickTime = Time.time + 3.0f;
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(291);
+                dos.WriteShort(ChannelCommandConstants.GUILD_KICK);
                 dos.WriteUTF(selectedPartyItem.characterUid);
                 WebSocketChannelClient.Send(dos.ToByteArray());
             });

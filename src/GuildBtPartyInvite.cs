@@ -25,7 +25,7 @@ namespace HotFix_Project
 
             prevClickTime = Time.time + 3.0f;
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(138);
+            dos.WriteShort(ChannelCommandConstants.PARTY_INVITE);
             dos.WriteUTF(selectedPartyItem.characterName);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

@@ -25,7 +25,7 @@ namespace HotFix_Project
 
             prevClickTime = Time.time + 3.0f;
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(294);
+            dos.WriteShort(ChannelCommandConstants.GUILD_POSITION_DOWN);
             dos.WriteUTF(selectedPartyItem.characterUid);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

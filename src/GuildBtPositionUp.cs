@@ -25,7 +25,7 @@ namespace HotFix_Project
 
             prevClickTime = Time.time + 3.0f;
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(293);
+            dos.WriteShort(ChannelCommandConstants.GUILD_POSITION_UP);
             dos.WriteUTF(selectedPartyItem.characterUid);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

@@ -16,7 +16,7 @@ namespace HotFix_Project
             }
 
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(292);
+            dos.WriteShort(ChannelCommandConstants.GUILD_WHERE);
             dos.WriteUTF(selectedPartyItem.characterUid);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

@@ -20,7 +20,7 @@ namespace HotFix_Project
             {
                 prevClickTime = Time.time + 3.0f;
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(296);
+                dos.WriteShort(ChannelCommandConstants.GUILD_WITHDRAW);
                 WebSocketChannelClient.Send(dos.ToByteArray());
             });
         }

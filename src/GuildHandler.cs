@@ -103,7 +103,7 @@ namespace HotFix_Project
 			GyUtils.AlertBlueTips(string.Format(GyUtils.S2T("{0} 邀请你加入家族 {1}"), leaderName, guildName), () =>
 			{
 				DataOutputStream dos = new DataOutputStream();
-				dos.WriteShort((short)ChannelCommandConstants.GUILD_INVITE_AGREE);
+				dos.WriteShort(ChannelCommandConstants.GUILD_INVITE_AGREE);
 				dos.WriteUTF(guildUid);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
 				WebSocketChannelClient.Send(dos.ToByteArray());

@@ -21,7 +21,7 @@ namespace HotFix_Project
             int markColorId = guildMakeMarkPanel.markColorId;
 
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(86);
+            dos.WriteShort(ChannelCommandConstants.NPC_MORE_TALK);
             dos.WriteSByte(1);
             dos.WriteUTF(string.Format("BackGround.{0:D8}.{1},Mark.{2}.{3:D8}.{4}", bgId, bgColorId, markType, markId, markColorId));
             dos.WriteLong(GyUtils.GetServerOnOpenTime());

@@ -207,7 +207,7 @@ namespace HotFix_Project
                 return;
             }
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(55);
+            dos.WriteShort(ChannelCommandConstants.USE_ITEM);
             dos.WriteUTF(item.GetUid());
             dos.WriteLong(GetServerOnOpenTime());
             WebSocketChannelClient.Send(dos.ToByteArray());

@@ -165,7 +165,7 @@ namespace HotFix_Project
         public static void UseSkillClear()
         {
             var _OutputStream = new DataOutputStream();
-            _OutputStream.WriteShort(180);
+            _OutputStream.WriteShort(ChannelCommandConstants.USE_SKILL_CLEAR);
             WebSocketChannelClient.Send(_OutputStream.ToByteArray());
         }
 
@@ -509,7 +509,7 @@ namespace HotFix_Project
         public static void PlayTeleportAnimation()
         {
             var outputStream = new DataOutputStream();
-            outputStream.WriteShort(202);
+            outputStream.WriteShort(ChannelCommandConstants.PLAY_TELEPORT_ANIMATION);
             outputStream.WriteLong(GetServerOnOpenTime());
             WebSocketChannelClient.Send(outputStream.ToByteArray());
         }

@@ -27,7 +27,7 @@ namespace HotFix_Project
 
                 ItemEquipBean itemBean = equipDetail.itemEquipBean;
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(324);   //指令: 角色解除宿命羁绊
+                dos.WriteShort(ChannelCommandConstants.KARMA_SCISSORS);   //指令: 角色解除宿命羁绊
                 dos.WriteBool(is_5520001);
                 dos.WriteUTF(itemBean.uid);
                 WebSocketChannelClient.Send(dos.ToByteArray());
@@ -41,7 +41,7 @@ namespace HotFix_Project
                     Object.DestroyImmediate(transform.parent.gameObject);
                     
                     DataOutputStream dos = new DataOutputStream();
-                    dos.WriteShort(324);   //指令: 角色解除宿命羁绊
+                    dos.WriteShort(ChannelCommandConstants.KARMA_SCISSORS);   //指令: 角色解除宿命羁绊
                     dos.WriteBool(is_5520001);
                     dos.WriteUTF(hotFixShowItemDetail.itemUid);
                     WebSocketChannelClient.Send(dos.ToByteArray());

@@ -37,7 +37,7 @@ namespace HotFix_Project
             GetComponent<ButtonEffect>().NotAllowClick();
 
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(12);   //指令: 登录
+            dos.WriteShort(ChannelCommandConstants.ENTER_GAME);   //指令: 登录
             dos.WriteUTF(username);  //账号
             dos.WriteUTF(password);  //密码
             dos.WriteUTF(securityCode);   //密保

@@ -50,7 +50,7 @@ namespace HotFix_Project
             if (null != go)
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(150);
+                dos.WriteShort(ChannelCommandConstants.TRADE_ITEM_ADD);
                 dos.WriteUTF(itemsBean.GetUid());
                         
                 WebSocketChannelClient.Send(dos.ToByteArray());
@@ -152,7 +152,7 @@ namespace HotFix_Project
 
                 GyUtils.Instance.AlertBlueInput(title, delegate (string characterName) {
                     DataOutputStream dos = new DataOutputStream();
-                    dos.WriteShort(270);
+                    dos.WriteShort(ChannelCommandConstants.OPEN_MACRO_PANEL);
                     dos.WriteUTF(characterName);
                         
                     WebSocketChannelClient.Send(dos.ToByteArray());
@@ -172,7 +172,7 @@ namespace HotFix_Project
                 ItemCashBean itemCashBean = GyUtils.Instance.GetInventoryCashByPosition(showItemDetail.position);
                 
                 DataOutputStream dos0 = new DataOutputStream();
-                dos0.WriteShort(133);
+                dos0.WriteShort(ChannelCommandConstants.PET_SPAWN);
                 dos0.WriteUTF(itemCashBean.uid);
                 WebSocketChannelClient.Send(dos0.ToByteArray());
                 
@@ -205,7 +205,7 @@ namespace HotFix_Project
                 IItem itemsBean = GyUtils.Instance.GetInventoryItem(id, showItemDetail.position, characterBean);
                 
                 DataOutputStream dos1 = new DataOutputStream();
-                dos1.WriteShort(218);
+                dos1.WriteShort(ChannelCommandConstants.SIT_SEAT);
                 dos1.WriteUTF(itemsBean.GetUid());
                 dos1.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos1.ToByteArray());

@@ -129,7 +129,7 @@ namespace HotFix_Project
                         return;
                     }
                     
-                    dos.WriteShort(221);
+                    dos.WriteShort(ChannelCommandConstants.USE_EQUIP_SCROLL);
                     dos.WriteInt(scrollId);
                     dos.WriteShort(scrollPosition);
                     dos.WriteShort(equipPosition);
@@ -154,7 +154,7 @@ namespace HotFix_Project
                         return;
                     }
                     
-                    dos.WriteShort(233);
+                    dos.WriteShort(ChannelCommandConstants.USE_GOLD_HAMMER);
                     dos.WriteShort(equipPosition);
                         
                     WebSocketChannelClient.Send(dos.ToByteArray());
@@ -193,7 +193,7 @@ namespace HotFix_Project
                 
                 int maxNumber = itemsBean0.GetQuantity();
                 
-                dos.WriteShort(35);
+                dos.WriteShort(ChannelCommandConstants.DROP_ITEM);
                 dos.WriteUTF(itemsBean0.GetUid());
                     
                 if (GyUtils.IsDart(itemId) || GyUtils.Instance.IsEquip(itemId) || GyUtils.Instance.IsInstall(itemId) || GyUtils.IsBullet(itemId) || GyUtils.IsArrow(itemId))
@@ -240,7 +240,7 @@ namespace HotFix_Project
                 return;
             }
 
-            dos.WriteShort(68);
+            dos.WriteShort(ChannelCommandConstants.ITEM_MOVE);
 
             IItem movedItem = GyUtils.Instance.GetInventoryItem(itemId, position);
                     

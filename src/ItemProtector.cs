@@ -58,7 +58,7 @@ namespace HotFix_Project
 
                 var inventoryItem = GyUtils.Instance.GetInventoryItem(equipId, position);
                 DataOutputStream outputStream = new DataOutputStream();
-                outputStream.WriteShort((short) ChannelCommandConstants.ITEM_PROTECTOR);
+                outputStream.WriteShort(ChannelCommandConstants.ITEM_PROTECTOR);
                 outputStream.WriteUTF(inventoryItem.GetUid());
                 outputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outputStream.ToByteArray());
@@ -71,7 +71,7 @@ namespace HotFix_Project
                 DestroyImmediate(transform.parent.gameObject);
                 var inventoryItem = GyUtils.Instance.GetInventoryItem(itemDetail.itemId, itemDetail.position);
                 DataOutputStream outputStream = new DataOutputStream();
-                outputStream.WriteShort((short) ChannelCommandConstants.ITEM_PROTECTOR);
+                outputStream.WriteShort(ChannelCommandConstants.ITEM_PROTECTOR);
                 outputStream.WriteUTF(inventoryItem.GetUid());
                 outputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outputStream.ToByteArray());

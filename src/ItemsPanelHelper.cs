@@ -15,7 +15,7 @@ namespace HotFix_Project
                     if (int.TryParse(input, out count))
                     {
                         DataOutputStream outputStream = new DataOutputStream();
-                        outputStream.WriteShort((short) ChannelCommandConstants.DROP_MESO);
+                        outputStream.WriteShort(ChannelCommandConstants.DROP_MESO);
                         outputStream.WriteInt(count);
                         outputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                         WebSocketChannelClient.Send(outputStream.ToByteArray());
@@ -52,7 +52,7 @@ namespace HotFix_Project
             GyUtils.Instance.RefreshInventoryPanel();
             GyUtils.Instance.UpdateCharacterEquippedPanel();
             DataOutputStream outputStream = new DataOutputStream();
-            outputStream.WriteShort((short) ChannelCommandConstants.SORT_OUT_INVENTORY_ITEM);
+            outputStream.WriteShort(ChannelCommandConstants.SORT_OUT_INVENTORY_ITEM);
             outputStream.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(outputStream.ToByteArray());
         }

@@ -12,7 +12,7 @@ namespace HotFix_Project
             if (characterBean.level < 200)
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(49);
+                dos.WriteShort(ChannelCommandConstants.LEVEL_UP);
                 WebSocketChannelClient.Send(dos.ToByteArray());
                 return;
             }
@@ -72,7 +72,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T($"本次升级将花费#g{money}#k{((GyUtils.isTw) ? "枫币" : "金币")}，获得#r双倍#k能力点数，是否升级？"), (yes) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(49);
+                dos.WriteShort(ChannelCommandConstants.LEVEL_UP);
                 WebSocketChannelClient.Send(dos.ToByteArray());
             });
         }

@@ -18,7 +18,7 @@ namespace HotFix_Project
                 return;
             }
             DataOutputStream outputStream = new DataOutputStream();
-            outputStream.WriteShort((short)ChannelCommandConstants.MACRO_VERIFY_HANDLE);
+            outputStream.WriteShort(ChannelCommandConstants.MACRO_VERIFY_HANDLE);
             outputStream.WriteUTF(trim);
             WebSocketChannelClient.Send(outputStream.ToByteArray());
         }
@@ -34,7 +34,7 @@ namespace HotFix_Project
         public static void RefreshVerificationCodeImage(BaseEventData arg0 = null)
         {
             DataOutputStream outputStream = new DataOutputStream();
-            outputStream.WriteShort((short)ChannelCommandConstants.MACRO_REFRESH_VERIFICATION_CODE_IMAGE);
+            outputStream.WriteShort(ChannelCommandConstants.MACRO_REFRESH_VERIFICATION_CODE_IMAGE);
             WebSocketChannelClient.Send(outputStream.ToByteArray());
         }
         

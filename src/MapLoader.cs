@@ -761,7 +761,7 @@ namespace HotFix_Project {
             //同步可视范围
             if (GyUtils.IsMainClient()) {
                 var dos = new DataOutputStream();
-                dos.WriteShort(341);
+                dos.WriteShort(ChannelCommandConstants.UPDATE_MAP_BORDER);
                 dos.WriteInt((int)leftMost + 400 - 20);
                 dos.WriteInt((int)topMost - 300 + 300);
                 dos.WriteInt((int)rightMost + 400 + 20);

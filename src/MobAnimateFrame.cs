@@ -325,7 +325,7 @@ namespace HotFix_Project
                 }
                 string mobUid = (mob.hotFixEx as Mob).uid;
                 DataOutputStream so = new DataOutputStream();
-                so.WriteShort((short)ChannelCommandConstants.MOB_USE_SKILL);
+                so.WriteShort(ChannelCommandConstants.MOB_USE_SKILL);
                 so.WriteUTF(mobUid);
                 so.WriteInt(mob.index);
                 so.WriteInt(int.Parse(skillIndex));
@@ -432,7 +432,7 @@ namespace HotFix_Project
             if (GyUtils.IsMainClient()) // 主机
             {
                 DataOutputStream so = new DataOutputStream();
-                so.WriteShort((short)ChannelCommandConstants.CHANGE_MOB_MOTION);
+                so.WriteShort(ChannelCommandConstants.CHANGE_MOB_MOTION);
                 so.WriteUTF(mobEx.uid);
                 so.WriteInt(mob.index);
                 so.WriteUTF(motion);
@@ -615,7 +615,7 @@ namespace HotFix_Project
                             Vector2 screenPos = hit2D.point;
 
                             DataOutputStream so = new DataOutputStream();
-                            so.WriteShort((short)ChannelCommandConstants.PLAY_MOB_SKILL_HIT_ANIMATION);
+                            so.WriteShort(ChannelCommandConstants.PLAY_MOB_SKILL_HIT_ANIMATION);
                             so.WriteInt(mob.link > 0 ? mob.link : mob.id);
                             so.WriteUTF(motion);
                             so.WriteInt((int)screenPos.x);
@@ -641,7 +641,7 @@ namespace HotFix_Project
 
                                 Vector2 pos = hit2D.transform.position;
                                 DataOutputStream eo = new DataOutputStream();
-                                eo.WriteShort((short)ChannelCommandConstants.PLAY_MOB_EFFECT_ANIMATION);
+                                eo.WriteShort(ChannelCommandConstants.PLAY_MOB_EFFECT_ANIMATION);
                                 eo.WriteInt(mob.link > 0 ? mob.link : mob.id);
                                 eo.WriteSByte(effectType);
                                 eo.WriteSByte((sbyte)count);
@@ -655,7 +655,7 @@ namespace HotFix_Project
 
                             string mobUid = (mob.hotFixEx as Mob).uid;
                             DataOutputStream so2 = new DataOutputStream();
-                            so2.WriteShort((short)ChannelCommandConstants.PLAYER_ATTACKED_BY_MOB_SKILL);
+                            so2.WriteShort(ChannelCommandConstants.PLAYER_ATTACKED_BY_MOB_SKILL);
                             so2.WriteUTF(targetPlayerData.uid);
                             so2.WriteUTF(mobUid);
                             so2.WriteInt(mob.index);
@@ -700,7 +700,7 @@ namespace HotFix_Project
                             Vector2 screenPos = targetPlayerData.transform.position;
 
                             DataOutputStream so = new DataOutputStream();
-                            so.WriteShort((short)ChannelCommandConstants.PLAY_MOB_SKILL_HIT_ANIMATION);
+                            so.WriteShort(ChannelCommandConstants.PLAY_MOB_SKILL_HIT_ANIMATION);
                             so.WriteInt(mob.link > 0 ? mob.link : mob.id);
                             so.WriteUTF(motion);
                             so.WriteInt((int)screenPos.x);
@@ -711,7 +711,7 @@ namespace HotFix_Project
 
                             string mobUid = (mob.hotFixEx as Mob).uid;
                             DataOutputStream so2 = new DataOutputStream();
-                            so2.WriteShort((short)ChannelCommandConstants.PLAYER_ATTACKED_BY_MOB_SKILL);
+                            so2.WriteShort(ChannelCommandConstants.PLAYER_ATTACKED_BY_MOB_SKILL);
                             so2.WriteUTF(targetPlayerData.uid);
                             so2.WriteUTF(mobUid);
                             so2.WriteInt(mob.index);
@@ -733,7 +733,7 @@ namespace HotFix_Project
                         GyUtils.Instance.StartDelayExecute(() =>
                         {
                             DataOutputStream so = new DataOutputStream();
-                            so.WriteShort(276);
+                            so.WriteShort(ChannelCommandConstants.MOB_SHOOT_SKILL_BALL);
                             so.WriteUTF(mobUid); // 怪物Uid
                             so.WriteInt(mob.index);
                             so.WriteUTF(motion);
@@ -826,7 +826,7 @@ namespace HotFix_Project
                             string mobUid = (mob.hotFixEx as Mob).uid;
                             Vector2 size = _rb - _lt;
                             DataOutputStream so2 = new DataOutputStream();
-                            so2.WriteShort((short)ChannelCommandConstants.MOB_SKILL_AREA_CHECK);
+                            so2.WriteShort(ChannelCommandConstants.MOB_SKILL_AREA_CHECK);
                             so2.WriteUTF(mobUid); // 怪物Uid
                             so2.WriteInt(mob.index);
                             so2.WriteUTF(motion);

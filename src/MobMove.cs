@@ -94,7 +94,7 @@ namespace HotFix_Project
                 var mob = gyMobMove.mob;
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream(16);
-                    dataOutputStream.WriteShort(306);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE_X);
                     dataOutputStream.WriteInt(mob.index);
                     dataOutputStream.WriteSByte((sbyte)moveX);
                     WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
@@ -110,7 +110,7 @@ namespace HotFix_Project
                 var mob = gyMobMove.mob;
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream(16);
-                    dataOutputStream.WriteShort(304);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE_Y);
                     dataOutputStream.WriteInt(mob.index);
                     dataOutputStream.WriteSByte((sbyte)moveY);
                     WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
@@ -129,7 +129,7 @@ namespace HotFix_Project
                 string uid = (mob.hotFixEx as HotFix_Project.Mob).uid;
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream(16);
-                    dataOutputStream.WriteShort(308);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE_FACING_CHANGE);
                     dataOutputStream.WriteUTF(uid);
                     dataOutputStream.WriteInt(mob.index);
                     dataOutputStream.WriteBool(isFacingRight);
@@ -144,19 +144,19 @@ namespace HotFix_Project
 
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream();
-                    dataOutputStream.WriteShort(305);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE_Y_GET);
                     dataOutputStream.WriteInt(mob.index);
                     WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
                 }
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream();
-                    dataOutputStream.WriteShort(307);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE_X_GET);
                     dataOutputStream.WriteInt(mob.index);
                     WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
                 }
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream();
-                    dataOutputStream.WriteShort(309);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE_FACING_GET);
                     dataOutputStream.WriteUTF(uid);
                     dataOutputStream.WriteInt(mob.index);
                     WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
@@ -352,7 +352,7 @@ namespace HotFix_Project
                 PeltaRen.Mob mob1 = gyMobMove.mob;
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream(16);
-                    dataOutputStream.WriteShort((short)24);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE);
                     dataOutputStream.WriteInt(mob1.index);
                     dataOutputStream.WriteInt((int)anchoredPosition1.x);
                     dataOutputStream.WriteInt((int)anchoredPosition1.y);
@@ -373,7 +373,7 @@ namespace HotFix_Project
             PeltaRen.Mob mob = gyMobMove.mob;
             {
                 DataOutputStream dataOutputStream = new DataOutputStream(16);
-                dataOutputStream.WriteShort((short)24);
+                dataOutputStream.WriteShort(ChannelCommandConstants.MOB_MOVE);
                 dataOutputStream.WriteInt(mob.index);
                 dataOutputStream.WriteInt((int)anchoredPosition.x);
                 dataOutputStream.WriteInt((int)anchoredPosition.y);

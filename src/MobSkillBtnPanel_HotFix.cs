@@ -99,7 +99,7 @@ namespace HotFix_Project
                 }
 
                 DataOutputStream output = new DataOutputStream();
-                output.WriteShort(303);
+                output.WriteShort(ChannelCommandConstants.MOB_CONTROL);
                 output.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(output.ToByteArray());
                 isControl = true;

@@ -177,7 +177,7 @@ namespace HotFix_Project
                     }
 
                     DataOutputStream dataOutputStream = new DataOutputStream();
-                    dataOutputStream.WriteShort(278);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.PLAY_MOB_SKILL_HIT_ANIMATION);
                     dataOutputStream.WriteInt(mob.link > 0 ? mob.link : mob.id);
                     dataOutputStream.WriteUTF(motion);
                     dataOutputStream.WriteInt((int)rtPos.x);
@@ -188,7 +188,7 @@ namespace HotFix_Project
 
                     string uid = (mob.hotFixEx as Mob).uid;
                     DataOutputStream dataOutputStream1 = new DataOutputStream();
-                    dataOutputStream1.WriteShort(277);
+                    dataOutputStream1.WriteShort(ChannelCommandConstants.PLAYER_ATTACKED_BY_MOB_SKILL);
                     dataOutputStream1.WriteUTF(character.uid);
                     dataOutputStream1.WriteUTF(uid);
                     dataOutputStream1.WriteInt(mob.index);

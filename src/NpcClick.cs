@@ -61,7 +61,7 @@ namespace HotFix_Project
             DataOutputStream dataOutput = new DataOutputStream();
             if (null != questStateBean && !GlobalCache.AllQuestState.ContainsKey(questStateBean.questId))
             {
-                dataOutput.WriteShort(90);     // 客户端请求服务器发送NPC信息数据 
+                dataOutput.WriteShort(ChannelCommandConstants.OPEN_QUEST);     // 客户端请求服务器发送NPC信息数据 
                 dataOutput.WriteInt(questStateBean.npcId);
                 dataOutput.WriteInt(questStateBean.questId);
                 dataOutput.WriteSByte(questStateBean.state);
@@ -70,14 +70,14 @@ namespace HotFix_Project
             }
             else if (null == questStateBean || null == npcClosedBook)
             {
-                dataOutput.WriteShort(72);     // 客户端请求服务器发送NPC信息数据 
+                dataOutput.WriteShort(ChannelCommandConstants.OPEN_NPC);     // 客户端请求服务器发送NPC信息数据 
                 dataOutput.WriteInt(npcId);
                 dataOutput.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOutput.ToByteArray());
             }
             else
             {
-                dataOutput.WriteShort(90);     // 客户端请求服务器发送NPC信息数据 
+                dataOutput.WriteShort(ChannelCommandConstants.OPEN_QUEST);     // 客户端请求服务器发送NPC信息数据 
                 dataOutput.WriteInt(npcId);
                 dataOutput.WriteInt(questStateBean.questId);
                 dataOutput.WriteSByte(questStateBean.state);

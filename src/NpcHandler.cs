@@ -56,17 +56,17 @@ namespace HotFix_Project
             
             //商店关闭消息
             DataOutputStream dos0 = new DataOutputStream();
-            dos0.WriteShort((short)ChannelCommandConstants.CLOSE_SHOP);
+            dos0.WriteShort(ChannelCommandConstants.CLOSE_SHOP);
             WebSocketChannelClient.Send(dos0);
 
             //关闭NPC对话消息
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort((short)ChannelCommandConstants.NPC_DISPOSE);
+            dos.WriteShort(ChannelCommandConstants.NPC_DISPOSE);
             WebSocketChannelClient.Send(dos);
 
             //钱庄关闭消息
             DataOutputStream dos1 = new DataOutputStream();
-            dos1.WriteShort((short)ChannelCommandConstants.CLOSE_TRUNK);
+            dos1.WriteShort(ChannelCommandConstants.CLOSE_TRUNK);
             WebSocketChannelClient.Send(dos1);
         }
 
@@ -329,7 +329,7 @@ namespace HotFix_Project
 
                 var nextQuestId = nextQuest;
                 var reqNextQuest = new DataOutputStream();
-                reqNextQuest.WriteShort((short)ChannelCommandConstants.OPEN_QUEST);
+                reqNextQuest.WriteShort(ChannelCommandConstants.OPEN_QUEST);
                 reqNextQuest.WriteInt(npcId);
                 reqNextQuest.WriteInt(nextQuestId);
                 reqNextQuest.WriteSByte(0);
@@ -363,7 +363,7 @@ namespace HotFix_Project
                 // 如果状态为 1, 并且对话为空, 则可以认为直接强制完成任务
                 // 需要发送完成任务数据包
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short)ChannelCommandConstants.END_QUEST);
+                dos.WriteShort(ChannelCommandConstants.END_QUEST);
                 dos.WriteInt(npcId);
                 dos.WriteInt(questStateBean.questId);
                 dos.WriteSByte(questStateBean.state);
@@ -434,7 +434,7 @@ namespace HotFix_Project
                 {
                     // 发送同意任务消息
                     DataOutputStream dos0 = new DataOutputStream();
-                    dos0.WriteShort((short) ChannelCommandConstants.START_QUEST);
+                    dos0.WriteShort(ChannelCommandConstants.START_QUEST);
                     dos0.WriteInt(npcId);
                     dos0.WriteInt(questStateBean.questId);
                     dos0.WriteSByte(questStateBean.state);
@@ -460,7 +460,7 @@ namespace HotFix_Project
                 GyUtils.Instance.OpenNpcBoxOk(npcId, text1, (p) =>
                 {
                     DataOutputStream dos = new DataOutputStream();
-                    dos.WriteShort((short) ChannelCommandConstants.END_QUEST);
+                    dos.WriteShort(ChannelCommandConstants.END_QUEST);
                     dos.WriteInt(npcId);
                     dos.WriteInt(questStateBean.questId);
                     dos.WriteSByte(questStateBean.state);
@@ -909,7 +909,7 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxAcceptDecline(npcId, msg, (accepte) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
+                dos.WriteShort(ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -924,7 +924,7 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxNext(npcId, msg, (next) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
+                dos.WriteShort(ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -939,14 +939,14 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxNextPrev(npcId, msg, (prev) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
+                dos.WriteShort(ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(2); // 被动(类型 2)
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());
             }, (next) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
+                dos.WriteShort(ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -961,7 +961,7 @@ namespace HotFix_Project
             GyUtils.Instance.OpenNpcBoxYesNo(npcId, msg, (yes) =>
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort((short) ChannelCommandConstants.NPC_MORE_TALK);
+                dos.WriteShort(ChannelCommandConstants.NPC_MORE_TALK);
                 dos.WriteSByte(1); // 主动(类型 1)
                 dos.WriteUTF(buttonId);
 				dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -1118,7 +1118,7 @@ namespace HotFix_Project
 
             //通讯服务器
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort((short) ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST);
+            dos.WriteShort(ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST);
 			dos.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dos.ToByteArray());
 
@@ -1136,7 +1136,7 @@ namespace HotFix_Project
             GyUtils.Instance.CloseAllDetailPanel();
 
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort((short) ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST);
+            dos.WriteShort(ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST);
 			dos.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

@@ -12,7 +12,7 @@ namespace HotFix_Project
             }
 
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(287);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PARTY_CHANGE_BOSS);
             dataOutputStream.WriteUTF(selectedPartyItem.characterName);
             WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
         }

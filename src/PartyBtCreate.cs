@@ -5,7 +5,7 @@ namespace HotFix_Project
         public override void OnClick()
         {
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(135);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PARTY_CREATE);
             dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
         }

@@ -19,7 +19,7 @@ namespace HotFix_Project
                 //客户端防止刷包
                 prevClickTime = Time.time + 3;
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(138);
+                dataOutputStream.WriteShort(ChannelCommandConstants.PARTY_INVITE);
                 //邀请玩家的角色名
                 dataOutputStream.WriteUTF(playerName);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());

@@ -12,7 +12,7 @@ namespace HotFix_Project
             }
             
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(140);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PARTY_KICK);
             dataOutputStream.WriteUTF(selectedPartyItem.characterName);
             WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
         }

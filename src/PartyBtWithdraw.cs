@@ -5,7 +5,7 @@ namespace HotFix_Project
         public override void OnClick()
         {
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(137);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PARTY_WITHDRAW);
             WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
         }
     }

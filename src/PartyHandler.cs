@@ -12,7 +12,7 @@ namespace HotFix_Project
 		public static void PartyCreate(DataInputStream dis)
 		{
 			DataOutputStream dos = new DataOutputStream();
-			dos.WriteShort((short)ChannelCommandConstants.PARTY_CREATE);
+			dos.WriteShort(ChannelCommandConstants.PARTY_CREATE);
 			dos.WriteLong(GyUtils.GetServerOnOpenTime());
 			WebSocketChannelClient.Send(dos.ToByteArray());
 		}
@@ -85,7 +85,7 @@ namespace HotFix_Project
 			GyUtils.AlertBlueTips(string.Format(GyUtils.S2T("[{0}] 邀请您组队"), leaderName), () =>
 			{
 				DataOutputStream dos = new DataOutputStream();
-				dos.WriteShort((short)ChannelCommandConstants.PARTY_INVITE_AGREE);
+				dos.WriteShort(ChannelCommandConstants.PARTY_INVITE_AGREE);
 				dos.WriteUTF(leaderName);
 				WebSocketChannelClient.Send(dos.ToByteArray());
 			});

@@ -164,7 +164,7 @@ namespace HotFix_Project
             if (isMyPlayer)
             {
                 DataOutputStream dataOutputStream = new DataOutputStream(16);
-                dataOutputStream.WriteShort(247);
+                dataOutputStream.WriteShort(ChannelCommandConstants.PET_CHANGE_MOTION);
                 dataOutputStream.WriteShort(index);
                 dataOutputStream.WriteUTF(motion);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());

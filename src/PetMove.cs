@@ -182,7 +182,7 @@ namespace HotFix_Project
             {
                 DropDataBean dropDataBean = other.GetComponent<DropDataBean>();
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(38);
+                dataOutputStream.WriteShort(ChannelCommandConstants.PICK_UP);
                 dataOutputStream.WriteUTF(dropDataBean.unique);
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
             }

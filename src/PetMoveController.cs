@@ -88,7 +88,7 @@ namespace HotFix_Project
             if (pet.isMyPlayer)
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(253);
+                dataOutputStream.WriteShort(ChannelCommandConstants.PET_RELOAD_ALL_SKILL);
                 dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
                 StartCoroutine(PickUp());
@@ -176,7 +176,7 @@ namespace HotFix_Project
             newPosition = anchoredPosition;
             nextMoveSynchronizationTime = now + synchronizationIntervalTime;
             DataOutputStream dataOutputStream = new DataOutputStream(16);
-            dataOutputStream.WriteShort(246);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PET_MOVE);
             dataOutputStream.WriteShort(pet.index);
             dataOutputStream.WriteInt((int)anchoredPosition.x);
             dataOutputStream.WriteInt((int)anchoredPosition.y);
@@ -271,7 +271,7 @@ namespace HotFix_Project
                             return;
                         }
                         DataOutputStream dataOutputStream = new DataOutputStream();
-                        dataOutputStream.WriteShort(38);
+                        dataOutputStream.WriteShort(ChannelCommandConstants.PICK_UP);
                         dataOutputStream.WriteUTF(dropDataBean.unique);
                         dataOutputStream.WriteBool(true);
                         dataOutputStream.WriteShort(pet.index);
@@ -426,7 +426,7 @@ namespace HotFix_Project
             moveX = 0f;
 
             DataOutputStream dataOutputStream = new DataOutputStream(16);
-            dataOutputStream.WriteShort(248);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PET_UPDATE_POSITION);
             dataOutputStream.WriteShort(pet.index);
             dataOutputStream.WriteInt((int)moveAnchoredPosition.x);
             dataOutputStream.WriteInt((int)moveAnchoredPosition.y);
@@ -434,7 +434,7 @@ namespace HotFix_Project
             WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
 
             DataOutputStream dataOutputStream2 = new DataOutputStream(16);
-            dataOutputStream2.WriteShort(250);
+            dataOutputStream2.WriteShort(ChannelCommandConstants.PLAY_PET_WARP_ANIMATION);
             dataOutputStream2.WriteInt(pet.petId);
             dataOutputStream2.WriteInt((int)prevAnchoredPosition.x);
             dataOutputStream2.WriteInt((int)prevAnchoredPosition.y);

@@ -110,21 +110,21 @@ namespace HotFix_Project {
             switch (ChatType.chatTypeId) {
             case 0 :
                 var dos1 = new DataOutputStream();
-                dos1.WriteShort(71);
+                dos1.WriteShort(ChannelCommandConstants.PLAYER_CHAT);
                 dos1.WriteUTF(chatContent);
                 dos1.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos1.ToByteArray());
                 return ;
             case 1 :
                 var dos2 = new DataOutputStream();
-                dos2.WriteShort(167);
+                dos2.WriteShort(ChannelCommandConstants.PARTY_CHAT);
                 dos2.WriteUTF(chatContent);
                 dos2.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos2.ToByteArray());
                 return ;
             case 2 :
                 var dos3 = new DataOutputStream();
-                dos3.WriteShort(168);
+                dos3.WriteShort(ChannelCommandConstants.WHISPER_CHAT);
                 dos3.WriteUTF(ChatType.whisperPlayerName);
                 dos3.WriteUTF(chatContent);
                 dos3.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -132,14 +132,14 @@ namespace HotFix_Project {
                 return ;
             case 3 :
                 var dos4 = new DataOutputStream();
-                dos4.WriteShort(299);
+                dos4.WriteShort(ChannelCommandConstants.GUILD_CHAT);
                 dos4.WriteUTF(chatContent);
                 dos4.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos4.ToByteArray());
                 return ;
             case 4 :
                 var dos5 = new DataOutputStream();
-                dos5.WriteShort(300);
+                dos5.WriteShort(ChannelCommandConstants.FRIEND_CHAT);
                 dos5.WriteUTF(chatContent);
                 dos5.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos5.ToByteArray());

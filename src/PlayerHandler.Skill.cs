@@ -408,7 +408,7 @@ namespace HotFix_Project
 				{
 					Vector2 hitPoint = targets[i].transform.position;
 					DataOutputStream effectStream = new DataOutputStream();
-					effectStream.WriteShort(105);
+					effectStream.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 					effectStream.WriteInt(skillId);
 					effectStream.WriteSByte(skillLevel);
 					effectStream.WriteFloat(hitPoint.x);
@@ -420,13 +420,13 @@ namespace HotFix_Project
 					PeltaRen.MobMove mobMove = targets[i] as PeltaRen.MobMove;
 					if (null != mobMove)
 					{
-						hitStream.WriteShort(106);
+						hitStream.WriteShort(ChannelCommandConstants.SKILL_HIT_MOB);
 						hitStream.WriteUTF((mobMove.mob.hotFixEx as Mob).uid);
 						hitStream.WriteInt(mobMove.mob.index);
 					}
 					else
 					{
-						hitStream.WriteShort(176);
+						hitStream.WriteShort(ChannelCommandConstants.SKILL_HIT_PLAYER);
 						hitStream.WriteUTF((targets[i] as CharacterBean).uid);
 					}
 					hitStream.WriteInt(skillId);

@@ -513,7 +513,7 @@ namespace HotFix_Project
 			GyUtils.AlertBlueTips(string.Format(GyUtils.S2T("[{0}] 邀请您交易"), inviterName), () =>
 			{
 				DataOutputStream dos = new DataOutputStream();
-				dos.WriteShort(149);
+				dos.WriteShort(ChannelCommandConstants.TRADE_INVITE_AGREE);
 				dos.WriteUTF(inviterUid);
 				WebSocketChannelClient.Send(dos.ToByteArray());
 			});
@@ -661,7 +661,7 @@ namespace HotFix_Project
 			GyUtils.AlertBlueTips(string.Format(GyUtils.S2T("[{0}] 想加您为好友"), inviterName), () =>
 			{
 				DataOutputStream dos = new DataOutputStream();
-				dos.WriteShort(162);
+				dos.WriteShort(ChannelCommandConstants.FRIEND_ADD_AGREE);
 				dos.WriteUTF(inviterName);
 				WebSocketChannelClient.Send(dos.ToByteArray());
 			});

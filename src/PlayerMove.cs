@@ -75,7 +75,7 @@ namespace HotFix_Project {
 				return ;
 
 			var dos = new DataOutputStream(5);
-			dos.WriteShort(15);
+			dos.WriteShort(ChannelCommandConstants.PLAYER_MOVE);
 			dos.WriteSByte((sbyte) gyPlayerMove.moveX);
 			dos.WriteSByte((sbyte) gyPlayerMove.moveY);
 			dos.WriteBool(gyPlayerMove.jump);

@@ -151,7 +151,7 @@ namespace HotFix_Project
             this.newPosition = anchoredPosition;
             nextMoveSynchronizationTime = time + 0.05f;
             DataOutputStream dsStream = new DataOutputStream(8 + 1 + 1);
-            dsStream.WriteShort(15);
+            dsStream.WriteShort(ChannelCommandConstants.PLAYER_MOVE);
             dsStream.WriteFloat(anchoredPosition.x);
             dsStream.WriteFloat(anchoredPosition.y);
             WebSocketChannelClient.Send(dsStream.ToByteArray());
@@ -161,7 +161,7 @@ namespace HotFix_Project
         {
             Vector2 anchoredPosition = rt.anchoredPosition;
             DataOutputStream dsStream = new DataOutputStream(32);
-            dsStream.WriteShort(15);
+            dsStream.WriteShort(ChannelCommandConstants.PLAYER_MOVE);
             dsStream.WriteSByte((sbyte)arrowX);
             dsStream.WriteSByte((sbyte)arrowY);
             dsStream.WriteBool(jump);
@@ -177,7 +177,7 @@ namespace HotFix_Project
         {
             Vector2 anchoredPosition = rt.anchoredPosition;
             DataOutputStream dsStream = new DataOutputStream(32);
-            dsStream.WriteShort(15);
+            dsStream.WriteShort(ChannelCommandConstants.PLAYER_MOVE);
             dsStream.WriteSByte((sbyte)arrowX);
             dsStream.WriteSByte((sbyte)arrowY);
             dsStream.WriteBool(jump);
@@ -1253,7 +1253,7 @@ namespace HotFix_Project
                 PeltaRen.Mob mob = mobMove.mob;
                 string uid = (mob.hotFixEx as Mob).uid;
                 DataOutputStream dsStream = new DataOutputStream();
-                dsStream.WriteShort(43);
+                dsStream.WriteShort(ChannelCommandConstants.PLAYER_ATTACKED_BY_MOB);
                 dsStream.WriteUTF(uid);
                 dsStream.WriteInt(mob.index);
                 dsStream.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -1282,7 +1282,7 @@ namespace HotFix_Project
                         PlayerInjured(isPlayerOnTrapLeft);
                     }, 0);
                     DataOutputStream dsStream = new DataOutputStream();
-                    dsStream.WriteShort(217);
+                    dsStream.WriteShort(ChannelCommandConstants.PLAYER_ATTACKED_BY_TRAP);
                     dsStream.WriteInt(trap.damage);
                     dsStream.WriteLong(GyUtils.GetServerOnOpenTime());
                     WebSocketChannelClient.Send(dsStream.ToByteArray());
@@ -1373,7 +1373,7 @@ namespace HotFix_Project
                 RectTransform targetPortal = GyUtils.Instance.FindPortal(portal.tn);
                 Vector2 targetAnchoredPosition = targetPortal.anchoredPosition;
                 DataOutputStream dosStream = new DataOutputStream();
-                dosStream.WriteShort(237);
+                dosStream.WriteShort(ChannelCommandConstants.MAP_INNER_TELEPORT);
                 dosStream.WriteFloat(targetAnchoredPosition.x);
                 dosStream.WriteFloat(targetAnchoredPosition.y);
                 dosStream.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -1384,7 +1384,7 @@ namespace HotFix_Project
                 if (6 == portal.pt)
                 {
                     DataOutputStream dosStream = new DataOutputStream();
-                    dosStream.WriteShort(265);
+                    dosStream.WriteShort(ChannelCommandConstants.CHANGE_MAP_BY_DOOR_SKILL_2311002);
                     dosStream.WriteInt(portal.tm);
                     dosStream.WriteLong(GyUtils.GetServerOnOpenTime());
                     WebSocketChannelClient.Send(dosStream.ToByteArray());
@@ -1392,7 +1392,7 @@ namespace HotFix_Project
                 else
                 {
                     DataOutputStream dosStream = new DataOutputStream();
-                    dosStream.WriteShort(183);
+                    dosStream.WriteShort(ChannelCommandConstants.CHANGE_MAP_BY_PORTAL);
                     dosStream.WriteUTF(portal.pn);
                     dosStream.WriteLong(GyUtils.GetServerOnOpenTime());
                     WebSocketChannelClient.Send(dosStream.ToByteArray());
@@ -1618,7 +1618,7 @@ namespace HotFix_Project
                         {
                             characterLoader.isPauseMotionAnimate = true;
                             DataOutputStream dsStream = new DataOutputStream();
-                            dsStream.WriteShort(141);
+                            dsStream.WriteShort(ChannelCommandConstants.PLAYER_PAUSE_MOTION_ANIMATE);
                             dsStream.WriteLong(GyUtils.GetServerOnOpenTime());
                             WebSocketChannelClient.Send(dsStream.ToByteArray());
                         }
@@ -1634,7 +1634,7 @@ namespace HotFix_Project
                             if (isMyPlayer)
                             {
                                 DataOutputStream dsStream = new DataOutputStream();
-                                dsStream.WriteShort(142);
+                                dsStream.WriteShort(ChannelCommandConstants.PLAYER_RELOAD_ALL);
                                 dsStream.WriteLong(GyUtils.GetServerOnOpenTime());
                                 WebSocketChannelClient.Send(dsStream.ToByteArray());
                             }

@@ -26,7 +26,7 @@ namespace HotFix_Project
         public static void SendPage(int page)
         {
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(326);
+            dataOutputStream.WriteShort(ChannelCommandConstants.OPEN_RANK_EVENT_PASS_TIME_PAGE);
             dataOutputStream.WriteInt(page);
             WebSocketChannelClient.Send(dataOutputStream);
         }

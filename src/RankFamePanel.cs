@@ -26,7 +26,7 @@ namespace HotFix_Project
         public static void SendPage(int page)
         {
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(334);
+            dataOutputStream.WriteShort(ChannelCommandConstants.OPEN_RANK_FAME_PAGE);
             dataOutputStream.WriteInt(page);
             WebSocketChannelClient.Send(dataOutputStream);
         }

@@ -30,7 +30,7 @@ namespace HotFix_Project
         public static void SendPage(int page, int jobId)
         {
             DataOutputStream outStream = new DataOutputStream();
-            outStream.WriteShort(338);
+            outStream.WriteShort(ChannelCommandConstants.OPEN_RANK_LEVEL_AND_JOB_ID_PAGE);
             outStream.WriteInt(page);
             outStream.WriteInt(jobId);
             WebSocketChannelClient.Send(outStream);

@@ -46,7 +46,7 @@ namespace HotFix_Project
         public static void SendPage(int page, sbyte jobTypeId)
         {
             DataOutputStream outStream = new DataOutputStream();
-            outStream.WriteShort(330);
+            outStream.WriteShort(ChannelCommandConstants.OPEN_RANK_LEVEL_AND_JOB_PAGE);
             outStream.WriteInt(page);
             outStream.WriteSByte(jobTypeId);
             WebSocketChannelClient.Send(outStream);

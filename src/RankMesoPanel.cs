@@ -28,7 +28,7 @@ namespace HotFix_Project
         public static void SendPage(int page)
         {
             DataOutputStream outStream = new DataOutputStream();
-            outStream.WriteShort(332);
+            outStream.WriteShort(ChannelCommandConstants.OPEN_RANK_MESO_PAGE);
             outStream.WriteInt(page);
             WebSocketChannelClient.Send(outStream);
         }

@@ -77,7 +77,7 @@ namespace HotFix_Project
             {
                 // 发送被玩家破坏
                 var dataOut = new DataOutputStream();
-                dataOut.WriteShort(260);
+                dataOut.WriteShort(ChannelCommandConstants.REACTOR_DIED);
                 dataOut.WriteUTF(hitByCharacterUid);
                 dataOut.WriteInt(index);
                 dataOut.WriteLong(GyUtils.GetServerOnOpenTime());

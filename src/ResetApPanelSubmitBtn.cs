@@ -36,7 +36,7 @@ namespace HotFix_Project
         {
             IItem item = GyUtils.Instance.GetInventoryItem(resetApPanel.itemId, resetApPanel.position);
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(55);
+            dos.WriteShort(ChannelCommandConstants.USE_ITEM);
             dos.WriteUTF(item.GetUid());
             dos.WriteLong(GyUtils.GetServerOnOpenTime());
             dos.WriteUTF(downAttrName);

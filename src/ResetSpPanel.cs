@@ -114,7 +114,7 @@ namespace HotFix_Project {
             var levelUp = this.resetSpPanel.levelUp;
             var inventoryItem = GyUtils.Instance.GetInventoryItem(this.resetSpPanel.itemId, this.resetSpPanel.position, null);
             var writer = new DataOutputStream();
-            writer.WriteShort(55);
+            writer.WriteShort(ChannelCommandConstants.USE_ITEM);
             writer.WriteUTF(inventoryItem.GetUid());
             writer.WriteLong(GyUtils.GetServerOnOpenTime());
             writer.WriteInt(levelDown.skillId);

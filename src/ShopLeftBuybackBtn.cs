@@ -31,7 +31,7 @@ namespace HotFix_Project
                 txt.text = GyUtils.S2T("全部");
 
                 DataOutputStream outStream = new DataOutputStream();
-                outStream.WriteShort(355);
+                outStream.WriteShort(ChannelCommandConstants.SHOP_ITEM_BUYBACK);
                 outStream.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(outStream);
             }

@@ -174,7 +174,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				return;
 			}
 			DataOutputStream dataOutputStream = new DataOutputStream();
-			dataOutputStream.WriteShort(322);
+			dataOutputStream.WriteShort(ChannelCommandConstants.SKILL_HANDLE_2221006);
 			dataOutputStream.WriteFloat(position.x);
 			dataOutputStream.WriteFloat(position.y);
 			WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
@@ -212,7 +212,7 @@ public class SkillCollisionCheck : MonoBehaviour
 					}
 					Vector2 point = raycastHit2D.point;
 					DataOutputStream dataOutputStream2 = new DataOutputStream();
-					dataOutputStream2.WriteShort(105);
+					dataOutputStream2.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 					dataOutputStream2.WriteInt(skillId);
 					dataOutputStream2.WriteSByte(skillLevel);
 					dataOutputStream2.WriteFloat(point.x);
@@ -220,7 +220,7 @@ public class SkillCollisionCheck : MonoBehaviour
 					dataOutputStream2.WriteLong(GyUtils.GetServerOnOpenTime());
 					WebSocketChannelClient.Send(dataOutputStream2.ToByteArray());
 					DataOutputStream dataOutputStream3 = new DataOutputStream();
-					dataOutputStream3.WriteShort(106);
+					dataOutputStream3.WriteShort(ChannelCommandConstants.SKILL_HIT_MOB);
 					dataOutputStream3.WriteUTF(uid);
 					dataOutputStream3.WriteInt(index);
 					dataOutputStream3.WriteInt(skillId);
@@ -254,7 +254,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				}
 				Vector2 point2 = raycastHit2D.point;
 				DataOutputStream dataOutputStream4 = new DataOutputStream();
-				dataOutputStream4.WriteShort(105);
+				dataOutputStream4.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 				dataOutputStream4.WriteInt(skillId);
 				dataOutputStream4.WriteSByte(skillLevel);
 				dataOutputStream4.WriteFloat(point2.x);
@@ -262,7 +262,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				dataOutputStream4.WriteLong(GyUtils.GetServerOnOpenTime());
 				WebSocketChannelClient.Send(dataOutputStream4.ToByteArray());
 				DataOutputStream dataOutputStream5 = new DataOutputStream();
-				dataOutputStream5.WriteShort(176);
+				dataOutputStream5.WriteShort(ChannelCommandConstants.SKILL_HIT_PLAYER);
 				dataOutputStream5.WriteUTF(text);
 				dataOutputStream5.WriteInt(skillId);
 				dataOutputStream5.WriteSByte(skillLevel);
@@ -427,7 +427,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				if (GyUtils.IsSkillShootSkillBallAndRangeCheck(skillId))
 				{
 					DataOutputStream dataOutputStream = new DataOutputStream();
-					dataOutputStream.WriteShort(204);
+					dataOutputStream.WriteShort(ChannelCommandConstants.SKILL_RANGE_CHECK);
 					dataOutputStream.WriteInt(skillId);
 					dataOutputStream.WriteFloat(position.x);
 					dataOutputStream.WriteFloat(position.y);
@@ -438,7 +438,7 @@ public class SkillCollisionCheck : MonoBehaviour
 					break;
 				}
 				DataOutputStream dataOutputStream2 = new DataOutputStream();
-				dataOutputStream2.WriteShort(105);
+				dataOutputStream2.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 				dataOutputStream2.WriteInt(skillId);
 				dataOutputStream2.WriteSByte(skillLevel);
 				dataOutputStream2.WriteFloat(position.x);
@@ -446,7 +446,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				dataOutputStream2.WriteLong(GyUtils.GetServerOnOpenTime());
 				WebSocketChannelClient.Send(dataOutputStream2.ToByteArray());
 				DataOutputStream dataOutputStream3 = new DataOutputStream();
-				dataOutputStream3.WriteShort(106);
+				dataOutputStream3.WriteShort(ChannelCommandConstants.SKILL_HIT_MOB);
 				dataOutputStream3.WriteUTF(uid);
 				dataOutputStream3.WriteInt(index);
 				dataOutputStream3.WriteInt(skillId);
@@ -488,7 +488,7 @@ public class SkillCollisionCheck : MonoBehaviour
 						if (GyUtils.IsSkillShootSkillBallAndRangeCheck(skillId))
 						{
 							DataOutputStream dataOutputStream4 = new DataOutputStream();
-							dataOutputStream4.WriteShort(204);
+							dataOutputStream4.WriteShort(ChannelCommandConstants.SKILL_RANGE_CHECK);
 							dataOutputStream4.WriteInt(skillId);
 							dataOutputStream4.WriteFloat(position.x);
 							dataOutputStream4.WriteFloat(position.y);
@@ -499,7 +499,7 @@ public class SkillCollisionCheck : MonoBehaviour
 							break;
 						}
 						DataOutputStream dataOutputStream5 = new DataOutputStream();
-						dataOutputStream5.WriteShort(105);
+						dataOutputStream5.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 						dataOutputStream5.WriteInt(skillId);
 						dataOutputStream5.WriteSByte(skillLevel);
 						dataOutputStream5.WriteFloat(position.x);
@@ -507,7 +507,7 @@ public class SkillCollisionCheck : MonoBehaviour
 						dataOutputStream5.WriteLong(GyUtils.GetServerOnOpenTime());
 						WebSocketChannelClient.Send(dataOutputStream5.ToByteArray());
 						DataOutputStream dataOutputStream6 = new DataOutputStream();
-						dataOutputStream6.WriteShort(176);
+						dataOutputStream6.WriteShort(ChannelCommandConstants.SKILL_HIT_PLAYER);
 						dataOutputStream6.WriteUTF(text);
 						dataOutputStream6.WriteInt(skillId);
 						dataOutputStream6.WriteSByte(skillLevel);
@@ -576,7 +576,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				UnityEngine.Object.DestroyImmediate(this);
 				GyUtils.DeleteBulletOrSkillBall(shootSkillCollisionCheckId);
 				DataOutputStream dataOutputStream = new DataOutputStream();
-				dataOutputStream.WriteShort(105);
+				dataOutputStream.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 				dataOutputStream.WriteInt(skillId);
 				dataOutputStream.WriteSByte(skillLevel);
 				dataOutputStream.WriteFloat(position.x);
@@ -625,7 +625,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				if (GyUtils.IsSkillShootSkillBallAndRangeCheck(skillId))
 				{
 					DataOutputStream dataOutputStream2 = new DataOutputStream();
-					dataOutputStream2.WriteShort(204);
+					dataOutputStream2.WriteShort(ChannelCommandConstants.SKILL_RANGE_CHECK);
 					dataOutputStream2.WriteInt(skillId);
 					dataOutputStream2.WriteFloat(position.x);
 					dataOutputStream2.WriteFloat(position.y);
@@ -636,7 +636,7 @@ public class SkillCollisionCheck : MonoBehaviour
 					break;
 				}
 				DataOutputStream dataOutputStream3 = new DataOutputStream();
-				dataOutputStream3.WriteShort(105);
+				dataOutputStream3.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 				dataOutputStream3.WriteInt(skillId);
 				dataOutputStream3.WriteSByte(skillLevel);
 				dataOutputStream3.WriteFloat(position.x);
@@ -644,7 +644,7 @@ public class SkillCollisionCheck : MonoBehaviour
 				dataOutputStream3.WriteLong(GyUtils.GetServerOnOpenTime());
 				WebSocketChannelClient.Send(dataOutputStream3.ToByteArray());
 				DataOutputStream dataOutputStream4 = new DataOutputStream();
-				dataOutputStream4.WriteShort(106);
+				dataOutputStream4.WriteShort(ChannelCommandConstants.SKILL_HIT_MOB);
 				dataOutputStream4.WriteUTF(uid);
 				dataOutputStream4.WriteInt(index);
 				dataOutputStream4.WriteInt(skillId);
@@ -686,7 +686,7 @@ public class SkillCollisionCheck : MonoBehaviour
 						if (GyUtils.IsSkillShootSkillBallAndRangeCheck(skillId))
 						{
 							DataOutputStream dataOutputStream5 = new DataOutputStream();
-							dataOutputStream5.WriteShort(204);
+							dataOutputStream5.WriteShort(ChannelCommandConstants.SKILL_RANGE_CHECK);
 							dataOutputStream5.WriteInt(skillId);
 							dataOutputStream5.WriteFloat(position.x);
 							dataOutputStream5.WriteFloat(position.y);
@@ -697,7 +697,7 @@ public class SkillCollisionCheck : MonoBehaviour
 							break;
 						}
 						DataOutputStream dataOutputStream6 = new DataOutputStream();
-						dataOutputStream6.WriteShort(105);
+						dataOutputStream6.WriteShort(ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION);
 						dataOutputStream6.WriteInt(skillId);
 						dataOutputStream6.WriteSByte(skillLevel);
 						dataOutputStream6.WriteFloat(position.x);
@@ -705,7 +705,7 @@ public class SkillCollisionCheck : MonoBehaviour
 						dataOutputStream6.WriteLong(GyUtils.GetServerOnOpenTime());
 						WebSocketChannelClient.Send(dataOutputStream6.ToByteArray());
 						DataOutputStream dataOutputStream7 = new DataOutputStream();
-						dataOutputStream7.WriteShort(176);
+						dataOutputStream7.WriteShort(ChannelCommandConstants.SKILL_HIT_PLAYER);
 						dataOutputStream7.WriteUTF(text);
 						dataOutputStream7.WriteInt(skillId);
 						dataOutputStream7.WriteSByte(skillLevel);

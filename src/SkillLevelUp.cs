@@ -21,7 +21,7 @@ namespace HotFix_Project {
             }
             this.nextClickTime = Time.time + this.timeInterval;
             var writer = new DataOutputStream();
-            writer.WriteShort(100);
+            writer.WriteShort(ChannelCommandConstants.SKILL_LEVEL_UP);
             writer.WriteInt(this.skillItem.skillId);
             writer.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(writer.ToByteArray());

@@ -63,7 +63,7 @@ namespace HotFix_Project {
             this.prevTime = Time.time;
             var skillAction = 0;
             var writer = new DataOutputStream(8);
-            writer.WriteShort(116);
+            writer.WriteShort(ChannelCommandConstants.SHOOT_SKILL_BALL);
             writer.WriteInt(this.skillId);
             writer.WriteSByte(this.skillLevel);
             writer.WriteInt(skillAction);

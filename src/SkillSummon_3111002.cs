@@ -123,7 +123,7 @@ namespace HotFix_Project {
                 var mob = mobMove.mob;
                 Mob m = mob.hotFixEx as Mob;
                 var writer = new DataOutputStream();
-                writer.WriteShort(319); // 发送攻击召唤兽攻击怪物请求
+                writer.WriteShort(ChannelCommandConstants.USE_SKILL_SUMMON_3111002_HIT); // 发送攻击召唤兽攻击怪物请求
                 writer.WriteUTF(m.uid);
                 writer.WriteInt(mob.index);
                 writer.WriteUTF(this.uid);

@@ -160,7 +160,7 @@ namespace HotFix_Project
                     }
                     DataOutputStream os = new DataOutputStream(8);
                     // 116召唤兽攻击
-                    os.WriteShort((short)ChannelCommandConstants.SHOOT_SKILL_BALL);
+                    os.WriteShort(ChannelCommandConstants.SHOOT_SKILL_BALL);
                     // 技能ID
                     os.WriteInt(skillId);
                     // 技能等级

@@ -38,16 +38,16 @@ namespace HotFix_Project
             switch (typeStr)
             {
                 case "Strength":
-                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_STRENGTH);
+                    outputStream.WriteShort(ChannelCommandConstants.UP_PLAYER_STATS_STRENGTH);
                     break;
                 case "Dexterity":
-                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_DEXTERITY);
+                    outputStream.WriteShort(ChannelCommandConstants.UP_PLAYER_STATS_DEXTERITY);
                     break;
                 case "Intelligence":
-                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_INTELLIGENCE);
+                    outputStream.WriteShort(ChannelCommandConstants.UP_PLAYER_STATS_INTELLIGENCE);
                     break;
                 case "Luck":
-                    outputStream.WriteShort((short) ChannelCommandConstants.UP_PLAYER_STATS_LUCK);
+                    outputStream.WriteShort(ChannelCommandConstants.UP_PLAYER_STATS_LUCK);
                     break;
                 default:
                     return;

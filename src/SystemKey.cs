@@ -148,7 +148,7 @@ namespace HotFix_Project
                 return;
             }
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(38);
+            dataOutputStream.WriteShort(ChannelCommandConstants.PICK_UP);
             dataOutputStream.WriteUTF(nearest.unique);
             dataOutputStream.WriteBool(false);
             dataOutputStream.WriteShort(0);

@@ -21,7 +21,7 @@ namespace HotFix_Project
             {
                 DataOutputStream os = new DataOutputStream();
                 // 243删除传送地址
-                os.WriteShort((short)ChannelCommandConstants.TELEPORT_DELETE);
+                os.WriteShort(ChannelCommandConstants.TELEPORT_DELETE);
                 // itemId
                 os.WriteInt(teleportPanel.useItemId);
                 // mapId

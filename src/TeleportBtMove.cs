@@ -24,7 +24,7 @@ namespace HotFix_Project
             {
                 // 按玩家名字找
                 Destroy(teleportPanel.gameObject);
-                os.WriteShort((short)ChannelCommandConstants.TELEPORT_MOVE_TO_PLAYER);
+                os.WriteShort(ChannelCommandConstants.TELEPORT_MOVE_TO_PLAYER);
                 // itemId
                 os.WriteInt(teleportPanel.useItemId);
                 // 0洛米亚城，1自己已注册的地图
@@ -40,7 +40,7 @@ namespace HotFix_Project
                 Destroy(teleportPanel.gameObject);
                 string uid = item.uid;
                 // 245 传送至已注册的map
-                os.WriteShort((short)ChannelCommandConstants.TELEPORT_MOVE_TO_MAP);
+                os.WriteShort(ChannelCommandConstants.TELEPORT_MOVE_TO_MAP);
                 // itemId
                 os.WriteInt(teleportPanel.useItemId);
                 // 0洛米亚城，1自己已注册的地图

@@ -10,7 +10,7 @@ namespace HotFix_Project
         {
             DataOutputStream os = new DataOutputStream();
             // 242 注册传送地址
-            os.WriteShort((short)ChannelCommandConstants.TELEPORT_REGISTER);
+            os.WriteShort(ChannelCommandConstants.TELEPORT_REGISTER);
             os.WriteInt(teleportPanel.useItemId);
             WebSocketChannelClient.Send(os.ToByteArray());
         }

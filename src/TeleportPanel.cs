@@ -16,7 +16,7 @@ namespace HotFix_Project
             inputPlayerName = transform.Find("InputPlayerName").GetComponent<InputField>();
             DataOutputStream os = new DataOutputStream();
             // 241 自动翻墙(玩家已注册的地图),itemId
-            os.WriteShort((short)ChannelCommandConstants.TELEPORT_RELOAD_ALL);
+            os.WriteShort(ChannelCommandConstants.TELEPORT_RELOAD_ALL);
             os.WriteInt(useItemId);
             os.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(os.ToByteArray());

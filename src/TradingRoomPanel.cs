@@ -64,7 +64,7 @@ namespace HotFix_Project
                 }
                 tradeInputField.text = "";
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(158);
+                dos.WriteShort(ChannelCommandConstants.TRADE_CHAT);
                 dos.WriteUTF(chatContent);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());

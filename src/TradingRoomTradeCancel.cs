@@ -16,7 +16,7 @@ namespace HotFix_Project
         public override void OnClick()
         {
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(155);
+            dos.WriteShort(ChannelCommandConstants.TRADE_CANCEL);
             WebSocketChannelClient.Send(dos.ToByteArray());
 
             Destroy(tradingRoomPanel);

@@ -16,7 +16,7 @@ namespace HotFix_Project
         {
             button.interactable = false;
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(156);
+            dos.WriteShort(ChannelCommandConstants.TRADE_COMPLETE);
             dos.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

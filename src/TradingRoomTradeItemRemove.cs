@@ -15,7 +15,7 @@ namespace HotFix_Project
         public void OnPointerDown(PointerEventData eventData)
         {
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(151);
+            dos.WriteShort(ChannelCommandConstants.TRADE_ITEM_REMOVE);
             dos.WriteUTF(itemUid);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

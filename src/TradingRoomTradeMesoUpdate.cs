@@ -18,7 +18,7 @@ namespace HotFix_Project
                 if (int.TryParse(input, out int ret))
                 {
                     DataOutputStream dos = new DataOutputStream();
-                    dos.WriteShort(153);
+                    dos.WriteShort(ChannelCommandConstants.TRADE_MESO_UPDATE);
                     dos.WriteInt(ret);
                     WebSocketChannelClient.Send(dos.ToByteArray());
                 }

@@ -11,7 +11,7 @@ namespace HotFix_Project
             Destroy(transform.parent.parent.gameObject);
             DataOutputStream os = new DataOutputStream();
             // 344 游戏助手退出挂机
-            os.WriteShort((short)ChannelCommandConstants.CLOSE_TRUNK);
+            os.WriteShort(ChannelCommandConstants.CLOSE_TRUNK);
             WebSocketChannelClient.Send(os);
         }
     }

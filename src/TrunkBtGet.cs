@@ -38,7 +38,7 @@ namespace HotFix_Project
             {
                 DataOutputStream os = new DataOutputStream();
                 // 173仓库提取
-                os.WriteShort((short)ChannelCommandConstants.TRUNK_GET);
+                os.WriteShort(ChannelCommandConstants.TRUNK_GET);
                 // uid
                 os.WriteUTF(itemUid);
                 // typeId

@@ -13,7 +13,7 @@ namespace HotFix_Project
                 if (int.TryParse(input, out num))
                 {
                     DataOutputStream os = new DataOutputStream();
-                    os.WriteShort((short)ChannelCommandConstants.TRUNK_IN_COIN);
+                    os.WriteShort(ChannelCommandConstants.TRUNK_IN_COIN);
                     os.WriteInt(num);
                     os.WriteLong(GyUtils.GetServerOnOpenTime());
                     WebSocketChannelClient.Send(os.ToByteArray());

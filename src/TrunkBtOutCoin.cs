@@ -17,7 +17,7 @@ namespace HotFix_Project
                 if (int.TryParse(input, out int meso))
                 {
                     DataOutputStream dataOutputStream = new DataOutputStream();
-                    dataOutputStream.WriteShort(171);
+                    dataOutputStream.WriteShort(ChannelCommandConstants.TRUNK_OUT_COIN);
                     dataOutputStream.WriteInt(meso);
                     dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
                     WebSocketChannelClient.Send(dataOutputStream.ToByteArray());

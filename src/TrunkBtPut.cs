@@ -41,7 +41,7 @@ namespace HotFix_Project
             GyUtils.Instance.AlertBlueConfirm(tipText, delegate (PointerEventData yes)
             {
                 DataOutputStream dataOutputStream = new DataOutputStream();
-                dataOutputStream.WriteShort(172);
+                dataOutputStream.WriteShort(ChannelCommandConstants.TRUNK_PUT);
                 dataOutputStream.WriteUTF(itemUid);
                 dataOutputStream.WriteSByte((sbyte)itemTypeId);
                 dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());

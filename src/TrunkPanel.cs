@@ -86,7 +86,7 @@ namespace HotFix_Project
             leftItemList = panel.Find("Left/Scroll View").GetComponent<ScrollRect>().content;
 
             DataOutputStream dataOutputStream = new DataOutputStream();
-            dataOutputStream.WriteShort(274);
+            dataOutputStream.WriteShort(ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST);
             dataOutputStream.WriteLong(GyUtils.GetServerOnOpenTime());
             WebSocketChannelClient.Send(dataOutputStream.ToByteArray());
 

@@ -16,7 +16,7 @@ namespace HotFix_Project
         public override void OnClick()
         {
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(147);
+            dos.WriteShort(ChannelCommandConstants.FAME_DOWN);
             dos.WriteUTF(uid);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

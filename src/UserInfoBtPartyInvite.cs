@@ -24,7 +24,7 @@ namespace HotFix_Project
             prevClickTime = Time.time + 3.0f;
 
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(138);
+            dos.WriteShort(ChannelCommandConstants.PARTY_INVITE);
             dos.WriteUTF(characterName);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

@@ -24,7 +24,7 @@ namespace HotFix_Project
             prevClickTime = Time.time + 3.0f;
 
             DataOutputStream dos = new DataOutputStream();
-            dos.WriteShort(148);
+            dos.WriteShort(ChannelCommandConstants.TRADE_INVITE);
             dos.WriteUTF(uid);
             WebSocketChannelClient.Send(dos.ToByteArray());
         }

@@ -31,14 +31,14 @@ namespace HotFix_Project
             if ("Friend" == name)
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(163);
+                dos.WriteShort(ChannelCommandConstants.FRIEND_LIST_REFRESH);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());
             }
             else if ("Guild" == name)
             {
                 DataOutputStream dos = new DataOutputStream();
-                dos.WriteShort(288);
+                dos.WriteShort(ChannelCommandConstants.GUILD_RELOAD);
                 dos.WriteLong(GyUtils.GetServerOnOpenTime());
                 WebSocketChannelClient.Send(dos.ToByteArray());
             }

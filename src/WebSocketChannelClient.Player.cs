@@ -34,28 +34,28 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 2:
+                case ChannelCommandConstants.CHARACTER_NAME_REPEAT_CHECK_SUCCESS:
                     GyUtils.Instance.AlertBlueOK(GyUtils.S2T("该名字可以使用"));
                     return true;
-                case 3:
+                case ChannelCommandConstants.CHARACTER_NAME_REPEAT_CHECK_FAILURE:
                     GyUtils.Instance.AlertError(GyUtils.S2T("该名字已被使用"));
                     return true;
-                case 11:
+                case ChannelCommandConstants.NEW_CHAR_SUCCESS:
                     NewCharSuccess(dis);
                     return true;
-                case 57:
+                case ChannelCommandConstants.ERROR_NEW_CHAR_STAT_NOT_23:
                     GyUtils.Instance.AlertError(GyUtils.S2T("能力值总和必须为23"));
                     return true;
-                case 58:
+                case ChannelCommandConstants.ERROR_NEW_CHAR_EQUIP_ILLEGAL_MODIFIED:
                     GyUtils.Instance.AlertError(GyUtils.S2T("装备被非法修改"));
                     return true;
-                case 59:
+                case ChannelCommandConstants.ERROR_NEW_CHAR_SAVE_FAILURE:
                     GyUtils.Instance.AlertError(GyUtils.S2T("角色保存失败"));
                     return true;
-                case 60:
+                case ChannelCommandConstants.ERROR_NEW_CHAR_NAME_TOO_LONG:
                     GyUtils.Instance.AlertError(GyUtils.S2T("角色名太长"));
                     return true;
-                case 212:
+                case ChannelCommandConstants.CHARACTER_NAME_CHECK_ERROR:
                     GyUtils.Instance.AlertError(GyUtils.S2T("角色名含有非法字符"));
                     return true;
             }
@@ -70,7 +70,7 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 12:
+                case ChannelCommandConstants.ENTER_GAME:
                     // 频道已连接时是进入游戏的回复(PlayerHandle), 否则来自登录服务器
                     if (null != Ws && Ws.IsOpen)
                     {
@@ -78,11 +78,11 @@ namespace HotFix_Project
                     }
                     LoginSuccess(dis);
                     return true;
-                case 4:
+                case ChannelCommandConstants.GET_ACCOUNT_ALL_CHARACTERS:
                     ShowCharacterList(dis);
                     return true;
-                case 8:
-                case 9:
+                case ChannelCommandConstants.NOTICE_OK:
+                case ChannelCommandConstants.NOTICE_ERROR:
                     // ←8, 9: UTF content; 登录界面上同时结束进入游戏时的淡入, 恢复按钮
                     GyUtils.Instance.AlertError(dis.ReadUTF());
                     if (-1 == MapLoader.mapId)
@@ -91,46 +91,46 @@ namespace HotFix_Project
                         ResetLoginButtons();
                     }
                     return true;
-                case 25:
+                case ChannelCommandConstants.NOTICE_BLUE_OK:
                     // ←25: UTF content
                     GyUtils.Instance.AlertBlueOK(dis.ReadUTF());
                     return true;
-                case 22:
+                case ChannelCommandConstants.CHANGE_MAP_ERROR:
                     ChangeMapError(dis);
                     return true;
-                case 23:
+                case ChannelCommandConstants.RENDER_ALL_MOB_IN_MAP:
                     // ←23: short count, 怪物(←63)×count
                     for (int i = 0, count = dis.ReadShort(); i < count; i++)
                     {
                         SpawnMob(dis);
                     }
                     return true;
-                case 36:
+                case ChannelCommandConstants.GET_ALL_DROP_ITEM:
                     // ←36: short count, 掉落(←35)×count
                     for (int i = 0, count = dis.ReadShort(); i < count; i++)
                     {
                         DropItem(dis);
                     }
                     return true;
-                case 30:
+                case ChannelCommandConstants.HEART_BEAT:
                     // ←30: long serverTime(毫秒)
                     GyUtils.serverTimeOffset = dis.ReadLong() - System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                     return true;
-                case 81:
+                case ChannelCommandConstants.CHANGE_MAIN_CLIENT_TRUE:
                     // ←81, 82, 214, 223: (空)
                     PeltaRen.MobMove.isMainClient = true;
                     return true;
-                case 82:
+                case ChannelCommandConstants.CHANGE_MAIN_CLIENT_FALSE:
                     PeltaRen.MobMove.isMainClient = false;
                     return true;
-                case 214:
+                case ChannelCommandConstants.ENTER_GAME_AGAIN_ERROR:
                     GyUtils.Instance.FadeOut();
                     GyUtils.Instance.AlertError(GyUtils.S2T("重新进入游戏失败"), ok => GyUtils.GoBackLoginPage());
                     return true;
-                case 223:
+                case ChannelCommandConstants.FADE_OUT:
                     GyUtils.Instance.FadeOut();
                     return true;
-                case 236:
+                case ChannelCommandConstants.EXIT_CLIENT:
                     // ←236: UTF reason
                     if (null != Ws)
                     {
@@ -138,13 +138,13 @@ namespace HotFix_Project
                     }
                     GyUtils.Instance.AlertError(dis.ReadUTF(), ok => Application.Quit());
                     return true;
-                case 256:
+                case ChannelCommandConstants.PRE_CHANGE_CHANNEL:
                     ChangeChannel(dis);
                     return true;
-                case 339:
+                case ChannelCommandConstants.REENTER_MAP:
                     ReenterMap(dis);
                     return true;
-                case 361:
+                case ChannelCommandConstants.UPDATE_CLIENT_SEND_DATA_TIMEOUT_TIME:
                     // ←361: int step
                     GyUtils.clientSendTimeoutStep = dis.ReadInt();
                     return true;
@@ -535,7 +535,7 @@ namespace HotFix_Project
                 PeltaRen.WebSocketChannelClient.Instance.connectedAction = () =>
                 {
                     var dos = new DataOutputStream();
-                    dos.WriteShort(213);
+                    dos.WriteShort(ChannelCommandConstants.ENTER_GAME_AGAIN);
                     dos.WriteUTF(GlobalCache.SelectedCharacterUid);
                     Send(dos.ToByteArray());
                 };

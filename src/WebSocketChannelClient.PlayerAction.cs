@@ -756,11 +756,11 @@ namespace HotFix_Project
                 ConfirmImp confirmImp = GyUtils.Instance.AlertBlueConfirm(GyUtils.S2T("是否使用#g原地复活术#k? 如果不使用则返回最近城镇"), (ok) =>
                 {
                     DataOutputStream reliveBySkill = new DataOutputStream();
-                    reliveBySkill.WriteShort(315);
+                    reliveBySkill.WriteShort(ChannelCommandConstants.PLAYER_RELIVE_BY_ITEM_5510000);
                     Send(reliveBySkill.ToByteArray());
                 }, (no) => {
                     DataOutputStream reliveToNearCity = new DataOutputStream();
-                    reliveToNearCity.WriteShort(48);
+                    reliveToNearCity.WriteShort(ChannelCommandConstants.PLAYER_RELIVE_TO_NEAR_CITY);
                     Send(reliveToNearCity.ToByteArray());
                 });
                 confirmImp.transform.Translate(0, 100, 0);
@@ -771,7 +771,7 @@ namespace HotFix_Project
                 ConfirmImp confirmImp = GyUtils.Instance.AlertBlueOK(GyUtils.S2T("是否返回最近城镇?"), (ok) =>
                 {
                     DataOutputStream reliveToNearCity = new DataOutputStream();
-                    reliveToNearCity.WriteShort(48);
+                    reliveToNearCity.WriteShort(ChannelCommandConstants.PLAYER_RELIVE_TO_NEAR_CITY);
                     Send(reliveToNearCity.ToByteArray());
                 });
                 confirmImp.transform.Translate(0, 100, 0);

@@ -11,448 +11,448 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 20:
+                case ChannelCommandConstants.CHANGE_MAP:
                     ChangeMap(dis);
                     break;
-                case 12:
+                case ChannelCommandConstants.ENTER_GAME:
                     EnterGame(dis);
                     break;
-                case 38:
+                case ChannelCommandConstants.PICK_UP:
                     PickUp(dis);
                     break;
-                case 64:
+                case ChannelCommandConstants.PLAY_AUDIO_PICK_UP:
                     PlayAudioPickUp();
                     break;
-                case 67:
+                case ChannelCommandConstants.PLAY_AUDIO_USE_ITEM:
                     PlayAudioUseItem(dis);
                     break;
-                case 65:
+                case ChannelCommandConstants.GET_ALL_INVENTORY_ITEM:
                     GetAllInventoryItem(dis);
                     break;
-                case 66:
+                case ChannelCommandConstants.ADD_ITEM_TO_INVENTORY:
                     AddItemToInventory(dis);
                     break;
-                case 47:
+                case ChannelCommandConstants.DELETE_INVENTORY_ITEM:
                     DeleteInventoryItem(dis);
                     break;
-                case 56:
+                case ChannelCommandConstants.HEAL_HP_BY_USE_ITEM:
                     HealHpByUseItem(dis);
                     break;
-                case 115:
+                case ChannelCommandConstants.HEAL_MP_BY_USE_ITEM:
                     HealMpByUseItem(dis);
                     break;
-                case 34:
+                case ChannelCommandConstants.GAIN_EXP:
                     GainExp(dis);
                     break;
-                case 49:
+                case ChannelCommandConstants.LEVEL_UP:
                     LevelUp(dis);
                     break;
-                case 50:
+                case ChannelCommandConstants.UP_PLAYER_STATS_STRENGTH:
                     UpPlayerStatsStrength(dis);
                     break;
-                case 51:
+                case ChannelCommandConstants.UP_PLAYER_STATS_DEXTERITY:
                     UpPlayerStatsDexterity(dis);
                     break;
-                case 52:
+                case ChannelCommandConstants.UP_PLAYER_STATS_INTELLIGENCE:
                     UpPlayerStatsIntelligence(dis);
                     break;
-                case 53:
+                case ChannelCommandConstants.UP_PLAYER_STATS_LUCK:
                     UpPlayerStatsLuck(dis);
                     break;
-                case 44:
+                case ChannelCommandConstants.PLAYER_SHOW_DAMAGE:
                     PlayerShowDamage(dis);
                     break;
-                case 45:
+                case ChannelCommandConstants.UPDATE_PLAYER_STATS_HP:
                     UpdatePlayerStatsHp(dis);
                     break;
-                case 54:
+                case ChannelCommandConstants.REPEL_PLAYER_BY_MOB:
                     RepelPlayerByMob(dis);
                     break;
-                case 46:
+                case ChannelCommandConstants.PLAYER_DIED:
                     PlayerDied(dis);
                     break;
-                case 313:
+                case ChannelCommandConstants.PLAYER_RELIVE_BY_SKILL_2321006:
                     PlayerReliveBySkill_2321006(dis);
                     break;
-                case 68:
+                case ChannelCommandConstants.ITEM_MOVE:
                     ItemMove(dis);
                     break;
-                case 69:
+                case ChannelCommandConstants.EQUIP_DRESS:
                     EquipDress(dis);
                     break;
-                case 70:
+                case ChannelCommandConstants.EQUIP_UNDRESS:
                     EquipUndress(dis);
                     break;
-                case 48:
+                case ChannelCommandConstants.PLAYER_RELIVE_TO_NEAR_CITY:
                     PlayerReliveToNearCity(dis);
                     break;
-                case 71:
+                case ChannelCommandConstants.PLAYER_CHAT:
                     PlayerChat(dis);
                     break;
-                case 15:
+                case ChannelCommandConstants.PLAYER_MOVE:
                     PlayerMove(dis);
                     break;
-                case 16:
+                case ChannelCommandConstants.FACE_TO_LEFT:
                     FaceToLeft(dis);
                     break;
-                case 17:
+                case ChannelCommandConstants.FACE_TO_RIGHT:
                     FaceToRight(dis);
                     break;
-                case 80:
+                case ChannelCommandConstants.CHANGE_MOTION:
                     ChangeMotion(dis);
                     break;
-                case 89:
+                case ChannelCommandConstants.RELOAD_ALL_QUEST:
                     ReloadAllQuest(dis);
                     break;
-                case 95:
+                case ChannelCommandConstants.GIVE_UP_QUEST:
                     GiveUpQuest(dis);
                     break;
-                case 96:
+                case ChannelCommandConstants.CHANGE_MAP_BY_NPC:
                     ChangeMapByNpc(dis);
                     break;
-                case 97:
+                case ChannelCommandConstants.CHANGE_JOB_SUCCESS:
                     ChangeJobSuccess(dis);
                     break;
-                case 98:
+                case ChannelCommandConstants.GAIN_SP:
                     GainSp(dis);
                     break;
-                case 99:
+                case ChannelCommandConstants.RELOAD_All_SKILL:
                     ReloadAllSkill(dis);
                     break;
-                case 100:
+                case ChannelCommandConstants.SKILL_LEVEL_UP:
                     SkillLevelUp(dis);
                     break;
-                case 101:
+                case ChannelCommandConstants.FIXED_RATE_HEAL_HP_MP_BY_STAND_MOTION:
                     FixedRateHealHpMpByStandMotion(dis);
                     break;
-                case 102:
+                case ChannelCommandConstants.USE_SKILL:
                     UseSkill(dis);
                     break;
-                case 40:
+                case ChannelCommandConstants.PUSH_CHAT_BOX_MESSAGE:
                     PushChatBoxMessage(dis);
                     break;
-                case 345:
+                case ChannelCommandConstants.SHOW_WINDOW_TOP_MESSAGE:
                     ShowWindowTopMessage(dis);
                     break;
-                case 103:
+                case ChannelCommandConstants.SHOW_SKILL_BUFF_ICON:
                     ShowSkillBuffIcon(dis);
                     break;
-                case 283:
+                case ChannelCommandConstants.SHOW_ITEM_BUFF_ICON:
                     ShowItemBuffIcon(dis);
                     break;
-                case 104:
+                case ChannelCommandConstants.CANCEL_SKILL_BUFF_ICON:
                     CancelSkillBuffIcon(dis);
                     break;
-                case 105:
+                case ChannelCommandConstants.PLAY_SKILL_HIT_ANIMATION:
                     PlaySkillHitAnimation(dis);
                     break;
-                case 107:
+                case ChannelCommandConstants.UPDATE_PLAYER_STATS_MP:
                     UpdatePlayerStatsMp(dis);
                     break;
-                case 108:
+                case ChannelCommandConstants.RELOAD_KEYBOARD:
                     ReloadKeyboard(dis);
                     break;
-                case 114:
+                case ChannelCommandConstants.SHOOT_BULLET:
                     ShootBullet(dis);
                     break;
-                case 116:
+                case ChannelCommandConstants.SHOOT_SKILL_BALL:
                     ShootSkillBall(dis);
                     break;
-                case 119:
+                case ChannelCommandConstants.RESET_CHARACTER_4_STATS:
                     PlayerHandler.ResetCharacter4Stats(dis);
                     break;
-                case 122:
+                case ChannelCommandConstants.PRE_CHANGE_MAP:
                     PlayerHandler.PreChangeMap(dis);
                     break;
-                case 125:
+                case ChannelCommandConstants.UPDATE_ALL_INVENTORY_MAX_SLOT:
                     PlayerHandler.UpdateAllInventoryMaxSlot(dis);
                     break;
-                case 141:
+                case ChannelCommandConstants.PLAYER_PAUSE_MOTION_ANIMATE:
                     PlayerHandler.PlayerPauseMotionAnimate(dis);
                     break;
-                case 142:
+                case ChannelCommandConstants.PLAYER_RELOAD_ALL:
                     PlayerHandler.PlayerReloadAll(dis);
                     break;
-                case 143:
+                case ChannelCommandConstants.GAIN_EXP_PARTY:
                     PlayerHandler.GainExpParty(dis);
                     break;
-                case 144:
+                case ChannelCommandConstants.SHOW_HP_MP_BAR:
                     PlayerHandler.ShowHpMpBar(dis);
                     break;
-                case 145:
+                case ChannelCommandConstants.DELETE_HP_MP_BAR:
                     PlayerHandler.DeleteHpMpBar(dis);
                     break;
-                case 146:
+                case ChannelCommandConstants.FAME_UP:
                     PlayerHandler.FameUp(dis);
                     break;
-                case 147:
+                case ChannelCommandConstants.FAME_DOWN:
                     PlayerHandler.FameDown(dis);
                     break;
-                case 148:
+                case ChannelCommandConstants.TRADE_INVITE:
                     PlayerHandler.TradeInvite(dis);
                     break;
-                case 149:
+                case ChannelCommandConstants.TRADE_INVITE_AGREE:
                     PlayerHandler.TradeInviteAgree(dis);
                     break;
-                case 152:
+                case ChannelCommandConstants.TRADE_ITEM_PANEL_REFRESH_ITEMS:
                     PlayerHandler.TradeItemPanelRefreshItems(dis);
                     break;
-                case 154:
+                case ChannelCommandConstants.TRADE_ITEM_PANEL_REFRESH_MESO:
                     PlayerHandler.TradeItemPanelRefreshMeso(dis);
                     break;
-                case 155:
+                case ChannelCommandConstants.TRADE_CANCEL:
                     PlayerHandler.TradeCancel(dis);
                     break;
-                case 157:
+                case ChannelCommandConstants.TRADE_LOCK:
                     PlayerHandler.TradeLock(dis);
                     break;
-                case 156:
+                case ChannelCommandConstants.TRADE_COMPLETE:
                     PlayerHandler.TradeComplete(dis);
                     break;
-                case 158:
+                case ChannelCommandConstants.TRADE_CHAT:
                     PlayerHandler.TradeChat(dis);
                     break;
-                case 161:
+                case ChannelCommandConstants.FRIEND_ADD:
                     PlayerHandler.FriendAdd(dis);
                     break;
-                case 163:
+                case ChannelCommandConstants.FRIEND_LIST_REFRESH:
                     PlayerHandler.FriendListRefresh(dis);
                     break;
-                case 164:
+                case ChannelCommandConstants.FRIEND_OFFLINE_TO_ONLINE:
                     PlayerHandler.FriendOfflineToOnline(dis);
                     break;
-                case 165:
+                case ChannelCommandConstants.FRIEND_ONLINE_TO_OFFLINE:
                     PlayerHandler.FriendOnlineToOffline(dis);
                     break;
-                case 175:
+                case ChannelCommandConstants.REPEL_PLAYER_BY_ME:
                     PlayerHandler.RepelPlayerByMe(dis);
                     break;
-                case 177:
+                case ChannelCommandConstants.UPDATE_PK_POINT:
                     PlayerHandler.UpdatePkPoint(dis);
                     break;
-                case 178:
+                case ChannelCommandConstants.CHANGE_PLAYER_NAME_COLOR_TO_GREY:
                     PlayerHandler.ChangePlayerNameColorToGrey(dis);
                     break;
-                case 179:
+                case ChannelCommandConstants.STOP_ATTACK:
                     PlayerHandler.StopAttack(dis);
                     break;
-                case 180:
+                case ChannelCommandConstants.USE_SKILL_CLEAR:
                     PlayerHandler.UseSkillClear(dis);
                     break;
-                case 181:
+                case ChannelCommandConstants.PLAYER_ADD_BUFF:
                     PlayerHandler.PlayerAddBuff(dis);
                     break;
-                case 184:
+                case ChannelCommandConstants.CHANGE_MAP_UNLOCK:
                     PlayerHandler.ChangeMapUnlock(dis);
                     break;
-                case 189:
+                case ChannelCommandConstants.START_EVENT_TIMER:
                     PlayerHandler.StartEventTimer(dis);
                     break;
-                case 199:
+                case ChannelCommandConstants.GAIN_CASH_POINT:
                     PlayerHandler.GainCashPoint(dis);
                     break;
-                case 200:
+                case ChannelCommandConstants.PLAY_SKILL_EFFECT_ANIMATION:
                     PlayerHandler.PlaySkillEffectAnimation(dis);
                     break;
-                case 201:
+                case ChannelCommandConstants.PLAY_SKILL_AFFECTED_ANIMATION:
                     PlayerHandler.PlaySkillAffectedAnimation(dis);
                     break;
-                case 314:
+                case ChannelCommandConstants.PLAY_SKILL_SPECIAL_ANIMATION:
                     PlayerHandler.PlaySkillSpecialAnimation(dis);
                     break;
-                case 321:
+                case ChannelCommandConstants.PLAY_SKILL_PREPARE_ANIMATION:
                     PlayerHandler.PlaySkillPrepareAnimation(dis);
                     break;
-                case 340:
+                case ChannelCommandConstants.PLAY_SKILL_KEYDOWN_ANIMATION:
                     PlayerHandler.PlaySkillKeydownAnimate(dis);
                     break;
-                case 202:
+                case ChannelCommandConstants.PLAY_TELEPORT_ANIMATION:
                     PlayerHandler.PlayTeleportAnimation(dis);
                     break;
-                case 203:
+                case ChannelCommandConstants.PLAYER_TELEPORT:
                     PlayerHandler.PlayerTeleport(dis);
                     break;
-                case 21:
+                case ChannelCommandConstants.UPDATE_PLAYER_POSITION:
                     PlayerHandler.UpdatePlayerPosition(dis);
                     break;
-                case 204:
+                case ChannelCommandConstants.SKILL_RANGE_CHECK:
                     PlayerHandler.SkillRangeCheck(dis);
                     break;
-                case 267:
+                case ChannelCommandConstants.SKILL_RANGE_CHECK_4211006:
                     PlayerHandler.SkillRangeCheck_4211006(dis);
                     break;
-                case 207:
+                case ChannelCommandConstants.PLAYER_TRIGGER_FINAL_ATTACK:
                     PlayerHandler.PlayerTriggerFinalAttack(dis);
                     break;
-                case 208:
+                case ChannelCommandConstants.UPDATE_CLIENT_MAX_HP_MP:
                     PlayerHandler.UpdateClientMaxHpMp(dis);
                     break;
-                case 209:
+                case ChannelCommandConstants.PLAYER_FAR_DISTANCE_REPEL_MOB:
                     PlayerHandler.PlayerFarDistanceRepelMob(dis);
                     break;
-                case 210:
+                case ChannelCommandConstants.PLAYER_FAR_DISTANCE_REPEL_PLAYER:
                     PlayerHandler.PlayerFarDistanceRepelPlayer(dis);
                     break;
-                case 216:
+                case ChannelCommandConstants.PLAYER_CHANGE_FACE:
                     PlayerHandler.PlayerChangeFace(dis);
                     break;
-                case 218:
+                case ChannelCommandConstants.SIT_SEAT:
                     PlayerHandler.SitSeat(dis);
                     break;
-                case 221:
+                case ChannelCommandConstants.USE_EQUIP_SCROLL:
                     PlayerHandler.UseEquipScroll(dis);
                     break;
-                case 233:
+                case ChannelCommandConstants.USE_GOLD_HAMMER:
                     PlayerHandler.UseGoldHammer(dis);
                     break;
-                case 222:
+                case ChannelCommandConstants.PLAY_ROOT_EFFECT_FOLDER_ANIMATION:
                     PlayerHandler.PlayRootEffectFolderAnimation(dis);
                     break;
-                case 224:
+                case ChannelCommandConstants.RESET_AP_SUCCESS:
                     PlayerHandler.ResetApSuccess(dis);
                     break;
-                case 226:
+                case ChannelCommandConstants.CHANGE_FACE:
                     PlayerHandler.ChangeFace(dis);
                     break;
-                case 227:
+                case ChannelCommandConstants.CHANGE_HAIR:
                     PlayerHandler.ChangeHair(dis);
                     break;
-                case 360:
+                case ChannelCommandConstants.CHANGE_SKIN:
                     PlayerHandler.ChangeSkin(dis);
                     break;
-                case 229:
+                case ChannelCommandConstants.UPDATE_ATTACK_PATTERN_ID:
                     PlayerHandler.UpdateAttackPatternId(dis);
                     break;
-                case 234:
+                case ChannelCommandConstants.MAKE_BODY_TRANSLUCENCE:
                     PlayerHandler.MakeBodyTranslucence(dis);
                     break;
-                case 238:
+                case ChannelCommandConstants.UPDATE_QUEST_KILL_MOB_COUNT:
                     PlayerHandler.UpdateQuestKillMobCount(dis);
                     break;
-                case 241:
+                case ChannelCommandConstants.TELEPORT_RELOAD_ALL:
                     PlayerHandler.TeleportReloadAll(dis);
                     break;
-                case 259:
+                case ChannelCommandConstants.PLAY_HIT_REACTOR_ANIMATION:
                     PlayerHandler.PlayHitReactorAnimation(dis);
                     break;
-                case 262:
+                case ChannelCommandConstants.RELOAD_SKILL_BUFF_STATE_1111002:
                     PlayerHandler.ReloadSkillBuffState_1111002(dis);
                     break;
-                case 263:
+                case ChannelCommandConstants.PLAY_SKILL_FINISH_ANIMATION:
                     PlayerHandler.PlaySkillFinishAnimation(dis);
                     break;
-                case 264:
+                case ChannelCommandConstants.SPAWN_PORTAL_BY_SKILL_2311002:
                     PlayerHandler.SpawnPortalBySkill_2311002(dis);
                     break;
-                case 266:
+                case ChannelCommandConstants.CHANGE_MOTION_BY_SPAWN_SKILL:
                     PlayerHandler.ChangeMotionBySpawnSkill(dis);
                     break;
-                case 269:
+                case ChannelCommandConstants.DELETE_CHARACTER_SUCCESS:
                     PlayerHandler.DeleteCharacterSuccess(dis);
                     break;
-                case 270:
+                case ChannelCommandConstants.OPEN_MACRO_PANEL:
                     PlayerHandler.OpenMacroPanel(dis);
                     break;
-                case 271:
+                case ChannelCommandConstants.MACRO_REFRESH_VERIFICATION_CODE_IMAGE:
                     PlayerHandler.MacroRefreshVerificationCodeImage(dis);
                     break;
-                case 272:
+                case ChannelCommandConstants.MACRO_VERIFY_HANDLE:
                     PlayerHandler.MacroVerifyHandle(dis);
                     break;
-                case 278:
+                case ChannelCommandConstants.PLAY_MOB_SKILL_HIT_ANIMATION:
                     PlayerHandler.PlayMobSkillHitAnimation(dis);
                     break;
-                case 280:
+                case ChannelCommandConstants.ITEM_PROTECTOR:
                     PlayerHandler.ItemProtector(dis);
                     break;
-                case 282:
+                case ChannelCommandConstants.SHOW_FLOAT_NOTICE:
                     PlayerHandler.ShowFloatNotice(dis);
                     break;
-                case 286:
+                case ChannelCommandConstants.SHOW_GUILD_NAME:
                     PlayerHandler.ShowGuildName(dis);
                     break;
-                case 302:
+                case ChannelCommandConstants.PLAY_MOB_EFFECT_ANIMATION:
                     PlayerHandler.PlayMobEffectAnimation(dis);
                     break;
-                case 318:
+                case ChannelCommandConstants.USE_SKILL_SUMMON_3111002_CHECK:
                     PlayerHandler.UseSkillSummon_3111002_Check(dis);
                     break;
-                case 317:
+                case ChannelCommandConstants.USE_SKILL_SUMMON_3111002:
                     PlayerHandler.UseSkillSummon_3111002(dis);
                     break;
-                case 320:
+                case ChannelCommandConstants.USE_SKILL_SUMMON_3111002_CHANGE_MOTION:
                     PlayerHandler.UseSkillSummon_3111002_ChangeMotion(dis);
                     break;
-                case 322:
+                case ChannelCommandConstants.SKILL_HANDLE_2221006:
                     PlayerHandler.SkillHandle_2221006(dis);
                     break;
-                case 323:
+                case ChannelCommandConstants.PLAY_SKILL_BALL_ANIMATION_2221006:
                     PlayerHandler.PlaySkillBallAnimation_2221006(dis);
                     break;
-                case 325:
+                case ChannelCommandConstants.OPEN_RANK_EVENT_PASS_TIME_PANEL:
                     PlayerHandler.OpenRankEventPassTimePanel(dis);
                     break;
-                case 326:
+                case ChannelCommandConstants.OPEN_RANK_EVENT_PASS_TIME_PAGE:
                     PlayerHandler.OpenRankEventPassTimePage(dis);
                     break;
-                case 327:
+                case ChannelCommandConstants.OPEN_RANK_LEVEL_PANEL:
                     PlayerHandler.OpenRankLevelPanel(dis);
                     break;
-                case 328:
+                case ChannelCommandConstants.OPEN_RANK_LEVEL_PAGE:
                     PlayerHandler.OpenRankLevelPage(dis);
                     break;
-                case 329:
+                case ChannelCommandConstants.OPEN_RANK_LEVEL_AND_JOB_PANEL:
                     PlayerHandler.OpenRankLevelAndJobPanel(dis);
                     break;
-                case 330:
+                case ChannelCommandConstants.OPEN_RANK_LEVEL_AND_JOB_PAGE:
                     PlayerHandler.OpenRankLevelAndJobPage(dis);
                     break;
-                case 331:
+                case ChannelCommandConstants.OPEN_RANK_MESO_PANEL:
                     PlayerHandler.OpenRankMesoPanel(dis);
                     break;
-                case 332:
+                case ChannelCommandConstants.OPEN_RANK_MESO_PAGE:
                     PlayerHandler.OpenRankMesoPage(dis);
                     break;
-                case 333:
+                case ChannelCommandConstants.OPEN_RANK_FAME_PANEL:
                     PlayerHandler.OpenRankFamePanel(dis);
                     break;
-                case 334:
+                case ChannelCommandConstants.OPEN_RANK_FAME_PAGE:
                     PlayerHandler.OpenRankFamePage(dis);
                     break;
-                case 335:
+                case ChannelCommandConstants.OPEN_RANK_GUILD_SUM_LEVEL_PANEL:
                     PlayerHandler.OpenRankGuildSumLevelPanel(dis);
                     break;
-                case 336:
+                case ChannelCommandConstants.OPEN_RANK_GUILD_SUM_LEVEL_PAGE:
                     PlayerHandler.OpenRankGuildSumLevelPage(dis);
                     break;
-                case 337:
+                case ChannelCommandConstants.OPEN_RANK_LEVEL_AND_JOB_ID_PANEL:
                     PlayerHandler.OpenRankLevelAndJobIdPanel(dis);
                     break;
-                case 338:
+                case ChannelCommandConstants.OPEN_RANK_LEVEL_AND_JOB_ID_PAGE:
                     PlayerHandler.OpenRankLevelAndJobIdPage(dis);
                     break;
-                case 346:
+                case ChannelCommandConstants.UPDATE_ENERGY_BAR_5110001:
                     PlayerHandler.UpdateEnergyBar_5110001(dis);
                     break;
-                case 349:
+                case ChannelCommandConstants.USE_SKILL_SUMMON_5211001_CHECK:
                     PlayerHandler.UseSkillSummon_5211001_Check(dis);
                     break;
-                case 348:
+                case ChannelCommandConstants.USE_SKILL_SUMMON_5211001:
                     PlayerHandler.UseSkillSummon_5211001(dis);
                     break;
-                case 352:
+                case ChannelCommandConstants.CLEAR_SKILL_COOL_TIME_BY_SKILL_5121010:
                     PlayerHandler.ClearSkillCoolTimeBySkill_5121010(dis);
                     break;
-                case 354:
+                case ChannelCommandConstants.PLAY_SKILL_SPECIAL_ANIMATION_2121001:
                     PlayerHandler.PlaySkillSpecialAnimation_2121001(dis);
                     break;
-                case 357:
+                case ChannelCommandConstants.CUSTOM_UI_DOWNLOAD:
                     PlayerHandler.CustomUiDownload(dis);
                     break;
-                case 362:
+                case ChannelCommandConstants.OPEN_AUTO_ATTACK_MONSTER_PANEL:
                     PlayerHandler.OpenAutoAttackMonsterPanel(dis);
                     break;
-                case 363:
+                case ChannelCommandConstants.RELOAD_MOB_BOOK:
                     PlayerHandler.ReloadMobBook(dis);
                     break;
                 default:

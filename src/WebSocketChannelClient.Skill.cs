@@ -297,7 +297,7 @@ namespace HotFix_Project {
                         var pos = (characterBean.transform as RectTransform).anchoredPosition;
                         playerMoveController.isTeleportLock = true;
                         var dos = new DataOutputStream();
-                        dos.WriteShort(21);
+                        dos.WriteShort(ChannelCommandConstants.UPDATE_PLAYER_POSITION);
                         dos.WriteFloat(pos.x);
                         dos.WriteFloat(pos.y);
                         dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -354,7 +354,7 @@ namespace HotFix_Project {
                         var pos = (characterBean.transform as RectTransform).anchoredPosition;
                         playerMoveController.isTeleportLock = true;
                         var dos = new DataOutputStream();
-                        dos.WriteShort(21);
+                        dos.WriteShort(ChannelCommandConstants.UPDATE_PLAYER_POSITION);
                         dos.WriteFloat(pos.x);
                         dos.WriteFloat(pos.y);
                         dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -410,7 +410,7 @@ namespace HotFix_Project {
                             var pos = (characterBean.transform as RectTransform).anchoredPosition;
                             playerMoveController.isTeleportLock = true;
                             var dos = new DataOutputStream();
-                            dos.WriteShort(21);
+                            dos.WriteShort(ChannelCommandConstants.UPDATE_PLAYER_POSITION);
                             dos.WriteFloat(pos.x);
                             dos.WriteFloat(pos.y);
                             dos.WriteLong(GyUtils.GetServerOnOpenTime());
@@ -469,7 +469,7 @@ namespace HotFix_Project {
                         var pos = (characterBean.transform as RectTransform).anchoredPosition;
                         playerMoveController.isTeleportLock = true;
                         var dos = new DataOutputStream();
-                        dos.WriteShort(21);
+                        dos.WriteShort(ChannelCommandConstants.UPDATE_PLAYER_POSITION);
                         dos.WriteFloat(pos.x);
                         dos.WriteFloat(pos.y);
                         dos.WriteLong(GyUtils.GetServerOnOpenTime());

@@ -32,7 +32,7 @@ namespace HotFix_Project
             instance.connectedAction = () =>
             {
                 var dos = new DataOutputStream();
-                dos.WriteShort(4);
+                dos.WriteShort(ChannelCommandConstants.GET_ACCOUNT_ALL_CHARACTERS);
                 dos.WriteUTF(PeltaRen.GlobalCache.AccountUid);
 
                 Send(dos.ToByteArray());
@@ -88,7 +88,7 @@ namespace HotFix_Project
             GyUtils.clientSendTimeoutStep = 0;
 
             var dos = new DataOutputStream();
-            dos.WriteShort(235);
+            dos.WriteShort(ChannelCommandConstants.DEVICE_UID);
             dos.WriteUTF(SystemInfo.deviceUniqueIdentifier);
             Send(dos.ToByteArray());
 
@@ -107,7 +107,7 @@ namespace HotFix_Project
             }
 
             var dos2 = new DataOutputStream();
-            dos2.WriteShort(342);
+            dos2.WriteShort(ChannelCommandConstants.PLATFORM);
             dos2.WriteSByte(platId);
             Send(dos2.ToByteArray());
         }
@@ -215,7 +215,7 @@ namespace HotFix_Project
                                 }
 
                                 var dos = new DataOutputStream();
-                                dos.WriteShort(213);
+                                dos.WriteShort(ChannelCommandConstants.ENTER_GAME_AGAIN);
                                 dos.WriteUTF(PeltaRen.GlobalCache.SelectedCharacterUid);
                                 Send(dos.ToByteArray());
 
@@ -256,7 +256,7 @@ namespace HotFix_Project
                                 }
 
                                 var dos = new DataOutputStream();
-                                dos.WriteShort(213);
+                                dos.WriteShort(ChannelCommandConstants.ENTER_GAME_AGAIN);
                                 dos.WriteUTF(PeltaRen.GlobalCache.SelectedCharacterUid);
                                 Send(dos.ToByteArray());
                             });
@@ -359,19 +359,19 @@ namespace HotFix_Project
         {
             switch(cmd)
             {
-                case 288:
+                case ChannelCommandConstants.GUILD_RELOAD:
                     GuildHandler.GuildReload(dis);
                     return true;
-                case 289:
+                case ChannelCommandConstants.GUILD_INVITE:
                     GuildHandler.GuildInvite(dis);
                     return true;
-                case 297:
+                case ChannelCommandConstants.GUILD_MEMBER_OFFLINE_TO_ONLINE:
                     GuildHandler.GuildMemberOfflineToOnline(dis);
                     return true;
-                case 298:
+                case ChannelCommandConstants.GUILD_MEMBER_ONLINE_TO_OFFLINE:
                     GuildHandler.GuildMemberOnlineToOffline(dis);
                     return true;
-                case 301:
+                case ChannelCommandConstants.OPEN_GUILD_MAKE_MARK_PANEL:
                     GuildHandler.OpenGuildMakeMarkPanel(dis);
                     return true;
             }
@@ -383,13 +383,13 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 135:
+                case ChannelCommandConstants.PARTY_CREATE:
                     PartyHandler.PartyCreate(dis);
                     return true;
-                case 136:
+                case ChannelCommandConstants.PARTY_RELOAD:
                     PartyHandler.PartyReload(dis);
                     return true;
-                case 138:
+                case ChannelCommandConstants.PARTY_INVITE:
                     PartyHandler.PartyInvite(dis);
                     return true;
             }
@@ -401,31 +401,31 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 133:
+                case ChannelCommandConstants.PET_SPAWN:
                     PetHandler.PetSpawn(dis);
                     return true;
-                case 134:
+                case ChannelCommandConstants.PET_UNSPAWN:
                     PetHandler.PetUnspawn(dis);
                     return true;
-                case 246:
+                case ChannelCommandConstants.PET_MOVE:
                     PetHandler.PetMove(dis);
                     return true;
-                case 247:
+                case ChannelCommandConstants.PET_CHANGE_MOTION:
                     PetHandler.PetChangeMotion(dis);
                     return true;
-                case 248:
+                case ChannelCommandConstants.PET_UPDATE_POSITION:
                     PetHandler.PetUpdatePosition(dis);
                     return true;
-                case 250:
+                case ChannelCommandConstants.PLAY_PET_WARP_ANIMATION:
                     PetHandler.PlayPetWarpAnimation(dis);
                     return true;
-                case 251:
+                case ChannelCommandConstants.PET_NOT_PICK_UP_MASTER_DROP_LITTER:
                     PetHandler.PetNotPickUpMasterDropLitter(dis);
                     return true;
-                case 253:
+                case ChannelCommandConstants.PET_RELOAD_ALL_SKILL:
                     PetHandler.PetReloadAllSkill(dis);
                     return true;
-                case 254:
+                case ChannelCommandConstants.GET_ALL_PET_SKILL_FOR_SHOW_ITEM_DETAIL:
                     PetHandler.GetAllPetSkillForShowItemDetail(dis);
                     return true;
             }
@@ -437,31 +437,31 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 123:
+                case ChannelCommandConstants.ENTER_CASH_SHOP:
                     CashShopHandler.EnterCashShop(dis);
                     return true;
-                case 124:
+                case ChannelCommandConstants.EXIT_CASH_SHOP:
                     CashShopHandler.ExitCashShop(dis);
                     return true;
-                case 127:
+                case ChannelCommandConstants.CASH_SHOP_ITEM_BUY_SUCCESS:
                     CashShopHandler.CashShopItemBuySuccess(dis);
                     return true;
-                case 128:
+                case ChannelCommandConstants.CASH_SHOP_RELOAD_BOUGHT_INVENTORY:
                     CashShopHandler.CashShopReloadBoughtInventory(dis);
                     return true;
-                case 129:
+                case ChannelCommandConstants.CASH_SHOP_BOUGHT_ITEM_MOVE_TO_INVENTORY:
                     CashShopHandler.CashShopBoughtItemMoveToInventory(dis);
                     return true;
-                case 130:
+                case ChannelCommandConstants.CASH_SHOP_INVENTORY_ITEM_MOVE_TO_BOUGHT:
                     CashShopHandler.CashShopInventoryItemMoveToBought(dis);
                     return true;
-                case 131:
+                case ChannelCommandConstants.CASH_SHOP_REBATE:
                     CashShopHandler.CashShopRebate(dis);
                     return true;
-                case 132:
+                case ChannelCommandConstants.CASH_SHOP_CHARGE:
                     CashShopHandler.CashShopCharge(dis);
                     return true;
-                case 310:
+                case ChannelCommandConstants.CASH_SHOP_RELOAD_VOUCHER_POINT:
                     CashShopHandler.CashShopReloadVoucherPoint(dis);
                     return true;
             }
@@ -473,25 +473,25 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 190:
+                case ChannelCommandConstants.ENTER_AUCTION_SHOP:
                     AuctionShopHandler.EnterAuctionShop(dis);
                     return true;
-                case 191:
+                case ChannelCommandConstants.EXIT_AUCTION_SHOP:
                     AuctionShopHandler.ExitAuctionShop(dis);
                     return true;
-                case 193:
+                case ChannelCommandConstants.AUCTION_SHOP_SELL_REGISTRATION_SUCCESS:
                     AuctionShopHandler.AuctionShopSellRegistrationSuccess(dis);
                     return true;
-                case 194:
+                case ChannelCommandConstants.AUCTION_SHOP_RELOAD_SELLING_INVENTORY:
                     AuctionShopHandler.AuctionShopReloadSellingInventory(dis);
                     return true;
-                case 196:
+                case ChannelCommandConstants.AUCTION_SHOP_CANCEL_SELL_SUCCESS:
                     AuctionShopHandler.AuctionShopCancelSellSuccess(dis);
                     return true;
-                case 197:
+                case ChannelCommandConstants.AUCTION_SHOP_SEARCH_SELLING_ITEMS:
                     AuctionShopHandler.AuctionShopSearchSellingItems(dis);
                     return true;
-                case 198:
+                case ChannelCommandConstants.AUCTION_SHOP_ITEM_BUY:
                     AuctionShopHandler.AuctionShopItemBuy(dis);
                     return true;
             }
@@ -503,85 +503,85 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 73:
+                case ChannelCommandConstants.OPEN_SHOP:
                     NpcHandler.OpenShop(dis);
                     return true;
-                case 75:
+                case ChannelCommandConstants.SHOP_ITEM_BUY_SUCCESS:
                     NpcHandler.ShopItemBuySuccess(dis);
                     return true;
-                case 77:
+                case ChannelCommandConstants.SHOP_ITEM_SELL_SUCCESS:
                     NpcHandler.ShopItemSellSuccess(dis);
                     return true;
-                case 83:
+                case ChannelCommandConstants.OPEN_NPC_WZ:
                     NpcHandler.OpenNpcWz(dis);
                     return true;
-                case 84:
+                case ChannelCommandConstants.OPEN_NPC_BOX_OK:
                     NpcHandler.OpenNpcBoxOk(dis);
                     return true;
-                case 230:
+                case ChannelCommandConstants.OPEN_NPC_BOX_GET_TEXT:
                     NpcHandler.OpenNpcBoxGetText(dis);
                     return true;
-                case 231:
+                case ChannelCommandConstants.OPEN_NPC_BOX_GET_NUMBER:
                     NpcHandler.OpenNpcBoxGetNumber(dis);
                     return true;
-                case 85:
+                case ChannelCommandConstants.OPEN_NPC_BOX_YES_NO:
                     NpcHandler.OpenNpcBoxYesNo(dis);
                     return true;
-                case 87:
+                case ChannelCommandConstants.OPEN_NPC_BOX_NEXT:
                     NpcHandler.OpenNpcBoxNext(dis);
                     return true;
-                case 88:
+                case ChannelCommandConstants.OPEN_NPC_BOX_NEXT_PREV:
                     NpcHandler.OpenNpcBoxNextPrev(dis);
                     return true;
-                case 92:
+                case ChannelCommandConstants.OPEN_NPC_BOX_ACCEPT_DECLINE:
                     NpcHandler.OpenNpcBoxAcceptDecline(dis);
                     return true;
-                case 91:
+                case ChannelCommandConstants.OPEN_QUEST_WZ:
                     NpcHandler.OpenQuestWz(dis);
                     return true;
-                case 93:
+                case ChannelCommandConstants.START_QUEST:
                     NpcHandler.StartQuest(dis);
                     return true;
-                case 94:
+                case ChannelCommandConstants.END_QUEST:
                     NpcHandler.EndQuest(dis);
                     return true;
-                case 121:
+                case ChannelCommandConstants.SHOP_ITEM_RECHARGE_SUCCESS:
                     NpcHandler.ShopItemRechargeSuccess(dis);
                     return true;
-                case 169:
+                case ChannelCommandConstants.OPEN_TRUNK:
                     NpcHandler.OpenTrunk(dis);
                     return true;
-                case 170:
+                case ChannelCommandConstants.TRUNK_IN_COIN:
                     NpcHandler.TrunkInCoin(dis);
                     return true;
-                case 171:
+                case ChannelCommandConstants.TRUNK_OUT_COIN:
                     NpcHandler.TrunkOutCoin(dis);
                     return true;
-                case 172:
+                case ChannelCommandConstants.TRUNK_PUT:
                     NpcHandler.TrunkPut(dis);
                     return true;
-                case 173:
+                case ChannelCommandConstants.TRUNK_GET:
                     NpcHandler.TrunkGet(dis);
                     return true;
-                case 274:
+                case ChannelCommandConstants.RELOAD_TRUNK_ITEM_LIST:
                     NpcHandler.ReloadTrunkItemList(dis);
                     return true;
-                case 182:
+                case ChannelCommandConstants.SPAWN_NPC:
                     NpcHandler.SpawnNpc(dis);
                     return true;
-                case 188:
+                case ChannelCommandConstants.NPC_DISPOSE:
                     NpcHandler.NpcDispose(dis);
                     return true;
-                case 284:
+                case ChannelCommandConstants.OPEN_CHANGE_HAIR_PREVIEW_PANEL:
                     NpcHandler.OpenChangeHairPreviewPanel(dis);
                     return true;
-                case 285:
+                case ChannelCommandConstants.OPEN_CHANGE_FACE_PREVIEW_PANEL:
                     NpcHandler.OpenChangeFacePreviewPanel(dis);
                     return true;
-                case 358:
+                case ChannelCommandConstants.OPEN_CHANGE_SKIN_PREVIEW_PANEL:
                     NpcHandler.OpenChangeSkinPreviewPanel(dis);
                     return true;
-                case 355:
+                case ChannelCommandConstants.SHOP_ITEM_BUYBACK:
                     NpcHandler.ShopItemBuyback(dis);
                     return true;
             }
@@ -593,28 +593,28 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 35:
+                case ChannelCommandConstants.DROP_ITEM:
                     DropItem(dis);
                     return true;
-                case 37:
+                case ChannelCommandConstants.REMOVE_DROP_ITEM:
                     RemoveDropItem(dis);
                     return true;
-                case 78:
+                case ChannelCommandConstants.OTHER_PLAYER_ENTER_MAP:
                     OtherPlayerEnterMap(dis);
                     return true;
-                case 79:
+                case ChannelCommandConstants.OTHER_PLAYER_LEAVE_MAP:
                     OtherPlayerLeaveMap(dis);
                     return true;
-                case 185:
+                case ChannelCommandConstants.SHOW_MAP_EFFECT:
                     MapHandler.ShowMapEffect(dis);
                     return true;
-                case 186:
+                case ChannelCommandConstants.PLAY_SOUND:
                     MapHandler.PlaySound(dis);
                     return true;
-                case 187:
+                case ChannelCommandConstants.ENVIRONMENT_CHANGE:
                     MapHandler.EnvironmentChange(dis);
                     return true;
-                case 347:
+                case ChannelCommandConstants.REMOVE_NPC:
                     MapHandler.RemoveNpc(dis);
                     return true;
             }
@@ -826,52 +826,52 @@ namespace HotFix_Project
         {
             switch (cmd)
             {
-                case 31:
+                case ChannelCommandConstants.MOB_SHOW_DAMAGE:
                     MobShowDamage(dis);
                     return true;
-                case 32:
+                case ChannelCommandConstants.MOB_DIED:
                     MobDied(dis);
                     return true;
-                case 63:
+                case ChannelCommandConstants.SPAWN_MOB:
                     SpawnMob(dis);
                     return true;
-                case 24:
+                case ChannelCommandConstants.MOB_MOVE:
                     MobMoveAction(dis);
                     return true;
-                case 306:
+                case ChannelCommandConstants.MOB_MOVE_X:
                     MobMoveX(dis);
                     return true;
-                case 304:
+                case ChannelCommandConstants.MOB_MOVE_Y:
                     MobMoveY(dis);
                     return true;
-                case 308:
+                case ChannelCommandConstants.MOB_MOVE_FACING_CHANGE:
                     MobMoveFacingChange(dis);
                     return true;
-                case 117:
+                case ChannelCommandConstants.MOB_ADD_BUFF:
                     MobAddBuff(dis);
                     return true;
-                case 118:
+                case ChannelCommandConstants.MOB_CANCEL_BUFF:
                     MobCancelBuff(dis);
                     return true;
-                case 205:
+                case ChannelCommandConstants.MOB_SHOW_DAMAGE_POISON:
                     MobShowDamagePoison(dis);
                     return true;
-                case 206:
+                case ChannelCommandConstants.MOB_TRIGGER_FINAL_ATTACK:
                     MobTriggerFinalAttack(dis);
                     return true;
-                case 240:
+                case ChannelCommandConstants.CHANGE_MOB_MOTION:
                     ChangeMobMotion(dis);
                     return true;
-                case 261:
+                case ChannelCommandConstants.SPAWN_REACTOR:
                     SpawnReactor(dis);
                     return true;
-                case 276:
+                case ChannelCommandConstants.MOB_SHOOT_SKILL_BALL:
                     MobShootSkillBall(dis);
                     return true;
-                case 281:
+                case ChannelCommandConstants.MOB_SKILL_AREA_CHECK:
                     MobSkillAreaCheck(dis);
                     return true;
-                case 316:
+                case ChannelCommandConstants.MOB_HP_CHANGE:
                     MobHpChange(dis);
                     return true;
             }
@@ -983,7 +983,7 @@ namespace HotFix_Project
                     var point = hit.point;
 
                     var dos = new DataOutputStream();
-                    dos.WriteShort(278);
+                    dos.WriteShort(ChannelCommandConstants.PLAY_MOB_SKILL_HIT_ANIMATION);
                     dos.WriteInt(mob.link > 0 ? mob.link : mob.id);
                     dos.WriteUTF(motion);
                     dos.WriteInt((int)point.x);
@@ -994,7 +994,7 @@ namespace HotFix_Project
 
                     var targetUid = (mob.hotFixEx as Mob).uid;
                     var dos2 = new DataOutputStream();
-                    dos2.WriteShort(277);
+                    dos2.WriteShort(ChannelCommandConstants.PLAYER_ATTACKED_BY_MOB_SKILL);
                     dos2.WriteUTF(player.uid);
                     dos2.WriteUTF(targetUid);
                     dos2.WriteInt(mob.index);
