@@ -286,7 +286,7 @@ namespace HotFix_Project
 
                     ContactFilter2D contactFilter2D = new ContactFilter2D();
                     //只允许对撞机碰撞的过滤层。  
-                    contactFilter2D.SetLayerMask(1 << 22);
+                    contactFilter2D.SetLayerMask(1 << (int)EmLayerMask.REACTOR);
                     Collider2D[] collider2Ds = new Collider2D[1];
                     if (boxCollider.OverlapCollider(contactFilter2D, collider2Ds) <= 0)
                     {

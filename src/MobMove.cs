@@ -744,7 +744,7 @@ namespace HotFix_Project
             Transform fatherTransform = rt.parent.parent;
             Vector3 worldPosition = rt.position;
             bool left = move.x < 0;
-            int num = Physics2D.BoxCastNonAlloc(worldPosition + (left ? Vector3.left : Vector3.right) * 7f, new Vector2(10, 4), 0f, left ? Vector2.left : Vector2.right, raycastHit2Ds, 10f, 1 << 6);
+            int num = Physics2D.BoxCastNonAlloc(worldPosition + (left ? Vector3.left : Vector3.right) * 7f, new Vector2(10, 4), 0f, left ? Vector2.left : Vector2.right, raycastHit2Ds, 10f, 1 << (int)EmLayerMask.MAP);
             if (num == 0)
             {
                 return;

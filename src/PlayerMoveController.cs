@@ -1209,12 +1209,12 @@ namespace HotFix_Project
                 offsetPosition.y = 15f;
                 Vector2 size = playerInjuredColliderSize;
                 size.y /= 2;
-                num = Physics2D.OverlapBoxNonAlloc(rt.position + offsetPosition, size, 0, playerInjuredColliders, (1 << 12) | (1 << 19));
+                num = Physics2D.OverlapBoxNonAlloc(rt.position + offsetPosition, size, 0, playerInjuredColliders, (1 << 12) | (1 << (int)EmLayerMask.MAP_OBSTACLE));
             }
             else
             {
                 offsetPosition.y = 30f;
-                num = Physics2D.OverlapBoxNonAlloc(rt.position + offsetPosition, playerInjuredColliderSize, 0, playerInjuredColliders, (1 << 12) | (1 << 19));
+                num = Physics2D.OverlapBoxNonAlloc(rt.position + offsetPosition, playerInjuredColliderSize, 0, playerInjuredColliders, (1 << 12) | (1 << (int)EmLayerMask.MAP_OBSTACLE));
             }
             if (0 == num)
             {
@@ -1410,7 +1410,7 @@ namespace HotFix_Project
             Transform parent2 = rt.parent.parent;
             Vector3 position = rt.position;
             offsetPosition.y = 7;
-            int num = Physics2D.OverlapBoxNonAlloc(position + offsetPosition, footholdWallColliderSize, 0, footholdColliders, 1 << 6);
+            int num = Physics2D.OverlapBoxNonAlloc(position + offsetPosition, footholdWallColliderSize, 0, footholdColliders, 1 << (int)EmLayerMask.MAP);
             for (int i = 0; i < num; i++)
             {
                 Collider2D footholdCollider = footholdColliders[i];
