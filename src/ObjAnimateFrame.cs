@@ -89,35 +89,7 @@ namespace HotFix_Project
                 count++;
 
                 var l2 = this.l2;
-                var node = aniArr[arrIndex];
-                while (node.IsString)
-                {
-                    var linkPath = (string)node;
-                    node = node.ParentNode;
-                    arrIndex = null;
-                    var arr = linkPath.Split('/');
-                    for (int j = 0, len = arr.Length; j < len; ++j)
-                    {
-                        var str = arr[j];
-                        if (".." == str)
-                        {
-                            node = node.ParentNode;
-                            continue;
-                        }
-
-                        if(len >= 3 && ".." == arr[0] && 1 == j)
-                        {
-                            l2 = str;
-                        }
-
-                        if (j == len - 1)
-                        {
-                            arrIndex = str;
-                        }
-
-                        node = node[str];
-                    }
-                }
+                var node = ResolveLink(aniArr[arrIndex], ref arrIndex, ref l2);
 
                 var origin = (Vector2)node["origin"];
                 origin.x = -origin.x;
@@ -255,35 +227,7 @@ namespace HotFix_Project
 
                 count++;
                 var l2 = this.l2;
-                var node = aniArr[arrIndex];
-                while (node.IsString)
-                {
-                    var linkPath = (string)node;
-                    node = node.ParentNode;
-                    arrIndex = null;
-                    var arr = linkPath.Split('/');
-                    for (int j = 0, len = arr.Length; j < len; ++j)
-                    {
-                        var str = arr[j];
-                        if (".." == str)
-                        {
-                            node = node.ParentNode;
-                            continue;
-                        }
-
-                        if (len >= 3 && ".." == arr[0] && 1 == j)
-                        {
-                            l2 = str;
-                        }
-
-                        if (j == len - 1)
-                        {
-                            arrIndex = str;
-                        }
-
-                        node = node[str];
-                    }
-                }
+                var node = ResolveLink(aniArr[arrIndex], ref arrIndex, ref l2);
 
                 var origin = (Vector2)node["origin"];
                 origin.x = -origin.x;
@@ -360,6 +304,41 @@ namespace HotFix_Project
             
             animation.AddClip(clip, clip.name);
             animation.PlayQueued(clip.name);
+        }
+
+        /// <summary>链接帧("../x/0" 之类)解析到它指向的节点: arrIndex 为该帧名, 链接经过别的 l2 时 l2 随之改变</summary>
+        private static JSONObject ResolveLink(JSONObject node, ref string arrIndex, ref string l2)
+        {
+            while (node.IsString)
+            {
+                var linkPath = (string)node;
+                node = node.ParentNode;
+                arrIndex = null;
+                var arr = linkPath.Split('/');
+                for (int j = 0, len = arr.Length; j < len; ++j)
+                {
+                    var str = arr[j];
+                    if (".." == str)
+                    {
+                        node = node.ParentNode;
+                        continue;
+                    }
+
+                    if(len >= 3 && ".." == arr[0] && 1 == j)
+                    {
+                        l2 = str;
+                    }
+
+                    if (j == len - 1)
+                    {
+                        arrIndex = str;
+                    }
+
+                    node = node[str];
+                }
+            }
+
+            return node;
         }
 
         class AnimateFrame
