@@ -339,7 +339,7 @@ namespace HotFix_Project
             if (default(Color) != backgroundColor)
             {
                 // 一个节点只能有一个 Graphic: 背景色放在包住文字的节点上
-                GameObject background = CreateNode(parent, "Background", true);
+                GameObject background = LoadImageNode(parent, "Background");
                 background.GetComponent<Image>().color = backgroundColor;
                 background.AddComponent<VerticalLayoutGroup>();
                 parent = background.transform;
