@@ -116,15 +116,19 @@ namespace HotFix_Project
             if (aniItem.IsString)
             {
                 imageUrl = state.ToString();
-                foreach (var str in ((string)aniItem).Split('/'))
+                var linkPath = (string)aniItem;
+                aniItem = aniItem.ParentNode;
+                foreach (var str in linkPath.Split('/'))
                 {
                     if (".." == str)
                     {
+                        aniItem = aniItem.ParentNode;
                         var dotIndex = imageUrl.LastIndexOf('.');
                         imageUrl = dotIndex < 0 ? "" : imageUrl.Substring(0, dotIndex);
                     }
                     else
                     {
+                        aniItem = aniItem[str];
                         imageUrl = 0 == imageUrl.Length ? str : imageUrl + "." + str;
                     }
                 }
@@ -169,23 +173,6 @@ namespace HotFix_Project
                     imageCollider.enabled = true;
                     imageCollider.size = sprite.rect.size;
                     imageCollider.offset = new Vector2(imageCollider.size.x / 2f, -imageCollider.size.y / 2f);
-                }
-
-                if (aniItem.IsString)
-                {
-                    var linkPath = (string)aniItem;
-                    aniItem = aniItem.ParentNode;
-                    foreach (var str in linkPath.Split('/'))
-                    {
-                        if (".." == str)
-                        {
-                            aniItem = aniItem.ParentNode;
-                        }
-                        else
-                        {
-                            aniItem = aniItem[str];
-                        }
-                    }
                 }
 
                 var origin = (Vector2)aniItem["origin"];
