@@ -155,12 +155,12 @@ namespace HotFix_Project
                         return;
                     }
                     var offset = GyUtils.SubtractionVector3(cameraPosition, preCameraPosition);
-                    preCameraPosition = cameraPosition;
                     if (offset.x > -0.1f && offset.x < 0.1f &&
                     offset.y > -0.1f && offset.y < 0.1f)
                     {
                         return;
                     }
+                    preCameraPosition = cameraPosition;
                     Move(offset.x, offset.y);
                 }
             }
